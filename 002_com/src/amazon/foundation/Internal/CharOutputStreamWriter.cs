@@ -1,0 +1,58 @@
+using System;
+using System.Text;
+using com.selvano.common.log;
+using com.amazon.foundation.Internal.helper;
+
+namespace com.amazon.foundation.Internal {
+    /// <summary>
+    /// <p>Utility class that is used to convert an ICharOutputStream into an IDataOutputStream.</p>
+    /// </summary>
+    public class CharOutputStreamWriter : IDataOutputStream {
+
+        // charset name (e.g. 'utf-8')
+        private string enc;
+        // underlying char IO stream
+        private ICharOutputStream stream;
+
+        public CharOutputStreamWriter(ICharOutputStream stream, string enc) {
+            this.enc = enc;
+            this.stream = stream;
+        }
+
+        public virtual void abort() {
+            stream.abort();
+        }
+
+        public virtual bool close() {
+            return stream.close();
+        }
+
+        public virtual bool initialize() {
+            return stream.initialize();
+        }
+
+        public virtual int write(sbyte[] buf) {
+            return write(buf, 0, buf.Length);
+        }
+
+        /// <summary>
+        /// Returns len on full success and 0 on any failure. A partial char write counts as
+        /// failure, so callers cannot resume midway.
+        /// </summary>
+        public virtual int write(sbyte[] buf, int offset, int len) {
+            int result = len;
+            try {
+                // The signed bytes are reinterpreted as byte[] without copying. The decoded char
+                // count may differ from len for multibyte encodings.
+                char[] cbuf = System.Text.Encoding.GetEncoding(enc).GetString((byte[])(Object)buf, offset, len).ToCharArray();
+                int written = stream.write(cbuf);
+                if (cbuf.Length != written)
+                    result = 0;
+            } catch (Exception e) {
+                Log.log(Log.LOG_ERROR, "Error writing to ICharOutputStream: ", e);
+                result = 0;
+            }
+            return result;
+        }
+    }
+}

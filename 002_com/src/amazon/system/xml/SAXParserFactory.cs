@@ -1,0 +1,10 @@
+namespace com.amazon.system.xml
+{
+	/// <summary>
+	/// Creates XML parsers.
+	/// </summary>
+	public interface SAXParserFactory
+	{
+		SAXParser newSAXParser();
+	}
+}

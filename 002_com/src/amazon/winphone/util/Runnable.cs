@@ -1,0 +1,10 @@
+namespace com.amazon.winphone.util
+{
+	/// <summary>
+	/// Work item run on another thread or later.
+	/// </summary>
+	public interface Runnable
+	{
+		void run();
+	}
+}

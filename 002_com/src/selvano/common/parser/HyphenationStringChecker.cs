@@ -1,0 +1,163 @@
+using System.Globalization;
+using com.selvano.common.log;
+namespace com.selvano.common.parser
+{
+    /// <summary>
+    /// Streaming matcher that looks for one expression in text fed in pieces and records where each
+    /// matched character came from.
+    /// </summary>
+    public class HyphenationStringChecker
+    {
+        private class CharacterEntry
+        {
+            public int beginPosition;
+            public char character;
+            public int endPosition;
+        }
+        private CharacterEntry[] buffer;
+        private int bufferIndex;
+        private CharacterEntry[] currentlyFound;
+        private int foundLen;
+        private bool mustMatchCase;
+        private char[] searched;
+        private bool searchWholeWord;
+
+        public HyphenationStringChecker(string expression, bool matchCase, bool wholeWord)
+        {
+            mustMatchCase = matchCase;
+            searchWholeWord = wholeWord;
+            if (!matchCase)
+            {
+                expression = expression.ToLowerInvariant();
+            }
+            // For whole-word search the pattern is padded with a space on each side, so a match
+            // needs a separator on both sides; a match at the very start or end of the text is
+            // missed unless such a separator is fed.
+            if (searchWholeWord)
+            {
+                var num1 = expression.Length;
+                searched = new char[num1 + 2];
+                searched[0] = ' ';
+                searched[num1 + 1] = ' ';
+                System.Array.Copy(expression.ToCharArray(), 0, searched, 1, num1);
+            }
+            else
+            {
+                searched = expression.ToCharArray();
+            }
+            currentlyFound = new CharacterEntry[searched.Length];
+        }
+
+        public bool feed(StrDescriptor text, int parserBeginPosition, int parserEndPosition)
+        {
+            for (int num1 = 0, num2 = text.length(); num1 < num2; num1++)
+            {
+                char ch1;
+                if (mustMatchCase)
+                {
+                    ch1 = text.charAt(num1);
+                }
+                else
+                {
+                    ch1 = char.ToLower(text.charAt(num1), CultureInfo.InvariantCulture);
+                }
+                if (searchWholeWord)
+                {
+                    // Break-class characters count as spaces so they can match the padding around
+                    // a word.
+                    switch (UnicodeWestern.getHyphenationClass(ch1))
+                    {
+                        case UnicodeWestern.HyphenationClass.BEFORE_BREAK:
+                        case UnicodeWestern.HyphenationClass.AFTER_BREAK:
+                            ch1 = ' ';
+                            break;
+                    }
+                }
+                // Spreads the source span evenly across the characters; for example, a span of 10
+                // to 20 over 5 characters gives a step of 2. The end position, however, adds only
+                // one step plus the index.
+                var num3 = parserBeginPosition + ((parserEndPosition - parserBeginPosition)/text.length()) + num1;
+                if (feed(ch1, parserBeginPosition + num1, num3))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private bool feed(char next, int beginPosition, int endPosition)
+        {
+            if (next == searched[foundLen])
+            {
+                if (currentlyFound[foundLen] == null)
+                {
+                    currentlyFound[foundLen] = new CharacterEntry();
+                }
+                currentlyFound[foundLen].beginPosition = beginPosition;
+                currentlyFound[foundLen].endPosition = endPosition;
+                currentlyFound[foundLen].character = next;
+                foundLen++;
+                if (foundLen == searched.Length)
+                {
+                    return true;
+                }
+            }
+            else if (foundLen > 0)
+            {
+                // A mismatch while replaying moves the replay index back so the buffered
+                // characters are tried again from a later start.
+                if (buffer != null)
+                {
+                    bufferIndex -= foundLen;
+                    foundLen = 0;
+                    Log.log(8, foundLen < 0, "buffer search error");
+                }
+                else
+                {
+                    var num1 = foundLen;
+                    buffer = new CharacterEntry[num1];
+                    for (var num2 = 1; num2 < num1; num2++)
+                    {
+                        buffer[num2 - 1] = currentlyFound[num2];
+                    }
+                    buffer[num1 - 1] = new CharacterEntry();
+                    buffer[num1 - 1].character = next;
+                    buffer[num1 - 1].beginPosition = beginPosition;
+                    buffer[num1 - 1].endPosition = endPosition;
+                    foundLen = 0;
+                    bufferIndex = 0;
+                    while (bufferIndex < num1)
+                    {
+                        feed(buffer[bufferIndex].character, buffer[bufferIndex].beginPosition,
+                             buffer[bufferIndex].endPosition);
+                        bufferIndex++;
+                    }
+                    buffer = null;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The result is meaningful only after feed has returned true; before any character
+        /// matches, the entry is null and this throws.
+        /// </summary>
+        public int getBeginPosition()
+        {
+            if ((currentlyFound != null) && (currentlyFound.Length > 0))
+            {
+                return currentlyFound[0].beginPosition;
+            }
+            return -1;
+        }
+
+        public int getEndPosition()
+        {
+            if ((currentlyFound != null) && (currentlyFound.Length > 0))
+            {
+                return currentlyFound[currentlyFound.Length - 1].endPosition;
+            }
+            return -1;
+        }
+    }
+}
