@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using com.amazon.topaz.exception;
 using com.amazon.topaz.Internal;
 using com.amazon.topaz.Internal.binxml;
+using Collection = com.amazon.topaz.Internal.binxml.Collection;
 using com.amazon.topaz.Internal.book;
 using com.amazon.topaz.Internal.drawing;
 using com.amazon.topaz.Internal.performance;

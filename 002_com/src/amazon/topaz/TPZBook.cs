@@ -8,10 +8,11 @@ using System.Runtime.CompilerServices;
 using com.amazon.topaz.exception;
 using com.amazon.topaz.Internal;
 using com.amazon.topaz.Internal.binxml;
+using Collection = com.amazon.topaz.Internal.binxml.Collection;
 using com.amazon.topaz.Internal.book;
 using com.amazon.topaz.Internal.caching;
 using com.amazon.topaz.Internal.drawing;
-using com.amazon.topaz.Internal.drawing.FreeType;
+using static com.amazon.topaz.Internal.drawing.FreeType;
 using com.amazon.topaz.Internal.performance;
 using com.amazon.topaz.styles;
 

@@ -9,7 +9,6 @@ namespace com.amazon.topaz
    using com.amazon.foundation.util;
    using com.amazon.foundation.util.Internal;
    using com.amazon.system.drawing;
-   using com.amazon.topaz.drawing;
    using com.amazon.topaz.Internal;
    using com.amazon.topaz.Internal.book;
    using com.amazon.topaz.Internal.drawing;

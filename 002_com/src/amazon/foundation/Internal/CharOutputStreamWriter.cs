@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using com.selvano.common.log;
-using com.amazon.foundation.Internal.helper;
 
 namespace com.amazon.foundation.Internal {
     /// <summary>

@@ -1,3 +1,4 @@
+using com.amazon.topaz.Internal.book;
 namespace com.amazon.foundation.Internal
 {
 	/// <summary>

@@ -12,7 +12,6 @@ using com.amazon.kcp.reader.models;
 using com.amazon.kcp.reader.models.Internal;
 using com.amazon.system.io;
 using com.amazon.system.io.Internal;
-using com.amazon.widget.util;
 using com.amazon.winphone.util;
 using com.selvano.common.library.reader;
 using com.selvano.common.log;

@@ -1,6 +1,5 @@
 using com.amazon.foundation;
 using com.amazon.foundation.Internal;
-using com.amazon.images;
 using com.amazon.system.drawing;
 using com.amazon.system.io;
 using com.amazon.system.net;

@@ -1,5 +1,4 @@
 using com.amazon.foundation.util.Internal;
-using com.amazon.kcp.reader.api;
 
 namespace com.amazon.kcp.testing {
     /// <summary>

@@ -37,6 +37,34 @@ namespace com.selvano.common.log
 		public const int TODO = 1;									//type 000.0000001
 		public const int WARNING = 4;								//type 000.0000100
 
+		// The names callers use for these types.
+		public const int LOG_EXCEPTION = ERROR;
+		public const int LOG_ERROR = ERROR;
+		public const int LOG_WARNING = WARNING;
+		public const int LOG_WARN = WARNING;
+		public const int LOG_INFORMATION = DEBUG;
+		public const int LOG_INFO = DEBUG;
+		public const int LEVEL_ERROR = ERROR;
+		public const int LEVEL_INFORMATION = DEBUG;
+		public const int TAG_CRITICALERROR = ERROR;
+		public const int TAG_PARTLYCRITICALERROR = WARNING;
+
+		// Feature names for logFeature.
+		public const string TABLE_FEATURE = "TABLE_FEATURE";
+		public const string LINE_SCOLLING = "LINE_SCOLLING";
+
+		public static class LogLevels
+		{
+			public const int INTERNAL_ERROR = ERROR;
+			public const int LOW_WARNING = WARNING;
+		}
+
+		public static class __Fields
+		{
+			public const int ERROR = Log.ERROR;
+			public const int INFO = DEBUG;
+		}
+
 
 		public static void addDevFeatureLog(string featureName)
 		{
@@ -117,6 +145,11 @@ namespace com.selvano.common.log
 		/// <summary>
 		/// Logs an error when the condition is false.
 		/// </summary>
+		public static void logAssert(bool condition)
+		{
+			logAssert(condition, "Assertion failed");
+		}
+
 		public static void logAssert(bool condition, string message)
 		{
 			// Skipped entirely when ERROR is filtered out.

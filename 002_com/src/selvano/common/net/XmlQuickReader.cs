@@ -1,4 +1,3 @@
-using com.selvano.common.library.entity;
 using com.selvano.common.parser;
 using System;
 namespace com.selvano.common.net

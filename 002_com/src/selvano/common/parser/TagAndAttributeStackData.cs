@@ -6,11 +6,6 @@ using System.IO;
 using com.selvano.common.library.reader.book;
 using com.selvano.common.log;
 using com.selvano.common.library.reader;
-using com.selvano.common.library.reader.book.metadata;
-using com.selvano.common.library.reader.book.persistence;
-using com.selvano.common.library.reader.document;
-using com.selvano.common.library.reader.format.exceptions;
-using com.selvano.common.parser.handlers;
 using com.selvano.common.parser.styles;
 using com.amazon.winphone.util;
 

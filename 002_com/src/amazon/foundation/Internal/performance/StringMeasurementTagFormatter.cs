@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using com.amazon.kcp.Internal;
-using com.amazon.foundation.performance.Internal;
 using com.amazon.foundation.util.Internal;
 
 namespace com.amazon.foundation.Internal.performance {

@@ -27,7 +27,7 @@ namespace com.amazon.foundation.util.Internal
         /// All of the items in the collection are added to this collection.
         /// </summary>
         /// <param name="c"></param>
-        public ArrayList(com.amazon.foundation.util.Internal.Collection c)
+        public ArrayList(com.amazon.foundation.util.Collection c)
             : this(c.size())
         {
             //puting all the objects in this collection
@@ -80,7 +80,7 @@ namespace com.amazon.foundation.util.Internal
         /// <param name="index"></param>
         /// <param name="c"></param>
         /// <returns></returns>
-        public override bool addAll(int index, com.amazon.foundation.util.Internal.Collection c)
+        public override bool addAll(int index, com.amazon.foundation.util.Collection c)
         {
             // As with add(int, object), an index of size() is valid and means append.
             if (index < 0 || index > this.size())

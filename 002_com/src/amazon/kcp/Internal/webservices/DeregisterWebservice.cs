@@ -1,5 +1,4 @@
 using com.amazon.foundation.Internal;
-using com.amazon.foundation.Internal.parser.json;
 using com.amazon.foundation.Internal.parser.xml;
 using com.amazon.foundation.Internal.net;
 using com.amazon.kcp.application;

@@ -4,23 +4,12 @@ using com.amazon.foundation;
 using com.amazon.foundation.Internal;
 using com.amazon.foundation.Internal.net;
 using com.amazon.foundation.Internal.parser.xml;
-using com.amazon.foundation.net.auth;
 using com.amazon.foundation.util.Internal;
 using com.amazon.kcp.application;
 using com.amazon.kcp.application.models.Internal;
-using com.amazon.kcp.application.models.library;
 using com.amazon.kcp.store;
-using com.amazon.kcp.store.authentication;
-using com.amazon.kcp.store.events;
-using com.amazon.kcp.store.metrics;
 using com.amazon.kcp.store.models;
 using com.amazon.kcp.store.models.Internal;
-using com.amazon.kcp.store.propertyset;
-using com.amazon.kcp.store.themes;
-using com.amazon.kcp.store.webservices;
-using com.amazon.kindle.data;
-using com.amazon.kindle.types.Internal;
-using com.amazon.kindle.xray;
 using com.amazon.system.security;
 
 namespace com.amazon.kcp.Internal.webservices

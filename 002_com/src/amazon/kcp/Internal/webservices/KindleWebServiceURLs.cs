@@ -1,6 +1,6 @@
 namespace com.amazon.kcp.Internal.webservices
 {
-	using KCPBuildInfo = com.amazon.kcp.KCPBuildInfo;
+	using KCPBuildInfo = com.amazon.kcp.Internal.KCPBuildInfo;
 	using IStoreModel = com.amazon.kcp.store.IStoreModel;
 	using WebserviceURL = com.amazon.foundation.Internal.WebserviceURL;
 

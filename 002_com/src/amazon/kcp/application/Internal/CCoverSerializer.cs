@@ -12,12 +12,10 @@ using com.amazon.foundation.Internal;
 using com.selvano.common.log;
 using com.amazon.winphone.util;
 using com.amazon.kcp.application.Internal;
-using com.amazon.system.drawing.Internal;
 using com.amazon.kcp.library.models;
 using com.amazon.kcp.application.sync.Internal;
 using com.amazon.kcp.application.models.Internal;
 using Math = System.Math;
-using com.amazon.kcp.content.Internal;
 using com.amazon.kcp.application;
 
 namespace com.amazon.kcp.application.Internal

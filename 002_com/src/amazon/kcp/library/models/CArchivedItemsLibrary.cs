@@ -4,7 +4,6 @@ using com.amazon.device.utils;
 using com.amazon.kcp.application;
 using com.amazon.kcp.application.Internal;
 using com.amazon.kcp.library.models.Internal;
-using com.amazon.kcp.library.model;
 using com.amazon.foundation;
 using com.amazon.foundation.Internal;
 using com.amazon.system.io;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using com.amazon.kcp.performance;
-using com.amazon.kcp.performance.Internal;
 using com.selvano.common.log;
 
 namespace com.amazon.system.io.Internal

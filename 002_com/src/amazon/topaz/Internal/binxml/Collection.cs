@@ -1,13 +1,10 @@
 using System.Runtime.CompilerServices;
 using com.amazon.foundation.util;
 using com.amazon.foundation.util.Internal;
-using com.amazon.kcp.performance.Internal;
 using com.amazon.system.io;
-using com.amazon.system.parse;
 using com.amazon.system.util;
 using com.amazon.system.io.Internal;
 using com.amazon.topaz.Internal.performance;
-using com.amazon.topaz.Internal.utility;
 
 namespace com.amazon.topaz.Internal.binxml
 {

@@ -3,6 +3,7 @@ using com.amazon.foundation.util;
 using com.amazon.foundation.util.Internal;
 using com.amazon.system.drawing;
 using com.amazon.topaz.Internal.binxml;
+using Collection = com.amazon.topaz.Internal.binxml.Collection;
 using com.amazon.topaz.Internal.performance;
 using com.amazon.topaz.styles;
 using com.selvano.common.log;

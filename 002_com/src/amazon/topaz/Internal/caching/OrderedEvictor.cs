@@ -1,21 +1,12 @@
-using com.amazon.foundation.@internal;
 using com.amazon.foundation.util.Internal;
 using com.amazon.kcp.application.Internal;
 using com.amazon.kcp.application.models.Internal;
-using com.amazon.system.drawing.Internal;
 using com.amazon.kcp.reader.Internal;
-using com.amazon.kcp.reader.linguistic.Internal;
 using com.amazon.kcp.reader.models.Internal;
-using com.amazon.kcp.reader.pageflip.Internal;
-using com.amazon.kcp.sharing.Internal;
-using com.amazon.kcp.whispersync.Internal;
 using com.amazon.system.drawing;
 using com.amazon.system.io;
-using com.amazon.system.parse;
 using com.amazon.system.util;
 using com.amazon.system.io.Internal;
-using com.amazon.system.util.Internal;
-using com.amazon.topaz.Internal.utility;
 using com.amazon.topaz.Internal.binxml;
 using com.amazon.topaz.Internal.book;
 using com.amazon.topaz.Internal.layout;
@@ -56,7 +47,7 @@ namespace com.amazon.topaz.Internal.caching
 		        // can, the loop never ends.
 		        while (totalCacheSize > maxTotalCacheSize)
 		        {
-		            Iterator iterator = strategies.iterator();
+		            com.amazon.foundation.util.Iterator iterator = strategies.iterator();
 
 		            while (iterator.hasNext())
 		            {

@@ -1,4 +1,3 @@
-using com.amazon.topaz.io;
 
 namespace com.amazon.topaz.Internal.caching
 {

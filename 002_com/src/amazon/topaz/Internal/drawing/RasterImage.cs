@@ -1,4 +1,3 @@
-using com.amazon.ion;
 using com.amazon.system.drawing;
 using com.amazon.topaz.Internal.book;
 using com.amazon.topaz.Internal.drawing;

@@ -1,5 +1,4 @@
 using com.amazon.system.drawing;
-using com.selvano.common.library.entity;
 using com.selvano.common.library.reader;
 using System.Collections.Generic;
 namespace com.selvano.common.library.reader

@@ -5,8 +5,7 @@ namespace com.selvano.common.library.reader
     using OutOfMemoryException = System.OutOfMemoryException;
     using Math = System.Math;
     using Dimension = com.amazon.system.drawing.Dimension;
-    using FlowElement = com.selvano.common.library.reader.FlowElement;
-    using TextProperties = com.selvano.common.library.reader.TextProperties;
+    using TextProperties = com.selvano.common.parser.TextProperties;
     using Image = com.amazon.system.drawing.Image;
     using ImageFactory = com.amazon.system.drawing.ImageFactory;
     using Graphics = com.amazon.system.drawing.Graphics;

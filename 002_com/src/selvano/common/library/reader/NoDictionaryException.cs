@@ -1,8 +1,6 @@
 #region Mandatory namespaces
 
 using System;
-using com.selvano.common.library.util;
-using com.selvano.common.library.content;
 using com.amazon.topaz;
 
 #endregion Mandatory namespaces

@@ -1,6 +1,5 @@
 using System;
 using com.selvano.common.log;
-using com.selvano.common.library.collections;
 using com.selvano.common.parser.styles;
 using com.selvano.common.library.reader.indexes;
 using com.selvano.common.library.reader.book;

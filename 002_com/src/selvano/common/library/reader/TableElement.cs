@@ -1,7 +1,6 @@
 using System;
 
 using com.selvano.common.log;
-using com.selvano.common.library.collections;
 using com.selvano.common.parser.styles;
 using com.amazon.system.drawing;
 using com.selvano.common.parser;

@@ -4,7 +4,6 @@ using com.amazon.foundation;
 using com.amazon.foundation.Internal;
 using com.amazon.foundation.Internal.net;
 using com.amazon.foundation.util.Internal;
-using com.amazon.kcp.application.library.sort.Internal;
 using com.amazon.kcp.application.metrics;
 using com.amazon.kcp.application.metrics.Internal;
 using com.amazon.kcp.application.models.Internal;

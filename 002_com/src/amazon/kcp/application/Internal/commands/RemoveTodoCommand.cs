@@ -6,9 +6,7 @@ using com.amazon.foundation;
 using com.amazon.foundation.Internal.net;
 using com.amazon.foundation.Internal;
 using com.amazon.kcp.store.models;
-using com.amazon.tingleEPD.ui.Internal;
 using com.amazon.winphone;
-using com.selvano.common.util.Internal;
 using com.amazon.kcp.application.metrics.Internal;
 
 namespace com.amazon.kcp.application.Internal.commands

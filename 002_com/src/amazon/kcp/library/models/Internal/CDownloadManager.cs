@@ -693,7 +693,7 @@ namespace com.amazon.kcp.library.models.Internal
     /// sortingType 0 sorts by title, 1 by author and 3 by sortable title. Any other value sorts by
     /// date, newest first.
     /// </summary>
-    public class BookComparator : Comparator
+    public class BookComparator : com.amazon.foundation.util.Comparator
     {
 
         private int sortingType;

@@ -14,7 +14,6 @@ using com.amazon.kcp.store;
 using com.amazon.kcp.store.models;
 using com.amazon.kcp.store.models.Internal;
 using com.amazon.kcp.store.pages.Internal;
-using com.amazon.kcp.util;
 using com.selvano.common.log;
 
 namespace com.amazon.kcp.store.Internal.commands

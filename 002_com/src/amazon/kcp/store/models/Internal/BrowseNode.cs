@@ -1,5 +1,4 @@
 using com.amazon.kcp.Internal.webservices;
-using com.amazon.kcp.store.webservices;
 
 namespace com.amazon.kcp.store.models.Internal
 {

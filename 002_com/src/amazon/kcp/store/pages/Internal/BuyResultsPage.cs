@@ -10,7 +10,7 @@ namespace com.amazon.kcp.store.pages.Internal
 	using TodoItem = com.amazon.kcp.application.models.Internal.TodoItem;
 	using EventProvider = com.amazon.foundation.Internal.EventProvider;
 	using IEventProvider = com.amazon.foundation.IEventProvider;
-	using EventProviderCallback = com.amazon.foundation.Internal.EventProviderCallback;
+	using com.amazon.foundation.Internal;
 	using IStatefulTodoItemCallback = com.amazon.foundation.Internal.IStatefulTodoItemCallback;
 	using IStatusTracker = com.amazon.foundation.Internal.IStatusTracker;
 	using MultipleDelegateStatusTracker = com.amazon.foundation.Internal.MultipleDelegateStatusTracker;

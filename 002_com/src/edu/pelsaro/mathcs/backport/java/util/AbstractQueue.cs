@@ -2,7 +2,7 @@ using com.amazon.foundation.util;
 
 using Collection = com.amazon.foundation.util.Collection;
 using Iterator = com.amazon.foundation.util.Iterator;
-using Queue = com.amazon.foundation.util.Queue;
+using Queue = edu.pelsaro.mathcs.backport.java.util.Queue;
 
 namespace edu.pelsaro.mathcs.backport.java.util {
 	using System;
