@@ -139,34 +139,5 @@ namespace SoltaRia.GALRILOR.Domain
 		partial void OnAboutChanging(global::System.String value);
 		partial void OnAboutChanged();
 		#endregion
-		#region Navigation Properties	
-	
-		/// <summary>
-		/// No Metadata Documentation available.
-		/// </summary>
-	    [XmlIgnore]
-        [SoapIgnore]
-        [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("BookLibraryModel", "AuthorBook", "Book")]
-		public EntityCollection<Book> Books
-		{
-			get
-			{
-				// Resolved through the relationship manager on every read, using the association
-				// name "BookLibraryModel.AuthorBook". That name must match the model.
-				return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Book>("BookLibraryModel.AuthorBook", "Book");
-			}
-			set
-			{
-				// Assigning null is ignored, so setting Books to null never detaches the
-				// collection.
-				if ((value != null))
-				{
-					((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Book>("BookLibraryModel.AuthorBook", "Book", value);
-				}
-			}
-		}
-
-        #endregion
     }
 }

@@ -23,7 +23,7 @@ namespace SoltaRia.GALRILOR.Domain
     [DataContract(IsReference = true)]
     [MetadataType(typeof(IBook))]
     [EdmEntityTypeAttribute(NamespaceName = "BookLibraryModel", Name = "Book")]
-    public class Book : EntityObject, IBook, IDataErrorInfo
+    public partial class Book : EntityObject, IBook, IDataErrorInfo
     {
         /// <summary>
         /// OldBookId and GALRILORBookId have no Edm attribute, so Entity Framework does not persist
@@ -1539,25 +1539,6 @@ namespace SoltaRia.GALRILOR.Domain
                 if ((value != null))
                 {
                     ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedReference<Publisher>("BookLibraryModel.BookPublisher", "Publisher", value);
-                }
-            }
-        }
-    
-        [XmlIgnore]
-        [SoapIgnore]
-        [DataMemberAttribute()]
-        [EdmRelationshipNavigationPropertyAttribute("BookLibraryModel", "AuthorBook", "Author")]
-        public EntityCollection<Author> Authors
-        {
-            get
-            {
-                return ((IEntityWithRelationships)this).RelationshipManager.GetRelatedCollection<Author>("BookLibraryModel.AuthorBook", "Author");
-            }
-            set
-            {
-                if ((value != null))
-                {
-                    ((IEntityWithRelationships)this).RelationshipManager.InitializeRelatedCollection<Author>("BookLibraryModel.AuthorBook", "Author", value);
                 }
             }
         }

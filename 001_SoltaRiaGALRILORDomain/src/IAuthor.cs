@@ -7,7 +7,7 @@ namespace SoltaRia.GALRILOR.Domain
     /// Read through Author's MetadataType attribute. Name is required and at most 100 characters.
     /// About may hold up to 4000 characters and may be empty.
     /// </summary>
-    interface IAuthor
+    partial interface IAuthor
     {
         [Required(ErrorMessageResourceName = "AuthorMandatory",
             ErrorMessageResourceType = typeof(Strings))]

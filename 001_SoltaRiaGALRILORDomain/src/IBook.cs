@@ -49,8 +49,7 @@ namespace SoltaRia.GALRILOR.Domain
         }
 
         /// <summary>
-        /// ISBN13 and ISBN10 allow 20 characters each, and that includes everything Update appends
-        /// with " ," separators.
+        /// ISBN13 and ISBN10 allow 20 characters each.
         /// </summary>
         [StringLength(20, ErrorMessageResourceName = "FieldMaxLenght",
          ErrorMessageResourceType = typeof(Strings))]
