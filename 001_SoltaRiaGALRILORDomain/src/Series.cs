@@ -11,8 +11,7 @@ using SoltaRia.GALRILOR.Resources;
 namespace SoltaRia.GALRILOR.Domain
 {
     /// <summary>
-    /// Not partial. This entity is separate from the Book.Series text column. Books link here
-    /// through BookSeries and appear in Book.Series1.
+    /// Not partial. Books link here through BookSeries; a book's series is Book.Series.
     /// </summary>
     [Serializable()]
     [EdmEntityTypeAttribute(NamespaceName = "BookLibraryModel", Name = "Series")]

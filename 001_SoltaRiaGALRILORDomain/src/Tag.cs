@@ -11,8 +11,7 @@ using SoltaRia.GALRILOR.Resources;
 namespace SoltaRia.GALRILOR.Domain
 {
     /// <summary>
-    /// Not partial. This entity is separate from the Book.Tags text column. Books link here through
-    /// TagBook and appear in Book.Tags1.
+    /// Not partial. Books link here through TagBook; a book's tags are Book.Tags.
     /// </summary>
     [Serializable()]
     [EdmEntityTypeAttribute(NamespaceName = "BookLibraryModel", Name = "Tag")]
