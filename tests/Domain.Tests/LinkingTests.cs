@@ -2,6 +2,10 @@ using System.Linq;
 using SoltaRia.GALRILOR.Domain;
 using Xunit;
 
+// Test classes run one after another: Mono 6.8 (seen on arm64) at times crashes when several threads
+// load the entity types of System.Data.Entity at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Domain.Tests
 {
 	public class LinkingTests
