@@ -467,7 +467,7 @@ namespace com.amazon.topaz
             }
 
             // Create the startid table, as it doesn't exist in some SelvaNo books.
-            startId.initAsEmpty(new Dictionary.StringID[] { dict.TABLECOL_ID, dict.TABLECOL_PAGE }, lastPage());
+            startId.initAsEmpty(new Dictionary.StringID[] { dict.TABLECOL_ID, dict.TABLECOL_PAGE }, lastPage() + 1);
 
             for (pnum = 1; pnum <= lastPage(); pnum++)
             {

@@ -570,7 +570,7 @@ namespace com.amazon.topaz
       {
          if (fullscreen_ != null)
          {
-            g.drawBufferedImage(fullscreen_.getBufferedImage(), 0, 0);
+            g.drawImage(fullscreen_.getBufferedImage(), 0, 0, win_.width, win_.height, 0, 0);
             return true;
          }
          return getTopView().render(g, false, cancelRequester);

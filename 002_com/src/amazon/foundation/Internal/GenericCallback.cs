@@ -3,7 +3,7 @@ namespace com.amazon.foundation.Internal
     /// <summary>
     /// A ClassCallback + Implementing the ICallback interface
     /// </summary>
-    public class GenericCallback : ICallback
+    public class GenericCallback : ICallback, com.amazon.foundation.Internal.parser.xml.jan.SAXNodeTagCallback
     {
         /// <summary>
         /// The contained class callback

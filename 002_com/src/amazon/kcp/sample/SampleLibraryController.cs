@@ -76,7 +76,10 @@ namespace com.amazon.kcp.sample
 
         public virtual IArchivedItemsPage showArchivedItemsPage(ICommand command, IArchivedItemsLibrary model)
         {
-            return new CArchivedItemsPage(this.appController, model, this.imageFactory, this.appController.getFileSystem(), invokeUtilities);
+            CArchivedItemsPage page = new CArchivedItemsPage(this.appController, model, this.imageFactory, this.appController.getFileSystem(), invokeUtilities);
+            // The page follows the command refreshing its model.
+            page.connectToCommand(command);
+            return page;
         }
 
         public virtual void showArchivedItemsPage()

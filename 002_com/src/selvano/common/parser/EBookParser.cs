@@ -27,6 +27,14 @@ namespace com.selvano.common.parser
         public const int TableNotAuthorizedTag = 8;
         public const int Tag = 2;
         public const int Text = 1;
+        /// <summary>
+        /// The same codes under the names the reader's views use.
+        /// </summary>
+        public const int TOKEN_OK = None;
+        public const int TOKEN_TEXT = Text;
+        public const int TOKEN_TAG = Tag;
+        public const int TOKEN_PGBREAK = Blank;
+        public const int TOKEN_UNKNOWN = AskAgain;
         protected internal EBookLexer lexer;
 
         public abstract void addTableToFlattenID(int ID);

@@ -9,6 +9,12 @@ namespace com.selvano.common.parser
     /// </summary>
     public class TextProperties
     {
+        /// <summary>
+        /// Paragraph alignments a default style is made with (StyleDescriptor.LEFT and JUSTIFY).
+        /// </summary>
+        public const short ALIGNMENT_LEFT = 1;
+        public const short ALIGNMENT_DOUBLE = 4;
+
         private readonly int bgTextColor;
         private readonly Font font;
         private readonly int fontYDisplacement;

@@ -119,7 +119,7 @@ namespace com.amazon.kcp.Internal.webservices
 			{
 				model.getResultList().add(GetItemsWebservice.TodoItemLoader.getConcreteTodoItemInstance());
 			}));
-			success = (success && itemNode.setName("item") && itemNode.setTagCallback(2, addItemCallback));
+			success = (success && itemNode.setName("item") && itemNode.setTagCallback(2, addItemCallback) && itemNode.setTagCallback(0, new GenericCallback(new EventProviderCallback(GetItemsWebservice.TodoItemLoader.reset))) && GetItemsWebservice.TodoItemLoader.addAttributeMappings(itemNode));
 			SAXDescriberNode valueNode = null;
 			if (success)
 			{
@@ -127,16 +127,36 @@ namespace com.amazon.kcp.Internal.webservices
 				valueNode = child;
 				if (child != null && valueNode != null && valueNode.setName("value"))
 				{
+					valueNode.setContentMapping(new StringValueMapping(delegate(string value) { GetItemsWebservice.TodoItemLoader.value = value; }));
 				}
 			}
 			return handler;
 		}
 		/// <summary>
-		/// Static fields hold the current item's parsed values, so concurrent parses would share
-		/// them and values persist from item to item.
+		/// Static fields hold the current item's parsed values, taken from the item's attributes
+		/// and its value child and cleared when the next item starts; concurrent parses would
+		/// share them.
 		/// </summary>
 		private static class TodoItemLoader
 		{
+			public static bool addAttributeMappings(SAXDescriberNode itemNode)
+			{
+				return itemNode.addAttributeMapping("action", new StringValueMapping(delegate(string v) { action = v; }))
+					&& itemNode.addAttributeMapping("type", new StringValueMapping(delegate(string v) { type = v; }))
+					&& itemNode.addAttributeMapping("key", new StringValueMapping(delegate(string v) { key = v; }))
+					&& itemNode.addAttributeMapping("priority", new StringValueMapping(delegate(string v) { priority = v; }))
+					&& itemNode.addAttributeMapping("sequence", new StringValueMapping(delegate(string v) { sequence = v; }))
+					&& itemNode.addAttributeMapping("title", new StringValueMapping(delegate(string v) { title = v; }))
+					&& itemNode.addAttributeMapping("url", new StringValueMapping(delegate(string v) { url = v; }))
+					&& itemNode.addAttributeMapping("incremental", new StringValueMapping(delegate(string v) { incremental = v; }))
+					&& itemNode.addAttributeMapping("forced_update", new StringValueMapping(delegate(string v) { forcedUpdate = v; }))
+					&& itemNode.addAttributeMapping("software_version", new StringValueMapping(delegate(string v) { softwareVersion = v; }))
+					&& itemNode.addAttributeMapping("description", new StringValueMapping(delegate(string v) { description = v; }));
+			}
+			public static void reset()
+			{
+				action = description = forcedUpdate = incremental = key = priority = sequence = softwareVersion = title = type = url = value = null;
+			}
 			public static string action;
 			public static string description;
 			public static string forcedUpdate;

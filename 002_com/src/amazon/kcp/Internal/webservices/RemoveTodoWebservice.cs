@@ -15,7 +15,7 @@ namespace com.amazon.kcp.Internal.webservices
 		{
 		}
 
-		public IAsynchronousCallback createRemoveTodoRequest(AuthenticationManager authenticationManager, StatefulTodoItemWrapper todoItemWrapper, IStatusTracker statusTracker)
+		public IAsynchronousCallback createRemoveTodoRequest(AuthenticationManager authenticationManager, StatefulTodoItemWrapper todoItemWrapper, IStatusTracker statusTracker = null)
 		{
 			WebserviceURL url = KindleWebServiceURLs.getRemoveTodoURL();
 

@@ -230,7 +230,9 @@ namespace com.amazon.kcp.application.Internal {
                 currentTodoItem.getState() == StatefulTodoItemWrapper.State.PROCESSING_STATE,
                 "Invalid todo item state!");
 
-            // from here we're in a queued or processing state
+            // from here we're in a queued or processing state; a fresh executor keeps an earlier
+            // item's error from being read as this item's.
+            executor = new CAsynchronousCallbackExecutor();
             CCommand commandToExecute = null;
             if (action == TodoItem.Action.DOWNLOAD &&
                 (type == TodoItem.Type.BOOK ||
@@ -375,7 +377,7 @@ namespace com.amazon.kcp.application.Internal {
             else
             {
                 itemProcessingEvent.notifyListeners(currentTodoItem);
-                // No command ran, so executor.hasError() reflects the previous run, not this item.
+                // No command ran, so executor.hasError() is false.
                 callback.execute();
             }
         }

@@ -12,7 +12,7 @@ namespace com.amazon.kcp.reader.models
 		/// </summary>
 		bool back();
 		
-		int getBookLastAmznUserLocation();
+		int getBookLastPeldatraUserLocation();
 		
 		int getCurrentPageFirstLocation();
 		
@@ -29,7 +29,7 @@ namespace com.amazon.kcp.reader.models
 		/// </summary>
 		int getProgress();
 		
-		void gotoAmznUserLocation(int location);
+		void gotoPeldatraUserLocation(int location);
 		
 		void gotoCover();
 		

@@ -20,7 +20,7 @@ namespace com.amazon.topaz.Internal.binxml
 		{
 			this._dict = dict;
 			this._tables = new HashMap();
-			TopazInstrumentation.OPS.DESERIALIZE_COLLECTION.startCallStackTimer();
+			TopazInstrumentation.OPS.DESERIALIZE_COLLECTION.startCallStackTimer(0);
 			try
 			{
 				Deserialize (ins0);

@@ -253,7 +253,7 @@ namespace com.amazon.topaz.Internal.layout
 			int maxMargin = width * maxMarginPct / 100;
 			if (r.getX() + RectangleUtils.X2(r) > maxMargin)
 			{
-				int mleft = r.getX();
+				int mleft = r.x;
 				int mright = RectangleUtils.X2(r);
 				int sum = mleft + mright;
 				// Guards against division by zero; the scaled values are then 0.

@@ -61,6 +61,33 @@ namespace com.selvano.common.library.reader
         private const int BT_WORD = 32768;
 
         /// <summary>
+        /// Kinds an annotation is stored under (BKM_), listed under (TYPE_) and decorated under
+        /// (_ANNOTATION): a page bookmark, a note, a highlight, a reserved external link, and the
+        /// last page read, which is exported but never stored as an annotation.
+        /// </summary>
+        public const int BKM_PAGE = BT_BOOKMARK;
+
+        public const int BKM_NOTE = BT_NOTE;
+
+        public const int BKM_HIGHLIGHT = BT_HIGHLIGHT;
+
+        public const int TYPE_BOOKMARK = BT_BOOKMARK;
+
+        public const int TYPE_NOTE = BT_NOTE;
+
+        public const int TYPE_HIGHLIGHT = BT_HIGHLIGHT;
+
+        public const int TYPE_BOOK_HISTORY_LASTREAD = AnnotationExport.BT_LAST_READ_PAGE;
+
+        public const int NOTE_ANNOTATION = BT_NOTE;
+
+        public const int PAGEMARKER_ANNOTATION = BT_HIGHLIGHT;
+
+        public const int EXTERNAL_LINK_ANNOTATION = BT_RESERVED1;
+
+        public const int ALLREAD_ANNOTATION = AnnotationExport.BT_LAST_READ_PAGE;
+
+        /// <summary>
         /// 263 = BT_BOOKMARK | BT_NOTE | BT_HIGHLIGHT | BT_RESERVED1.
         /// </summary>
         private const int SUPPORTED_MASK = 263;

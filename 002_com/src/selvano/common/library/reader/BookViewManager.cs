@@ -1309,6 +1309,7 @@ namespace com.selvano.common.library.reader
 							switch ( parserType ) {
 								case TagAndAttributeStack.TAG_Stack_Request_BODY:
 									inBody = !closing_mode[0];
+									headerFound = inBody;
 									break;
 
 								case TagAndAttributeStack.TAG_Stack_Request_HEAD:
@@ -2255,7 +2256,7 @@ namespace com.selvano.common.library.reader
 						false );
 
 				// This needs an open book, since it reads the book's base language.
-				outer.defaultStyle = new StyleDescriptor( outer.pFontFactory, new TextProperties( font, false, outer.bookViewSettings.getDefaultTextColor(), Graphics.COLOR_WHITE, 0, outer.currentEBook.fileHeader.base_language ), alignmentFlags );
+				outer.defaultStyle = new StyleDescriptor( outer.pFontFactory, new TextProperties( font, false, outer.bookViewSettings.getDefaultTextColor(), 0xFFFFFF, 0, outer.currentEBook.fileHeader.base_language ), alignmentFlags );
 
 				outer.pXMargin = outer.bookViewSettings.getDefaultXMargin();
 				outer.pYMargin = outer.bookViewSettings.getDefaultYMargin();
@@ -4513,7 +4514,7 @@ namespace com.selvano.common.library.reader
 					// The image must match the size predicted by getStackStateSize. The header's
 					// size word is derived from that prediction.
 					Log.log( Log.LOG_EXCEPTION, (stackImageStream.ToArray().Length != stackSize), "Wrong size");
-					return (sbyte[])(Array)stackImageStream.ToArray();
+					return Array.ConvertAll(stackImageStream.ToArray(), b => (sbyte)b);
 				}
 			}
 

@@ -4,6 +4,11 @@ namespace com.selvano.common.library.reader
     {
         internal const sbyte NET_ANCHOR = 0;
         internal const sbyte NET_GUIDE = 2;
+        /// <summary>
+        /// A reference of the book's guide (a reference tag in its head).
+        /// </summary>
+        public const sbyte MBP_REF = 1;
+        public const int POSITION_UNKNOWN = -1;
         public static readonly string NAME_START = "start";
         public static readonly string NAME_TOC = "toc";
         /// <summary>

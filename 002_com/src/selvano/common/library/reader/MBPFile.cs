@@ -450,7 +450,7 @@ namespace com.selvano.common.library.reader
 					dos.writeChar(toSaveInStringRecord[i]);
 				}
 				
-				result = (sbyte[]) (object) buff.ToArray();
+				result = System.Array.ConvertAll(buff.ToArray(), b => (sbyte) b);
 				Log.log(8, result.Length != sizeOfRecord, "Size ERROR");
 			}
 			catch (IOException exception)
@@ -626,7 +626,7 @@ namespace com.selvano.common.library.reader
 				
 				Log.log(8, buff.ToArray().Length != 64, "bad MBP File implementation");
 				
-				data = (sbyte[]) (object) buff.ToArray();
+				data = System.Array.ConvertAll(buff.ToArray(), b => (sbyte) b);
 			}
 			finally
 			{

@@ -15,6 +15,23 @@ namespace com.selvano.common.library.reader
 {
     public class TableLayout
     {
+        /// <summary>
+        /// Vertical alignments of an element in its line, as the align keywords of the book
+        /// encode them (LINE_BASELINE is the default).
+        /// </summary>
+        public const int LINE_TOP = 23;
+        public const int LINE_BASEFONT = 24;
+        public const int LINE_BOTTOM = 25;
+        public const int LINE_BASELINE = 26;
+        public const int LINE_MIDDLE = 27;
+        public const int LINE_TEXTBOTTOM = 28;
+        public const int LINE_TEXTTOP = 29;
+
+        /// <summary>
+        /// What getLineIndexFromPosition gives for a position before the first row.
+        /// </summary>
+        public const int POSITION_BEFORE_FIRST_LINE = -1;
+
         internal DecorationGenerator decorationGenerator;
         private bool emergencyStoppedTable = false;
         internal HyphenationHelper hyphenationHelper;

@@ -1,4 +1,3 @@
-using model = com.selvano.common.library.reader.model;
 using com.amazon.winphone.util;
 
 namespace com.selvano.common.parser.styles

@@ -455,6 +455,10 @@ public class SAXParser : ICharOutputStream
                         return false;
                     }
 
+                    // A tag name read over two buffers is in two parts; they are joined first.
+                    if (state == StateTagName)
+                        no_error &= concat_lex_parts();
+
                     /* check if the tag has to be processed */
                     if (state != StateIgnoredTag)
                     {
@@ -710,6 +714,12 @@ public class SAXParser : ICharOutputStream
                 {
                     switch (ch)
                     {
+                        case 'A':
+                        case 'a':
+                            {
+                                state = StateA;
+                                break;
+                            }
                         case 'G':
                         case 'g':
                             {

@@ -144,7 +144,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 			// With a null factory nothing is loaded, and serialize later does nothing.
 			if (fileConnectionFactory != null)
 			{
-				IFile metricsFile = fileConnectionFactory.openFile(metricsCachePath);
+				IFileConnection metricsFile = fileConnectionFactory.openFile(metricsCachePath);
 				if (metricsFile.exists())
 				{
 					metricsData = loadDataFromFile(this.metricsCachePath);

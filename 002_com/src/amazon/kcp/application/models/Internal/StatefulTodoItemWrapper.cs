@@ -128,7 +128,7 @@ namespace com.amazon.kcp.application.models.Internal
 			this.delegates.reportCurrentProgress(progress);
 		}
 
-		public virtual void reportState(String state, String substate)
+		public virtual void reportState(String state, String substate = null)
 		{
 			this.substate = substate;
 			// Both "ServerError" and "Server Error" count as a server failure.

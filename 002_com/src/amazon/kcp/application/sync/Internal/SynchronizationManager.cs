@@ -250,9 +250,10 @@ namespace com.amazon.kcp.application.sync.Internal
             }
             else
             {
-                // The command was never created or executed, so if the type is not
-                // user-cancelable, currentSync stays set and the queue stalls.
+                // The command was never created or executed, so no completion callback comes:
+                // the canceled sync is finished here and the queue goes on.
                 cancelSync();
+                handleSyncFinished();
             }
         }
 

@@ -102,7 +102,7 @@ namespace com.amazon.kcp.library.models.Internal
 
 		protected override int getAmznUserLocationFromPosition(int position)
 		{
-			return CMBPUserLocation.getAmznUserLocationFromPosition(position);
+			return CMBPUserLocation.getPeldatraUserLocationFromPosition(position);
 		}
 
 		public override string getAsin()

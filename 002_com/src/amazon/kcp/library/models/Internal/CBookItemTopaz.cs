@@ -144,7 +144,7 @@ namespace com.amazon.kcp.library.models.Internal
 
         protected override int getAmznUserLocationFromPosition(int position)
         {
-            return CTPZUserLocation.getAmznUserLocationFromPosition(position);
+            return CTPZUserLocation.getPeldatraUserLocationFromPosition(position);
         }
 
         public override String getAsin()

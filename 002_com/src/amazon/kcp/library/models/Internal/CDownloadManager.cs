@@ -749,7 +749,7 @@ namespace com.amazon.kcp.library.models.Internal
         private string getCachedTitle(SortableBook sortableBook) 
         {
             string origTitle = sortableBook.book.getTitle();
-            string title = titleCache[origTitle];
+            string title = titleCache.ContainsKey(origTitle) ? titleCache[origTitle] : null;
             if (title == null) {
                 title = getSortableString(origTitle);
                 titleCache.Add(origTitle, title);

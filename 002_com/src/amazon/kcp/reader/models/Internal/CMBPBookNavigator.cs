@@ -45,7 +45,7 @@ namespace com.amazon.kcp.reader.models.Internal
 
 			public virtual int selectAt(int x, int y, int margin)
 			{
-				int num = outerNavigator.bookViewManager.objectSelection.selectAt(x, y, margin, selectHiddenNotes: true);
+				int num = outerNavigator.bookViewManager.objectSelection.selectAt(x, y, margin, visual: true);
 				// -1 means nothing was hit, and then listeners are not notified.
 				if (-1 != num)
 				{

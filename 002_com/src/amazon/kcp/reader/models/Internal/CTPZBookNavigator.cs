@@ -150,7 +150,7 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public void gotoPeldatraUserLocation(int location)
 		{
-			worker.gotoPeldatraUserLocation(location, stopAutoscroll: true);
+			worker.gotoPeldatraUserLocation(location, saveCurrentLocation: true);
 		}
 
 		public void gotoCover()
@@ -166,17 +166,17 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public void gotoPosition(int position)
 		{
-			worker.gotoPosition(position, stopAutoscroll: true);
+			worker.gotoPosition(position, saveCurrentLocation: true);
 		}
 
 		public void gotoStartReadingLocation()
 		{
-			worker.gotoStartReadingLocation(stopAutoscroll: true);
+			worker.gotoStartReadingLocation(saveCurrentLocation: true);
 		}
 
 		public void gotoTOC()
 		{
-			worker.gotoTOC(stopAutoscroll: true);
+			worker.gotoTOC(saveCurrentLocation: true);
 		}
 
 		public bool hasCoverPage()

@@ -4,6 +4,21 @@ namespace com.amazon.kcp.store.models.Internal {
     /// changeEvent, and per-item updates on updateEvent.
     /// </summary>
     public class CSearchModel : CAsyncModel, ISearchModel {
+        /// <summary>
+        /// Model types, the values of ISearchModelConstants.
+        /// </summary>
+        public enum ModelType {
+            Search = ISearchModelConstants.enumSearch,
+            Similar = ISearchModelConstants.enumSimilarities,
+            BestSellers = ISearchModelConstants.enumBestSellers,
+            TopSellers = ISearchModelConstants.enumTopSellers,
+            NewNoteworthy = ISearchModelConstants.enumNewNoteworthy,
+            EditorsPicks = ISearchModelConstants.enumEditorsPicks,
+            RecommendedForYou = ISearchModelConstants.enumRecommendedForYou,
+            BrowseANode = ISearchModelConstants.enumBrowseANode,
+            BrowseSubcategory = ISearchModelConstants.enumBrowseSubcategory
+        }
+
         private CBrowseModel browseModel;
         private com.amazon.foundation.ICallback listCallback;
         private int modelType;

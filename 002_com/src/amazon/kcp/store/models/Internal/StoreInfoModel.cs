@@ -1,6 +1,5 @@
 namespace com.amazon.kcp.store.models.Internal
 {
-	using Internal = com.amazon.kcp.browse.models.Internal;
 	/// <summary>
 	/// Reports the store's total book count by asking the browse model.
 	/// </summary>

@@ -236,7 +236,7 @@ namespace com.selvano.common.library.reader.annotations
 				dos.flush();
 				buff.Write((byte[]) (object) unknowInformation, 0, unknowInformation.Length);
 				
-				buffer = (sbyte[]) (object) buff.ToArray();
+				buffer = System.Array.ConvertAll(buff.ToArray(), b => (sbyte) b);
 			}
 			catch (IOException exception)
 			{

@@ -1,0 +1,356 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace com.Tests
+{
+	/// <summary>
+	/// Writes a small MOBI book for the reader tests: a PDB with record 0 (PalmDoc and MOBI
+	/// headers), the UTF-8 HTML in uncompressed text records of 4096 bytes, then the images,
+	/// then the INDX records of an optional table of contents and dictionary index.
+	/// </summary>
+	internal class MobiLayoutBook
+	{
+		private const int RECORD_SIZE = 4096;
+		private const int ENGLISH = 9;
+
+		private readonly string title;
+		private readonly byte[] text;
+		private readonly List<byte[]> images = new List<byte[]>();
+		private List<IndexEntry> toc;
+		private List<IndexEntry> dictionary;
+
+		/// <summary>
+		/// An entry of an index: its key and the values of its tags (absent tags are left out).
+		/// </summary>
+		internal class IndexEntry
+		{
+			internal readonly string key;
+			internal readonly SortedDictionary<int, int> values = new SortedDictionary<int, int>();
+			internal string title;
+
+			internal IndexEntry(string key)
+			{
+				this.key = key;
+			}
+		}
+
+		internal MobiLayoutBook(string title, string html)
+		{
+			this.title = title;
+			text = Encoding.UTF8.GetBytes(html);
+		}
+
+		/// <summary>
+		/// The byte position of the first occurrence of marker in the text.
+		/// </summary>
+		internal int positionOf(string marker)
+		{
+			byte[] m = Encoding.UTF8.GetBytes(marker);
+			for (int i = 0; i + m.Length <= text.Length; i++)
+			{
+				int j = 0;
+				while (j < m.Length && text[i + j] == m[j])
+				{
+					j++;
+				}
+				if (j == m.Length)
+				{
+					return i;
+				}
+			}
+			throw new ArgumentException(marker);
+		}
+
+		internal void addImage(byte[] image)
+		{
+			images.Add(image);
+		}
+
+		/// <summary>
+		/// A table of contents entry: start position, length, level and parent (entry number or -1).
+		/// </summary>
+		internal void addTocEntry(string title, int position, int length, int level, int parent)
+		{
+			if (toc == null)
+			{
+				toc = new List<IndexEntry>();
+			}
+			IndexEntry entry = new IndexEntry(toc.Count.ToString("D2"));
+			entry.values[1] = position;
+			entry.values[2] = length;
+			entry.title = title;
+			entry.values[4] = level;
+			if (parent >= 0)
+			{
+				entry.values[21] = parent;
+				IndexEntry parentEntry = toc[parent];
+				if (!parentEntry.values.ContainsKey(22))
+				{
+					parentEntry.values[22] = toc.Count;
+				}
+				parentEntry.values[23] = toc.Count;
+			}
+			toc.Add(entry);
+		}
+
+		/// <summary>
+		/// A headword of the dictionary with the position and length of its entry in the text;
+		/// headwords must be added in order.
+		/// </summary>
+		internal void addDictionaryEntry(string word, int position, int length)
+		{
+			if (dictionary == null)
+			{
+				dictionary = new List<IndexEntry>();
+			}
+			IndexEntry entry = new IndexEntry(word);
+			entry.values[1] = position;
+			entry.values[2] = length;
+			dictionary.Add(entry);
+		}
+
+		internal byte[] build()
+		{
+			List<byte[]> records = new List<byte[]>();
+			records.Add(null);
+			for (int offset = 0; offset < text.Length; offset += RECORD_SIZE)
+			{
+				byte[] record = new byte[Math.Min(RECORD_SIZE, text.Length - offset)];
+				Array.Copy(text, offset, record, 0, record.Length);
+				records.Add(record);
+			}
+			int textRecords = records.Count - 1;
+			int embedBase = records.Count;
+			records.AddRange(images);
+			int tocIndex = -1;
+			if (toc != null)
+			{
+				tocIndex = records.Count;
+				records.AddRange(buildIndex(toc, new int[] { 1, 2, 3, 4, 21, 22, 23 }));
+			}
+			int dicIndex = -1;
+			if (dictionary != null)
+			{
+				dicIndex = records.Count;
+				records.AddRange(buildIndex(dictionary, new int[] { 1, 2 }));
+			}
+			records[0] = buildRecord0(textRecords, embedBase, tocIndex, dicIndex);
+			return buildPdb(records);
+		}
+
+		private byte[] buildRecord0(int textRecords, int embedBase, int tocIndex, int dicIndex)
+		{
+			int language = dicIndex >= 0 ? ENGLISH : -1;
+			MemoryStream s = new MemoryStream();
+			int16(s, 1);
+			int16(s, 0);
+			integer(s, text.Length);
+			int16(s, textRecords);
+			int16(s, RECORD_SIZE);
+			int16(s, 0);
+			int16(s, 0);
+			s.Write(Encoding.ASCII.GetBytes("MOBI"), 0, 4);
+			integer(s, 232);
+			integer(s, 2);
+			integer(s, 65001);
+			integer(s, 0x1234);
+			integer(s, 6);
+			integer(s, dicIndex);
+			for (int i = 0; i < 9; i++)
+			{
+				integer(s, -1);
+			}
+			integer(s, -1);
+			byte[] titleBytes = Encoding.UTF8.GetBytes(title);
+			integer(s, 248);
+			integer(s, titleBytes.Length);
+			integer(s, ENGLISH);
+			integer(s, language);
+			integer(s, language);
+			integer(s, 6);
+			integer(s, embedBase);
+			for (int i = 0; i < 5; i++)
+			{
+				integer(s, 0);
+			}
+			s.Write(new byte[32], 0, 32);
+			integer(s, -1);
+			for (int i = 0; i < 14; i++)
+			{
+				integer(s, 0);
+			}
+			integer(s, 0);
+			integer(s, 0);
+			integer(s, -1);
+			integer(s, 0);
+			integer(s, 0);
+			integer(s, tocIndex);
+			s.Write(titleBytes, 0, titleBytes.Length);
+			s.Write(new byte[4], 0, 4);
+			return s.ToArray();
+		}
+
+		/// <summary>
+		/// A master INDX record with the tag table, one child record with every entry, and a
+		/// string record for the titles.
+		/// </summary>
+		private static List<byte[]> buildIndex(List<IndexEntry> entries, int[] tags)
+		{
+			MemoryStream strings = new MemoryStream();
+			MemoryStream child = new MemoryStream();
+			child.Write(new byte[28], 0, 28);
+			List<int> offsets = new List<int>();
+			foreach (IndexEntry entry in entries)
+			{
+				if (entry.title != null)
+				{
+					entry.values[3] = (int)strings.Length;
+					byte[] t = Encoding.UTF8.GetBytes(entry.title);
+					stopEncoded(strings, t.Length);
+					strings.Write(t, 0, t.Length);
+				}
+				offsets.Add((int)child.Length);
+				byte[] key = Encoding.UTF8.GetBytes(entry.key);
+				child.WriteByte((byte)key.Length);
+				child.Write(key, 0, key.Length);
+				int control = 0;
+				for (int i = 0; i < tags.Length; i++)
+				{
+					if (entry.values.ContainsKey(tags[i]))
+					{
+						control |= 1 << i;
+					}
+				}
+				child.WriteByte((byte)control);
+				foreach (int tag in tags)
+				{
+					if (entry.values.ContainsKey(tag))
+					{
+						stopEncoded(child, entry.values[tag]);
+					}
+				}
+			}
+			byte[] childRecord = finishIndexRecord(child, offsets, 28, entries.Count);
+
+			MemoryStream master = new MemoryStream();
+			master.Write(new byte[56], 0, 56);
+			master.Write(Encoding.ASCII.GetBytes("TAGX"), 0, 4);
+			bigEndian(master, 12 + 4 * (tags.Length + 1));
+			bigEndian(master, 1);
+			for (int i = 0; i < tags.Length; i++)
+			{
+				master.Write(new byte[] { (byte)tags[i], 1, (byte)(1 << i), 0 }, 0, 4);
+			}
+			master.Write(new byte[] { 0, 0, 0, 1 }, 0, 4);
+			List<int> masterOffsets = new List<int>();
+			masterOffsets.Add((int)master.Length);
+			byte[] lastKey = Encoding.UTF8.GetBytes(entries[entries.Count - 1].key);
+			master.WriteByte((byte)lastKey.Length);
+			master.Write(lastKey, 0, lastKey.Length);
+			master.WriteByte((byte)(entries.Count >> 8));
+			master.WriteByte((byte)entries.Count);
+			byte[] masterRecord = finishIndexRecord(master, masterOffsets, 56, 1);
+			put(masterRecord, 28, 65001);
+			put(masterRecord, 32, ENGLISH);
+			put(masterRecord, 36, entries.Count);
+			put(masterRecord, 52, strings.Length > 0 ? 1 : 0);
+
+			List<byte[]> records = new List<byte[]> { masterRecord, childRecord };
+			if (strings.Length > 0)
+			{
+				records.Add(strings.ToArray());
+			}
+			return records;
+		}
+
+		private static byte[] finishIndexRecord(MemoryStream record, List<int> offsets, int hsize, int count)
+		{
+			if (record.Length % 2 != 0)
+			{
+				record.WriteByte(0);
+			}
+			int idxt = (int)record.Length;
+			record.Write(Encoding.ASCII.GetBytes("IDXT"), 0, 4);
+			foreach (int offset in offsets)
+			{
+				record.WriteByte((byte)(offset >> 8));
+				record.WriteByte((byte)offset);
+			}
+			byte[] bytes = record.ToArray();
+			Array.Copy(Encoding.ASCII.GetBytes("INDX"), bytes, 4);
+			put(bytes, 4, hsize);
+			put(bytes, 20, idxt);
+			put(bytes, 24, count);
+			return bytes;
+		}
+
+		private byte[] buildPdb(List<byte[]> records)
+		{
+			MemoryStream s = new MemoryStream();
+			byte[] name = new byte[32];
+			byte[] n = Encoding.ASCII.GetBytes(title.Replace(' ', '_'));
+			Array.Copy(n, name, Math.Min(n.Length, 31));
+			s.Write(name, 0, 32);
+			s.Write(new byte[28], 0, 28);
+			s.Write(Encoding.ASCII.GetBytes("BOOKMOBI"), 0, 8);
+			integer(s, records.Count);
+			integer(s, 0);
+			int16(s, records.Count);
+			int offset = 78 + 8 * records.Count + 2;
+			for (int i = 0; i < records.Count; i++)
+			{
+				integer(s, offset);
+				integer(s, i);
+				offset += records[i].Length;
+			}
+			int16(s, 0);
+			foreach (byte[] record in records)
+			{
+				s.Write(record, 0, record.Length);
+			}
+			return s.ToArray();
+		}
+
+		private static void stopEncoded(Stream s, int value)
+		{
+			List<byte> bytes = new List<byte>();
+			do
+			{
+				bytes.Insert(0, (byte)(value & 0x7F));
+				value >>= 7;
+			}
+			while (value > 0);
+			bytes[bytes.Count - 1] |= 0x80;
+			s.Write(bytes.ToArray(), 0, bytes.Count);
+		}
+
+		private static void put(byte[] bytes, int offset, int value)
+		{
+			bytes[offset] = (byte)(value >> 24);
+			bytes[offset + 1] = (byte)(value >> 16);
+			bytes[offset + 2] = (byte)(value >> 8);
+			bytes[offset + 3] = (byte)value;
+		}
+
+		private static void bigEndian(Stream s, int value)
+		{
+			integer(s, value);
+		}
+
+		private static void integer(Stream s, int value)
+		{
+			s.WriteByte((byte)(value >> 24));
+			s.WriteByte((byte)(value >> 16));
+			s.WriteByte((byte)(value >> 8));
+			s.WriteByte((byte)value);
+		}
+
+		private static void int16(Stream s, int value)
+		{
+			s.WriteByte((byte)(value >> 8));
+			s.WriteByte((byte)value);
+		}
+	}
+}
