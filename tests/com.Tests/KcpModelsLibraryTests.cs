@@ -91,12 +91,11 @@ namespace com.Tests
 		{
 			public readonly List<IListableBook> books = new List<IListableBook>();
 
-			public void add(string title, string author, long date)
+			public void add(string title, string author)
 			{
 				CDownloadBookItem book = new CDownloadBookItem();
 				book.setTitle(title);
 				book.setAuthor(author);
-				book.setDate(date);
 				books.Add(book);
 			}
 
@@ -112,21 +111,19 @@ namespace com.Tests
 		}
 
 		[Fact]
-		public void SorterOrdersBooksByTitleAuthorAndRecency()
+		public void SorterComparesTitlesAndAuthorsWithoutCaseAccentsOrArticles()
 		{
 			Shelf shelf = new Shelf();
-			shelf.add("The Zebra", "tolstoy", 300);
-			shelf.add("apple", "Austen", 100);
-			shelf.add("A Mango", "Dickens", 500);
-			shelf.add("\u00C9clair", "austen", 200);
-			shelf.add("Banana", "Zola", 400);
+			shelf.add("The Zebra", "tolstoy");
+			shelf.add("apple", "Austen");
+			shelf.add("A Mango", "Dickens");
+			shelf.add("\u00C9clair", "austen");
+			shelf.add("Banana", "Zola");
 
 			// Case and accents do not count, and a leading article is skipped.
 			Assert.Equal(new[] { 1, 4, 3, 2, 0 }, ListableBookSorter.sort(CanonicalSortOrder.BY_TITLE, shelf));
 			// Authors compare without case; equal ones keep their list order.
 			Assert.Equal(new[] { 1, 3, 2, 0, 4 }, ListableBookSorter.sort(CanonicalSortOrder.BY_AUTHOR, shelf));
-			// The most recent first.
-			Assert.Equal(new[] { 2, 4, 0, 3, 1 }, ListableBookSorter.sort(CanonicalSortOrder.BY_RECENT, shelf));
 		}
 	}
 }

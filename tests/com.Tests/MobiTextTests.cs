@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using com.amazon.foundation.Internal.parser.xml;
+using com.amazon.winphone.util;
 using com.selvano.common.library.reader;
 using com.selvano.common.library.reader.bookreader;
 using com.selvano.common.parser;
@@ -192,6 +194,8 @@ namespace com.Tests
 			stack.startSavingClosedTags(12);
 			AttributeStack link = new AttributeStack();
 			link.pushNewDecodedAttribute(AttributeID.FILEPOS, 400);
+			link.pushNewAttribute(AttributeID.HREF);
+			link.peekAttributeValue().concat("#note");
 			stack.addTag((short)TagID.A, link, 20);
 			stack.addTag((short)TagID.B, new AttributeStack(), 25);
 			stack.closeTag((short)TagID.A, 40);
@@ -201,6 +205,16 @@ namespace com.Tests
 			TagAndAttributeStack at30 = stack.getTagAndAttributeStackAt(30);
 			Assert.Equal("<1>:@6;<2>:@12;<48>:@20;<13>:@25;", at30.ToString());
 			Assert.Equal(400, at30.attributeStackAt(2).attributeIntValue(AttributeID.FILEPOS));
+
+			// Saved with the page (as for an annotation) and loaded back.
+			MemoryStream saved = new MemoryStream();
+			at30.saveState(new DataOutputStream(saved));
+			sbyte[] bytes = new sbyte[saved.Length];
+			System.Buffer.BlockCopy(saved.ToArray(), 0, bytes, 0, bytes.Length);
+			Assert.Equal(at30.getSaveStateSize(), bytes.Length);
+			TagAndAttributeStack loaded = new TagAndAttributeStack(bytes);
+			Assert.Equal(at30.ToString(), loaded.ToString());
+			Assert.Equal("#note", loaded.attributeStackAt(2).attributeStringValue(AttributeID.HREF));
 			Assert.Equal("<1>:@6;<2>:@12;<31>:@50;", stack.getTagAndAttributeStackAt(55).ToString());
 			Assert.Null(stack.getTagAndAttributeStackAt(10));
 			Assert.Null(stack.getTagAndAttributeStackAt(61));
@@ -243,8 +257,11 @@ namespace com.Tests
 			new SearchManager(book).search(events, "CAFÉ IS", 0, false, 1, 0, int.MaxValue).Join();
 			new SearchManager(book).search(events, "cat", BookViewManager.Search.SEARCH_WHOLE_WORD, true, 10, 0, int.MaxValue).Join();
 
+			// An occurrence ends where its last token ends and starts the expression's length
+			// before: the markup inside it ("&eacute;", "</b>") moves the start back, and a
+			// whole word starts at the blank before it.
 			int second = html.IndexOf("the cat");
-			Assert.Equal(new List<string> { second + "-" + (second + 7), "44-51", "22-25", (second + 4) + "-" + (second + 7) }, events.items);
+			Assert.Equal(new List<string> { second + "-" + (second + 7), "48-55", "25-28", (second + 3) + "-" + (second + 6) }, events.items);
 		}
 
 		private class RecordingHandler : ISAXContentHandler

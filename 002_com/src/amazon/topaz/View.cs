@@ -19,6 +19,8 @@ namespace com.amazon.topaz
 	/// </summary>
 	public class View
 	{
+		private const int MAX_LINES_ABOVE = 100;
+
 		private readonly RenderContext context;
 		private int location;
 		private int pageNum;
@@ -59,10 +61,11 @@ namespace com.amazon.topaz
 
 		/// <summary>
 		/// A segment that begins earlier than the given one: for a popup, the one starting at its
-		/// first item; in the book, one starting at the last page before it that has content. Null
-		/// when the given segment already holds the beginning.
+		/// first item; in the book, one starting at the last page with content before the given
+		/// page. Null when there is nothing earlier. The page the new segment starts at is passed
+		/// back, so each call goes further back.
 		/// </summary>
-		private RenderSegment earlierSegment(RenderSegment s)
+		private RenderSegment earlierSegment(RenderSegment s, ref int beforePage)
 		{
 			if (s.containsBeginning())
 			{
@@ -75,7 +78,7 @@ namespace com.amazon.topaz
 				fromFirst.markAsBeginning();
 				return fromFirst;
 			}
-			int page = (s.numLines() > 0 ? s.getLine(0).getStartPageNum() : pageNum) - 1;
+			int page = beforePage - 1;
 			while (page >= 1 && context.renderer.book.firstID(page) <= 0)
 			{
 				page--;
@@ -84,6 +87,7 @@ namespace com.amazon.topaz
 			{
 				return null;
 			}
+			beforePage = page;
 			return new RenderSegment(context, page, context.renderer.book.firstID(page), true);
 		}
 
@@ -267,9 +271,10 @@ namespace com.amazon.topaz
 				return -1;
 			}
 			int topID = s.getLine(top).getStartID();
+			int startPage = s.getLine(0).getStartPageNum();
 			while (top == 0 || (wholeScreen && s.getLine(top - 1).getBottomY() - s.getLine(0).getTopY() <= bScreenHeight()))
 			{
-				RenderSegment earlier = earlierSegment(s);
+				RenderSegment earlier = earlierSegment(s, ref startPage);
 				if (earlier == null)
 				{
 					break;
@@ -376,6 +381,13 @@ namespace com.amazon.topaz
 			if (segment != null && !segment.containsLocation(location))
 			{
 				segment = null;
+			}
+			// Lines far above the screen are dropped, so reading on through a book does not keep
+			// its whole layout; paging back lays them out again when needed.
+			int top = segment == null ? -1 : topIndex(segment, location);
+			if (top > MAX_LINES_ABOVE)
+			{
+				segment.discardLayoutDataOutside(top - MAX_LINES_ABOVE, -1);
 			}
 		}
 

@@ -33,13 +33,14 @@ namespace com.amazon.winphone.util
         }
 
         /// <summary>
-        /// Runs an operation on the application's store, which is opened for it and closed after.
+        /// Runs an operation on the program's isolated store (the store of this assembly, since
+        /// a desktop program has no application identity), opened for it and closed after.
         /// </summary>
         public static class IsolatedStorageOperation<T>
         {
             public static T execute(Func<IsolatedStorageFile, T> operation)
             {
-                using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
+                using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForAssembly())
                 {
                     return operation(storage);
                 }

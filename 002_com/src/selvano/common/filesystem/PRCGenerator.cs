@@ -223,9 +223,13 @@ namespace com.selvano.common.filesystem
             privVerboseMode = true;
         }
 
+        /// <summary>
+        /// Length of the UTF-8 sequence a lead byte starts; 0 for a continuation byte.
+        /// </summary>
         private int unicodeLength(sbyte pByte)
         {
-            return 0;
+            int b = pByte & 0xFF;
+            return b < 0x80 ? 1 : b < 0xC0 ? 0 : b < 0xE0 ? 2 : b < 0xF0 ? 3 : 4;
         }
 
         private void writeHeader(String pBookFileName, string pName)
@@ -307,7 +311,7 @@ namespace com.selvano.common.filesystem
             // The record count and size are 16-bit fields. The count goes past short range above
             // about 134 MB of text.
             short pHtmlRecSize = (short)Math.Min(num5, 0x1000);
-            short pCompression = 0;
+            short pCompression = 1;
             // These four bytes read "MOBI" in ASCII.
             int pMobiSignature = 0x4d4f4249;
             int pMobiHeaderLen = size;
@@ -483,14 +487,14 @@ namespace com.selvano.common.filesystem
                 int num4 = -1;
                 while (!flag && (index < 6))
                 {
-                    // unicodeLength always returns 0, so this loop always runs six times and
-                    // leaves num4 at 0 and index at 6.
+                    // Walks back to the lead byte of the last character, so the record ends on
+                    // a whole character.
                     num4 = this.unicodeLength(this._htmlBytes[(num + num2) - 1 - index]);
                     flag = num4 != 0;
                     index++;
                 }
-                // Given that, recordLength - 1 = num2 - 6. Each record copies six fewer bytes than
-                // the text it steps over, plus one trailing zero byte.
+                // The record holds the text up to the end of that character, plus one trailing
+                // zero byte.
                 int recordLength = (num2 + num4) - index;
                 recordLength++;
                 sbyte[] dst = new sbyte[recordLength];

@@ -57,8 +57,9 @@ namespace com.amazon.topaz.Internal.layout
 
 		/// <summary>
 		/// A nested block hands back to its parent. When the outermost block ends, its line is
-		/// made; a block that is not floated then pushes its reflowing parent down below it and
-		/// reports the line. Layout then returns to the reflow behaviour.
+		/// made and reported; a block that is not floated also pushes its reflowing parent down
+		/// below it, while text flows beside a floated one. Layout then returns to the reflow
+		/// behaviour.
 		/// </summary>
 		public void endChildBlock(Block b)
 		{
@@ -74,10 +75,10 @@ namespace com.amazon.topaz.Internal.layout
 			{
 				Block parent = block.parent;
 				parent.setEndY(Math.Max(parent.getEndY(), block.getEndY() + block.getSpec().getBottomMargin()));
-				if (line != null)
-				{
-					configuration.invokeListenerHandleLineAdded(line);
-				}
+			}
+			if (line != null)
+			{
+				configuration.invokeListenerHandleLineAdded(line);
 			}
 			engine.setLayoutBehavior(reflowBehavior);
 			reflowBehavior.endChildBlock(block);

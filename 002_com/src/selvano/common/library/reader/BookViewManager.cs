@@ -400,6 +400,8 @@ namespace com.selvano.common.library.reader
 
 				// memory optimisation
 				pCurrentPage = new LayoutedFrame(pImageFactory, pWidth, pHeight, decorationGenerator, (LayoutedFrame.PageTableData)null, (FlowElement[])null, 0, (TagAndAttributeStack)null);
+				// The first pass over the header collects the guide references of the book.
+				internalNavigator.init( true );
 
 				if ( currentEBook.fileHeader.idx_toc > 0 ) {
 					try {
