@@ -77,10 +77,9 @@ namespace com.amazon.kcp.sample {
 			gotoLibrary = new ShowLibraryPage(this);
 			fileSystem = fileFactory;
 			this.webConnector = webConnector;
-			// The synchronization manager must exist before the authentication manager, which is
-			// built from getSynchronizationManager().
-			synchronizationManager = new SynchronizationManager(this);
-			authenticationManager = new AuthenticationManager(getSynchronizationManager(), secureStorage, requestSigner);
+			// The base class's synchronization and authentication managers are the ones its
+			// download and to-do managers listen to, so the sample uses the same instances.
+			authenticationManager = base.getAuthenticationManager();
 			_library = new SampleLibraryController(this, fileFactory, fontfactory, imageFactory, security, applicationCommand,
 			        inflaterFactory, parserFactory, utilities);
 		}
@@ -92,7 +91,7 @@ namespace com.amazon.kcp.sample {
 		 * Returns the authentication manager.
 		 */
 		public override AuthenticationManager getAuthenticationManager() {
-			return authenticationManager;
+			return authenticationManager ?? base.getAuthenticationManager();
 		}
 
 		/**
@@ -103,7 +102,7 @@ namespace com.amazon.kcp.sample {
 		}
 
 		public override IFileConnectionFactory getFileSystem() {
-			return fileSystem;
+			return fileSystem ?? base.getFileSystem();
 		}
 
 		public override long getInternalVersionNumber() {
@@ -120,7 +119,7 @@ namespace com.amazon.kcp.sample {
 		 * Returns the web connector.
 		 */
 		public override LightWebConnector getWebConnector() {
-			return webConnector;
+			return webConnector ?? base.getWebConnector();
 		}
 
 		/**

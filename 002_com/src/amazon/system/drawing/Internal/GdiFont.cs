@@ -6,13 +6,17 @@ namespace com.amazon.system.drawing.Internal
 {
 	/// <summary>
 	/// A System.Drawing font sized in pixels. Widths are the sum of each character's advance, as the
-	/// text is drawn (typographic layout, no kerning), so measuring and drawing agree.
+	/// text is drawn (typographic layout, no kerning), so measuring and drawing agree. libgdiplus
+	/// handles text on one thread at a time, so every text call takes the lock TEXT.
 	/// </summary>
 	public class GdiFont : Font
 	{
+		internal static readonly object TEXT = new object();
 		private static readonly SD.Graphics measure = SD.Graphics.FromImage(new SD.Bitmap(1, 1));
 
+		private readonly int ascent;
 		private readonly bool bold;
+		private readonly int descent;
 		private readonly GdiFontFactory factory;
 		private readonly string family;
 		private readonly bool italic;
@@ -30,7 +34,14 @@ namespace com.amazon.system.drawing.Internal
 			this.italic = italic;
 			this.underlined = underlined;
 			SD.FontStyle style = (bold ? SD.FontStyle.Bold : 0) | (italic ? SD.FontStyle.Italic : 0) | (underlined ? SD.FontStyle.Underline : 0);
-			font = new SD.Font(family, size, style, SD.GraphicsUnit.Pixel);
+			lock (TEXT)
+			{
+				font = new SD.Font(family, size, style, SD.GraphicsUnit.Pixel);
+				SD.FontFamily f = font.FontFamily;
+				double em = f.GetEmHeight(style);
+				ascent = (int)Math.Ceiling(size * f.GetCellAscent(style) / em);
+				descent = (int)Math.Ceiling(size * f.GetCellDescent(style) / em);
+			}
 		}
 
 		internal SD.Font getNativeFont()
@@ -55,7 +66,7 @@ namespace com.amazon.system.drawing.Internal
 					float w;
 					if (!widths.TryGetValue(ch[i], out w))
 					{
-						lock (measure)
+						lock (TEXT)
 						{
 							using (SD.StringFormat format = textFormat())
 							{
@@ -90,14 +101,12 @@ namespace com.amazon.system.drawing.Internal
 		/// </summary>
 		public int getBaselinePosition()
 		{
-			SD.FontFamily f = font.FontFamily;
-			return (int)Math.Ceiling(size * f.GetCellAscent(font.Style) / (double)f.GetEmHeight(font.Style));
+			return ascent;
 		}
 
 		public int getDescent()
 		{
-			SD.FontFamily f = font.FontFamily;
-			return (int)Math.Ceiling(size * f.GetCellDescent(font.Style) / (double)f.GetEmHeight(font.Style));
+			return descent;
 		}
 
 		public string getFamilyName()

@@ -21,13 +21,16 @@ namespace com.amazon.system.drawing.Internal
 		public GdiFontFactory()
 		{
 			List<string> names = new List<string>();
-			using (InstalledFontCollection installed = new InstalledFontCollection())
+			lock (GdiFont.TEXT)
 			{
-				foreach (SD.FontFamily family in installed.Families)
+				using (InstalledFontCollection installed = new InstalledFontCollection())
 				{
-					if (!names.Contains(family.Name))
+					foreach (SD.FontFamily family in installed.Families)
 					{
-						names.Add(family.Name);
+						if (!names.Contains(family.Name))
+						{
+							names.Add(family.Name);
+						}
 					}
 				}
 			}

@@ -103,7 +103,10 @@ namespace com.amazon.system.drawing.Internal
 			using (SD.SolidBrush brush = new SD.SolidBrush(color()))
 			using (SD.StringFormat format = GdiFont.textFormat())
 			{
-				g.DrawString(new string(text, offset, length), f.getNativeFont(), brush, x, y, format);
+				lock (GdiFont.TEXT)
+				{
+					g.DrawString(new string(text, offset, length), f.getNativeFont(), brush, x, y, format);
+				}
 			}
 		}
 

@@ -7,7 +7,7 @@ namespace com.amazon.system.util.Internal
 	/// <summary>
 	/// A synchronization context on the program's own thread (the thread that creates it). Post
 	/// queues work; Send queues it and waits, or runs it at once on the program's thread. The queued
-	/// work runs only while that thread pumps (runPending, runUntil).
+	/// work runs when that thread calls runPending or runUntil.
 	/// </summary>
 	public class ProgramThreadContext : SynchronizationContext
 	{
@@ -76,28 +76,29 @@ namespace com.amazon.system.util.Internal
 		}
 
 		/// <summary>
-		/// Runs the queued work, waiting up to timeoutMs for the first item; returns how many ran.
+		/// Runs the work queued so far, and what that work queues in turn.
 		/// </summary>
-		public int runPending(int timeoutMs)
+		public void runPending()
 		{
-			int count = 0;
 			Action work;
-			while (queue.TryTake(out work, count == 0 ? timeoutMs : 0))
+			while (queue.TryTake(out work))
 			{
 				work();
-				count++;
 			}
-			return count;
 		}
 
 		/// <summary>
-		/// Runs queued work as it comes until done() is true.
+		/// Runs queued work as it comes, one item at a time, until done() is true.
 		/// </summary>
 		public void runUntil(Func<bool> done)
 		{
+			Action work;
 			while (!done())
 			{
-				runPending(100);
+				if (queue.TryTake(out work, 100))
+				{
+					work();
+				}
 			}
 		}
 	}
