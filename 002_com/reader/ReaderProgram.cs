@@ -24,7 +24,7 @@ namespace com.amazon.kcp.platform.Internal
 	/// pages and models. All of it runs on the program's thread, which runs the work posted to it
 	/// between commands and while it waits for the next one.
 	/// </summary>
-	public class ReaderProgram
+	public partial class ReaderProgram
 	{
 		public const string DEFAULT_DATA_FOLDER = "data";
 
@@ -87,6 +87,10 @@ namespace com.amazon.kcp.platform.Internal
 			commands["sort"] = sort;
 			commands["delete"] = delete;
 			commands["refresh"] = refresh;
+			registerReadingCommands();
+			registerTopazCommands();
+			registerStoreCommands();
+			startServices();
 			commands["quit"] = argument => quit = true;
 		}
 
@@ -97,7 +101,7 @@ namespace com.amazon.kcp.platform.Internal
 
 		/// <summary>
 		/// Reads the commands on a thread of their own and runs each on the program's thread, until
-		/// "quit" or the end of the input. echo repeats each command, for input that is not typed;
+		/// "quit" or the end of the input; the next line is read once the command before it has run. echo repeats each command, for input that is not typed;
 		/// typed input gets a prompt instead.
 		/// </summary>
 		public void run(TextReader input, bool echo)
@@ -108,7 +112,7 @@ namespace com.amazon.kcp.platform.Internal
 				while ((line = input.ReadLine()) != null)
 				{
 					string command = line;
-					context.Post(state =>
+					context.Send(state =>
 					{
 						if (echo)
 						{
@@ -213,6 +217,8 @@ namespace com.amazon.kcp.platform.Internal
 			output.WriteLine("sort title|author|recent  list the books in that order from now on");
 			output.WriteLine("delete N                  delete book N of the listing from the data folder");
 			output.WriteLine("refresh                   read the data folder again and list the books");
+			helpReading();
+			helpServices();
 			output.WriteLine("quit                      end the program");
 		}
 

@@ -249,15 +249,6 @@ namespace com.Tests
 			return events;
 		}
 
-		/// <summary>
-		/// Whether the position lies in the text of the paragraph that begins with start.
-		/// </summary>
-		private static bool inParagraph(MobiLayoutBook book, string start, int position)
-		{
-			int begin = book.positionOf("<p>" + start) + 3;
-			return begin <= position && position < begin + start.Length;
-		}
-
 		[Fact]
 		public void searchFindsEachOccurrenceInOrderThenNone()
 		{
@@ -267,13 +258,14 @@ namespace com.Tests
 			BookViewManager view = open(new MobiLayoutPdbFactory(), "search.prc", book);
 
 			int previous = -1;
-			foreach (string paragraph in new string[] { "A needle here", "Second <b>needle</b>", "Needle at the end" })
+			foreach (string occurrence in new string[] { "needle here", "needle</b>", "Needle at the end" })
 			{
 				Events events = search(view, "needle", BookViewManager.Search.SEARCH_OPTION_NEXT);
 				Assert.Equal(true, events.closed);
 				Assert.Single(events.items);
 				int found = events.items[0].getBeginPosition();
-				Assert.True(inParagraph(book, paragraph, found), paragraph + " at " + found);
+				Assert.Equal(book.positionOf(occurrence), found);
+				Assert.Equal(found + 6, events.items[0].getEndPosition());
 				Assert.True(found > previous);
 				previous = found;
 				// The view goes to the occurrence: the page starts at it and ends after it.
@@ -298,15 +290,17 @@ namespace com.Tests
 			BookViewManager view = open(new MobiLayoutPdbFactory(), "modes.prc", book);
 
 			Events anyCase = search(view, "needle", BookViewManager.Search.SEARCH_OPTION_FIRST);
-			Assert.True(inParagraph(book, "Needles first", anyCase.items[0].getBeginPosition()));
+			Assert.Equal(book.positionOf("Needles first"), anyCase.items[0].getBeginPosition());
 
 			view.navigator.firstPage();
 			Events matchCase = search(view, "needle", BookViewManager.Search.SEARCH_OPTION_FIRST | BookViewManager.Search.SEARCH_MATCH_CASE);
-			Assert.True(inParagraph(book, "then needles", matchCase.items[0].getBeginPosition()));
+			Assert.Equal(book.positionOf("needles</p>"), matchCase.items[0].getBeginPosition());
 
 			view.navigator.firstPage();
 			Events wholeWord = search(view, "needle", BookViewManager.Search.SEARCH_OPTION_FIRST | BookViewManager.Search.SEARCH_WHOLE_WORD);
-			Assert.True(inParagraph(book, "last Needle", wholeWord.items[0].getBeginPosition()));
+			int word = book.positionOf("Needle</p>");
+			Assert.Equal(word, wholeWord.items[0].getBeginPosition());
+			Assert.Equal(word + 6, wholeWord.items[0].getEndPosition());
 		}
 
 		[Fact]

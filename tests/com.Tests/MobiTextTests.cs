@@ -257,11 +257,11 @@ namespace com.Tests
 			new SearchManager(book).search(events, "CAFÉ IS", 0, false, 1, 0, int.MaxValue).Join();
 			new SearchManager(book).search(events, "cat", BookViewManager.Search.SEARCH_WHOLE_WORD, true, 10, 0, int.MaxValue).Join();
 
-			// An occurrence ends where its last token ends and starts the expression's length
-			// before: the markup inside it ("&eacute;", "</b>") moves the start back, and a
-			// whole word starts at the blank before it.
+			// An occurrence runs from its first char to its last, the markup inside it
+			// ("&eacute;") included; a whole word without the blanks and tags around it.
 			int second = html.IndexOf("the cat");
-			Assert.Equal(new List<string> { second + "-" + (second + 7), "48-55", "25-28", (second + 3) + "-" + (second + 6) }, events.items);
+			int cafe = html.IndexOf("Caf&eacute; is");
+			Assert.Equal(new List<string> { second + "-" + (second + 7), cafe + "-" + (cafe + 14), "22-25", (second + 4) + "-" + (second + 7) }, events.items);
 		}
 
 		private class RecordingHandler : ISAXContentHandler

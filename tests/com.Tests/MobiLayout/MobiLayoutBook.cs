@@ -7,8 +7,9 @@ namespace com.Tests
 {
 	/// <summary>
 	/// Writes a small MOBI book for the reader tests: a PDB with record 0 (PalmDoc and MOBI
-	/// headers), the UTF-8 HTML in uncompressed text records of 4096 bytes, then the images,
-	/// then the INDX records of an optional table of contents and dictionary index.
+	/// headers, and EXTH metadata when an author, ASIN or cover is set), the UTF-8 HTML in text
+	/// records of 4096 bytes, uncompressed or PalmDoc compressed, then the images, then the INDX
+	/// records of an optional table of contents and dictionary index.
 	/// </summary>
 	internal class MobiLayoutBook
 	{
@@ -20,6 +21,10 @@ namespace com.Tests
 		private readonly List<byte[]> images = new List<byte[]>();
 		private List<IndexEntry> toc;
 		private List<IndexEntry> dictionary;
+		private string author;
+		private string asin;
+		private int cover = -1;
+		internal bool compressed;
 
 		/// <summary>
 		/// An entry of an index: its key and the values of its tags (absent tags are left out).
@@ -47,8 +52,16 @@ namespace com.Tests
 		/// </summary>
 		internal int positionOf(string marker)
 		{
+			return positionOf(marker, 0);
+		}
+
+		/// <summary>
+		/// The byte position of the first occurrence of marker in the text from position from on.
+		/// </summary>
+		internal int positionOf(string marker, int from)
+		{
 			byte[] m = Encoding.UTF8.GetBytes(marker);
-			for (int i = 0; i + m.Length <= text.Length; i++)
+			for (int i = from; i + m.Length <= text.Length; i++)
 			{
 				int j = 0;
 				while (j < m.Length && text[i + j] == m[j])
@@ -66,6 +79,16 @@ namespace com.Tests
 		internal void addImage(byte[] image)
 		{
 			images.Add(image);
+		}
+
+		/// <summary>
+		/// The author and ASIN of the book and its cover, an image number from 0 (-1 for none).
+		/// </summary>
+		internal void setMetadata(string author, string asin, int cover)
+		{
+			this.author = author;
+			this.asin = asin;
+			this.cover = cover;
 		}
 
 		/// <summary>
@@ -119,7 +142,7 @@ namespace com.Tests
 			{
 				byte[] record = new byte[Math.Min(RECORD_SIZE, text.Length - offset)];
 				Array.Copy(text, offset, record, 0, record.Length);
-				records.Add(record);
+				records.Add(compressed ? compress(record, offset + record.Length) : record);
 			}
 			int textRecords = records.Count - 1;
 			int embedBase = records.Count;
@@ -140,11 +163,30 @@ namespace com.Tests
 			return buildPdb(records);
 		}
 
+		/// <summary>
+		/// The text record PalmDoc compressed, then, as the reader expects of UTF-8 text, the bytes
+		/// of a char the record cuts at end and their count.
+		/// </summary>
+		private byte[] compress(byte[] record, int end)
+		{
+			MemoryStream s = new MemoryStream();
+			byte[] packed = MobiTextBook.palmDoc(record);
+			s.Write(packed, 0, packed.Length);
+			int overlap = 0;
+			while (end + overlap < text.Length && (text[end + overlap] & 0xC0) == 0x80)
+			{
+				s.WriteByte(text[end + overlap++]);
+			}
+			s.WriteByte((byte)overlap);
+			return s.ToArray();
+		}
+
 		private byte[] buildRecord0(int textRecords, int embedBase, int tocIndex, int dicIndex)
 		{
 			int language = dicIndex >= 0 ? ENGLISH : -1;
+			byte[] exth = buildExth();
 			MemoryStream s = new MemoryStream();
-			int16(s, 1);
+			int16(s, compressed ? 2 : 1);
 			int16(s, 0);
 			integer(s, text.Length);
 			int16(s, textRecords);
@@ -164,17 +206,18 @@ namespace com.Tests
 			}
 			integer(s, -1);
 			byte[] titleBytes = Encoding.UTF8.GetBytes(title);
-			integer(s, 248);
+			integer(s, 248 + exth.Length);
 			integer(s, titleBytes.Length);
 			integer(s, ENGLISH);
 			integer(s, language);
 			integer(s, language);
 			integer(s, 6);
 			integer(s, embedBase);
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < 4; i++)
 			{
 				integer(s, 0);
 			}
+			integer(s, exth.Length > 0 ? 0x40 : 0);
 			s.Write(new byte[32], 0, 32);
 			integer(s, -1);
 			for (int i = 0; i < 14; i++)
@@ -187,9 +230,49 @@ namespace com.Tests
 			integer(s, 0);
 			integer(s, 0);
 			integer(s, tocIndex);
+			s.Write(exth, 0, exth.Length);
 			s.Write(titleBytes, 0, titleBytes.Length);
 			s.Write(new byte[4], 0, 4);
 			return s.ToArray();
+		}
+
+		/// <summary>
+		/// The EXTH block of the author (100), ASIN (113) and cover (201), padded to 4 bytes; empty
+		/// when none is set.
+		/// </summary>
+		private byte[] buildExth()
+		{
+			MemoryStream items = new MemoryStream();
+			int count = 0;
+			foreach (KeyValuePair<int, string> item in new[] { new KeyValuePair<int, string>(100, author), new KeyValuePair<int, string>(113, asin) })
+			{
+				if (item.Value != null)
+				{
+					byte[] value = Encoding.UTF8.GetBytes(item.Value);
+					integer(items, item.Key);
+					integer(items, 8 + value.Length);
+					items.Write(value, 0, value.Length);
+					count++;
+				}
+			}
+			if (cover >= 0)
+			{
+				integer(items, 201);
+				integer(items, 12);
+				integer(items, cover);
+				count++;
+			}
+			if (count == 0)
+			{
+				return new byte[0];
+			}
+			MemoryStream exth = new MemoryStream();
+			exth.Write(Encoding.ASCII.GetBytes("EXTH"), 0, 4);
+			integer(exth, 12 + (int)items.Length);
+			integer(exth, count);
+			items.WriteTo(exth);
+			exth.Write(new byte[(4 - exth.Length % 4) % 4], 0, (int)((4 - exth.Length % 4) % 4));
+			return exth.ToArray();
 		}
 
 		/// <summary>

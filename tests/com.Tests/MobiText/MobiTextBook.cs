@@ -88,7 +88,7 @@ namespace com.Tests
 		/// PalmDoc compression: back references of 3 to 10 bytes, space plus char pairs, and
 		/// single bytes (behind a count of 1 when they would read as a code).
 		/// </summary>
-		private static byte[] palmDoc(byte[] input)
+		internal static byte[] palmDoc(byte[] input)
 		{
 			List<byte> output = new List<byte>();
 			int i = 0;

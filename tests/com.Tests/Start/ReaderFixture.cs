@@ -7,33 +7,52 @@ using com.amazon.kcp.platform.Internal;
 namespace com.Tests
 {
 	/// <summary>
-	/// Starts the reader program as Main does, once for the test process, on a thread of its own
-	/// over a data folder of two MOBI books (one a sample), and runs typed commands on it.
+	/// Starts the reader program as Main does, once for the test process (it can start only once),
+	/// on a thread of its own over a data folder of two MOBI books (one a sample), and runs typed
+	/// commands on it. Every test class that takes this fixture shares that one program and folder,
+	/// so a class removes the books it adds; the folder is deleted when the process ends.
 	/// </summary>
 	public class ReaderFixture : IDisposable
 	{
+		private static readonly object starting = new object();
+		private static string folder;
+		private static StringBuilder output;
+		private static ReaderProgram program;
+		private static Thread thread;
+
 		public readonly string Folder;
-		private readonly StringBuilder output = new StringBuilder();
-		private readonly ReaderProgram program;
-		private readonly Thread thread;
 
 		public ReaderFixture()
 		{
-			Folder = Path.Combine(Path.GetTempPath(), "reader-start-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Folder);
-			MobiBookWriter.write(Path.Combine(Folder, "zebra.mobi"), "Zebra Days", "Adams, Ann", "B00000ZEB1", false, "<html><body><p>Stripes.</p></body></html>");
-			MobiBookWriter.write(Path.Combine(Folder, "apple.prc"), "Apple Orchard", "Young, Yves", "B00000APL2", true, "<html><body><p>Trees.</p></body></html>");
+			lock (starting)
+			{
+				if (program == null)
+				{
+					start();
+				}
+			}
+			Folder = folder;
+		}
 
-			TextWriter writer = TextWriter.Synchronized(new StringWriter(output));
+		private static void start()
+		{
+			string data = Path.Combine(Path.GetTempPath(), "reader-start-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			MobiBookWriter.write(Path.Combine(data, "zebra.mobi"), "Zebra Days", "Adams, Ann", "B00000ZEB1", false, "<html><body><p>Stripes.</p></body></html>");
+			MobiBookWriter.write(Path.Combine(data, "apple.prc"), "Apple Orchard", "Young, Yves", "B00000APL2", true, "<html><body><p>Trees.</p></body></html>");
+
+			StringBuilder text = new StringBuilder();
+			TextWriter writer = TextWriter.Synchronized(new StringWriter(text));
 			Exception failure = null;
 			ReaderProgram started = null;
+			Thread running;
 			using (ManualResetEventSlim ready = new ManualResetEventSlim())
 			{
-				thread = new Thread(() =>
+				running = new Thread(() =>
 				{
 					try
 					{
-						started = ReaderProgram.start(Folder, writer);
+						started = ReaderProgram.start(data, writer);
 					}
 					catch (Exception e)
 					{
@@ -45,15 +64,19 @@ namespace com.Tests
 						started.runUntilQuit();
 					}
 				});
-				thread.IsBackground = true;
-				thread.Start();
+				running.IsBackground = true;
+				running.Start();
 				ready.Wait();
 			}
 			if (failure != null)
 			{
 				throw new InvalidOperationException("The program did not start", failure);
 			}
+			folder = data;
+			output = text;
 			program = started;
+			thread = running;
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop();
 		}
 
 		/// <summary>
@@ -73,13 +96,20 @@ namespace com.Tests
 			}
 		}
 
+		/// <summary>
+		/// The program goes on for the other test classes.
+		/// </summary>
 		public void Dispose()
+		{
+		}
+
+		private static void stop()
 		{
 			program.getContext().Post(state => program.execute("quit"), null);
 			thread.Join(5000);
 			try
 			{
-				Directory.Delete(Folder, true);
+				Directory.Delete(folder, true);
 			}
 			catch (IOException)
 			{

@@ -26,11 +26,14 @@ using com.amazon.kcp.application.sync;
 
 namespace com.amazon.kcp.sample {
 	/// <summary>
-	/// Application controller for a test build. It shows only the library; the reader, store and
-	/// info controllers are null, and the alert, page and email requests do nothing.
+	/// Application controller for a test build. It shows the library, the reader and the store; the
+	/// info controller is null. Alerts and the register and deregister requests are written to the
+	/// message writer; the other page and email requests do nothing.
 	/// </summary>
 	public class SampleApplicationController : AbstractApplicationController {
 		private SampleLibraryController _library;
+		private SampleReaderController _reader;
+		private SampleStoreController _store;
 				
 		private AuthenticationManager authenticationManager;
 		private ISubAppController currentSubApp;
@@ -41,6 +44,7 @@ namespace com.amazon.kcp.sample {
 		 */
 		private static SampleApplicationController instance;
 		private LightWebConnector webConnector;
+		private System.IO.TextWriter messages;
 
 
 		/**
@@ -80,8 +84,11 @@ namespace com.amazon.kcp.sample {
 			// The base class's synchronization and authentication managers are the ones its
 			// download and to-do managers listen to, so the sample uses the same instances.
 			authenticationManager = base.getAuthenticationManager();
+			// The reader comes first, since the library page is handed it.
+			_reader = new SampleReaderController(this);
 			_library = new SampleLibraryController(this, fileFactory, fontfactory, imageFactory, security, applicationCommand,
 			        inflaterFactory, parserFactory, utilities);
+			_store = new SampleStoreController(this, imageFactory);
 		}
 
 		public override void exit() {
@@ -143,7 +150,7 @@ namespace com.amazon.kcp.sample {
 		 * Returns the store controller.
 		 */
 		public override IStoreController kindleStore() {
-			return null;
+			return _store;
 		}
 
 		/**
@@ -167,23 +174,48 @@ namespace com.amazon.kcp.sample {
 		 * Returns the reader controller.
 		 */
 		public override IReaderController reader() {
-			return null;
+			return _reader;
 		}
 
 		public override void showAlert(string title, string msg) {
-			// do nothing
+			showMessage(string.IsNullOrEmpty(msg) ? title : title + ": " + msg);
 		}
 
 		public override void showAlertWithDPLink(string title, string msg1, string msg2, string msg3, string asin) {
+			showMessage(title + ": " + msg1 + (string.IsNullOrEmpty(msg2) ? "" : " (" + msg3 + ": " + msg2 + ")"));
 		}
 
 		public override void showDeregisterPage() {
+			showMessage("To deregister this device, type \"deregister\".");
 		}
 
 		public override void showRegisterPage() {
+			showMessage("This device is not registered; register it with \"register EMAIL PASSWORD\".");
 		}
 
+		/**
+		 * There is no page to wait on: the user is told to register and the request is
+		 * cancelled.
+		 */
 		public override void showRegisterPage(ICallback successCallback, ICallback cancelationCallback) {
+			showRegisterPage();
+			if (cancelationCallback != null) {
+				cancelationCallback.execute();
+			}
+		}
+
+		/**
+		 * Sets the writer that alerts and the register and deregister requests are shown on;
+		 * without one they show nothing.
+		 */
+		public void setMessageWriter(System.IO.TextWriter writer) {
+			messages = writer;
+		}
+
+		private void showMessage(string message) {
+			if (messages != null) {
+				messages.WriteLine(message);
+			}
 		}
 
 		public override void showWelcomePage() {

@@ -15,6 +15,8 @@ namespace com.selvano.common.parser
 		private EBook pBook;
 		private bool pCancelled;
 		private int pCurrentPosition;
+		// Where the occurrence searchHTML found last ends.
+		private int pFoundEnd;
 		private string pExpression;
 		private int pLastBlanksIndex;
 		private EBookLexer pLexer;
@@ -256,7 +258,7 @@ namespace com.selvano.common.parser
 						// The snippet starts at the ring entry the index now points to, the oldest
 						// of the three kept blank positions. It runs to the end of the text but is
 						// cut at 5 word breaks.
-						this.pSManager.occurenceFound(this.pLastBlanks[this.pLastBlanksIndex], found, found + this.pExpression.Length, this.getTextAround(this.pLastBlanks[this.pLastBlanksIndex], 2147483647, 5));
+						this.pSManager.occurenceFound(this.pLastBlanks[this.pLastBlanksIndex], found, this.pFoundEnd, this.getTextAround(this.pLastBlanks[this.pLastBlanksIndex], 2147483647, 5));
 					}
 					// With no expression (collect-all), the next occurrence starts wherever the
 					// lexer stopped.
@@ -327,7 +329,7 @@ namespace com.selvano.common.parser
 				}
 				found = lastFound;
 			}
-			this.pSManager.searchEnded(found, found + this.pExpression.Length);
+			this.pSManager.searchEnded(found, this.pFoundEnd);
 		}
 		private int searchHTML(string expression, int begin, int end, bool matchCase, bool wholeWord, bool updatePGS)
 		{
@@ -363,6 +365,8 @@ namespace com.selvano.common.parser
 			this.pLexer.set_position(begin);
 			if (this.pLexer.get_position() < end)
 			{
+				// Where the text of the lexeme read next begins.
+				int lexBegin = this.pLexer.get_position();
 				sbyte lexResult = this.pLexer.get_one_lex(lexCode);
 				// The end check runs after each lexeme, so a lexeme starting before end may run
 				// past it; backward search relies on this when it widens the window.
@@ -492,12 +496,10 @@ namespace com.selvano.common.parser
 								text.reuse();
 								break;
 							}
-							if (this.pMode != -1 && text != null && text.length() > 0 && checker.feed(text))
+							if (this.pMode != -1 && text != null && text.length() > 0 && checker.feed(text, lexBegin, this.pLexer.get_position()))
 							{
-								// The position is just past the last char fed. Subtracting the
-								// pattern length gives the start, which includes the leading
-								// padding space in whole-word mode.
-								return this.pLexer.get_position() - checker.getExprLength();
+								this.pFoundEnd = checker.getEndPosition();
+								return checker.getBeginPosition();
 							}
 							if (this.pMode == -1)
 							{
@@ -527,6 +529,7 @@ namespace com.selvano.common.parser
 						this.pCancelled = true;
 						return -1;
 					}
+					lexBegin = this.pLexer.get_position();
 					lexResult = this.pLexer.get_one_lex(lexCode);
 				}
 			}
@@ -556,8 +559,13 @@ namespace com.selvano.common.parser
 		private class stringChecker
 		{
 			private char[] buffer;
+			private int[] bufferPositions;
+			private int[] bufferEnds;
 			private int bufferIndex;
 			private char[] currentlyFound;
+			// Where each char of currentlyFound begins and ends in the book.
+			private int[] foundPositions;
+			private int[] foundEnds;
 			private int foundLen;
 			private bool mustMatchCase;
 			private char[] searched;
@@ -586,8 +594,14 @@ namespace com.selvano.common.parser
 					this.searched = expression.ToCharArray();
 				}
 				this.currentlyFound = new char[this.searched.Length];
+				this.foundPositions = new int[this.searched.Length];
+				this.foundEnds = new int[this.searched.Length];
 			}
-			public bool feed(StrDescriptor text)
+			/// <summary>
+			/// Feeds the chars of text, which runs from position to end in the book (the search
+			/// lexer gives one char a lexeme).
+			/// </summary>
+			public bool feed(StrDescriptor text, int position, int end)
 			{
 				int i = 0;
 				int count = text.length();
@@ -614,14 +628,14 @@ namespace com.selvano.common.parser
 							break;
 						}
 					}
-					if (this.feed(c))
+					if (this.feed(c, position, end))
 					{
 						return true;
 					}
 				}
 				return false;
 			}
-			public bool feed(char next)
+			public bool feed(char next, int position, int end)
 			{
 				// A match advances one char; a mismatch after a partial match replays the matched
 				// chars after the first, plus this char, so overlapping starts are still found.
@@ -630,6 +644,8 @@ namespace com.selvano.common.parser
 				if (next == this.searched[this.foundLen])
 				{
 					this.currentlyFound[this.foundLen] = next;
+					this.foundPositions[this.foundLen] = position;
+					this.foundEnds[this.foundLen] = end;
 					this.foundLen++;
 					if (this.foundLen == this.searched.Length)
 					{
@@ -653,10 +669,16 @@ namespace com.selvano.common.parser
 						{
 							int length = this.foundLen;
 							this.buffer = new char[length];
+							this.bufferPositions = new int[length];
+							this.bufferEnds = new int[length];
 							// Slot 0 is skipped because a match starting there already failed;
 							// replay begins at the second matched char.
 							Array.Copy(this.currentlyFound, 1, this.buffer, 0, length - 1);
+							Array.Copy(this.foundPositions, 1, this.bufferPositions, 0, length - 1);
+							Array.Copy(this.foundEnds, 1, this.bufferEnds, 0, length - 1);
 							this.buffer[length - 1] = next;
+							this.bufferPositions[length - 1] = position;
+							this.bufferEnds[length - 1] = end;
 							this.foundLen = 0;
 							this.bufferIndex = 0;
 							while (this.bufferIndex < length)
@@ -664,7 +686,7 @@ namespace com.selvano.common.parser
 								char[] pending = this.buffer;
 								int index = this.bufferIndex;
 								this.bufferIndex = index + 1;
-								this.feed(pending[index]);
+								this.feed(pending[index], this.bufferPositions[index], this.bufferEnds[index]);
 							}
 							this.buffer = null;
 						}
@@ -675,6 +697,22 @@ namespace com.selvano.common.parser
 			public int getExprLength()
 			{
 				return this.searched.Length;
+			}
+			/// <summary>
+			/// Where the match begins: its first char, or in whole-word mode the first char after
+			/// the separator.
+			/// </summary>
+			public int getBeginPosition()
+			{
+				return this.searchWholeWord ? this.foundPositions[1] : this.foundPositions[0];
+			}
+			/// <summary>
+			/// Where the match ends: after its last char, or in whole-word mode after the last char
+			/// before the separator.
+			/// </summary>
+			public int getEndPosition()
+			{
+				return this.foundEnds[this.searched.Length - (this.searchWholeWord ? 2 : 1)];
 			}
 		}
 	}

@@ -253,9 +253,9 @@ namespace com.selvano.common.parser
 		public static readonly SLexerInit _CMLLLexerinit = buildMarkup();
 
 		/// <summary>
-		/// Search in HTML books: words and runs of blanks are tokens of text (ID_WORD), so the
-		/// position after a token is where a match ending with it ends. Global states: 0 text,
-		/// 1 tag name, 2 rest of a tag.
+		/// Search in HTML books: each char of text is a token of its own (ID_WORD), so the
+		/// position before a token is where its char begins and a match can end at any char.
+		/// Global states: 0 text, 1 tag name, 2 rest of a tag.
 		/// </summary>
 		public static readonly SLexerInit _CSearchMLLLexerinit = buildSearch();
 
@@ -417,9 +417,6 @@ namespace com.selvano.common.parser
 			int s0 = t.node();
 			int w = t.node(word);
 			t.other(s0, w);
-			t.on(w, "<&" + BLANKS, -1);
-			t.other(w, w);
-			t.blanks(s0, word);
 			t.entity(s0, entity);
 			int lt = t.node(tagOpen);
 			t.on(s0, "<", lt);

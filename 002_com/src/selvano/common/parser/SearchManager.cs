@@ -17,7 +17,6 @@ namespace com.selvano.common.parser
 		private BookViewManager bookViewManager;
 		private bool closed;
 		private SearchEvents events;
-		private int mode;
 		private bool searchAll;
 
 		public SearchManager(EBook book)
@@ -43,7 +42,6 @@ namespace com.selvano.common.parser
 		public Thread search(SearchEvents searchEvents, string expression, int searchMode, bool searchAll, int maxResults, int startPosition, int endPosition)
 		{
 			events = searchEvents;
-			mode = searchMode;
 			this.searchAll = searchAll;
 			closed = false;
 			Log.log(Log.LOG_INFORMATION, "search of '" + expression + "' from " + startPosition + " to " + endPosition);
@@ -64,12 +62,6 @@ namespace com.selvano.common.parser
 			bool found = beginPosition >= 0;
 			if (found && !searchAll)
 			{
-				// A whole-word match starts at the separator before the word.
-				if ((mode & BookViewManager.Search.SEARCH_WHOLE_WORD) != 0)
-				{
-					beginPosition++;
-					endPosition++;
-				}
 				events.found(new FoundItem(book.getIdentifier(), book.pageFromPosition(beginPosition), book.pageFromPosition(book.fileHeader.getTextLength()),
 					beginPosition, beginPosition, endPosition, null));
 				if (bookViewManager != null)

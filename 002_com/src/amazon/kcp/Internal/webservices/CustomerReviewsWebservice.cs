@@ -268,9 +268,7 @@ namespace com.amazon.kcp.Internal.webservices
 
             public void setValue(string value)
             {
-                // Summary text goes through setBody, so whichever of Body and Summary comes later
-                // in the reply is the value kept.
-                this.book.setBody(value);
+                this.book.setSummary(value);
             }
         }
 

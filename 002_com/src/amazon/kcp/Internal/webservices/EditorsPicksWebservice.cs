@@ -288,7 +288,6 @@ namespace com.amazon.kcp.Internal.webservices
         /// </summary>
         public static SAXDescriberHandler getNewEditorsPicksDescriber(CSearchModel model)
         {
-            SAXDescriberNode rootNode = null;
             SAXDescriberNode Response = null;
             SAXDescriberNode TotalItems = null;
             SAXDescriberNode TotalPages = null;
@@ -314,16 +313,6 @@ namespace com.amazon.kcp.Internal.webservices
             bool success = true;
 
             retVal = new SAXDescriberHandler();
-            // This node is named "Response" but has no children; the node made next holds all the
-            // mappings.
-            rootNode = retVal.getRootNode().getNewChild();
-            if (rootNode == null)
-            {
-                return null;
-            }
-
-            success = success && rootNode.setName("Response");
-
             Response = retVal.getRootNode().getNewChild();
             if (Response == null)
             {

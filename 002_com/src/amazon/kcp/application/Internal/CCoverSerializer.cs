@@ -38,6 +38,8 @@ namespace com.amazon.kcp.application.Internal
 
 		private object serializationStackLock = new object();
 
+		private Thread serializerThread;
+
 		public CCoverSerializer(IFileConnectionFactory fileSystem, global::com.amazon.system.drawing.ImageFactory imageFactory, global::com.amazon.system.util.Utilities invokeUtilities, CDownloadCoversCommand downloadCommand, int coverCount)
 		{
 			this.coversSerializerThread = new CCoverSerializer.CoversSerializerRunnable(this, coverCount, fileSystem, imageFactory, invokeUtilities);
@@ -51,8 +53,8 @@ namespace com.amazon.kcp.application.Internal
 		}
 		public void deSerialize(IMetadata metaData, Dimension dimension)
 		{
-			// The worker loop is started by this call on the calling thread; it returns only once
-			// coverCount covers have been counted as serialized.
+			// The first call starts the worker loop on its own thread; it ends once coverCount
+			// covers have been counted as serialized.
 			this.startSerialization();
 			// This count is read outside the lock, so it is only a rough check against the
 			// capacity given to the constructor.
@@ -94,7 +96,15 @@ namespace com.amazon.kcp.application.Internal
 		}
 		private void startSerialization()
 		{
-			this.coversSerializerThread.run();
+			lock (this.serializationStackLock)
+			{
+				if (this.serializerThread == null)
+				{
+					this.serializerThread = new Thread(this.coversSerializerThread.run);
+					this.serializerThread.IsBackground = true;
+					this.serializerThread.Start();
+				}
+			}
 		}
 		public class AddCoverMetadataToDownloadRunnable : com.amazon.winphone.util.Runnable
 		{

@@ -52,6 +52,7 @@ namespace com.amazon.kcp.application.pages.Internal
             // The page is connected before execute, so the idle and kill events of this command
             // are caught.
             connectToCommand(cmd);
+            cmd.getKillEvent().register(cleanupAICache);
             cmd.execute();
         }
 

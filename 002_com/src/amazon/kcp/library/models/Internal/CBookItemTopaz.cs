@@ -111,7 +111,8 @@ namespace com.amazon.kcp.library.models.Internal
 
         /// <summary>
         /// Both close callbacks are registered before the book is opened. On a DRM failure a metric
-        /// is reported and null is returned, and openedBook is set to null as well.
+        /// is reported and null is returned, and openedBook is set to null as well; so is it when
+        /// the book cannot be read.
         /// </summary>
         public override IBookDocument createDocument()
         {
@@ -120,7 +121,15 @@ namespace com.amazon.kcp.library.models.Internal
             document.getDocumentCloseEvent().register(bookCloseCallback);
             try
             {
-                document.openBook(this.fileName);
+                if (!document.openBook(this.fileName))
+                {
+                    document = null;
+                }
+                else
+                {
+                    // Laid out at 480 by 800, as the MOBI items are, until the reader gives a size.
+                    document.getDisplay().setSize(480, 800);
+                }
             }
             catch (DRMException)
             {

@@ -24,10 +24,10 @@ namespace com.amazon.kcp.library.models.Internal
             sbyte[][] tamperValues = getTamperProofValues(getTamperProofKeysList(tamperKeys), book);
             String[] books = Security.getPids(deviceInfo.getSHA1MessageDigest(), deviceInfo.getBase64(), deviceInfo.getPID(), deviceInfo.getDeviceSerialNumber(), deviceInfo.getAccountSecrets(), (sbyte[])(object)System.Text.Encoding.UTF8.GetBytes(tamperKeys), tamperValues);
             bool isValid = false;
-            // Stops at the first PID that setPID accepts.
+            // Stops at the first PID that setPID accepts; a candidate that could not be made (null) is skipped.
             for (int index = 0; !isValid && index < books.Length; index++)
             {
-                isValid = book.setPID((sbyte[])(object)System.Text.Encoding.UTF8.GetBytes(books[index]));
+                isValid = books[index] != null && book.setPID((sbyte[])(object)System.Text.Encoding.UTF8.GetBytes(books[index]));
             }
             if(!isValid)
             {
@@ -70,7 +70,7 @@ namespace com.amazon.kcp.library.models.Internal
                 String value = book.getMetadata((String)keyList[index]);
                 try
                 {
-                    tamperValues[index] = (sbyte[])(object)System.Text.Encoding.UTF8.GetBytes(value);
+                    tamperValues[index] = Array.ConvertAll(System.Text.Encoding.UTF8.GetBytes(value), b => (sbyte)b);
                 }
                 catch (System.IO.IOException)
                 {

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
 
 using edu.pelsaro.mathcs.backport.java.util.concurrent;
 using com.amazon.foundation.Internal;
@@ -22,6 +24,12 @@ namespace com.amazon.kcp.reader.models.Internal
     /// The background worker starts off by cancelling all other navigation operations,
     /// performs the navigation operation, and then enqueues the resulting state back to
     /// the UI thread.  The UI Event thread then swaps it in as the uiThreadState.
+    /// </para>
+    /// <para>
+    /// What the worker hands back to the UI thread is kept in order in eventThreadWork and run there
+    /// by a posted runnable, or sooner by waitForQueuedWork: the getters of the UI state first wait
+    /// for the operations already sent, so a program that reads the state right after a call sees
+    /// its outcome.
     /// </para>
     /// </summary>
     public class BookBackgroundWorker
@@ -108,6 +116,7 @@ namespace com.amazon.kcp.reader.models.Internal
                     cancels.requestCancel(); // Cancel all relevant requests
                 }
 
+                Interlocked.Increment(ref bgWorker.operationsInFlight);
                 backgroundThreadExecutor.execute(this); // Queue up this one
 
                 // Coalesced by renderRequested, so a burst of navigation calls yields one render
@@ -172,6 +181,10 @@ namespace com.amazon.kcp.reader.models.Internal
                 {
                     Log.log(8, "BOOK BACKGROUND WORKER: Failed " + name);
                 }
+
+                // Counted down after everything this operation handed back is queued.
+                Interlocked.Decrement(ref bgWorker.operationsInFlight);
+                bgWorker.workSignal.Set();
             }
         }
 
@@ -377,6 +390,16 @@ namespace com.amazon.kcp.reader.models.Internal
         /// </summary>
         private Boolean renderRequested;
 
+        /// <summary>
+        /// Operations enqueued and not yet run through, and the runnables handed back to the UI
+        /// thread and not yet run there; workSignal is set whenever either changes.
+        /// </summary>
+        private int operationsInFlight;
+        private readonly ConcurrentQueue<Runnable> eventThreadWork = new ConcurrentQueue<Runnable>();
+        private readonly AutoResetEvent workSignal = new AutoResetEvent(false);
+        private readonly Runnable runEventThreadWorkRunnable;
+        private Boolean waitingForQueuedWork;
+
         // change UI state runnable
         private readonly Runnable swapStateRunnable;
 
@@ -385,6 +408,7 @@ namespace com.amazon.kcp.reader.models.Internal
         public BookBackgroundWorker(BookBehavior behavior, Utilities synchronizationUtilities)
         {
             positionChangedEventProvider = new EventProvider();
+            runEventThreadWorkRunnable = new WorkerThread(runEventThreadWork);
             currentPageRenderedEventProvider = new EventProvider();
             followExternalLinkEventProvider = new StringEventProvider();
             showBookDetailsEventProvider = new EventProvider();
@@ -548,7 +572,7 @@ namespace com.amazon.kcp.reader.models.Internal
                         }
 
                         // Posted only after the add, so the swap always finds an entry to remove.
-                        synchronizationUtilities.invokeLater(swapStateRunnable);
+                        invokeLater(swapStateRunnable);
                         return true;
                     }
                 });
@@ -658,6 +682,10 @@ namespace com.amazon.kcp.reader.models.Internal
         {
             assertUIThread("dispose");
 
+            // The outcome of the operations already sent (the last position read among them)
+            // reaches the listeners before the rest is cancelled.
+            waitForQueuedWork();
+
             // The top of the canceler chain. Settings operations (setColors, setFontSize, setSize)
             // are cancelled only by this.
             globalCanceler.requestCancel();
@@ -737,6 +765,7 @@ namespace com.amazon.kcp.reader.models.Internal
         public Int32 getFontSize()
         {
             assertUIThread("getFontSize");
+            waitForQueuedWork();
 
             return uiThreadState.fontSize;
         }
@@ -754,6 +783,7 @@ namespace com.amazon.kcp.reader.models.Internal
         public Int32 getPosition()
         {
             assertUIThread("getPosition");
+            waitForQueuedWork();
 
             return uiThreadState.position;
         }
@@ -779,12 +809,14 @@ namespace com.amazon.kcp.reader.models.Internal
         public State getState()
         {
             // No thread assertion here, unlike the other getters.
+            waitForQueuedWork();
             return uiThreadState;
         }
 
         public Boolean goBack()
         {
             assertUIThread("goBack");
+            waitForQueuedWork();
 
             // If the state we are aware of at the UI thread tells us we CANNOT go back... then don't.
             if (uiThreadState.backAvailable)
@@ -870,6 +902,7 @@ namespace com.amazon.kcp.reader.models.Internal
         public Boolean isBackAvailable()
         {
             assertUIThread("isBackAvailable");
+            waitForQueuedWork();
 
             return uiThreadState.backAvailable;
         }
@@ -912,7 +945,7 @@ namespace com.amazon.kcp.reader.models.Internal
 
             while (iterator.hasNext())
             {
-                synchronizationUtilities.invokeLater(iterator.next() as Runnable);
+                invokeLater(iterator.next() as Runnable);
             }
 
             queuedNotifications.clear();
@@ -933,7 +966,54 @@ namespace com.amazon.kcp.reader.models.Internal
             if (!renderRequested)
             {
                 renderRequested = true;
-                synchronizationUtilities.invokeLater(enqueueRenderOperationsRunnable);
+                invokeLater(enqueueRenderOperationsRunnable);
+            }
+        }
+
+        /// <summary>
+        /// Hands a runnable back to the UI thread, after those handed back before it.
+        /// </summary>
+        private void invokeLater(Runnable runnable)
+        {
+            eventThreadWork.Enqueue(runnable);
+            workSignal.Set();
+            synchronizationUtilities.invokeLater(runEventThreadWorkRunnable);
+        }
+
+        private void runEventThreadWork()
+        {
+            Runnable runnable;
+            while (eventThreadWork.TryDequeue(out runnable))
+            {
+                runnable.run();
+            }
+        }
+
+        /// <summary>
+        /// On the UI thread, runs what the worker hands back until no operation is left to run and
+        /// nothing is left to hand back. Elsewhere, and within a listener it runs, it returns at
+        /// once.
+        /// </summary>
+        public void waitForQueuedWork()
+        {
+            if (waitingForQueuedWork || !synchronizationUtilities.isEventThread())
+            {
+                return;
+            }
+            waitingForQueuedWork = true;
+            try
+            {
+                runEventThreadWork();
+                // In-flight is read first: once it is 0, all the work of those operations is queued.
+                while (Volatile.Read(ref operationsInFlight) > 0 || !eventThreadWork.IsEmpty)
+                {
+                    workSignal.WaitOne();
+                    runEventThreadWork();
+                }
+            }
+            finally
+            {
+                waitingForQueuedWork = false;
             }
         }
 

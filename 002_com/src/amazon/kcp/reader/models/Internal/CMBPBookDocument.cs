@@ -61,6 +61,14 @@ namespace com.amazon.kcp.reader.models.Internal
             return this.bookInfo;
         }
 
+        /// <summary>
+        /// The view manager the document reads its book through.
+        /// </summary>
+        public BookViewManager getBookViewManager()
+        {
+            return this.bookViewManager;
+        }
+
         public IBookDisplay getDisplay()
         {
             return this.display;

@@ -35,6 +35,7 @@ namespace com.amazon.kcp.reader.models.Internal
     public class CTPZBookDocument : IBookDocument
     {
         private CTPZBookAnnotationsManager annotationsManager;
+        private ApplicationCommands applicationCommands;
         private ILocalBookInfo bookInfo;
         private IIntCallback currentPageBookmarkUpdateCallback;
         private Security deviceInfo;
@@ -190,6 +191,14 @@ namespace com.amazon.kcp.reader.models.Internal
                     this.worker.gotoStartReadingLocation(false);
                 }
 
+                // Links out of the book go to the application's commands, once they are given.
+                this.worker.getFollowExternalLinkEvent().register(new StringCallback(new EventProviderCallback<string>(url =>
+                {
+                    if (applicationCommands != null)
+                    {
+                        applicationCommands.openExternalLink(url);
+                    }
+                })));
                 this.display.setBookWorker(this.worker);
                 this.navigator.setBookAndWorker(book, this.worker);
                 this.annotationsManager.readAnnotations(filename);
@@ -246,10 +255,11 @@ namespace com.amazon.kcp.reader.models.Internal
         }
 
         /// <summary>
-        /// Has no effect for this format.
+        /// The commands that open the links out of the book.
         /// </summary>
         public void setApplicationCommands(ApplicationCommands applicationCommands)
         {
+            this.applicationCommands = applicationCommands;
         }
 
         public void setNoteSelectionListener(INoteSelectionListener listener)

@@ -35,9 +35,14 @@ namespace com.amazon.kcp.reader.models.Internal
 			return worker.goBack();
 		}
 
+		/// <summary>
+		/// What the area does (a new position, the store's page, a link handed to the application)
+		/// is done before this returns.
+		/// </summary>
 		public void executeActiveArea(CTPZPage.STopazActiveArea activeArea)
 		{
 			worker.executeActiveArea(activeArea);
+			worker.waitForQueuedWork();
 		}
 
 		public TPZBook getBook()

@@ -677,8 +677,11 @@ namespace com.amazon.kcp.reader.models.Internal
 			this.navigator = navigator;
 			this.annotationsManager = bookAnnotationsManager;
 			this.forceRefresh = new EventProvider();
+			// Once a page is rendered, its links and annotations are laid over its lines, so they can
+			// be selected whether or not the page is drawn.
 			this.renderFinishedCallback = new GenericCallback(new EventProviderCallback(delegate()
 			{
+				this.updateCurrentPageAnnotations();
 				this.notifyRefreshListeners();
 			}));
 		}
@@ -951,6 +954,9 @@ namespace com.amazon.kcp.reader.models.Internal
 			bool result;
 			if (page != null && page.isValid() && page.offscreen != null)
 			{
+				// The margins around the page take the background colour.
+				graphics.setBackground(this.getBackgroundColor());
+				graphics.clearRect(0, 0, this.width, this.height);
 				AffineTransform affineTransform = page.offscreen.createAffineTransform();
 				affineTransform.translate(this.worker.getMarginX(), this.worker.getMarginY());
 				graphics.drawImage(page.offscreen, affineTransform);
@@ -1083,8 +1089,8 @@ namespace com.amazon.kcp.reader.models.Internal
 		}
 
 		/// <summary>
-		/// The size is pushed to the worker before the three cached pages are invalidated, so none
-		/// of them is drawn at the old size.
+		/// The three cached pages of the state before the size is pushed to the worker are
+		/// invalidated, so none of them is drawn at the old size.
 		/// </summary>
 		public void setSize(int width, int height)
 		{
@@ -1092,8 +1098,8 @@ namespace com.amazon.kcp.reader.models.Internal
 			{
 				this.width = width;
 				this.height = height;
-				this.worker.setSize(width, height);
 				TPZBookState state = (TPZBookState)this.worker.getState();
+				this.worker.setSize(width, height);
 				state.getCurrentPage().invalidate();
 				state.getNextPage().invalidate();
 				state.getPreviousPage().invalidate();

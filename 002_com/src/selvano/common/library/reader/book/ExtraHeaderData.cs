@@ -696,6 +696,7 @@ namespace com.selvano.common.library.reader.book
 				case 111:
 				case 112:
 				case 113:
+				case 208:
 					item2.isBinary = false;
 					try
 					{
