@@ -119,12 +119,12 @@ namespace com.amazon.kcp.platform.Internal
 		}
 
 		/// <summary>
-		/// The number of the argument, or null after saying what is expected.
+		/// The number the argument gives, from low to high, or null after saying what is expected.
 		/// </summary>
-		private int? number(string argument, string expected)
+		private int? number(string argument, int low, int high, string expected)
 		{
 			int value;
-			if (int.TryParse(argument, out value))
+			if (int.TryParse(argument, out value) && value >= low && value <= high)
 			{
 				return value;
 			}
@@ -153,14 +153,9 @@ namespace com.amazon.kcp.platform.Internal
 		private void open(string argument)
 		{
 			int[] order = listingOrder();
-			int? n = number(argument, "Give the number of a book of the listing, 1 to " + order.Length + ".");
+			int? n = number(argument, 1, order.Length, "Give the number of a book of the listing, 1 to " + order.Length + ".");
 			if (n == null)
 			{
-				return;
-			}
-			if (n < 1 || n > order.Length)
-			{
-				output.WriteLine("Give the number of a book of the listing, 1 to " + order.Length + ".");
 				return;
 			}
 			CLibrary model = library();
@@ -213,14 +208,9 @@ namespace com.amazon.kcp.platform.Internal
 		{
 			withMobiBook((document, view) =>
 			{
-				int? position = number(argument, "Give a position in the book, 0 to " + view.position.getMaxPosition() + ".");
+				int? position = number(argument, 0, view.position.getMaxPosition(), "Give a position in the book, 0 to " + view.position.getMaxPosition() + ".");
 				if (position == null)
 				{
-					return;
-				}
-				if (position < 0 || position > view.position.getMaxPosition())
-				{
-					output.WriteLine("Position " + position + " is outside the book, whose positions go from 0 to " + view.position.getMaxPosition() + ".");
 					return;
 				}
 				document.getNavigator().gotoPosition(position.Value);
@@ -274,14 +264,9 @@ namespace com.amazon.kcp.platform.Internal
 		{
 			withBook(document =>
 			{
-				int? size = number(argument, "Give the font size, a number above 0.");
+				int? size = number(argument, 1, int.MaxValue, "Give the font size, a number above 0.");
 				if (size == null)
 				{
-					return;
-				}
-				if (size < 1)
-				{
-					output.WriteLine("Give the font size, a number above 0.");
 					return;
 				}
 				document.getDisplay().setFontSize(size.Value);
@@ -301,17 +286,7 @@ namespace com.amazon.kcp.platform.Internal
 				}
 				if (items.Count == 0)
 				{
-					// A book without a contents index may still have a contents page in its guide.
-					if (document.getNavigator().hasTOC() && argument.Length == 0)
-					{
-						document.getNavigator().gotoTOC();
-						output.WriteLine("The book's table of contents is a page of it:");
-						showLocation(document);
-					}
-					else
-					{
-						output.WriteLine("The book has no table of contents.");
-					}
+					output.WriteLine("The book has no table of contents.");
 					return;
 				}
 				if (argument.Length == 0)
@@ -322,14 +297,9 @@ namespace com.amazon.kcp.platform.Internal
 					}
 					return;
 				}
-				int? n = number(argument, "Give the number of an entry of the table of contents, 1 to " + items.Count + ".");
+				int? n = number(argument, 1, items.Count, "Give the number of an entry of the table of contents, 1 to " + items.Count + ".");
 				if (n == null)
 				{
-					return;
-				}
-				if (n < 1 || n > items.Count)
-				{
-					output.WriteLine("Give the number of an entry of the table of contents, 1 to " + items.Count + ".");
 					return;
 				}
 				view.openTOCSection(items[n.Value - 1]);
@@ -413,13 +383,11 @@ namespace com.amazon.kcp.platform.Internal
 				}
 				if (results.items.Count == 0)
 				{
-					output.WriteLine("\"" + searchExpression + "\" is not found " + (direction == BookViewManager.Search.SEARCH_OPTION_PREVIOUS ? "before" : "after") + " this page.");
+					output.WriteLine("\"" + searchExpression + "\" is not found " + (direction == BookViewManager.Search.SEARCH_OPTION_PREVIOUS ? "before this page." : "from this page on."));
 					return;
 				}
-				foreach (FoundItem item in results.items)
-				{
-					output.WriteLine("Found at position " + item.getBeginPosition() + ": " + pageLines(view).FirstOrDefault());
-				}
+				// The page now begins with the occurrence.
+				output.WriteLine("Found at position " + results.items[0].getBeginPosition() + ": " + pageLines(view).FirstOrDefault());
 				showLocation(document);
 			});
 		}
@@ -570,7 +538,7 @@ namespace com.amazon.kcp.platform.Internal
 		{
 			withBook(document =>
 			{
-				int? n = number(argument, "Give the number of a link of the page, counted from 1.");
+				int? n = number(argument, 1, int.MaxValue, "Give the number of a link of the page, counted from 1.");
 				if (n == null)
 				{
 					return;

@@ -98,6 +98,11 @@ namespace com.Tests
 		[Fact]
 		public void tableAndImageAreLaidOut()
 		{
+			// A plain PalmDoc book read before, whose old header allows inline tables only, leaves
+			// the tables of other books as they are.
+			MobiTextBook old = new MobiTextBook();
+			old.add("old", Encoding.ASCII.GetBytes("<html><body><p>Old.</p></body></html>"), 0, MobiTextBook.NONE, 0, 4096);
+			new com.selvano.common.parser.HTMLEBookParser(new com.selvano.common.library.reader.bookreader.EBook("old", old, null));
 			MobiLayoutBook book = new MobiLayoutBook("Table", HEAD + "<p>Before the table</p><table border=\"1\"><tr><td>North</td><td>South</td></tr>"
 				+ "<tr><td>East</td><td>West</td></tr></table><p>Picture</p><img recindex=\"00001\"><p>After</p>" + TAIL);
 			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(40, 30))

@@ -15,6 +15,31 @@ namespace com.Tests
 	{
 		public readonly StandInServer Server = new StandInServer();
 
+		private static readonly object starting = new object();
+		private static StandInServerHost shared;
+
+		/// <summary>
+		/// The one server of the test process for the reader program, which starts only once and
+		/// reads READER_SERVER when it starts: started on first use, with READER_SERVER set to it,
+		/// it serves until the process ends.
+		/// </summary>
+		public static StandInServerHost Shared
+		{
+			get
+			{
+				lock (starting)
+				{
+					if (shared == null)
+					{
+						shared = new StandInServerHost();
+						Environment.SetEnvironmentVariable(com.amazon.system.net.Internal.WebRequestHttpConnectionFactory.SERVER_SETTING, shared.Address);
+						AppDomain.CurrentDomain.ProcessExit += (sender, e) => shared.Dispose();
+					}
+					return shared;
+				}
+			}
+		}
+
 		public StandInServerHost()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);

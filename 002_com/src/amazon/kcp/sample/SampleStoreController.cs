@@ -13,8 +13,9 @@ namespace com.amazon.kcp.sample
 {
 	/// <summary>
 	/// Store controller for the sample application. Each store page it is asked for is built over
-	/// the command's model and becomes the current page; the page before it is disconnected. There
-	/// is no storefront page: the store starts at a list, a search or the browse page.
+	/// the command's model, follows the command and becomes the current page; the page before it
+	/// is disconnected. There is no storefront page: the store starts at a list, a search or the
+	/// browse page.
 	/// </summary>
 	public class SampleStoreController : AbstractStoreController
 	{
@@ -33,13 +34,18 @@ namespace com.amazon.kcp.sample
 		}
 
 		/// <summary>
-		/// Makes page the current page, disconnecting the one before it from its command and model.
+		/// Makes page the current page, disconnecting the one before it from its command and model;
+		/// the page follows the command that fills its model, if any.
 		/// </summary>
-		private T show<T>(T page) where T : IBasePage
+		private T show<T>(T page, ICommand command) where T : IBasePage
 		{
 			if (currentPage != null && !ReferenceEquals(currentPage, page))
 			{
 				currentPage.disconnectPage();
+			}
+			if (command != null)
+			{
+				page.connectToCommand(command);
 			}
 			setCurrentPage(page);
 			return page;
@@ -47,12 +53,12 @@ namespace com.amazon.kcp.sample
 
 		public override IBuyResultsPage showAlreadyOwnPage(string asin, IBuyResultsModel model)
 		{
-			return show(new BuyResultsPage(BuyResultsModel.EBookPurchaseTypeNormal, appController, model, imageFactory));
+			return show(new BuyResultsPage(BuyResultsModel.EBookPurchaseTypeNormal, appController, model, imageFactory), null);
 		}
 
 		public override ISearchPage showBrowseNodePage(CLoadMoreCommand command, CSearchModel model)
 		{
-			return show(new CSearchPage(appController, model, imageFactory));
+			return show(new CSearchPage(appController, model, imageFactory), command);
 		}
 
 		/// <summary>
@@ -61,12 +67,12 @@ namespace com.amazon.kcp.sample
 		/// </summary>
 		public override IBrowsePage showBrowsePage(ICommand command, CBrowseModel model)
 		{
-			return show(new CBrowsePage(appController, model.getNodeId()));
+			return show(new CBrowsePage(appController, model.getNodeId()), command);
 		}
 
 		public override IBrowsePage showBrowseSubcategoryPage(ICommand command, CBrowseModel model)
 		{
-			return show(new CBrowsePage(appController, model.getNodeId()));
+			return show(new CBrowsePage(appController, model.getNodeId()), command);
 		}
 
 		/// <summary>
@@ -83,7 +89,7 @@ namespace com.amazon.kcp.sample
 		/// </summary>
 		public override IReviewsPage showCustomerReviewsPage(CLoadMoreCommand command, CReviewsModel model, IBookDetails kindleBookDetailModel)
 		{
-			return show(new CReviewsPage(appController, kindleBookDetailModel));
+			return show(new CReviewsPage(appController, kindleBookDetailModel), command);
 		}
 
 		public override IBasePage showDefaultPage()
@@ -111,7 +117,7 @@ namespace com.amazon.kcp.sample
 		/// </summary>
 		public override IDetailsPage showDetailPage(ICommand command, IDetailsModel model, Image cachedCover)
 		{
-			return show(new CDetailPage(appController, model, imageFactory));
+			return show(new CDetailPage(appController, model, imageFactory), command);
 		}
 
 		/// <summary>
@@ -123,17 +129,17 @@ namespace com.amazon.kcp.sample
 
 		public override ISearchPage showListPage(CLoadMoreCommand command, CSearchModel model)
 		{
-			return show(new CSearchPage(appController, model, imageFactory));
+			return show(new CSearchPage(appController, model, imageFactory), command);
 		}
 
 		public override ISearchPage showSearchPage(CLoadMoreCommand command, CSearchModel model)
 		{
-			return show(new CSearchPage(appController, model, imageFactory));
+			return show(new CSearchPage(appController, model, imageFactory), command);
 		}
 
 		public override ISearchPage showSimilaritiesPage(CLoadMoreCommand command, CSearchModel model)
 		{
-			return show(new CSearchPage(appController, model, imageFactory));
+			return show(new CSearchPage(appController, model, imageFactory), command);
 		}
 
 		/// <summary>
@@ -146,12 +152,12 @@ namespace com.amazon.kcp.sample
 
 		public override IBuyResultsPage showThankYouPage(string asin, int purchaseType, IBuyResultsModel model)
 		{
-			return show(new BuyResultsPage(purchaseType, appController, model, imageFactory));
+			return show(new BuyResultsPage(purchaseType, appController, model, imageFactory), null);
 		}
 
 		public override IBuyResultsPage showUnBuyPage(string asin, IBuyResultsModel model)
 		{
-			return show(new BuyResultsPage(model.getType(), appController, model, imageFactory));
+			return show(new BuyResultsPage(model.getType(), appController, model, imageFactory), null);
 		}
 	}
 }

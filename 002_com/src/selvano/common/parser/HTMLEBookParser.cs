@@ -27,7 +27,7 @@ namespace com.selvano.common.parser
         private int generated_closing_tags_index;
         private int in_script;
         private static bool _ignore_NO_NCX_SUPPORT_SpanAttribute = true;
-        private static bool onlyInlineTables = false;
+        private bool onlyInlineTables;
 
         private bool raiseUnautorizedTableTag;
         private bool tag_is_closing;
@@ -69,12 +69,8 @@ namespace com.selvano.common.parser
 
             this.tableToFlattenIDs = new List<int>();
             this.tableEnabled = true;
-            // This flag is static, so an old-version book turns inline-only tables on for every
-            // parser, and nothing shown turns it back off.
-            if (currentEBook.fileHeader.version < 2)
-            {
-                onlyInlineTables = true;
-            }
+            // An old-version book accepts inline tables only.
+            onlyInlineTables = currentEBook.fileHeader.version < 2;
 
             this.tableToFlattenIDs.Clear();
             this.tableEnabled = true;
@@ -638,9 +634,8 @@ namespace com.selvano.common.parser
                     }
                     
                     // When the book's header version is below 2, a table must carry attribute 60
-                    // to be accepted. Note that this flag is static and is set by the constructor
-                    // for all parsers.
-                    if (HTMLEBookParser.onlyInlineTables == true)
+                    // to be accepted.
+                    if (this.onlyInlineTables == true)
                     {
                         bool hasInlineAttribute = false;
                         for (int idx = 0; idx < this.attributeStack.Count; idx++)

@@ -20,7 +20,7 @@ namespace com.amazon.kcp.platform.Internal
 		private int imageCount;
 		private readonly TextWriter output;
 		private int pageHeight = 800;
-		private int pageWidth = 600;
+		private int pageWidth = 480;
 
 		public ConsoleApplicationCommands(TextWriter output, string imageFolder)
 		{

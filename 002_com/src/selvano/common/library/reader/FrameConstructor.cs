@@ -1489,9 +1489,9 @@ namespace com.selvano.common.library.reader
             int availableWidth = 0;
             int hyphenItemWidth = 0;
             int localeDescription = currentStyle.getTextProperties().getLanguageID();
-            // Chinese, Japanese and Korean text is never hyphenated. Returning false makes the
-            // caller add the run whole.
-            if (localeDescription == Locale.CHINESE || localeDescription == Locale.JAPANESE || localeDescription == Locale.KOREAN)
+            // Chinese, Japanese and Korean text (the primary language, the low byte of the
+            // locale) is never hyphenated. Returning false makes the caller add the run whole.
+            if ((localeDescription & 0xFF) == Locale.CHINESE || (localeDescription & 0xFF) == Locale.JAPANESE || (localeDescription & 0xFF) == Locale.KOREAN)
             {
                 return firstInsertionDone;
             }
