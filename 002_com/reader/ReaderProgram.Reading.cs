@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using com.amazon.foundation.Internal;
 using com.amazon.kcp.application;
 using com.amazon.kcp.library.models;
 using com.amazon.kcp.reader;
@@ -147,7 +148,11 @@ namespace com.amazon.kcp.platform.Internal
 		{
 			IBookNavigator navigator = document.getNavigator();
 			showLocation(document);
-			output.WriteLine("Page " + navigator.getPageNumber() + " of about " + navigator.getLastPageNumber() + " (estimated)");
+			// A Topaz book's navigator has no page numbers.
+			if (document is CMBPBookDocument)
+			{
+				output.WriteLine("Page " + navigator.getPageNumber() + " of about " + navigator.getLastPageNumber() + " (estimated)");
+			}
 		}
 
 		private void open(string argument)
@@ -174,6 +179,8 @@ namespace com.amazon.kcp.platform.Internal
 				return;
 			}
 			output.WriteLine("Opened \"" + book.getTitle() + "\" by " + shown(book.getAuthor()) + ".");
+			document.getShowBookDetailsEvent().register(new GenericCallback(new EventProviderCallback(() => output.WriteLine("The book asks for its details page in the store."))));
+			document.getShowBookBuyEvent().register(new GenericCallback(new EventProviderCallback(() => output.WriteLine("The book asks to be bought in the store."))));
 			showLocation(document);
 		}
 
@@ -206,9 +213,11 @@ namespace com.amazon.kcp.platform.Internal
 
 		private void gotoPosition(string argument)
 		{
-			withMobiBook((document, view) =>
+			withBook(document =>
 			{
-				int? position = number(argument, 0, view.position.getMaxPosition(), "Give a position in the book, 0 to " + view.position.getMaxPosition() + ".");
+				CMBPBookDocument mobi = document as CMBPBookDocument;
+				int last = mobi != null ? mobi.getBookViewManager().position.getMaxPosition() : ((CTPZBookNavigator)document.getNavigator()).getBook().lastID() - 1;
+				int? position = number(argument, 0, last, "Give a position in the book, 0 to " + last + ".");
 				if (position == null)
 				{
 					return;
@@ -276,8 +285,22 @@ namespace com.amazon.kcp.platform.Internal
 
 		private void toc(string argument)
 		{
-			withMobiBook((document, view) =>
+			withBook(document =>
 			{
+				CMBPBookDocument mobi = document as CMBPBookDocument;
+				if (mobi == null)
+				{
+					// A Topaz book names only the first page of its table of contents.
+					if (!document.getNavigator().hasTOC())
+					{
+						output.WriteLine("The book has no table of contents.");
+						return;
+					}
+					document.getNavigator().gotoTOC();
+					showLocation(document);
+					return;
+				}
+				BookViewManager view = mobi.getBookViewManager();
 				TOC contents = view.getTOC();
 				List<TOCItem> items = new List<TOCItem>();
 				for (TOCItem item = contents == null ? null : contents.getFirstTocSection(); item != null; item = contents.getNext(item))

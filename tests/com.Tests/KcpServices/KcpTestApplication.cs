@@ -179,9 +179,21 @@ namespace com.Tests.KcpServices
 		public readonly StringHttpFactory Http;
 		public readonly RecordingUpdateManager Updates;
 		private readonly TestLibraryController libraryController;
+		// The process-wide device and utilities, given back on Dispose for the program's tests.
+		private static IDeviceInformationProvider previousDevice;
+		private static com.amazon.system.Utilities previousUtilities;
 
 		public static KcpTestApplication create(Action<HttpExchange> responder, bool signedIn)
 		{
+			try
+			{
+				previousDevice = DeviceInformationProviderFactory.getProvider();
+			}
+			catch (com.amazon.foundation.util.Internal.IllegalStateException)
+			{
+				previousDevice = null;
+			}
+			previousUtilities = com.amazon.system.SynchronizationUtilities.getUtilities();
 			string folder = Path.Combine(Path.GetTempPath(), "kcp-services-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 			Directory.CreateDirectory(folder);
 			DeviceInformationProviderFactory.initialize(new TestDevice());
@@ -209,6 +221,11 @@ namespace com.Tests.KcpServices
 
 		public void Dispose()
 		{
+			DeviceInformationProviderFactory.initialize(previousDevice);
+			if (previousUtilities != null)
+			{
+				com.amazon.system.SynchronizationUtilities.setUtilities(previousUtilities);
+			}
 			try
 			{
 				Directory.Delete(Folder, true);

@@ -85,7 +85,7 @@ namespace com.amazon.kcp.sample {
 			// download and to-do managers listen to, so the sample uses the same instances.
 			authenticationManager = base.getAuthenticationManager();
 			// The reader comes first, since the library page is handed it.
-			_reader = new SampleReaderController(this);
+			_reader = new SampleReaderController(this, applicationCommand);
 			_library = new SampleLibraryController(this, fileFactory, fontfactory, imageFactory, security, applicationCommand,
 			        inflaterFactory, parserFactory, utilities);
 			_store = new SampleStoreController(this, imageFactory);

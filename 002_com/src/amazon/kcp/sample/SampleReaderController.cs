@@ -13,11 +13,13 @@ namespace com.amazon.kcp.sample
 	public class SampleReaderController : IReaderController, ISubAppController
 	{
 		private SampleApplicationController appController;
+		private com.selvano.common.library.reader.ApplicationCommands applicationCommands;
 		private CReaderPage readerPage;
 
-		public SampleReaderController(SampleApplicationController appController)
+		public SampleReaderController(SampleApplicationController appController, com.selvano.common.library.reader.ApplicationCommands applicationCommands)
 		{
 			this.appController = appController;
+			this.applicationCommands = applicationCommands;
 		}
 
 		/// <summary>
@@ -62,6 +64,8 @@ namespace com.amazon.kcp.sample
 			{
 				closeCurrentBook();
 			}
+			// The book's links out of it (external link, image, phone) go to the host's commands.
+			openedBook.setApplicationCommands(applicationCommands);
 			readerPage = new CReaderPage(openedBook, appController);
 			return readerPage;
 		}
