@@ -124,19 +124,22 @@ namespace com.amazon.kcp.platform.Internal
 			bool failed = false;
 			RegisterPage page = new RegisterPage(controller, new GenericCallback(() => succeeded = true), null);
 			page.getFailureEventProvider().register(new GenericCallback(() => failed = true));
-			page.register(words[0], words[1], page.getStatusTracker());
-			if (!waitForServer(() => succeeded || failed))
+			// A registration queues the first sync.
+			runSyncs(() =>
 			{
-				return;
-			}
-			if (failed)
-			{
-				output.WriteLine("The device is not registered.");
-				return;
-			}
-			output.WriteLine("Registered this device (" + authentication.getDeviceName() + ") to " + authentication.getUserName() + ".");
-			// The registration queued the first sync.
-			finishSyncs();
+				page.register(words[0], words[1], page.getStatusTracker());
+				if (!waitForServer(() => succeeded || failed))
+				{
+					return false;
+				}
+				if (failed)
+				{
+					output.WriteLine("The device is not registered.");
+					return false;
+				}
+				output.WriteLine("Registered this device (" + authentication.getDeviceName() + ") to " + authentication.getUserName() + ".");
+				return true;
+			}, SyncType.LOGIN);
 		}
 
 		private void deregister(string argument)
@@ -171,38 +174,48 @@ namespace com.amazon.kcp.platform.Internal
 				return;
 			}
 			SynchronizationManager manager = controller.getSynchronizationManager();
-			manager.sync(new SyncParameters(SyncType.MANUAL, null, DateTime.MinValue, null));
 			IBookDocument document = controller.reader().getCurrentBook();
-			if (document != null)
+			// The book's sync is dropped for a sample or a book without an ASIN.
+			bool book = document != null && !document.getBookInfo().isSample() && !string.IsNullOrEmpty(document.getBookInfo().getAsin());
+			runSyncs(() =>
 			{
-				manager.sync(new SyncParameters(SyncType.BOOK_MANUAL, document.getBookInfo(), DateTime.MinValue, null));
-			}
-			finishSyncs();
+				manager.sync(new SyncParameters(SyncType.MANUAL, null, DateTime.MinValue, null));
+				if (book)
+				{
+					manager.sync(new SyncParameters(SyncType.BOOK_MANUAL, document.getBookInfo(), DateTime.MinValue, null));
+				}
+				return true;
+			}, book ? SyncType.BOOK_MANUAL : SyncType.MANUAL);
 		}
 
 		/// <summary>
-		/// Waits for the syncs queued so far, telling each to-do item's result as it comes, then
-		/// sums up.
+		/// Runs start, which queues syncs, the last of type last (false: it queued none), and waits
+		/// until that one has finished, or until a deregistration has cancelled the syncs, telling
+		/// each to-do item's result as it comes; then sums up.
 		/// </summary>
-		private void finishSyncs()
+		private void runSyncs(Func<bool> start, SyncType last)
 		{
 			SynchronizationManager manager = controller.getSynchronizationManager();
+			AuthenticationManager authentication = controller.getAuthenticationManager();
 			SyncResult result = SyncResult.SUCCESS;
-			ICallback finished = new GenericCallback(() =>
+			bool finished = false;
+			ICallback onFinished = new GenericCallback(() =>
 			{
-				if (manager.getSyncParameters().getResult() != SyncResult.SUCCESS)
+				SyncParameters parameters = manager.getSyncParameters();
+				if (parameters.getResult() != SyncResult.SUCCESS)
 				{
-					result = manager.getSyncParameters().getResult();
+					result = parameters.getResult();
 				}
+				finished |= parameters.getType() == last;
 			});
-			manager.getSyncFinishedEvent().register(finished);
-			bool done = watchTodoItems(() => waitForServer(() => !manager.isSyncing()));
-			manager.getSyncFinishedEvent().unregister(finished);
+			manager.getSyncFinishedEvent().register(onFinished);
+			bool done = watchTodoItems(() => start() && waitForServer(() => finished || (!authentication.isAuthenticated() && !manager.isSyncing())));
+			manager.getSyncFinishedEvent().unregister(onFinished);
 			if (!done)
 			{
 				return;
 			}
-			if (!controller.getAuthenticationManager().isAuthenticated())
+			if (!authentication.isAuthenticated())
 			{
 				output.WriteLine("The server deregistered this device; its credentials and account secrets are cleared.");
 				return;

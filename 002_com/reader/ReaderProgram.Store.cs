@@ -195,7 +195,12 @@ namespace com.amazon.kcp.platform.Internal
 				output.WriteLine("There is no list to go on with; show one first.");
 				return;
 			}
-			if (!settled(((CAsyncPage)page).getAsyncModel()) || (list != null ? !list.canLoadMore() : !reviews.canLoadMore()))
+			if (!settled(((CAsyncPage)page).getAsyncModel()))
+			{
+				output.WriteLine("The page is still loading.");
+				return;
+			}
+			if (list != null ? !list.canLoadMore() : !reviews.canLoadMore())
 			{
 				output.WriteLine("That was the last page.");
 				return;
@@ -273,7 +278,7 @@ namespace com.amazon.kcp.platform.Internal
 				CSearchModel model = list.getModel();
 				if (number < 1 || number > model.getResultList().getCount())
 				{
-					output.WriteLine("Give the number of a book of the list, 1 to " + model.getResultList().getCount() + ".");
+					output.WriteLine(model.getResultList().getCount() == 0 ? "The list has no books." : "Give the number of a book of the list, 1 to " + model.getResultList().getCount() + ".");
 					return;
 				}
 				showCommandPage(new CDetailCommand(store(), controller.getWebConnector(), (IBookInfo)model.getResultList().get(number - 1)));
@@ -328,10 +333,8 @@ namespace com.amazon.kcp.platform.Internal
 		}
 
 		/// <summary>
-		/// Runs action on the detail page of the ASIN: an order, which ends in a buy-results page,
-		/// or in the page's buy-finished event when the order ends at once (no registered device)
-		/// and else in the second one (its command's idle, then kill event). Returns that
-		/// buy-results page, or null.
+		/// Runs action, an order, on the detail page of the ASIN until the order has ended; returns
+		/// the buy-results page it ended in, or null.
 		/// </summary>
 		private BuyResultsPage order(string asin, Action<CDetailPage> action)
 		{
@@ -349,8 +352,10 @@ namespace com.amazon.kcp.platform.Internal
 		}
 
 		/// <summary>
-		/// Runs action, which starts an order from page, until the order ends as endOfOrder's
-		/// caller says; returns the buy-results page it ended in, or null.
+		/// Runs action, which starts an order from page, until the order has ended: in a new page,
+		/// the buy-results page returned; or in finishedEvent, raised once while action runs (no
+		/// registered device), or else twice, by the command's idle event and then by its kill
+		/// event, after the page has shown the error.
 		/// </summary>
 		private BuyResultsPage endOfOrder(IBasePage page, IEventProvider finishedEvent, Action action)
 		{

@@ -36,6 +36,8 @@ namespace com.Tests
 
 		private static void start()
 		{
+			// The program reads the stand-in server's address (READER_SERVER) when it starts.
+			StandInServerHost server = StandInServerHost.Shared;
 			string data = Path.Combine(Path.GetTempPath(), "reader-start-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
 			MobiBookWriter.write(Path.Combine(data, "zebra.mobi"), "Zebra Days", "Adams, Ann", "B00000ZEB1", false, "<html><body><p>Stripes.</p></body></html>");

@@ -139,7 +139,8 @@ namespace com.amazon.system.net.Internal
 
 		public override void setTimeout(long millis)
 		{
-			timeout = (int)Math.Min(millis, int.MaxValue);
+			// 0 (no time given) waits as long as it takes.
+			timeout = millis <= 0 ? System.Threading.Timeout.Infinite : (int)Math.Min(millis, int.MaxValue);
 			if (request != null)
 			{
 				request.Timeout = timeout;

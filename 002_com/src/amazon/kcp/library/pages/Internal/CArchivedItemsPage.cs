@@ -39,7 +39,8 @@ namespace com.amazon.kcp.library.pages.Internal
 		}
 
 		/// <summary>
-		/// Queues the download of an owned book, or of its sample, and runs the to-do queue.
+		/// Queues the download of an owned book, of its sample, or of a personal document (content
+		/// type PDOC in the sync metadata), and runs the to-do queue.
 		/// </summary>
 		public static void downloadBook(IKindleApplicationController applicationController, IListableBook book)
 		{
@@ -48,8 +49,13 @@ namespace com.amazon.kcp.library.pages.Internal
 			{
 				return;
 			}
+			TodoItem.Type type = book.isSample() ? TodoItem.Type.BOOK_SAMPLE : TodoItem.Type.BOOK;
+			if (book is IMetadata && ((IMetadata)book).getCdeContentType() == "PDOC")
+			{
+				type = TodoItem.Type.PERSONAL;
+			}
 			LocalTodoManager todoManager = applicationController.getTodoManager();
-			todoManager.addItemToDownload(book.getAsin(), book.isSample() ? TodoItem.Type.BOOK_SAMPLE : TodoItem.Type.BOOK);
+			todoManager.addItemToDownload(book.getAsin(), type);
 			todoManager.execute();
 		}
 
