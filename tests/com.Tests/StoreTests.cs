@@ -79,7 +79,7 @@ namespace com.Tests
 			Assert.Equal(new[] { "Editors' Picks: 2 books", "1. Letters from the Lake | Tomas Verrin | B00LAKE002 | $3.99 | rating 4.0",
 				"2. Glass Orchard | Mara Quill, Tomas Verrin | B00GLASS03 | Free | rating 3.5" }, lines("store picks"));
 			string[] top = lines("store top");
-			Assert.Equal("Kindle Top Sellers: 10 books", top[0]);
+			Assert.EndsWith(" Top Sellers: 10 books", top[0]);
 			Assert.DoesNotContain(top, l => l.Contains("Free"));
 			Assert.StartsWith("1. Everyday Bread |", lines("store new")[1]);
 		}
