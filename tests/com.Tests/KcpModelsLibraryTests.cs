@@ -36,7 +36,7 @@ namespace com.Tests
 		private string addBook(string fileName, string title, string author, string asin, int lastRead)
 		{
 			string path = Path.Combine(folder, fileName);
-			MobiBookWriter.write(path, title, author, asin, false, "<html><body><p>" + title + "</p></body></html>");
+			MobiLayoutBook.write(path, title, author, asin, false, "<html><body><p>" + title + "</p></body></html>");
 			string settings = Path.ChangeExtension(path, ".mbp");
 			File.WriteAllBytes(settings, new byte[0]);
 			File.SetLastWriteTimeUtc(settings, new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(lastRead));

@@ -46,7 +46,7 @@ namespace com.Tests
 			{
 				text.Append("<p>Paragraph " + i + " of the book.</p>");
 			}
-			MobiBookWriter.write(Path.Combine(folder, "war.mobi"), "War", "Tolstoy", "B0000000W1", false, text.Append("</body></html>").ToString());
+			MobiLayoutBook.write(Path.Combine(folder, "war.mobi"), "War", "Tolstoy", "B0000000W1", false, text.Append("</body></html>").ToString());
 			GdiImageFactory images = new GdiImageFactory();
 			CLibraryCachedBookBuilderMobi builder = new CLibraryCachedBookBuilderMobi(null, fileSystem, new GdiFontFactory(), images,
 				new DeviceSecurity(folder, Path.Combine(folder, "serial"), null), null, null);

@@ -100,8 +100,8 @@ namespace com.Tests
 		{
 			// A plain PalmDoc book read before, whose old header allows inline tables only, leaves
 			// the tables of other books as they are.
-			MobiTextBook old = new MobiTextBook();
-			old.add("old", Encoding.ASCII.GetBytes("<html><body><p>Old.</p></body></html>"), 0, MobiTextBook.NONE, 0, 4096);
+			MobiLayoutPdbFactory old = new MobiLayoutPdbFactory();
+			old.files["old"] = new MobiLayoutBook("old", "<html><body><p>Old.</p></body></html>") { encoding = MobiLayoutBook.PLAIN_TEXT }.build();
 			new com.selvano.common.parser.HTMLEBookParser(new com.selvano.common.library.reader.bookreader.EBook("old", old, null));
 			MobiLayoutBook book = new MobiLayoutBook("Table", HEAD + "<p>Before the table</p><table border=\"1\"><tr><td>North</td><td>South</td></tr>"
 				+ "<tr><td>East</td><td>West</td></tr></table><p>Picture</p><img recindex=\"00001\"><p>After</p>" + TAIL);

@@ -257,6 +257,25 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void searchInAPlainTextBookGoesToEachOccurrenceAtItsExactPosition()
+		{
+			string story = "The tide came in.\r\nThe keeper lit the lamp, and the old keeper slept.\r\nBookkeepers count the boats.";
+			MobiLayoutBook book = new MobiLayoutBook("Tide Notes", story) { encoding = MobiLayoutBook.PLAIN_TEXT };
+			using (add("tide-notes.pdb", book.build()))
+			{
+				open("Tide Notes");
+				// Each occurrence, within a word too; then a text with a blank in it.
+				int first = story.IndexOf("keeper lit");
+				int second = story.IndexOf("keeper slept");
+				Assert.StartsWith("Found at position " + first + ": keeper lit the lamp", lines(reader.Command("search keeper"))[0]);
+				Assert.StartsWith("Found at position " + second + ": keeper slept.", lines(reader.Command("search next"))[0]);
+				Assert.StartsWith("Found at position " + story.IndexOf("keepers") + ": ", lines(reader.Command("search next"))[0]);
+				reader.Command("goto 0");
+				Assert.StartsWith("Found at position " + story.IndexOf("old keeper") + ": old keeper slept.", lines(reader.Command("search old keeper"))[0]);
+			}
+		}
+
+		[Fact]
 		public void wordIsLookedUpInTheDictionaryIndexAndItsEntryShown()
 		{
 			using (add("fruit-lookup.prc", ReadingBooks.dictionary().build()))

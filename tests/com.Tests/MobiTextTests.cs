@@ -18,11 +18,11 @@ namespace com.Tests
 	/// </summary>
 	public class MobiTextTests
 	{
-		private static EBook open(string text, int encoding, int compression, int recordSize)
+		private static EBook open(string text, int encoding, bool compressed, int recordSize)
 		{
-			MobiTextBook books = new MobiTextBook();
+			MobiLayoutPdbFactory books = new MobiLayoutPdbFactory();
 			Encoding codePage = encoding == 65001 ? Encoding.UTF8 : Encoding.GetEncoding(1252);
-			books.add("book", codePage.GetBytes(text), encoding, compression, 0, recordSize);
+			books.files["book"] = new MobiLayoutBook("book", codePage.GetBytes(text)) { encoding = encoding, compressed = compressed, recordSize = recordSize }.build();
 			return new EBook("book", books, null);
 		}
 
@@ -83,7 +83,7 @@ namespace com.Tests
 			string html = "<html><head><title>T</title><guide><reference title=\"Start\" type=\"text\" filepos=0000000123 /></guide></head>"
 				+ "<body><p align=\"center\">Caf&eacute; <b>bold</b> &amp; &#8212;<!-- a > b --></p><mbp:pagebreak/>"
 				+ "<P>Next&nbsp;page</P></body></html>";
-			EBook book = open(html, 65001, MobiTextBook.NONE, 4096);
+			EBook book = open(html, 65001, false, 4096);
 			Assert.True(HTMLEBookParser.isHtml(book));
 			HTMLEBookParser parser = new HTMLEBookParser(book);
 			parser.init(0, false, null);
@@ -115,7 +115,7 @@ namespace com.Tests
 			string html = "<html><body><p align=center width=\"-2em\" height=10%><font color=\"#f80\" size=+2>x</font>"
 				+ "<img recindex=\"00007\" align=middle></p><script>if (a < b) document.write('</b>');</script>"
 				+ "<div bgcolor=navy unknown=\"1 > 0\" class='no-ncx-support'>y</div></body></html>";
-			EBook book = open(html, 65001, MobiTextBook.NONE, 4096);
+			EBook book = open(html, 65001, false, 4096);
 			HTMLEBookParser parser = new HTMLEBookParser(book);
 			parser.init(0, false, null);
 			List<string> decoded = new List<string>();
@@ -139,8 +139,8 @@ namespace com.Tests
 		public void compressedAndUncompressedRecordsGiveTheSameText()
 		{
 			string text = "<html><body><p>lalalalala, the cat sat on the mattress of \u00C9t\u00E9\u2014 the cat sat on the hat.</p></body></html>";
-			string stored = readText(open(text, 65001, MobiTextBook.NONE, 32));
-			string compressed = readText(open(text, 65001, MobiTextBook.PALMDOC, 32));
+			string stored = readText(open(text, 65001, false, 32));
+			string compressed = readText(open(text, 65001, true, 32));
 
 			Assert.Equal(text, stored);
 			Assert.Equal(text, compressed);
@@ -150,8 +150,8 @@ namespace com.Tests
 		public void westernAndUtf8BooksDecode()
 		{
 			string text = "Caf\u00E9 \u20AC5 \u2013 \u0152uvre";
-			EBook western = open(text, 1252, MobiTextBook.PALMDOC, 4096);
-			EBook utf8 = open(text, 65001, MobiTextBook.NONE, 4096);
+			EBook western = open(text, 1252, true, 4096);
+			EBook utf8 = open(text, 65001, false, 4096);
 
 			Assert.Equal(text, readText(western));
 			Assert.Equal(text, readText(utf8));
@@ -165,8 +165,8 @@ namespace com.Tests
 		[Fact]
 		public void encryptedBookIsRefused()
 		{
-			MobiTextBook books = new MobiTextBook();
-			books.add("locked", Encoding.UTF8.GetBytes("<html><body>secret</body></html>"), 65001, MobiTextBook.NONE, 2, 4096);
+			MobiLayoutPdbFactory books = new MobiLayoutPdbFactory();
+			books.files["locked"] = new MobiLayoutBook("locked", "<html><body>secret</body></html>") { encryption = 2 }.build();
 
 			InvalidBookException refused = Assert.Throws<InvalidBookException>(() => new EBook("locked", books, null));
 			Assert.Equal(InvalidBookException.EXPIRED, refused.Message);
@@ -175,7 +175,7 @@ namespace com.Tests
 		[Fact]
 		public void plainTextBookGivesWordsBlanksAndLineBreaks()
 		{
-			EBook book = open("Hello  world\r\nA\tB", 0, MobiTextBook.NONE, 4096);
+			EBook book = open("Hello  world\r\nA\tB", 0, false, 4096);
 			Assert.False(HTMLEBookParser.isHtml(book));
 			TXTEBookParser parser = new TXTEBookParser(book);
 			parser.init(0, false, null);
@@ -251,7 +251,7 @@ namespace com.Tests
 		public void searchFindsWordsOverTagsAndEntities()
 		{
 			string html = "<html><body><p>The <b>cat</b> sat.</p><p>Caf&eacute; is here; the cat sat again.</p></body></html>";
-			EBook book = open(html, 65001, MobiTextBook.NONE, 4096);
+			EBook book = open(html, 65001, false, 4096);
 			FoundRecorder events = new FoundRecorder();
 			new SearchManager(book).search(events, "the cat", BookViewManager.Search.SEARCH_MATCH_CASE, false, 1, 0, int.MaxValue).Join();
 			new SearchManager(book).search(events, "CAFÉ IS", 0, false, 1, 0, int.MaxValue).Join();

@@ -128,8 +128,7 @@ namespace com.Tests
 			using (add("topaz-pages.tpz", TopazReadingBook.Write(null)))
 			{
 				open("Topaz Reading");
-				// Its first position is past 0, so a page before it counts as there, and it stays.
-				Assert.Equal(new[] { FIRST_PAGE }, command("prev"));
+				Assert.Equal(new[] { "This is the first page." }, command("prev"));
 				Assert.Equal(new[] { SECOND_PAGE }, command("next"));
 				Assert.Equal(new[] { CONTENTS_PAGE }, command("next"));
 				Assert.Equal(new[] { "This is the last page." }, command("next"));

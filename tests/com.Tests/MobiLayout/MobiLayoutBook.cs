@@ -6,14 +6,17 @@ using System.Text;
 namespace com.Tests
 {
 	/// <summary>
-	/// Writes a small MOBI book for the reader tests: a PDB with record 0 (PalmDoc and MOBI
-	/// headers, and EXTH metadata when an author, ASIN or cover is set), the UTF-8 HTML in text
-	/// records of 4096 bytes, uncompressed or PalmDoc compressed, then the images, then the INDX
-	/// records of an optional table of contents and dictionary index.
+	/// Writes a small MOBI book for the tests: a PDB with record 0 (PalmDoc and MOBI headers, and
+	/// EXTH metadata when an author, ASIN, cover or the sample flag is set), the text in records of
+	/// recordSize bytes, uncompressed or PalmDoc compressed, then the images, then the INDX
+	/// records of an optional table of contents and dictionary index. In UTF-8 each text record
+	/// ends with the bytes of a char it cuts, then one byte giving their count. With the encoding
+	/// PLAIN_TEXT, a plain PalmDoc text ("TEXt"/"REAd", Western) without MOBI header.
 	/// </summary>
 	internal class MobiLayoutBook
 	{
-		private const int RECORD_SIZE = 4096;
+		internal const int UTF8 = 65001;
+		internal const int PLAIN_TEXT = 0;
 		private const int ENGLISH = 9;
 
 		private readonly string title;
@@ -25,6 +28,10 @@ namespace com.Tests
 		private string asin;
 		private int cover = -1;
 		internal bool compressed;
+		internal bool sample;
+		internal int encoding = UTF8;
+		internal int encryption;
+		internal int recordSize = 4096;
 
 		/// <summary>
 		/// An entry of an index: its key and the values of its tags (absent tags are left out).
@@ -41,10 +48,28 @@ namespace com.Tests
 			}
 		}
 
-		internal MobiLayoutBook(string title, string html)
+		internal MobiLayoutBook(string title, string html) : this(title, Encoding.UTF8.GetBytes(html))
+		{
+		}
+
+		/// <summary>
+		/// A book of the text in its encoding.
+		/// </summary>
+		internal MobiLayoutBook(string title, byte[] text)
 		{
 			this.title = title;
-			text = Encoding.UTF8.GetBytes(html);
+			this.text = text;
+		}
+
+		/// <summary>
+		/// Writes to path a book of the html with that title, author and ASIN, a sample or not.
+		/// </summary>
+		internal static void write(string path, string title, string author, string asin, bool sample, string html)
+		{
+			MobiLayoutBook book = new MobiLayoutBook(title, html);
+			book.setMetadata(author, asin, -1);
+			book.sample = sample;
+			File.WriteAllBytes(path, book.build());
 		}
 
 		/// <summary>
@@ -138,11 +163,11 @@ namespace com.Tests
 		{
 			List<byte[]> records = new List<byte[]>();
 			records.Add(null);
-			for (int offset = 0; offset < text.Length; offset += RECORD_SIZE)
+			for (int offset = 0; offset < text.Length; offset += recordSize)
 			{
-				byte[] record = new byte[Math.Min(RECORD_SIZE, text.Length - offset)];
+				byte[] record = new byte[Math.Min(recordSize, text.Length - offset)];
 				Array.Copy(text, offset, record, 0, record.Length);
-				records.Add(compressed ? compress(record, offset + record.Length) : record);
+				records.Add(textRecord(record, offset + record.Length));
 			}
 			int textRecords = records.Count - 1;
 			int embedBase = records.Count;
@@ -164,21 +189,73 @@ namespace com.Tests
 		}
 
 		/// <summary>
-		/// The text record PalmDoc compressed, then, as the reader expects of UTF-8 text, the bytes
-		/// of a char the record cuts at end and their count.
+		/// The text record, PalmDoc compressed or not, then, as the reader expects of UTF-8 text,
+		/// the bytes of a char the record cuts at end and their count.
 		/// </summary>
-		private byte[] compress(byte[] record, int end)
+		private byte[] textRecord(byte[] record, int end)
 		{
 			MemoryStream s = new MemoryStream();
-			byte[] packed = MobiTextBook.palmDoc(record);
-			s.Write(packed, 0, packed.Length);
-			int overlap = 0;
-			while (end + overlap < text.Length && (text[end + overlap] & 0xC0) == 0x80)
+			byte[] stored = compressed ? palmDoc(record) : record;
+			s.Write(stored, 0, stored.Length);
+			if (encoding == UTF8)
 			{
-				s.WriteByte(text[end + overlap++]);
+				int overlap = 0;
+				while (end + overlap < text.Length && (text[end + overlap] & 0xC0) == 0x80)
+				{
+					s.WriteByte(text[end + overlap++]);
+				}
+				s.WriteByte((byte)overlap);
 			}
-			s.WriteByte((byte)overlap);
 			return s.ToArray();
+		}
+
+		/// <summary>
+		/// PalmDoc compression: back references of 3 to 10 bytes, space plus char pairs, and
+		/// single bytes (behind a count of 1 when they would read as a code).
+		/// </summary>
+		private static byte[] palmDoc(byte[] input)
+		{
+			List<byte> output = new List<byte>();
+			int i = 0;
+			while (i < input.Length)
+			{
+				int bestLength = 0;
+				int bestDistance = 0;
+				for (int distance = 1; distance <= Math.Min(i, 2047); distance++)
+				{
+					int length = 0;
+					while (length < 10 && i + length < input.Length && input[i + length] == input[i - distance + length])
+					{
+						length++;
+					}
+					if (length > bestLength)
+					{
+						bestLength = length;
+						bestDistance = distance;
+					}
+				}
+				if (bestLength >= 3)
+				{
+					int code = 0x8000 | (bestDistance << 3) | (bestLength - 3);
+					output.Add((byte)(code >> 8));
+					output.Add((byte)code);
+					i += bestLength;
+				}
+				else if (input[i] == ' ' && i + 1 < input.Length && input[i + 1] >= 0x40 && input[i + 1] < 0x80)
+				{
+					output.Add((byte)(input[i + 1] ^ 0x80));
+					i += 2;
+				}
+				else
+				{
+					if (input[i] >= 0x80 || (input[i] >= 1 && input[i] <= 8))
+					{
+						output.Add(1);
+					}
+					output.Add(input[i++]);
+				}
+			}
+			return output.ToArray();
 		}
 
 		private byte[] buildRecord0(int textRecords, int embedBase, int tocIndex, int dicIndex)
@@ -190,13 +267,17 @@ namespace com.Tests
 			int16(s, 0);
 			integer(s, text.Length);
 			int16(s, textRecords);
-			int16(s, RECORD_SIZE);
+			int16(s, recordSize);
+			int16(s, encryption);
 			int16(s, 0);
-			int16(s, 0);
+			if (encoding == PLAIN_TEXT)
+			{
+				return s.ToArray();
+			}
 			s.Write(Encoding.ASCII.GetBytes("MOBI"), 0, 4);
 			integer(s, 232);
 			integer(s, 2);
-			integer(s, 65001);
+			integer(s, encoding);
 			integer(s, 0x1234);
 			integer(s, 6);
 			integer(s, dicIndex);
@@ -237,8 +318,8 @@ namespace com.Tests
 		}
 
 		/// <summary>
-		/// The EXTH block of the author (100), ASIN (113) and cover (201), padded to 4 bytes; empty
-		/// when none is set.
+		/// The EXTH block of the author (100), ASIN (113), sample flag (115) and cover (201), padded
+		/// to 4 bytes; empty when none is set.
 		/// </summary>
 		private byte[] buildExth()
 		{
@@ -254,6 +335,13 @@ namespace com.Tests
 					items.Write(value, 0, value.Length);
 					count++;
 				}
+			}
+			if (sample)
+			{
+				integer(items, 115);
+				integer(items, 12);
+				integer(items, 1);
+				count++;
 			}
 			if (cover >= 0)
 			{
@@ -335,7 +423,7 @@ namespace com.Tests
 			master.WriteByte((byte)(entries.Count >> 8));
 			master.WriteByte((byte)entries.Count);
 			byte[] masterRecord = finishIndexRecord(master, masterOffsets, 56, 1);
-			put(masterRecord, 28, 65001);
+			put(masterRecord, 28, UTF8);
 			put(masterRecord, 32, ENGLISH);
 			put(masterRecord, 36, entries.Count);
 			put(masterRecord, 52, strings.Length > 0 ? 1 : 0);
@@ -373,11 +461,11 @@ namespace com.Tests
 		{
 			MemoryStream s = new MemoryStream();
 			byte[] name = new byte[32];
-			byte[] n = Encoding.ASCII.GetBytes(title.Replace(' ', '_'));
+			byte[] n = Encoding.ASCII.GetBytes(title);
 			Array.Copy(n, name, Math.Min(n.Length, 31));
 			s.Write(name, 0, 32);
 			s.Write(new byte[28], 0, 28);
-			s.Write(Encoding.ASCII.GetBytes("BOOKMOBI"), 0, 8);
+			s.Write(Encoding.ASCII.GetBytes(encoding == PLAIN_TEXT ? "TEXtREAd" : "BOOKMOBI"), 0, 8);
 			integer(s, records.Count);
 			integer(s, 0);
 			int16(s, records.Count);

@@ -169,9 +169,7 @@ namespace com.Tests
 		/// </summary>
 		internal static byte[] encrypted()
 		{
-			MobiTextBook books = new MobiTextBook();
-			books.add("Locked", Encoding.UTF8.GetBytes("<html><body><p>Nobody may read this.</p></body></html>"), 65001, MobiTextBook.NONE, 2, 4096);
-			return books.files["Locked"];
+			return new MobiLayoutBook("Locked", "<html><body><p>Nobody may read this.</p></body></html>") { encryption = 2 }.build();
 		}
 	}
 }

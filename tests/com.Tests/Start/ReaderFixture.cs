@@ -40,8 +40,8 @@ namespace com.Tests
 			StandInServerHost server = StandInServerHost.Shared;
 			string data = Path.Combine(Path.GetTempPath(), "reader-start-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
-			MobiBookWriter.write(Path.Combine(data, "zebra.mobi"), "Zebra Days", "Adams, Ann", "B00000ZEB1", false, "<html><body><p>Stripes.</p></body></html>");
-			MobiBookWriter.write(Path.Combine(data, "apple.prc"), "Apple Orchard", "Young, Yves", "B00000APL2", true, "<html><body><p>Trees.</p></body></html>");
+			MobiLayoutBook.write(Path.Combine(data, "zebra.mobi"), "Zebra Days", "Adams, Ann", "B00000ZEB1", false, "<html><body><p>Stripes.</p></body></html>");
+			MobiLayoutBook.write(Path.Combine(data, "apple.prc"), "Apple Orchard", "Young, Yves", "B00000APL2", true, "<html><body><p>Trees.</p></body></html>");
 
 			StringBuilder text = new StringBuilder();
 			TextWriter writer = TextWriter.Synchronized(new StringWriter(text));

@@ -34,7 +34,7 @@ namespace com.selvano.common.parser
 			if (!HTMLEBookParser.isHtml(currentEBook))
 			{
 				this.pLexer = new EBookLexer(currentEBook);
-				this.pLexer.init_lexer(LexingTables._CTXTLLexerinit);
+				this.pLexer.init_lexer(LexingTables._CSearchTXTLLexerinit);
 			}
 			else
 			{

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace com.selvano.common.parser
 {
 	/// <summary>
-	/// The tables of the lexers EllieLexer runs: plain text (TXT books), HTML books, HTML search
-	/// and XML (web-service answers). Each table is a set of automata, one per global lexing
+	/// The tables of the lexers EllieLexer runs: plain text (TXT books), HTML books, search in
+	/// either and XML (web-service answers). Each table is a set of automata, one per global lexing
 	/// state, whose accepting nodes name an action: the token given to the parser
 	/// (EBookLexer.ID_*), whether the token is returned at all (action type 0 or 1; 2 skips it)
 	/// and, with flag 32, the global state lexing goes on in.
@@ -260,6 +260,12 @@ namespace com.selvano.common.parser
 		public static readonly SLexerInit _CSearchMLLLexerinit = buildSearch();
 
 		/// <summary>
+		/// Search in plain-text books: each char, blanks and line ends too, is a token of its own
+		/// (ID_WORD), as in HTML search.
+		/// </summary>
+		public static readonly SLexerInit _CSearchTXTLLexerinit = buildTextSearch();
+
+		/// <summary>
 		/// XML. Global states: 7 content (the SAX parser's idle state), 2 tag name, 3
 		/// attributes, 4 rest of an ignored tag, 6 and 9 values in double and single quotes,
 		/// 8 CDATA content.
@@ -433,6 +439,16 @@ namespace com.selvano.common.parser
 			t.stateStart[0] = s0;
 			t.stateStart[1] = s1;
 			t.stateStart[2] = s2;
+			t.startState = 0;
+			return t;
+		}
+
+		private static SLexerInit buildTextSearch()
+		{
+			SLexerInit t = new SLexerInit();
+			int s0 = t.node();
+			t.other(s0, t.node(t.action(ACTION_TOKEN, 0, EBookLexer.ID_WORD)));
+			t.stateStart[0] = s0;
 			t.startState = 0;
 			return t;
 		}

@@ -242,8 +242,9 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public bool isPreviousPageAvailable()
 		{
-			// Any position past 0 counts as having something before it.
-			return getPosition() >= 1;
+			// Positions are the book's IDs, which start at the first ID of page 1 (0 is no ID),
+			// so anything past that has something before it.
+			return getPosition() > book.firstID(1);
 		}
 
 		public void nextLine()
