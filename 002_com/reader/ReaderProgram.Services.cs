@@ -365,6 +365,9 @@ namespace com.amazon.kcp.platform.Internal
 			output.WriteLine("Downloading \"" + title + "\"...");
 			CArchivedItemsPage.downloadBook(controller, book);
 			bool done = waitForServer(() => succeeded != null);
+			// The library adds the book through work it posted to the program's thread before the
+			// item was processed.
+			context.runPending();
 			todo.getItemProcessedEvent().unregister(processed);
 			todo.getItemErrorEvent().unregister(failed);
 			if (done)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using com.amazon.foundation;
 using com.amazon.foundation.Internal;
 using com.amazon.kcp.application;
@@ -54,12 +53,12 @@ namespace com.Tests
 		private static SyncResult runSync(KcpTestApplication app, SyncType type, ILocalBookInfo book, DateTime deadline)
 		{
 			SynchronizationManager manager = app.getSynchronizationManager();
-			ManualResetEventSlim finished = new ManualResetEventSlim();
+			bool finished = false;
 			SyncResult result = SyncResult.NOT_STARTED;
-			ICallback onFinished = new GenericCallback(() => { result = manager.getSyncParameters().getResult(); finished.Set(); });
+			ICallback onFinished = new GenericCallback(() => { result = manager.getSyncParameters().getResult(); finished = true; });
 			manager.getSyncFinishedEvent().register(onFinished);
 			manager.sync(new SyncParameters(type, book, deadline, null));
-			Assert.True(finished.Wait(20000), "sync did not finish");
+			Assert.True(app.waitFor(() => finished), "sync did not finish");
 			manager.getSyncFinishedEvent().unregister(onFinished);
 			return result;
 		}
@@ -180,8 +179,8 @@ namespace com.Tests
 			}));
 
 			todo.syncWithRemoteTodo(false, CallbackPriority.CBP_HIGH);
-			KcpTestApplication.waitFor(() => !app.getAuthenticationManager().isAuthenticated());
-			KcpTestApplication.waitFor(() => todo.getQueueSize() == 0);
+			Assert.True(app.waitFor(() => !app.getAuthenticationManager().isAuthenticated()));
+			Assert.True(app.waitFor(() => todo.getQueueSize() == 0));
 
 			Assert.Single(app.Http.To("/FSDownloadContent?type=EBOK&key=B1&"));
 			Assert.Single(app.Http.To("/removeItems?type=EBOK&action=UPD_ANOT&key=B2&complete_status=CANCELLED&"));
@@ -214,7 +213,7 @@ namespace com.Tests
 			using KcpTestApplication app = KcpTestApplication.create(exchange => { exchange.Status = 200; exchange.Response = response; }, true);
 			TodoModel model = new TodoModel();
 
-			bool error = execute(new GetItemsWebservice(app.getWebConnector()).createGetItemsRequest(app.getUpdateManager(), app.getAuthenticationManager(), model, 5, null, TodoModel.PULL_REASON_MANUAL_SYNC));
+			bool error = execute(app, new GetItemsWebservice(app.getWebConnector()).createGetItemsRequest(app.getUpdateManager(), app.getAuthenticationManager(), model, 5, null, TodoModel.PULL_REASON_MANUAL_SYNC));
 
 			Assert.False(error);
 			HttpExchange exchange = Assert.Single(app.Http.Exchanges);
@@ -250,33 +249,33 @@ namespace com.Tests
 			book.setAsin("B5");
 			model.setBookDetails(book);
 
-			Assert.False(execute(client.createBuyRequest(app.getAuthenticationManager(), model, null)));
+			Assert.False(execute(app, client.createBuyRequest(app.getAuthenticationManager(), model, null)));
 			HttpExchange exchange = Assert.Single(app.Http.Exchanges);
 			Assert.Equal("https://store.example/gp/g7g/xml/list/V1/Buy?asin=B5&clientID=TYPE1", exchange.Url);
 			Assert.Equal("x-fsn=COOKIE", exchange.Headers["cookie"]);
 			Assert.Equal(new object[] { "Thanks", "O-1", false }, new object[] { model.getMessage(), model.getOrderID(), model.wasAlreadyOwned() });
 
 			response = "<Response><OrderID>O-0</OrderID><DateAcquired>2010-01-01</DateAcquired></Response>";
-			Assert.False(execute(client.createBuyRequest(app.getAuthenticationManager(), model, null)));
+			Assert.False(execute(app, client.createBuyRequest(app.getAuthenticationManager(), model, null)));
 			Assert.True(model.wasAlreadyOwned());
 
 			response = "<KindleWebServicesError><BuyError><ErrorMessage>No card</ErrorMessage></BuyError></KindleWebServicesError>";
 			RecordingTracker tracker = new RecordingTracker();
 			BuyResultsModel refused = new BuyResultsModel();
 			refused.setBookDetails(book);
-			Assert.True(execute(client.createBuyRequest(app.getAuthenticationManager(), refused, tracker)));
+			Assert.True(execute(app, client.createBuyRequest(app.getAuthenticationManager(), refused, tracker)));
 			Assert.Equal("BuyError:No card", tracker.State);
 		}
 
 		/// <summary>
 		/// Runs a request to its end through an executor, as the commands do; true on error.
 		/// </summary>
-		private static bool execute(IAsynchronousCallback request)
+		private static bool execute(KcpTestApplication app, IAsynchronousCallback request)
 		{
 			CAsynchronousCallbackExecutor executor = new CAsynchronousCallbackExecutor();
-			ManualResetEventSlim done = new ManualResetEventSlim();
-			executor.execute(request, new GenericCallback(() => done.Set()));
-			Assert.True(done.Wait(20000), "request did not end");
+			bool done = false;
+			executor.execute(request, new GenericCallback(() => done = true));
+			Assert.True(app.waitFor(() => done), "request did not end");
 			return executor.hasError();
 		}
 

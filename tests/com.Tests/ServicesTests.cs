@@ -99,6 +99,35 @@ namespace com.Tests
 			return int.Parse(line.Substring(0, line.IndexOf('.')));
 		}
 
+		/// <summary>
+		/// Waits, ten seconds at most, until the condition holds: the program saves the sync
+		/// metadata and the covers on threads of their own, which may still be writing when the
+		/// command has ended.
+		/// </summary>
+		private static void whenSaved(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(10);
+			while (!condition() && DateTime.UtcNow < end)
+			{
+				Thread.Sleep(20);
+			}
+		}
+
+		/// <summary>
+		/// The file's text ("" while there is none), read while the program may be writing it.
+		/// </summary>
+		private static string text(string path)
+		{
+			if (!File.Exists(path))
+			{
+				return "";
+			}
+			using (StreamReader file = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+			{
+				return file.ReadToEnd();
+			}
+		}
+
 		private Acknowledgement acknowledgement(string action, string key)
 		{
 			return server.getAcknowledgements().LastOrDefault(a => a.action == action && a.key == key);
@@ -233,7 +262,9 @@ namespace com.Tests
 			string said = reader.Command("archived");
 
 			Assert.Contains("A Short Guide to Star Maps | Ilse Norden | B00STAR004 | EBOK | not downloaded", said);
-			Assert.Contains("B00STAR004", File.ReadAllText(Path.Combine(reader.Folder, "system", "KindleSyncMetadataCache.xml")));
+			string cache = Path.Combine(reader.Folder, "system", "KindleSyncMetadataCache.xml");
+			whenSaved(() => text(cache).Contains("B00STAR004"));
+			Assert.Contains("B00STAR004", text(cache));
 		}
 
 		[Fact]
@@ -269,7 +300,9 @@ namespace com.Tests
 
 			Assert.Contains("A Short Guide to Star Maps: cover 133x200", said);
 			Assert.DoesNotContain("no cover", said);
-			Assert.NotEmpty(Directory.GetFiles(Path.Combine(reader.Folder, "system", "AIcovers")));
+			string covers = Path.Combine(reader.Folder, "system", "AIcovers");
+			whenSaved(() => Directory.Exists(covers) && Directory.GetFiles(covers).Length > 0);
+			Assert.NotEmpty(Directory.GetFiles(covers));
 		}
 
 		[Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Threading;
 using com.amazon.foundation;
 using com.amazon.foundation.Internal.net;
 using com.amazon.kcp.application;
@@ -18,6 +17,7 @@ using com.amazon.kcp.store;
 using com.amazon.system.drawing;
 using com.amazon.system.io.Internal;
 using com.amazon.system.net;
+using com.amazon.system.util.Internal;
 using com.amazon.winphone.util;
 
 namespace com.Tests.KcpServices
@@ -126,6 +126,19 @@ namespace com.Tests.KcpServices
 	}
 
 	/// <summary>
+	/// The test's thread as the program's thread: work posted to it runs while the test waits
+	/// (KcpTestApplication.waitFor), as the program runs it between and during its commands.
+	/// </summary>
+	public class QueuedUtilities : com.amazon.system.Utilities
+	{
+		public readonly ProgramThreadContext Context = new ProgramThreadContext();
+		public bool hasEventThread() { return true; }
+		public bool isEventThread() { return Context.isProgramThread(); }
+		public void invokeAndWait(Runnable runnable) { Context.Send(state => runnable.run(), null); }
+		public void invokeLater(Runnable runnable) { Context.Post(state => runnable.run(), null); }
+	}
+
+	/// <summary>
 	/// Signs as "VERB path", so a test can see what a request signed.
 	/// </summary>
 	public class TextRequestSigner : IRequestSigner
@@ -171,7 +184,8 @@ namespace com.Tests.KcpServices
 
 	/// <summary>
 	/// The application wired as the program wires it (AbstractApplicationController), over a
-	/// temporary folder and the string HTTP double. Signed in when asked.
+	/// temporary folder and the string HTTP double, with the creating thread as its program's
+	/// thread. Signed in when asked.
 	/// </summary>
 	public class KcpTestApplication : AbstractApplicationController, IDisposable
 	{
@@ -179,6 +193,7 @@ namespace com.Tests.KcpServices
 		public readonly StringHttpFactory Http;
 		public readonly RecordingUpdateManager Updates;
 		private readonly TestLibraryController libraryController;
+		private readonly QueuedUtilities utilities;
 		// The process-wide device and utilities, given back on Dispose for the program's tests.
 		private static IDeviceInformationProvider previousDevice;
 		private static com.amazon.system.Utilities previousUtilities;
@@ -206,16 +221,17 @@ namespace com.Tests.KcpServices
 				storage.setValue("key", "KEY");
 			}
 			StringHttpFactory http = new StringHttpFactory(responder);
-			return new KcpTestApplication(folder, http, storage, new RecordingUpdateManager());
+			return new KcpTestApplication(folder, http, storage, new RecordingUpdateManager(), new QueuedUtilities());
 		}
 
-		private KcpTestApplication(string folder, StringHttpFactory http, ISecureStorage storage, RecordingUpdateManager updates)
-			: base(new HeldDelayedCallbackFactory(), new HttpWebConnector(http, new InlineUtilities()), new FileConnectionFactory(folder),
+		private KcpTestApplication(string folder, StringHttpFactory http, ISecureStorage storage, RecordingUpdateManager updates, QueuedUtilities utilities)
+			: base(new HeldDelayedCallbackFactory(), new HttpWebConnector(http, utilities), new FileConnectionFactory(folder),
 				storage, new TextRequestSigner(), null, updates, "1.0.0.5", "KCPTest")
 		{
 			Folder = folder;
 			Http = http;
 			Updates = updates;
+			this.utilities = utilities;
 			libraryController = new TestLibraryController(this);
 		}
 
@@ -236,19 +252,14 @@ namespace com.Tests.KcpServices
 		}
 
 		/// <summary>
-		/// Waits until the condition holds; the requests run on their own threads.
+		/// Runs the work the requests post to the program's thread until the condition holds, for
+		/// 20 seconds at most; tells whether it holds.
 		/// </summary>
-		public static void waitFor(Func<bool> condition)
+		public bool waitFor(Func<bool> condition)
 		{
 			DateTime end = DateTime.Now.AddSeconds(20);
-			while (!condition())
-			{
-				if (DateTime.Now > end)
-				{
-					throw new TimeoutException("condition not reached");
-				}
-				Thread.Sleep(10);
-			}
+			utilities.Context.runUntil(() => condition() || DateTime.Now > end);
+			return condition();
 		}
 
 		public override void exit() { }

@@ -14,8 +14,8 @@ namespace com.amazon.foundation.Internal.net {
 	using Utils = com.amazon.kcp.util.Utils;
 
 	/// <summary>
-	/// Runs one download on its own thread and streams it to the data observer. Status and progress
-	/// go through invokeUtilities.invokeLater. Teardown happens once, guarded by isStopped.
+	/// Runs one download on its own thread and streams it to the data observer. Status, progress
+	/// and the kill go through invokeUtilities.invokeLater. Teardown happens once, guarded by isStopped.
 	/// </summary>
 	public sealed class HttpWebConnectorRequest : WebConnectorRequest, IAsynchronousCallback, ICallback, Runnable {
 		
@@ -420,16 +420,16 @@ namespace com.amazon.foundation.Internal.net {
 		}
 		
 		/// <summary>
-		/// isStopped makes this one-shot. The observer is dropped only after kill listeners have
-		/// been notified.
+		/// isStopped makes this one-shot. The kill is posted to the program's thread after the
+		/// request is marked stopped, so a kill listener that kills it again finds it stopped.
 		/// </summary>
 		private void stopReading() {
 			if (!isStopped) {
 				closeConnection();
 				Runnable kr = new KillRunnable(this);
-				kr.run();
 				dataObserver = null;
 				isStopped = true;
+				invokeUtilities.invokeLater(kr);
 			}
 		}
 		

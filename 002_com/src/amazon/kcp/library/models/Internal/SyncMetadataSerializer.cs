@@ -13,17 +13,24 @@ namespace com.amazon.kcp.library.models.Internal
 {
     /// <summary>
     /// Writes the sync time and the add/update list of ISyncMetadata to path as XML. The runnable
-    /// shows up in the task manager as an IO task.
+    /// shows up in the task manager as an IO task. The list's entries are taken when it is made, on
+    /// the caller's thread, because run writes them on a thread of its own while the list may change.
     /// </summary>
     public class SyncMetadataSerializer : Runnable
     {
         private IFileConnectionFactory fileConnection;
         private string path;
         private ISyncMetadata syncMetadata;
+        private IMetadata[] entries;
 
         public SyncMetadataSerializer(ISyncMetadata syncMetadata, IFileConnectionFactory fileConnection, string path)
         {
             this.syncMetadata = syncMetadata;
+            entries = new IMetadata[syncMetadata.getResultList().getCount()];
+            for (int i = 0; i < entries.Length; i++)
+            {
+                entries[i] = (IMetadata)syncMetadata.getResultList().get(i);
+            }
             this.fileConnection = fileConnection;
             this.path = path;
         }
@@ -46,7 +53,7 @@ namespace com.amazon.kcp.library.models.Internal
 
                 if (outputStream != null)
                 {
-                    WebServiceObjectList list = syncMetadata.getResultList();
+                    IMetadata[] list = entries;
                     // Yields give other tasks a turn during long writes, once before writing and
                     // once per entry.
                     taskControl.Yield();          
@@ -58,44 +65,44 @@ namespace com.amazon.kcp.library.models.Internal
 
                     WriteToStream(outputStream, "<add_update_list>");
 
-                    for (int count = list.getCount(), index = 0; index < count; index++)
+                    for (int count = list.Length, index = 0; index < count; index++)
                     {
                         taskControl.Yield();
 
                         WriteToStream(outputStream, "<meta_data>");
                         // asin
-                        WriteToStream(outputStream, "<ASIN>" + TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getAsin()) + "</ASIN>");
+                        WriteToStream(outputStream, "<ASIN>" + TernaryTree.html_entities_encode(list[index].getAsin()) + "</ASIN>");
 
                         // title
-                        WriteToStream(outputStream, "<title>" + TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getTitle()) + "</title>");
+                        WriteToStream(outputStream, "<title>" + TernaryTree.html_entities_encode(list[index].getTitle()) + "</title>");
 
                         // authors
                         WriteToStream(outputStream, "<authors>");
-                        for (int index2 = 0; index2 < ((IMetadata)list.get(index)).getAuthors().Count; index2++)
+                        for (int index2 = 0; index2 < list[index].getAuthors().Count; index2++)
                         {
                             WriteToStream(outputStream, "<author>" +
-                                    TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getAuthors()[index2]) + "</author>");
+                                    TernaryTree.html_entities_encode(list[index].getAuthors()[index2]) + "</author>");
                         }
                         WriteToStream(outputStream, "</authors>");
 
                         // publishers
                         WriteToStream(outputStream, "<publishers>");
-                        for (int index2 = 0; index2 < ((IMetadata)list.get(index)).getPublishers().Count; index2++)
+                        for (int index2 = 0; index2 < list[index].getPublishers().Count; index2++)
                         {
                             taskControl.Yield();
                             WriteToStream(outputStream, "<publisher>" +
-                                    TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getPublishers()[index2]) + "</publisher>");
+                                    TernaryTree.html_entities_encode(list[index].getPublishers()[index2]) + "</publisher>");
                         }
                         WriteToStream(outputStream, "</publishers>");
 
                         // publication_date
-                        WriteToStream(outputStream, "<publication_date>" + TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getPublicationDate()) + "</publication_date>");
+                        WriteToStream(outputStream, "<publication_date>" + TernaryTree.html_entities_encode(list[index].getPublicationDate()) + "</publication_date>");
 
                         // content_cde_type
-                        WriteToStream(outputStream, "<cde_contenttype>" + TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getCdeContentType()) + "</cde_contenttype>");
+                        WriteToStream(outputStream, "<cde_contenttype>" + TernaryTree.html_entities_encode(list[index].getCdeContentType()) + "</cde_contenttype>");
 
                         // content_type
-                        WriteToStream(outputStream, "<content_type>" + TernaryTree.html_entities_encode(((IMetadata)list.get(index)).getContentType()) + "</content_type>");
+                        WriteToStream(outputStream, "<content_type>" + TernaryTree.html_entities_encode(list[index].getContentType()) + "</content_type>");
 
                         WriteToStream(outputStream, "</meta_data>");
                     }
