@@ -89,6 +89,23 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void ThrottledSyncQueuedBehindAPullEndsWhenItSkipsThePull()
+		{
+			using KcpTestApplication app = KcpTestApplication.create(answerSyncAndTodo, true);
+			SynchronizationManager manager = app.getSynchronizationManager();
+			int finished = 0;
+			manager.getSyncFinishedEvent().register(new GenericCallback(() => finished++));
+
+			// The launch sync starts when the login sync ends, inside the end of its pull, and
+			// finds the pull just made.
+			manager.sync(new SyncParameters(SyncType.LOGIN, null, DateTime.MinValue, null));
+			manager.sync(new SyncParameters(SyncType.LAUNCH, null, DateTime.MinValue, null));
+			Assert.True(app.waitFor(() => finished == 2), "the queued sync did not finish");
+			Assert.False(manager.isSyncing());
+			Assert.Single(app.Http.To("/getItems"));
+		}
+
+		[Fact]
 		public void BookSyncsUploadTheJournalAsTheirTypeSaysAndFetchTheLastPageRead()
 		{
 			using KcpTestApplication app = KcpTestApplication.create(answerSyncAndTodo, true);

@@ -447,6 +447,7 @@ namespace com.amazon.topaz
         /**
  * Returns the page number that will contain the id
  */
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override int pageForID(int idToFind)
         {
             loadDetails();

@@ -39,6 +39,12 @@ namespace com.amazon.kcp.application.Internal
 		private readonly ICallback getItemsFinishedCallback;
 		private readonly ICallback lookingForRetryCallback;
 		private readonly List<TodoItem> lookingFor = new List<TodoItem>();
+		/// <summary>
+		/// Values of the sync-finished event still to raise: a listener may start the next sync,
+		/// whose pull can end (a skipped one) while the event is raised, and the event refuses a
+		/// nested raise, so that end is raised after the current one.
+		/// </summary>
+		private readonly List<int> syncFinishedValues = new List<int>();
 		private int lookingForPulls;
 		private int minTodoItemRequestInterval;
 		private long lastPullTime;
@@ -148,7 +154,7 @@ namespace com.amazon.kcp.application.Internal
 			if (throttled && !isPullDue())
 			{
 				Log.log(Log.LOG_INFORMATION, "TODO: pull skipped, minimum interval not reached");
-				syncFinishedEvent.notifyListeners(1);
+				notifySyncFinished(1);
 				queue.execute();
 				return;
 			}
@@ -196,7 +202,7 @@ namespace com.amazon.kcp.application.Internal
 			if (getItemsExecutor.hasError())
 			{
 				Log.log(Log.LOG_ERROR, "TODO: getItems failed");
-				syncFinishedEvent.notifyListeners(0);
+				notifySyncFinished(0);
 			}
 			else
 			{
@@ -208,7 +214,7 @@ namespace com.amazon.kcp.application.Internal
 					lookingFor.RemoveAll(wanted => wanted.coreValuesEqual(item));
 					queue.insert(item, true);
 				}
-				syncFinishedEvent.notifyListeners(1);
+				notifySyncFinished(1);
 			}
 			lookingForPulls++;
 			if (lookingFor.Count > 0 && lookingForPulls < LOOKING_FOR_MAX_PULLS)
@@ -216,6 +222,20 @@ namespace com.amazon.kcp.application.Internal
 				delayedCallbackFactory.createDelayedCallack(LOOKING_FOR_RETRY_DELAY_MS, lookingForRetryCallback).execute();
 			}
 			queue.execute();
+		}
+
+		private void notifySyncFinished(int value)
+		{
+			syncFinishedValues.Add(value);
+			if (syncFinishedValues.Count > 1)
+			{
+				return;
+			}
+			for (int i = 0; i < syncFinishedValues.Count; i++)
+			{
+				syncFinishedEvent.notifyListeners(syncFinishedValues[i]);
+			}
+			syncFinishedValues.Clear();
 		}
 
 		private void onLookingForRetry()

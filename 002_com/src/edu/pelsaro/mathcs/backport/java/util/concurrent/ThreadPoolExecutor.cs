@@ -127,17 +127,17 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent
 				{
 					return null;
 				}
-				if (rs == SHUTDOWN)
-				{
-					return (Runnable)workQueue.poll();
-				}
-				bool timed;
-				lock (mainLock)
-				{
-					timed = workers.Count > corePoolSize;
-				}
 				try
 				{
+					if (rs == SHUTDOWN)
+					{
+						return (Runnable)workQueue.poll();
+					}
+					bool timed;
+					lock (mainLock)
+					{
+						timed = workers.Count > corePoolSize;
+					}
 					object r = timed ? workQueue.poll(keepAliveNanos, TimeUnit.NANOSECONDS) : workQueue.take();
 					if (r != null)
 					{
@@ -153,7 +153,7 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent
 				}
 				catch (System.Threading.ThreadInterruptedException)
 				{
-					// Woken by shutdown: the loop reads the new state.
+					// Woken by shutdown, in a wait or while taking a lock: the loop reads the new state.
 				}
 			}
 		}
@@ -166,7 +166,8 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent
 			{
 				while (task != null || (task = getTask()) != null)
 				{
-					lock (w.runLock)
+					enterUninterruptibly(w.runLock);
+					try
 					{
 						// An interrupt that shutdown aimed at this worker while it was picking up
 						// the task is dropped, so it does not hit the task.
@@ -191,6 +192,10 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent
 							Log.log(Log.ERROR, "ThreadPoolExecutor: task failed", e);
 						}
 					}
+					finally
+					{
+						Monitor.Exit(w.runLock);
+					}
 					task = null;
 				}
 			}
@@ -202,7 +207,8 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent
 
 		private void workerDone(Worker w)
 		{
-			lock (mainLock)
+			enterUninterruptibly(mainLock);
+			try
 			{
 				workers.Remove(w);
 				if (runState == RUNNING)
@@ -215,6 +221,29 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent
 				else
 				{
 					tryTerminate();
+				}
+			}
+			finally
+			{
+				Monitor.Exit(mainLock);
+			}
+		}
+
+		/// <summary>
+		/// Takes the lock as Java's lock() does: in .NET a Thread.Interrupt also breaks the wait
+		/// for a lock, and one that shutdown meant for an idle worker is dropped here.
+		/// </summary>
+		private static void enterUninterruptibly(object lockObject)
+		{
+			while (true)
+			{
+				try
+				{
+					Monitor.Enter(lockObject);
+					return;
+				}
+				catch (System.Threading.ThreadInterruptedException)
+				{
 				}
 			}
 		}
