@@ -618,14 +618,15 @@ namespace com.amazon.kcp.Internal.webservices
 
 		/// <summary>
 		/// This marks the request as failed even if no status tracker is set to receive the report.
+		/// The report comes first: execute ends the request as soon as it sees the error.
 		/// </summary>
 		private void setWebserviceError(string state, string substate)
 		{
-			setError(true);
 			if (statusTracker != null)
 			{
 				statusTracker.reportState(state, substate);
 			}
+			setError(true);
 		}
 
 		/// <summary>
