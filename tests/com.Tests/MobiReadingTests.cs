@@ -21,63 +21,9 @@ namespace com.Tests
 			this.reader = reader;
 		}
 
-		private static string[] lines(string text)
-		{
-			return text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToArray();
-		}
-
-		/// <summary>
-		/// Removes a book of the test from the shared data folder again.
-		/// </summary>
-		private class Added : IDisposable
-		{
-			private readonly ReaderFixture reader;
-			internal readonly string path;
-
-			internal Added(ReaderFixture reader, string path)
-			{
-				this.reader = reader;
-				this.path = path;
-			}
-
-			internal string settings()
-			{
-				return Path.ChangeExtension(path, ".mbp");
-			}
-
-			public void Dispose()
-			{
-				reader.Command("close");
-				File.Delete(path);
-				File.Delete(settings());
-				reader.Command("refresh");
-			}
-		}
-
-		/// <summary>
-		/// Puts the book in the data folder and reads the folder again; disposing the result closes
-		/// the book and removes it with its settings file.
-		/// </summary>
-		private Added add(string file, byte[] book)
-		{
-			string path = Path.Combine(reader.Folder, file);
-			File.WriteAllBytes(path, book);
-			reader.Command("refresh");
-			return new Added(reader, path);
-		}
-
-		/// <summary>
-		/// Opens the book of that title through its number in the listing.
-		/// </summary>
-		private string open(string title)
-		{
-			string line = lines(reader.Command("library")).First(l => l.Substring(l.IndexOf(". ") + 2).StartsWith(title + " |"));
-			return reader.Command("open " + line.Substring(0, line.IndexOf('.')));
-		}
-
 		private string[] text()
 		{
-			return lines(reader.Command("text"));
+			return reader.Lines("text");
 		}
 
 		private string journal()
@@ -88,9 +34,9 @@ namespace com.Tests
 		[Fact]
 		public void bookOpensAtItsStartThenAtTheLastPageReadThatCloseSaves()
 		{
-			using (Added book = add("harbour-open.prc", ReadingBooks.novel().build()))
+			using (ReaderFixture.Added book = reader.Add("harbour-open.prc", ReadingBooks.novel().build()))
 			{
-				string[] opened = lines(open("Harbour Lights"));
+				string[] opened = reader.Open("Harbour Lights");
 				Assert.Equal("Opened \"Harbour Lights\" by Marlow, Edith.", opened[0]);
 				Assert.Matches(@"^Locations \d+-\d+ of \d+, \d+% read$", opened[1]);
 				// No page was read yet: the book opens where its guide says the reading starts.
@@ -98,19 +44,19 @@ namespace com.Tests
 				reader.Command("next");
 				Assert.Equal("The Storm", text()[0]);
 
-				Assert.Equal(new[] { "Closed \"Harbour Lights\"; its last page read is saved." }, lines(reader.Command("close")));
+				Assert.Equal(new[] { "Closed \"Harbour Lights\"; its last page read is saved." }, reader.Lines("close"));
 				Assert.True(File.Exists(book.settings()));
 				Assert.Contains("key=\"B00HARBOR1\"", journal());
 				Assert.Contains("<last_read ", journal());
-				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, lines(reader.Command("text")));
+				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, reader.Lines("text"));
 
-				open("Harbour Lights");
+				reader.Open("Harbour Lights");
 				Assert.Equal("The Storm", text()[0]);
 			}
-			using (add("fruit-open.prc", ReadingBooks.dictionary().build()))
+			using (reader.Add("fruit-open.prc", ReadingBooks.dictionary().build()))
 			{
 				// Neither a page read nor a start in the guide: the first page.
-				open("Pocket Fruit Dictionary");
+				reader.Open("Pocket Fruit Dictionary");
 				Assert.Equal("apple: the round fruit of a tree of the rose family, with red or green skin.", text()[0]);
 			}
 		}
@@ -119,28 +65,28 @@ namespace com.Tests
 		public void pagesTurnAndTheBookJumpsToPositionsCoverAndStartAndBack()
 		{
 			MobiLayoutBook novel = ReadingBooks.novel();
-			using (add("harbour-pages.prc", novel.build()))
+			using (reader.Add("harbour-pages.prc", novel.build()))
 			{
-				open("Harbour Lights");
+				reader.Open("Harbour Lights");
 				reader.Command("prev");
 				Assert.Equal(new[] { "Contents", "The Harbour", "The Storm", "The Lamp" }, text());
-				Assert.Equal(new[] { "This is the first page." }, lines(reader.Command("prev")));
+				Assert.Equal(new[] { "This is the first page." }, reader.Lines("prev"));
 				reader.Command("next");
 				reader.Command("next");
 				reader.Command("next");
 				Assert.Equal("The Lamp", text()[0]);
-				Assert.Equal(new[] { "This is the last page." }, lines(reader.Command("next")));
-				string[] progress = lines(reader.Command("progress"));
+				Assert.Equal(new[] { "This is the last page." }, reader.Lines("next"));
+				string[] progress = reader.Lines("progress");
 				Assert.Equal("Locations 12-16 of 16, 99% read", progress[0]);
 				Assert.Matches(@"^Page \d+ of about \d+ \(estimated\)$", progress[1]);
 
 				reader.Command("goto " + novel.positionOf("<a id=\"chapter1\">"));
 				Assert.Equal("The Storm", text()[0]);
-				Assert.Matches(@"^Give a position in the book, 0 to \d+\.$", lines(reader.Command("goto 999999"))[0]);
+				Assert.Matches(@"^Give a position in the book, 0 to \d+\.$", reader.Lines("goto 999999")[0]);
 				Assert.Equal("The Storm", text()[0]);
 
 				// The cover is the first image, drawn alone on its page.
-				Assert.Equal(new[] { "Locations 1-1 of 16, 0% read" }, lines(reader.Command("cover")));
+				Assert.Equal(new[] { "Locations 1-1 of 16, 0% read" }, reader.Lines("cover"));
 				Assert.Empty(text());
 				reader.Command("start");
 				Assert.Equal("The Harbour", text()[0]);
@@ -182,18 +128,18 @@ namespace com.Tests
 		public void pageIsSavedAsAPictureOfItsTextAndTheFontLaysItOutAgain()
 		{
 			string png = Path.Combine(reader.Folder, "page.png");
-			using (add("harbour-picture.prc", ReadingBooks.novel().build()))
+			using (reader.Add("harbour-picture.prc", ReadingBooks.novel().build()))
 			{
-				open("Harbour Lights");
+				reader.Open("Harbour Lights");
 				string[] small = text();
-				Assert.Equal(new[] { "Saved the page in " + png + "." }, lines(reader.Command("page " + png)));
+				Assert.Equal(new[] { "Saved the page in " + png + "." }, reader.Lines("page " + png));
 				// The text of the chapter's first page is drawn in black on white, from the top
 				// margin down to the end of its eleven lines; below it the page is empty.
 				int[] rows = inkedRows(png);
 				Assert.InRange(rows[0], 30, 45);
 				Assert.InRange(rows[1], 170, 200);
 
-				Assert.Matches(@"^Locations \d+-\d+ of 16", lines(reader.Command("font 30"))[0]);
+				Assert.Matches(@"^Locations \d+-\d+ of 16", reader.Lines("font 30")[0]);
 				string[] large = text();
 				Assert.Equal("The Harbour", large[0]);
 				Assert.Equal("Edith came down to the", large[1]);
@@ -207,19 +153,19 @@ namespace com.Tests
 		[Fact]
 		public void tableOfContentsListsTheIndexAndOpensItsEntries()
 		{
-			using (add("harbour-toc.prc", ReadingBooks.novel().build()))
+			using (reader.Add("harbour-toc.prc", ReadingBooks.novel().build()))
 			{
-				open("Harbour Lights");
-				Assert.Equal(new[] { "1. The Harbour", "2. The Storm", "3. The Lamp" }, lines(reader.Command("toc")));
-				string[] opened = lines(reader.Command("toc 3"));
+				reader.Open("Harbour Lights");
+				Assert.Equal(new[] { "1. The Harbour", "2. The Storm", "3. The Lamp" }, reader.Lines("toc"));
+				string[] opened = reader.Lines("toc 3");
 				Assert.Equal("The Lamp", opened[0]);
 				Assert.Equal("The Lamp", text()[0]);
-				Assert.Equal(new[] { "Give the number of an entry of the table of contents, 1 to 3." }, lines(reader.Command("toc 4")));
+				Assert.Equal(new[] { "Give the number of an entry of the table of contents, 1 to 3." }, reader.Lines("toc 4"));
 			}
-			using (add("fruit-toc.prc", ReadingBooks.dictionary().build()))
+			using (reader.Add("fruit-toc.prc", ReadingBooks.dictionary().build()))
 			{
-				open("Pocket Fruit Dictionary");
-				Assert.Equal(new[] { "The book has no table of contents." }, lines(reader.Command("toc")));
+				reader.Open("Pocket Fruit Dictionary");
+				Assert.Equal(new[] { "The book has no table of contents." }, reader.Lines("toc"));
 			}
 		}
 
@@ -227,32 +173,32 @@ namespace com.Tests
 		public void searchGoesToEachOccurrenceAtItsExactPosition()
 		{
 			MobiLayoutBook novel = ReadingBooks.novel();
-			using (add("harbour-search.prc", novel.build()))
+			using (reader.Add("harbour-search.prc", novel.build()))
 			{
-				open("Harbour Lights");
+				reader.Open("Harbour Lights");
 				int first = novel.positionOf("keeper of the lighthouse");
 				int second = novel.positionOf("keeper's notes");
-				string[] found = lines(reader.Command("search keeper"));
+				string[] found = reader.Lines("search keeper");
 				Assert.StartsWith("Found at position " + first + ": keeper of the lighthouse waved", found[0]);
 				Assert.Matches(@"^Locations \d+-\d+ of 16", found[1]);
 				Assert.StartsWith("keeper of the lighthouse waved", text()[0]);
-				Assert.StartsWith("Found at position " + second + ": keeper's notes", lines(reader.Command("search next"))[0]);
-				Assert.StartsWith("Found at position " + first + ": ", lines(reader.Command("search prev"))[0]);
+				Assert.StartsWith("Found at position " + second + ": keeper's notes", reader.Lines("search next")[0]);
+				Assert.StartsWith("Found at position " + first + ": ", reader.Lines("search prev")[0]);
 
 				// From the start of the last chapter: any case matches its title, -c only "the" in
 				// small letters; "he" is found within "The", with -w only as a word.
 				int title = novel.positionOf("The Lamp</h2>");
 				reader.Command("toc 3");
-				Assert.StartsWith("Found at position " + title + ": The Lamp", lines(reader.Command("search THE"))[0]);
+				Assert.StartsWith("Found at position " + title + ": The Lamp", reader.Lines("search THE")[0]);
 				reader.Command("toc 3");
-				Assert.StartsWith("Found at position " + novel.positionOf("the top") + ": the top", lines(reader.Command("search -c the"))[0]);
+				Assert.StartsWith("Found at position " + novel.positionOf("the top") + ": the top", reader.Lines("search -c the")[0]);
 				reader.Command("toc 3");
-				Assert.StartsWith("Found at position " + (title + 1) + ": ", lines(reader.Command("search he"))[0]);
+				Assert.StartsWith("Found at position " + (title + 1) + ": ", reader.Lines("search he")[0]);
 				reader.Command("toc 3");
-				Assert.StartsWith("Found at position " + novel.positionOf("he said") + ": he said", lines(reader.Command("search -w he"))[0]);
+				Assert.StartsWith("Found at position " + novel.positionOf("he said") + ": he said", reader.Lines("search -w he")[0]);
 
-				Assert.Equal(new[] { "\"zebra\" is not found from this page on." }, lines(reader.Command("search zebra")));
-				Assert.Equal(new[] { "\"zebra\" is not found before this page." }, lines(reader.Command("search prev")));
+				Assert.Equal(new[] { "\"zebra\" is not found from this page on." }, reader.Lines("search zebra"));
+				Assert.Equal(new[] { "\"zebra\" is not found before this page." }, reader.Lines("search prev"));
 			}
 		}
 
@@ -261,48 +207,48 @@ namespace com.Tests
 		{
 			string story = "The tide came in.\r\nThe keeper lit the lamp, and the old keeper slept.\r\nBookkeepers count the boats.";
 			MobiLayoutBook book = new MobiLayoutBook("Tide Notes", story) { encoding = MobiLayoutBook.PLAIN_TEXT };
-			using (add("tide-notes.pdb", book.build()))
+			using (reader.Add("tide-notes.pdb", book.build()))
 			{
-				open("Tide Notes");
+				reader.Open("Tide Notes");
 				// Each occurrence, within a word too; then a text with a blank in it.
 				int first = story.IndexOf("keeper lit");
 				int second = story.IndexOf("keeper slept");
-				Assert.StartsWith("Found at position " + first + ": keeper lit the lamp", lines(reader.Command("search keeper"))[0]);
-				Assert.StartsWith("Found at position " + second + ": keeper slept.", lines(reader.Command("search next"))[0]);
-				Assert.StartsWith("Found at position " + story.IndexOf("keepers") + ": ", lines(reader.Command("search next"))[0]);
+				Assert.StartsWith("Found at position " + first + ": keeper lit the lamp", reader.Lines("search keeper")[0]);
+				Assert.StartsWith("Found at position " + second + ": keeper slept.", reader.Lines("search next")[0]);
+				Assert.StartsWith("Found at position " + story.IndexOf("keepers") + ": ", reader.Lines("search next")[0]);
 				reader.Command("goto 0");
-				Assert.StartsWith("Found at position " + story.IndexOf("old keeper") + ": old keeper slept.", lines(reader.Command("search old keeper"))[0]);
+				Assert.StartsWith("Found at position " + story.IndexOf("old keeper") + ": old keeper slept.", reader.Lines("search old keeper")[0]);
 			}
 		}
 
 		[Fact]
 		public void wordIsLookedUpInTheDictionaryIndexAndItsEntryShown()
 		{
-			using (add("fruit-lookup.prc", ReadingBooks.dictionary().build()))
+			using (reader.Add("fruit-lookup.prc", ReadingBooks.dictionary().build()))
 			{
-				open("Pocket Fruit Dictionary");
-				Assert.Equal(new[] { "cherry", "cherry: a small round red or black fruit with a stone." }, lines(reader.Command("lookup cherry")));
+				reader.Open("Pocket Fruit Dictionary");
+				Assert.Equal(new[] { "cherry", "cherry: a small round red or black fruit with a stone." }, reader.Lines("lookup cherry"));
 				Assert.Equal("cherry: a small round red or black fruit with a stone.", text()[0]);
-				Assert.Equal(new[] { "\"durian\" is not in the dictionary." }, lines(reader.Command("lookup durian")));
+				Assert.Equal(new[] { "\"durian\" is not in the dictionary." }, reader.Lines("lookup durian"));
 			}
-			using (add("harbour-lookup.prc", ReadingBooks.novel().build()))
+			using (reader.Add("harbour-lookup.prc", ReadingBooks.novel().build()))
 			{
-				open("Harbour Lights");
-				Assert.Equal(new[] { "The open book is not a dictionary." }, lines(reader.Command("lookup harbour")));
+				reader.Open("Harbour Lights");
+				Assert.Equal(new[] { "The open book is not a dictionary." }, reader.Lines("lookup harbour"));
 			}
 		}
 
 		[Fact]
 		public void annotationsAreKeptInTheSettingsFileAndTheJournal()
 		{
-			using (Added book = add("harbour-notes.prc", ReadingBooks.novel().build()))
+			using (ReaderFixture.Added book = reader.Add("harbour-notes.prc", ReadingBooks.novel().build()))
 			{
-				open("Harbour Lights");
-				Assert.Equal(new[] { "Bookmark added." }, lines(reader.Command("bookmark")));
-				Assert.StartsWith("Note added at position ", lines(reader.Command("note Ask the keeper"))[0]);
-				Assert.Equal(new[] { "Highlighted: Edith came down" }, lines(reader.Command("highlight 3 5")));
-				Assert.Equal(new[] { "Give the numbers of the first and last words to highlight, counted from 1 on the page." }, lines(reader.Command("highlight 5 3")));
-				string[] listed = lines(reader.Command("annotations"));
+				reader.Open("Harbour Lights");
+				Assert.Equal(new[] { "Bookmark added." }, reader.Lines("bookmark"));
+				Assert.StartsWith("Note added at position ", reader.Lines("note Ask the keeper")[0]);
+				Assert.Equal(new[] { "Highlighted: Edith came down" }, reader.Lines("highlight 3 5"));
+				Assert.Equal(new[] { "Give the numbers of the first and last words to highlight, counted from 1 on the page." }, reader.Lines("highlight 5 3"));
+				string[] listed = reader.Lines("annotations");
 				Assert.Equal(3, listed.Length);
 				Assert.Contains(listed, l => l.Contains("bookmark at location ") && l.EndsWith(": The Harbour Edith came down to the harbour"));
 				Assert.Contains(listed, l => l.Contains("note at location ") && l.EndsWith(": Ask the keeper"));
@@ -314,10 +260,10 @@ namespace com.Tests
 				reader.Command("close");
 				Assert.Contains(">Ask the keeper</note>", journal());
 
-				open("Harbour Lights");
-				Assert.Equal(listed, lines(reader.Command("annotations")));
-				Assert.Equal(new[] { "Bookmark removed." }, lines(reader.Command("bookmark")));
-				Assert.Equal(2, lines(reader.Command("annotations")).Length);
+				reader.Open("Harbour Lights");
+				Assert.Equal(listed, reader.Lines("annotations"));
+				Assert.Equal(new[] { "Bookmark removed." }, reader.Lines("bookmark"));
+				Assert.Equal(2, reader.Lines("annotations").Length);
 				Assert.Contains("<bookmark action=\"delete\"", reader.Command("export"));
 			}
 		}
@@ -325,20 +271,20 @@ namespace com.Tests
 		[Fact]
 		public void linksOfThePageAreFollowed()
 		{
-			using (add("harbour-links.prc", ReadingBooks.novel().build()))
+			using (reader.Add("harbour-links.prc", ReadingBooks.novel().build()))
 			{
-				open("Harbour Lights");
-				Assert.Equal(new[] { "Phone: 5550100" }, lines(reader.Command("link 1")).Take(1));
-				Assert.Equal(new[] { "Link: http://harbour.example/charts" }, lines(reader.Command("link 2")).Take(1));
-				Assert.Equal(new[] { "The page has 2 links." }, lines(reader.Command("link 3")));
+				reader.Open("Harbour Lights");
+				Assert.Equal(new[] { "Phone: 5550100" }, reader.Lines("link 1").Take(1));
+				Assert.Equal(new[] { "Link: http://harbour.example/charts" }, reader.Lines("link 2").Take(1));
+				Assert.Equal(new[] { "The page has 2 links." }, reader.Lines("link 3"));
 
 				// The contents page links to the chapters.
 				reader.Command("prev");
-				string[] moved = lines(reader.Command("link 2"));
+				string[] moved = reader.Lines("link 2");
 				Assert.Matches(@"^Locations \d+-\d+ of 16", moved.Last());
 				Assert.Equal("The Storm", text()[0]);
 
-				string image = lines(reader.Command("link 1"))[0];
+				string image = reader.Lines("link 1")[0];
 				Assert.StartsWith("Image: ", image);
 				Assert.Equal(ReadingBooks.picture(80, 60), File.ReadAllBytes(image.Substring(7)));
 			}
@@ -347,9 +293,9 @@ namespace com.Tests
 		[Fact]
 		public void wordsAtALineEndAreHyphenatedByTheDefaultEngineOnANarrowPage()
 		{
-			using (add("harbour-narrow.prc", ReadingBooks.novel().build()))
+			using (reader.Add("harbour-narrow.prc", ReadingBooks.novel().build()))
 			{
-				open("Harbour Lights");
+				reader.Open("Harbour Lights");
 				reader.Command("font 40");
 				reader.Command("next");
 				string[] page = text();
@@ -366,26 +312,26 @@ namespace com.Tests
 		public void sampleBooksOfTheCheckoutAreRead()
 		{
 			string books = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "002_com", "reader", "books");
-			using (add("harbour-lights.prc", File.ReadAllBytes(Path.Combine(books, "harbour-lights.prc"))))
-			using (add("fruit-dictionary.prc", File.ReadAllBytes(Path.Combine(books, "fruit-dictionary.prc"))))
+			using (reader.Add("harbour-lights.prc", File.ReadAllBytes(Path.Combine(books, "harbour-lights.prc"))))
+			using (reader.Add("fruit-dictionary.prc", File.ReadAllBytes(Path.Combine(books, "fruit-dictionary.prc"))))
 			{
-				open("Harbour Lights");
+				reader.Open("Harbour Lights");
 				Assert.Equal("The Harbour", text()[0]);
-				Assert.Equal(3, lines(reader.Command("toc")).Length);
-				open("Pocket Fruit Dictionary");
-				Assert.Equal("cherry: a small round red or black fruit with a stone.", lines(reader.Command("lookup cherry")).Last());
+				Assert.Equal(3, reader.Lines("toc").Length);
+				reader.Open("Pocket Fruit Dictionary");
+				Assert.Equal("cherry: a small round red or black fruit with a stone.", reader.Lines("lookup cherry").Last());
 			}
 		}
 
 		[Fact]
 		public void fileThatIsNoBookAndEncryptedBookAreNotOpened()
 		{
-			using (add("torn.prc", ReadingBooks.tornPages()))
-			using (add("locked.prc", ReadingBooks.encrypted()))
+			using (reader.Add("torn.prc", ReadingBooks.tornPages()))
+			using (reader.Add("locked.prc", ReadingBooks.encrypted()))
 			{
-				Assert.Contains("Could not open \"Torn Pages\": the file is not a readable book.", lines(open("Torn Pages")));
-				Assert.Contains("Could not open \"Locked\": the book is encrypted.", lines(open("Locked")));
-				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, lines(reader.Command("next")));
+				Assert.Contains("Could not open \"Torn Pages\": the file is not a readable book.", reader.Open("Torn Pages"));
+				Assert.Contains("Could not open \"Locked\": the book is encrypted.", reader.Open("Locked"));
+				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, reader.Lines("next"));
 			}
 		}
 	}

@@ -22,25 +22,20 @@ namespace com.Tests
 			this.reader = reader;
 		}
 
-		private static string[] lines(string text)
-		{
-			return text.Split(new[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToArray();
-		}
-
 		[Fact]
 		public void ListsSortsAndDeletesTheBooksOfTheDataFolder()
 		{
-			string[] listing = lines(reader.Command("library"));
+			string[] listing = reader.Lines("library");
 			Assert.Equal(2, listing.Length);
 			Assert.Contains("Zebra Days | Adams, Ann | B00000ZEB1 | book", listing.Select(l => l.Substring(3)));
 			Assert.Contains("Apple Orchard | Young, Yves | B00000APL2 | sample", listing.Select(l => l.Substring(3)));
 
-			Assert.Equal(new[] { "1. Zebra Days | Adams, Ann | B00000ZEB1 | book", "2. Apple Orchard | Young, Yves | B00000APL2 | sample" }, lines(reader.Command("sort author")));
-			Assert.Equal(new[] { "1. Apple Orchard | Young, Yves | B00000APL2 | sample", "2. Zebra Days | Adams, Ann | B00000ZEB1 | book" }, lines(reader.Command("sort title")));
+			Assert.Equal(new[] { "1. Zebra Days | Adams, Ann | B00000ZEB1 | book", "2. Apple Orchard | Young, Yves | B00000APL2 | sample" }, reader.Lines("sort author"));
+			Assert.Equal(new[] { "1. Apple Orchard | Young, Yves | B00000APL2 | sample", "2. Zebra Days | Adams, Ann | B00000ZEB1 | book" }, reader.Lines("sort title"));
 
-			Assert.Equal(new[] { "Deleted: Apple Orchard" }, lines(reader.Command("delete 1")));
+			Assert.Equal(new[] { "Deleted: Apple Orchard" }, reader.Lines("delete 1"));
 			Assert.False(File.Exists(Path.Combine(reader.Folder, "apple.prc")));
-			Assert.Equal(new[] { "1. Zebra Days | Adams, Ann | B00000ZEB1 | book" }, lines(reader.Command("library")));
+			Assert.Equal(new[] { "1. Zebra Days | Adams, Ann | B00000ZEB1 | book" }, reader.Lines("library"));
 		}
 
 		[Fact]

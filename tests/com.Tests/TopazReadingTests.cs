@@ -36,58 +36,6 @@ namespace com.Tests
 			SynchronizationUtilities.setUtilities(new EventThreadUtilities());
 		}
 
-		private static string[] lines(string text)
-		{
-			return text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToArray();
-		}
-
-		/// <summary>
-		/// Removes a book of the test from the shared data folder again.
-		/// </summary>
-		private class Added : IDisposable
-		{
-			private readonly ReaderFixture reader;
-			internal readonly string path;
-
-			internal Added(ReaderFixture reader, string path)
-			{
-				this.reader = reader;
-				this.path = path;
-			}
-
-			internal string settings()
-			{
-				return Path.ChangeExtension(path, ".mbp");
-			}
-
-			public void Dispose()
-			{
-				reader.Command("close");
-				File.Delete(path);
-				File.Delete(settings());
-				reader.Command("refresh");
-			}
-		}
-
-		private Added add(string file, byte[] book)
-		{
-			string path = Path.Combine(reader.Folder, file);
-			File.WriteAllBytes(path, book);
-			reader.Command("refresh");
-			return new Added(reader, path);
-		}
-
-		private string[] open(string title)
-		{
-			string line = lines(reader.Command("library")).First(l => l.Substring(l.IndexOf(". ") + 2).StartsWith(title + " |"));
-			return lines(reader.Command("open " + line.Substring(0, line.IndexOf('.'))));
-		}
-
-		private string[] command(string line)
-		{
-			return lines(reader.Command(line));
-		}
-
 		/// <summary>
 		/// Runs work on the program's thread with the book open in the reader.
 		/// </summary>
@@ -101,19 +49,19 @@ namespace com.Tests
 		[Fact]
 		public void bookOpensAtTheLastPageReadThatCloseSavesElseAtItsFirstPage()
 		{
-			using (Added book = add("topaz-open.tpz", TopazReadingBook.Write(null)))
+			using (ReaderFixture.Added book = reader.Add("topaz-open.tpz", TopazReadingBook.Write(null)))
 			{
-				Assert.Equal(new[] { "Opened \"Topaz Reading\" by Tess Topaz.", FIRST_PAGE }, open("Topaz Reading"));
-				Assert.Equal(new[] { SECOND_PAGE }, command("next"));
-				Assert.Equal(new[] { "Closed \"Topaz Reading\"; its last page read is saved." }, command("close"));
+				Assert.Equal(new[] { "Opened \"Topaz Reading\" by Tess Topaz.", FIRST_PAGE }, reader.Open("Topaz Reading"));
+				Assert.Equal(new[] { SECOND_PAGE }, reader.Lines("next"));
+				Assert.Equal(new[] { "Closed \"Topaz Reading\"; its last page read is saved." }, reader.Lines("close"));
 				Assert.True(File.Exists(book.settings()));
 
-				Assert.Equal(SECOND_PAGE, open("Topaz Reading")[1]);
+				Assert.Equal(SECOND_PAGE, reader.Open("Topaz Reading")[1]);
 				reader.Command("close");
 				BookTesting.setLPROverride(BookTesting.LPR_OVERRIDE_GO_TO_BEGINNING);
 				try
 				{
-					Assert.Equal(FIRST_PAGE, open("Topaz Reading")[1]);
+					Assert.Equal(FIRST_PAGE, reader.Open("Topaz Reading")[1]);
 				}
 				finally
 				{
@@ -125,14 +73,14 @@ namespace com.Tests
 		[Fact]
 		public void pagesTurnToTheEndsOfTheBookWhichGoesToItsContentsPageAndToPositions()
 		{
-			using (add("topaz-pages.tpz", TopazReadingBook.Write(null)))
+			using (reader.Add("topaz-pages.tpz", TopazReadingBook.Write(null)))
 			{
-				open("Topaz Reading");
-				Assert.Equal(new[] { "This is the first page." }, command("prev"));
-				Assert.Equal(new[] { SECOND_PAGE }, command("next"));
-				Assert.Equal(new[] { CONTENTS_PAGE }, command("next"));
-				Assert.Equal(new[] { "This is the last page." }, command("next"));
-				Assert.Equal(new[] { SECOND_PAGE }, command("prev"));
+				reader.Open("Topaz Reading");
+				Assert.Equal(new[] { "This is the first page." }, reader.Lines("prev"));
+				Assert.Equal(new[] { SECOND_PAGE }, reader.Lines("next"));
+				Assert.Equal(new[] { CONTENTS_PAGE }, reader.Lines("next"));
+				Assert.Equal(new[] { "This is the last page." }, reader.Lines("next"));
+				Assert.Equal(new[] { SECOND_PAGE }, reader.Lines("prev"));
 
 				// The contents page is the one the metadata names; going there can be undone.
 				Assert.True(onBook(document => document.getNavigator().hasTOC()));
@@ -141,7 +89,7 @@ namespace com.Tests
 					document.getNavigator().gotoTOC();
 					return document.getNavigator().getProgress();
 				}));
-				Assert.Equal(new[] { SECOND_PAGE }, command("back"));
+				Assert.Equal(new[] { SECOND_PAGE }, reader.Lines("back"));
 				Assert.Equal(15, onBook(document =>
 				{
 					document.getNavigator().gotoPosition(TopazReadingBook.PAGE1_FIRST_ID + 3);
@@ -153,12 +101,12 @@ namespace com.Tests
 		[Fact]
 		public void thePageIsSavedAsAPictureWithItsLinksInTheirColour()
 		{
-			using (add("topaz-page.tpz", TopazReadingBook.Write(null)))
+			using (reader.Add("topaz-page.tpz", TopazReadingBook.Write(null)))
 			{
-				open("Topaz Reading");
+				reader.Open("Topaz Reading");
 				reader.Command("next");
 				string file = Path.Combine(reader.Folder, "topaz-page.png");
-				Assert.Equal(new[] { "Saved the page in " + file + "." }, command("page " + file));
+				Assert.Equal(new[] { "Saved the page in " + file + "." }, reader.Lines("page " + file));
 				int linkColour = onBook(document => document.getDisplay().getLinkColor()) & 0xFFFFFF;
 				int ink = 0, links = 0, background = 0;
 				using (Bitmap page = new Bitmap(file))
@@ -185,18 +133,18 @@ namespace com.Tests
 		[Fact]
 		public void bookmarksAreListedAndKeptInTheSettingsFile()
 		{
-			using (add("topaz-bookmark.tpz", TopazReadingBook.Write(null)))
+			using (reader.Add("topaz-bookmark.tpz", TopazReadingBook.Write(null)))
 			{
-				open("Topaz Reading");
-				Assert.Equal(new[] { "The book has no annotations." }, command("annotations"));
-				Assert.Equal(new[] { "Bookmark added." }, command("bookmark"));
-				Assert.Equal(new[] { "1. bookmark at location 1: " }, command("annotations"));
+				reader.Open("Topaz Reading");
+				Assert.Equal(new[] { "The book has no annotations." }, reader.Lines("annotations"));
+				Assert.Equal(new[] { "Bookmark added." }, reader.Lines("bookmark"));
+				Assert.Equal(new[] { "1. bookmark at location 1: " }, reader.Lines("annotations"));
 				reader.Command("close");
 
-				open("Topaz Reading");
-				Assert.Equal(new[] { "1. bookmark at location 1: " }, command("annotations"));
-				Assert.Equal(new[] { "Bookmark removed." }, command("bookmark"));
-				Assert.Equal(new[] { "The book has no annotations." }, command("annotations"));
+				reader.Open("Topaz Reading");
+				Assert.Equal(new[] { "1. bookmark at location 1: " }, reader.Lines("annotations"));
+				Assert.Equal(new[] { "Bookmark removed." }, reader.Lines("bookmark"));
+				Assert.Equal(new[] { "The book has no annotations." }, reader.Lines("annotations"));
 			}
 		}
 
@@ -227,10 +175,10 @@ namespace com.Tests
 		[Fact]
 		public void linksGoInTheBookToTheStoreOrToTheApplication()
 		{
-			using (add("topaz-links.tpz", TopazReadingBook.Write(null)))
+			using (reader.Add("topaz-links.tpz", TopazReadingBook.Write(null)))
 			{
-				open("Topaz Reading");
-				Assert.Equal(new[] { "The page has 0 links." }, command("link 1"));
+				reader.Open("Topaz Reading");
+				Assert.Equal(new[] { "The page has 0 links." }, reader.Lines("link 1"));
 				reader.Command("next");
 				List<string> events = new List<string>();
 				LinkCommands commands = new LinkCommands();
@@ -242,18 +190,18 @@ namespace com.Tests
 					document.setApplicationCommands(commands);
 					return 0;
 				});
-				Assert.Equal(new[] { "The book asks for its details page in the store.", SECOND_PAGE }, command("link 1"));
-				Assert.Equal(new[] { "The book asks to be bought in the store.", SECOND_PAGE }, command("link 2"));
+				Assert.Equal(new[] { "The book asks for its details page in the store.", SECOND_PAGE }, reader.Lines("link 1"));
+				Assert.Equal(new[] { "The book asks to be bought in the store.", SECOND_PAGE }, reader.Lines("link 2"));
 				Assert.Equal(new[] { "details True", "buy True" }, events);
 				Assert.Empty(commands.links);
-				Assert.Equal(new[] { SECOND_PAGE }, command("link 3"));
+				Assert.Equal(new[] { SECOND_PAGE }, reader.Lines("link 3"));
 				Assert.Equal(new[] { TopazReadingBook.OTHER_URL }, commands.links);
-				Assert.Equal(new[] { "The page has 3 links." }, command("link 4"));
+				Assert.Equal(new[] { "The page has 3 links." }, reader.Lines("link 4"));
 
 				reader.Command("next");
-				Assert.Equal(new[] { SECOND_PAGE }, command("link 2"));
-				Assert.Equal(new[] { CONTENTS_PAGE }, command("back"));
-				Assert.Equal(new[] { FIRST_PAGE }, command("link 1"));
+				Assert.Equal(new[] { SECOND_PAGE }, reader.Lines("link 2"));
+				Assert.Equal(new[] { CONTENTS_PAGE }, reader.Lines("back"));
+				Assert.Equal(new[] { FIRST_PAGE }, reader.Lines("link 1"));
 			}
 		}
 
@@ -265,22 +213,22 @@ namespace com.Tests
 		[Fact]
 		public void testingDriversPageThroughTheTopazBooksToTheirEnd()
 		{
-			using (add("topaz-drive.tpz", TopazReadingBook.Write(null)))
-			using (add("topaz-long.tpz", TopazReadingBook.Write(null, 12, "Topaz Long Read")))
+			using (reader.Add("topaz-drive.tpz", TopazReadingBook.Write(null)))
+			using (reader.Add("topaz-long.tpz", TopazReadingBook.Write(null, 12, "Topaz Long Read")))
 			{
-				Assert.StartsWith("Give the name of a driver: ReaderPagingTestDriver, ", command("drive nothing")[0]);
-				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, command("drive ReaderPagingTestDriver"));
-				open("Topaz Reading");
+				Assert.StartsWith("Give the name of a driver: ReaderPagingTestDriver, ", reader.Lines("drive nothing")[0]);
+				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, reader.Lines("drive ReaderPagingTestDriver"));
+				reader.Open("Topaz Reading");
 				Assert.Equal(new[] { "Next page: locations 2-2 of 3, 63%.", "Next page: locations 3-3 of 3, 100%.", "The last page is reached.", "Closed \"Topaz Reading\"." },
-					command("drive ReaderPagingTestDriver"));
-				open("Topaz Long Read");
-				string[] one = command("drive ReaderPageAndJumpTestDriver");
+					reader.Lines("drive ReaderPagingTestDriver"));
+				reader.Open("Topaz Long Read");
+				string[] one = reader.Lines("drive ReaderPageAndJumpTestDriver");
 				Assert.Equal(10, one.TakeWhile(l => l.StartsWith("Next page: ")).Count());
 				Assert.StartsWith("Jump to location ", one[10]);
 				Assert.Equal(10, one.Skip(11).TakeWhile(l => l.StartsWith("Next page: ")).Count());
 				Assert.Equal(new[] { "Closed \"Topaz Long Read\"." }, one.Skip(21));
 
-				string[] all = command("drive LibraryPageAllTopazBooksTestDriver");
+				string[] all = reader.Lines("drive LibraryPageAllTopazBooksTestDriver");
 				Assert.Equal(4, all.Count(l => l.StartsWith("Opened \"Topaz ") && l.Contains(" at locations 1-1 of ")));
 				Assert.Equal(2, all.Count(l => l.StartsWith("Font size 5: ")));
 				Assert.Equal(4, all.Count(l => l == "The last page is reached."));
@@ -288,7 +236,7 @@ namespace com.Tests
 				Assert.Equal(2 + 2 + 2 * 14, all.Count(l => l.StartsWith("Next page: ")));
 				Assert.Equal(BookTesting.LPR_OVERRIDE_OFF, BookTesting.getLPROverride());
 
-				string[] jumps = command("drive LibraryPageAndJumpTopazBooksTestDriver");
+				string[] jumps = reader.Lines("drive LibraryPageAndJumpTopazBooksTestDriver");
 				Assert.Equal(2, jumps.Count(l => l.StartsWith("Jump to location ")));
 				Assert.Equal(4, jumps.Count(l => l.StartsWith("Closed \"Topaz ")));
 			}
@@ -297,9 +245,9 @@ namespace com.Tests
 		[Fact]
 		public void anEncryptedBookThatNoPidOfTheDeviceOpensIsRefused()
 		{
-			using (Added book = add("topaz-locked.tpz", TopazReadingBook.Write("TZPID042")))
+			using (ReaderFixture.Added book = reader.Add("topaz-locked.tpz", TopazReadingBook.Write("TZPID042")))
 			{
-				string[] opened = open("Topaz Reading");
+				string[] opened = reader.Open("Topaz Reading");
 				Assert.Equal("Could not open \"Topaz Reading\": the book is encrypted.", opened.Last());
 				Assert.Null(onBook(document => document));
 				Assert.False(File.Exists(book.settings()));
@@ -310,13 +258,13 @@ namespace com.Tests
 		public void aTruncatedBookIsNotOpenedOrNotListed()
 		{
 			byte[] whole = TopazReadingBook.Write(null);
-			using (add("topaz-cut.tpz", whole.Take(whole.Length - 200).ToArray()))
+			using (reader.Add("topaz-cut.tpz", whole.Take(whole.Length - 200).ToArray()))
 			{
-				Assert.Equal("Could not open \"Topaz Reading\": the file is not a readable book.", open("Topaz Reading").Last());
+				Assert.Equal("Could not open \"Topaz Reading\": the file is not a readable book.", reader.Open("Topaz Reading").Last());
 				Assert.Null(onBook(document => document));
 			}
 			string before = reader.Command("library");
-			using (add("topaz-header.tpz", whole.Take(40).ToArray()))
+			using (reader.Add("topaz-header.tpz", whole.Take(40).ToArray()))
 			{
 				Assert.Equal(before, reader.Command("library"));
 			}

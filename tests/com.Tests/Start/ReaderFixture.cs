@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using com.amazon.kcp.platform.Internal;
@@ -95,6 +96,63 @@ namespace com.Tests
 			lock (output)
 			{
 				return output.ToString(mark, output.Length - mark);
+			}
+		}
+
+		/// <summary>
+		/// Runs one command and returns the lines it printed, blank lines left out.
+		/// </summary>
+		public string[] Lines(string line)
+		{
+			return Command(line).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).ToArray();
+		}
+
+		/// <summary>
+		/// Opens the book of that title through its number in the listing.
+		/// </summary>
+		public string[] Open(string title)
+		{
+			string line = Lines("library").First(l => l.Substring(l.IndexOf(". ") + 2).StartsWith(title + " |"));
+			return Lines("open " + line.Substring(0, line.IndexOf('.')));
+		}
+
+		/// <summary>
+		/// Puts the book in the data folder and reads the folder again; disposing the result closes
+		/// the book and removes it with its settings file.
+		/// </summary>
+		public Added Add(string file, byte[] book)
+		{
+			string path = Path.Combine(Folder, file);
+			File.WriteAllBytes(path, book);
+			Command("refresh");
+			return new Added(this, path);
+		}
+
+		/// <summary>
+		/// Removes a book of a test from the shared data folder again.
+		/// </summary>
+		public class Added : IDisposable
+		{
+			private readonly ReaderFixture reader;
+			internal readonly string path;
+
+			internal Added(ReaderFixture reader, string path)
+			{
+				this.reader = reader;
+				this.path = path;
+			}
+
+			internal string settings()
+			{
+				return Path.ChangeExtension(path, ".mbp");
+			}
+
+			public void Dispose()
+			{
+				reader.Command("close");
+				File.Delete(path);
+				File.Delete(settings());
+				reader.Command("refresh");
 			}
 		}
 
