@@ -408,8 +408,8 @@ namespace com.Tests
 			MemoryStream master = new MemoryStream();
 			master.Write(new byte[56], 0, 56);
 			master.Write(Encoding.ASCII.GetBytes("TAGX"), 0, 4);
-			bigEndian(master, 12 + 4 * (tags.Length + 1));
-			bigEndian(master, 1);
+			integer(master, 12 + 4 * (tags.Length + 1));
+			integer(master, 1);
 			for (int i = 0; i < tags.Length; i++)
 			{
 				master.Write(new byte[] { (byte)tags[i], 1, (byte)(1 << i), 0 }, 0, 4);
@@ -503,11 +503,6 @@ namespace com.Tests
 			bytes[offset + 1] = (byte)(value >> 16);
 			bytes[offset + 2] = (byte)(value >> 8);
 			bytes[offset + 3] = (byte)value;
-		}
-
-		private static void bigEndian(Stream s, int value)
-		{
-			integer(s, value);
 		}
 
 		private static void integer(Stream s, int value)
