@@ -24,7 +24,7 @@ namespace com.Tests
 		public void Dispose()
 		{
 			Catalogue catalogue = new Catalogue(StandInServer.defaultDataFolder());
-			string[] listing = Reader.Command("library").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] listing = Reader.Lines("library");
 			// From the last, so that the numbers of the others stay.
 			foreach (string line in listing.Reverse())
 			{
