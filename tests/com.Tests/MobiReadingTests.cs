@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using com.amazon.system.io.Internal;
+using com.selvano.common.filesystem;
 using com.selvano.common.library.reader.hyphenation;
 using Xunit;
 
@@ -332,6 +334,41 @@ namespace com.Tests
 				Assert.Contains("Could not open \"Torn Pages\": the file is not a readable book.", reader.Open("Torn Pages"));
 				Assert.Contains("Could not open \"Locked\": the book is encrypted.", reader.Open("Locked"));
 				Assert.Equal(new[] { "No book is open; open one with \"open N\"." }, reader.Lines("next"));
+			}
+		}
+
+		[Fact]
+		public void bookWrittenByThePrcGeneratorOpensAndItsLastPageHoldsItsEnd()
+		{
+			// Text of two-byte characters over two records, a link to the end, and a picture.
+			string path = Path.Combine(reader.Folder, "made-here.prc");
+			PRCGenerator generator = new PRCGenerator(new FileConnectionPDBFactory(new FileConnectionFactory(reader.Folder)));
+			int end = generator.getNewAnchor();
+			int image = generator.addImage((sbyte[])(Array)ReadingBooks.picture(40, 30));
+			generator.appendHtml("<html><body><p>");
+			generator.appendAnchorLink(end);
+			generator.appendHtml("To the end</a></p>");
+			for (int i = 0; i < 80; i++)
+			{
+				generator.appendHtml("<p>Über die Straße, café número " + i + ": el niño y la piñata.</p>");
+			}
+			generator.appendAnchorLocation(end);
+			generator.appendHtml("<p>The end.</p>");
+			generator.appendImage(image);
+			generator.appendHtml("</body></html>");
+			generator.writePRC(path, "Made Here");
+			reader.Command("refresh");
+			using (new ReaderFixture.Added(reader, path))
+			{
+				Assert.StartsWith("Opened \"Made Here\"", reader.Open("Made Here")[0]);
+				reader.Command("link 1");
+				Assert.Equal("The end.", text()[0]);
+				reader.Command("back");
+				for (int turns = 0; turns < 30 && !reader.Command("next").Contains("This is the last page."); turns++)
+				{
+				}
+				Assert.Equal("The end.", text().Last());
+				Assert.EndsWith(" 100% read", reader.Lines("progress")[0]);
 			}
 		}
 	}

@@ -278,7 +278,6 @@ namespace com.selvano.common.filesystem
             }
             _html = _htmlStringBuffer.ToString();
             _htmlStringBuffer = null;
-            int len = _html.Length;
             try
             {
                 _htmlBytes = EncodingConversion.stringToBytes(_html, "UTF-8");
@@ -299,8 +298,8 @@ namespace com.selvano.common.filesystem
             // A 10-character name gives 234.
             int size = 0xe0 + pName.Length;
             short pNbRecord = 1;
-            // This text length is counted in characters, not in UTF-8 bytes.
-            int pMobiLength = len;
+            // The text length is counted in UTF-8 bytes, as the text records hold it.
+            int pMobiLength = num5;
             // Rounds up to whole 4096-byte records. For 10000 bytes, 10000/4096 = 2 with 1808 left
             // over, so there are 3 records.
             short pHtmlRecNum = (short)(num5 / 0x1000);
@@ -311,7 +310,8 @@ namespace com.selvano.common.filesystem
             // The record count and size are 16-bit fields. The count goes past short range above
             // about 134 MB of text.
             short pHtmlRecSize = (short)Math.Min(num5, 0x1000);
-            short pCompression = 1;
+            // Written where the text's encryption is read; 0 is none.
+            short pCompression = 0;
             // These four bytes read "MOBI" in ASCII.
             int pMobiSignature = 0x4d4f4249;
             int pMobiHeaderLen = size;
