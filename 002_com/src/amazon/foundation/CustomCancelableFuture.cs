@@ -41,7 +41,7 @@ namespace com.amazon.foundation
         {
         }
 
-        protected internal void doWork()
+        protected internal virtual void doWork()
         {
         }
 
