@@ -22,8 +22,8 @@ namespace com.amazon.foundation.Internal
         }
 
         /**
-        * This method is used to cancel an Asynchronous Action. It both removes the
-	    * completion callback and attempts to kill the action.
+        * This method is used to cancel an Asynchronous Action. It kills the action and
+	    * calls the completion callback, with hasError true.
 	    *
         *@hide
 	    */
@@ -36,12 +36,14 @@ namespace com.amazon.foundation.Internal
                 //There is an unwanted side effect that a running operation in our chain can
                 //fall through without or generate an inappropriate error.
                 error = true;
+                actionToExecute.getKillEvent().unregister(requestKilledCallback);
 
                 //Kill the current execution
                 actionToExecute.kill();
 
                 //Erase the action as it has been aborted and initialized to easily force in another command
                 actionToExecute = null;
+                callCompletionCallbackForCaller();
             }
         }
         
