@@ -12,6 +12,8 @@ namespace com.amazon.foundation.Internal {
         private string enc;
         // underlying char IO stream
         private ICharOutputStream stream;
+        // keeps partial multibyte sequences between write calls
+        private Decoder decoder;
 
         public CharOutputStreamWriter(ICharOutputStream stream, string enc) {
             this.enc = enc;
@@ -43,7 +45,11 @@ namespace com.amazon.foundation.Internal {
             try {
                 // The signed bytes are reinterpreted as byte[] without copying. The decoded char
                 // count may differ from len for multibyte encodings.
-                char[] cbuf = System.Text.Encoding.GetEncoding(enc).GetString((byte[])(Object)buf, offset, len).ToCharArray();
+                if (decoder == null)
+                    decoder = System.Text.Encoding.GetEncoding(enc).GetDecoder();
+                byte[] bytes = (byte[])(Object)buf;
+                char[] cbuf = new char[decoder.GetCharCount(bytes, offset, len, false)];
+                decoder.GetChars(bytes, offset, len, cbuf, 0, false);
                 int written = stream.write(cbuf);
                 if (cbuf.Length != written)
                     result = 0;
