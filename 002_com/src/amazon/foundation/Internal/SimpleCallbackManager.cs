@@ -22,6 +22,8 @@ namespace com.amazon.foundation.Internal
 			// Count is fixed up front, so callbacks registered while notifying are not called in
 			// this pass.
 			int count = this.callbacks.Count;
+			try
+			{
 			for (int i = 0; i < count; i++)
 			{
 				object obj = this.callbacks[i];
@@ -32,6 +34,9 @@ namespace com.amazon.foundation.Internal
 					executor.executeCallback(obj);
 				}
 			}
+			}
+			finally
+			{
 			this.notifying = false;
 			// Compacts the placeholders afterwards, going backwards so removals don't shift
 			// unvisited indices.
@@ -41,6 +46,7 @@ namespace com.amazon.foundation.Internal
 				{
 					this.callbacks.RemoveAt(i);
 				}
+			}
 			}
 		}
 		/// <summary>
