@@ -563,7 +563,8 @@ namespace com.amazon.foundation.Internal.net {
 			public void run() {
 				// If close returns false at end of stream, the download counts as a failure and
 				// the observer is aborted.
-				if (!request.isStopped && !request.dataObserver.close()) {
+				IDataOutputStream observer = request.dataObserver;
+				if (!request.isStopped && observer != null && !observer.close()) {
 					request.synchNotifyAbort.run();
 				}
 			}
@@ -613,8 +614,9 @@ namespace com.amazon.foundation.Internal.net {
 			}
 			
 			public void run() {
-				if (!request.isStopped) {
-					int written = request.dataObserver.write(newDataBuffer, newDataBufferOffset, newDataBufferLen);
+				IDataOutputStream observer = request.dataObserver;
+				if (!request.isStopped && observer != null) {
+					int written = observer.write(newDataBuffer, newDataBufferOffset, newDataBufferLen);
 					// A short write counts as a failure.
 					if (written == newDataBufferLen) {
 						request.tryToIncrementProgress(written);
