@@ -230,8 +230,8 @@ public abstract class AbstractList:AbstractCollection, List
                 {
                     throw new NoSuchElementException();
                 }
-                lastPosition = position;
                 position--;
+                lastPosition = position;
                 listModifiedAfterNextOrPrevious = false;
                 return outer_AbstractList.get(position);
             }
@@ -252,7 +252,11 @@ public abstract class AbstractList:AbstractCollection, List
                 listModifiedAfterNextOrPrevious = true;
                 // After next(), this removes the element just returned and steps back, so the
                 // following next() returns the element after it.
-                outer_AbstractList.remove(position = (position - 1));
+                outer_AbstractList.remove(lastPosition);
+                if (lastPosition < position)
+                {
+                    position--;
+                }
             }
 
             public virtual void set(Object o)
