@@ -645,16 +645,16 @@ namespace com.amazon.foundation.util.Internal
         }
 
         /// <summary>
-        /// The hash uses only the comparator, the root key and the size. It still matches Equals,
-        /// because equal trees share a comparator and size; two equal trees with different roots
-        /// just get different hashes.
+        /// The hash uses only the comparator, the smallest key and the size. It matches Equals,
+        /// because equal trees share a comparator, size and in-order sequence, whatever their
+        /// shape.
         /// </summary>
         public override int GetHashCode()
         {
             var num1 = 0x1f;
             var num2 = 1;
             num2 = (num1*num2) + ((keyComparator == null) ? 0 : keyComparator.GetHashCode());
-            num2 = (num1*num2) + ((root == null) ? 0 : root.data.GetHashCode());
+            num2 = (num1*num2) + ((root == null) ? 0 : root.findSmallest().data.GetHashCode());
             return (num1*num2) + Size;
         }
 
