@@ -50,8 +50,9 @@ namespace com.amazon.foundation.util.Internal
 				}
 				else
 				{
-					this.returned = this.returned.prev;
+					this.returned = this.outer_LinkedList.getNode(this.position);
 				}
+				this.lastMoveWasForward = true;
 				this.position++;
 			}
 			public virtual bool hasNext()
@@ -79,13 +80,13 @@ namespace com.amazon.foundation.util.Internal
 					LinkedList.Node node = this.returned;
 					// After previous(), returned already holds the element at position, so it is
 					// returned again without stepping.
-					if (this.lastMoveWasForward)
+					if (this.lastMoveWasForward || this.listModifiedAfterNextOrPrevious)
 					{
 						this.returned = this.returned.next;
 					}
-					// Detaches the node left behind after a modification so it keeps no links into
+					// Detaches the node left behind after a removal so it keeps no links into
 					// the list.
-					if (this.listModifiedAfterNextOrPrevious)
+					if (this.listModifiedAfterNextOrPrevious && this.isDetached(node))
 					{
 						node.next = null;
 						node.prev = null;
@@ -112,12 +113,12 @@ namespace com.amazon.foundation.util.Internal
 				LinkedList.Node node = this.returned;
 				// After next(), returned is the element at position - 1, so it is returned again
 				// without stepping back.
-				if (!this.lastMoveWasForward)
+				if (!this.lastMoveWasForward || (this.listModifiedAfterNextOrPrevious && this.isDetached(node)))
 				{
 					this.returned = this.returned.prev;
 				}
 				this.lastMoveWasForward = false;
-				if (this.listModifiedAfterNextOrPrevious)
+				if (this.listModifiedAfterNextOrPrevious && this.isDetached(node))
 				{
 					node.next = null;
 					node.prev = null;
@@ -132,6 +133,10 @@ namespace com.amazon.foundation.util.Internal
 			public virtual int previousIndex()
 			{
 				return this.position - 1;
+			}
+			private bool isDetached(LinkedList.Node n)
+			{
+				return n.prev == null ? this.outer_LinkedList.listHead != n : n.prev.next != n;
 			}
 			public virtual void remove()
 			{
