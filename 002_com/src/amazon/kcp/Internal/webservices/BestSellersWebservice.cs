@@ -1,6 +1,7 @@
 namespace com.amazon.kcp.Internal.webservices{using IAsynchronousCallback=com.amazon.foundation.Internal.IAsynchronousCallback;using LightWebConnector=com.amazon.foundation.Internal.net.LightWebConnector;using SAXDescriberHandler=com.amazon.foundation.Internal.parser.xml.SAXDescriberHandler;using SAXDescriberNode=com.amazon.foundation.Internal.parser.xml.SAXDescriberNode;using CSearchModel=com.amazon.kcp.store.models.Internal.CSearchModel;using BookDetails=com.amazon.kcp.store.models.Internal.BookDetails;using Convert=System.Convert;using ICallback=com.amazon.foundation.ICallback;using Exception=System.Exception;using IStringValueMapping=com.amazon.foundation.Internal.IStringValueMapping;public class BestSellersWebservice : KindleStoreWebServiceClient
 {private class AddCallback:ICallback
 {private BookDetails book;private CSearchModel model;public AddCallback(CSearchModel model, BookDetails book){this.model=model;this.book=book;}public void execute(){model.getResultList().add(book.cloneModel());
+book.empty();
 }}private class LoadedCallback:ICallback
 {private CSearchModel model;public LoadedCallback(CSearchModel model){this.model=model;}public void execute(){model.getResultList().setLoaded();
 }}private class SetAsinSVM:IStringValueMapping
@@ -77,8 +78,8 @@ SAXDescriberNode currencyCodeNode=null;
 SAXDescriberNode formattedStringNode=null;
 SAXDescriberHandler describer=null;
 // A single BookDetails instance collects the fields of each Item; AddCallback stores a clone of it
-// when the Item closes. It is never emptied between items, so a field missing from an item keeps
-// the value from the item before.
+// when the Item closes. It is emptied after each clone, so a field missing from an item stays
+// unset instead of keeping the value from the item before.
 BookDetails book=new BookDetails();
 bool ok=true;
 describer=new SAXDescriberHandler();
