@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using com.amazon.foundation.Internal;
 using com.amazon.foundation.Internal.net;
 using com.amazon.foundation.Internal.parser.xml;
@@ -260,7 +261,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    _book.setRating(Convert.ToSingle(value));
+                    _book.setRating(Convert.ToSingle(value, CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 { 
@@ -318,8 +319,8 @@ namespace com.amazon.kcp.Internal.webservices
         }
 
         /// <summary>
-        /// Convert.ToSingle uses the current culture, so a decimal separator that differs from the
-        /// reply's format can fail or misread the amount; failures are swallowed.
+        /// The amount is converted with the invariant culture, so the reply's dotted decimal format
+        /// reads the same on every client locale; failures are swallowed.
         /// </summary>
         private class SetPriceValueSVM : IStringValueMapping
         {
@@ -334,7 +335,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    _book.setPriceValue(Convert.ToSingle(value));
+                    _book.setPriceValue(Convert.ToSingle(value, CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
