@@ -693,7 +693,14 @@ namespace com.amazon.kcp.Internal.webservices
             success = success && n37.setName("CustomerRatings") && n37.setContentMapping(
             new StringValueMapping(new EventProviderCallback<string>(delegate(string value)
             {
-                book.setTotalCustomerReviewCount(Convert.ToInt32(value));
+                try
+                {
+                    book.setTotalCustomerReviewCount(Convert.ToInt32(value));
+
+                }
+                catch (Exception exc)
+                {
+                }
                 return;
             })));
 
@@ -715,7 +722,14 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 // Any integer other than 0 marks the title as having a free sample, so "0" gives
                 // false and "1" gives true.
-                book.setHasSample(!(Convert.ToInt32(value) == 0));
+                try
+                {
+                    book.setHasSample(!(Convert.ToInt32(value) == 0));
+
+                }
+                catch (Exception exc)
+                {
+                }
                 return;
             })));
 
