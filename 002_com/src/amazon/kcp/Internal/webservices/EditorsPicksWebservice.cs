@@ -164,7 +164,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    this.book.setPriceValue(System.Convert.ToSingle(value));
+                    this.book.setPriceValue(System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
@@ -182,7 +182,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    this.book.setRating(System.Convert.ToSingle(value));
+                    this.book.setRating(System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
