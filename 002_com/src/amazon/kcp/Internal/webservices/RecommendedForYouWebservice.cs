@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using com.amazon.winphone.util;
 
@@ -518,10 +519,10 @@ namespace com.amazon.kcp.Internal.webservices
 			{
 				try
 				{
-					// Convert.ToSingle uses the current culture, so "4.99" may parse differently
-					// or fail depending on the device's number format; a failure leaves the
+					// The amount is parsed with the invariant culture, so "4.99" reads the same
+					// on every device regardless of its number format; a failure leaves the
 					// previous value.
-					book.setPriceValue(Convert.ToSingle(value));
+					book.setPriceValue(Convert.ToSingle(value, CultureInfo.InvariantCulture));
 				}
 				catch (Exception e)
 				{
@@ -549,7 +550,7 @@ namespace com.amazon.kcp.Internal.webservices
 				{
 					// A rating that is not numeric keeps the value from the previous item, because
 					// the book object is shared.
-					book.setRating(Convert.ToSingle(value));
+					book.setRating(Convert.ToSingle(value, CultureInfo.InvariantCulture));
 				}
 				catch (Exception e)
 				{
