@@ -337,14 +337,14 @@ namespace com.amazon.kcp.Internal.webservices
                 this.book = book;
             }
             /// <summary>
-            /// Convert.ToSingle uses the current culture, so a decimal separator differing from the
-            /// device's culture can fail and leave the old price.
+            /// Convert.ToSingle uses the invariant culture, so the amount is read with a dot as the
+            /// decimal separator whatever the device's culture.
             /// </summary>
             public void setValue(string value)
             {
                 try
                 {
-                    this.book.setPriceValue(System.Convert.ToSingle(value));
+                    this.book.setPriceValue(System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception exception)
                 {
@@ -364,7 +364,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    this.book.setRating(System.Convert.ToSingle(value));
+                    this.book.setRating(System.Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception exception)
                 {
