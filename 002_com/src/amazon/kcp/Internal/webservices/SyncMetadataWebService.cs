@@ -153,5 +153,6 @@ if (minSyncMetadataRequestIntervalNode==null){return null;}if (!ok||!minSyncMeta
 {this.primedRequest=createProtoSyncMetadataRequest(model, null);
 // The request is built with a null status tracker; createSyncMetadataRequest sets the real tracker
 // later.
-this.primedRequest.prime();
-}}}}
+if (this.primedRequest!=null)
+{this.primedRequest.prime();
+}}}}}
