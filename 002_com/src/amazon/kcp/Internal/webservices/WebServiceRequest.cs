@@ -514,10 +514,7 @@ namespace com.amazon.kcp.Internal.webservices
 			webServiceRequest.webRequest = webConnector.createRequest(url, stream, statusTracker, headers, numRetry);
 			// The registration lets a kill of the underlying request terminate this wrapper and
 			// notify its own listeners.
-			if (!flag || !webServiceRequest.webRequest.getKillEvent().register(new GenericCallback(new EventProviderCallback(delegate
-			{
-				webServiceRequest.terminate();
-			}))))
+			if (!flag || !webServiceRequest.webRequest.getKillEvent().register(webServiceRequest.terminateCallback))
 			{
 				webServiceRequest.handler = null;
 			}
