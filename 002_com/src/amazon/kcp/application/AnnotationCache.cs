@@ -314,11 +314,20 @@ namespace com.amazon.kcp.application
 			}
 			else if (1 == annotation.getType())
 			{
-				// Note text goes between the tags as it stands, without escaping.
-				sb.Append(">" + annotation.getUserText() + "</note>");
+				// Note text goes between the tags with XML markup characters escaped.
+				sb.Append(">" + escapeXmlText(annotation.getUserText()) + "</note>");
 			}
 
 			return sb.ToString();
+		}
+
+		private static String escapeXmlText(String text)
+		{
+			if (text == null)
+			{
+				return text;
+			}
+			return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 		}
 
 		private String buildBookTag(IBookData book, Set annotations)
