@@ -102,6 +102,8 @@ execute();
 if (this.coverUrlsToDownload!=null)
 {coverUrlsToDownload.removeFirst();
 }this.numConsecutiveFailuresSameCover=0;
+this.imageBuilder.release();
+execute();
 }}public void setDataSerializer(IDataSerializer serializer)
 {this.coverSerializer=serializer;
 }}}
