@@ -183,8 +183,13 @@ namespace com.amazon.kcp.application.metrics
 					sb.Append(freeText);
 				}
 
-				// Free text is written only when there are pairs, and it follows the last value
-				// with no separator. With no pairs the line ends with the colon after the event.
+				// Free text follows the last value with no separator. With neither pairs nor free
+				// text the line ends with the colon after the event.
+				sb.Append(":");
+			}
+			else if (!Utils.isNullOrEmpty(freeText))
+			{
+				sb.Append(freeText);
 				sb.Append(":");
 			}
 
