@@ -432,6 +432,10 @@ namespace com.amazon.kcp.application.models.Internal
 			{
 				this.action = Action.SEND.ToString();
             }
+            else if (action == Action.SET)
+            {
+                this.action = Action.SET.ToString();
+            }
             else if (action == Action.UPLOAD)
             {
                 this.action = Action.UPLOAD.ToString();
@@ -579,6 +583,10 @@ namespace com.amazon.kcp.application.models.Internal
 			else if (type == Type.REMOTE_COMMAND)
 			{
 				this.type = Type.REMOTE_COMMAND.ToString();
+			}
+			else if (type == Type.ACCOUNT_SECRETS)
+			{
+				this.type = Type.ACCOUNT_SECRETS.ToString();
 			}
 			else if (type == Type.WATERMARKS_SNAPSHOT)
 			{
