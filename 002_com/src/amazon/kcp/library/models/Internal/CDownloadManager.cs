@@ -649,10 +649,10 @@ namespace com.amazon.kcp.library.models.Internal
                     syncMetadataExecutor.execute(command, metadataSynchronizedCallback);
                 }
             }
-            else
+            else if (!syncMetadataExecutor.isRunning())
             {
-                // When no sync is due, every waiting caller is answered at once with the last
-                // run's error flag.
+                // When no sync is due and none is running, every waiting caller is answered at
+                // once with the last run's error flag.
                 notifyPendingCallbacks();
             }
         }
