@@ -381,8 +381,8 @@ namespace com.amazon.kcp.reader.models.Internal
         //
         private State stateToRecycle;
         /// <summary>
-        /// Written by updateStateOperation on the worker thread and by swapStateRunnable on the UI
-        /// thread. Neither reads the other's write: each assigns it before use.
+        /// Written and read only by swapStateRunnable on the UI thread; updateStateOperation uses
+        /// a local instead.
         /// </summary>
         private State newState;
         /// <summary>
@@ -555,10 +555,10 @@ namespace com.amazon.kcp.reader.models.Internal
                 null,             // no notifcations
                 delegate(ICancelRequester cancelRequester)
                 {
-                    newState = bookBehavior.getState(cancelRequester);
+                    State producedState = bookBehavior.getState(cancelRequester);
                     // getState may return null when it gives up, for example on a cancel. Nothing
                     // is added then, so the queue and posted swaps stay balanced.
-                    if (newState == null)
+                    if (producedState == null)
                     {
                         // if for some reason the canceler is cancelled and state fails, we
                         // just could not complete the state update operation
@@ -568,7 +568,7 @@ namespace com.amazon.kcp.reader.models.Internal
                     {
                         lock (stateQueue)
                         {
-                            stateQueue.add(newState);
+                            stateQueue.add(producedState);
                         }
 
                         // Posted only after the add, so the swap always finds an entry to remove.
