@@ -368,13 +368,13 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 
 			CTPZPage.STopazActiveArea nextActiveArea = null;
-			if ((selectedActiveAreaIndex > -1) && (selectedActiveAreaIndex < activeAreas.size() - 1))
+			if ((selectedActiveAreaIndex >= -1) && (selectedActiveAreaIndex < activeAreas.size() - 1))
 			{
 				nextActiveArea = (CTPZPage.STopazActiveArea)activeAreas.get(selectedActiveAreaIndex + 1);
 			}
 
 			CTPZPage.STopazAnnotationArea nextNoteArea = null;
-			if ((selectedNoteIndex > -1) && (selectedNoteIndex < notes.size() - 1))
+			if ((selectedNoteIndex >= -1) && (selectedNoteIndex < notes.size() - 1))
 			{
 				nextNoteArea = (CTPZPage.STopazAnnotationArea)notes.get(selectedNoteIndex + 1);
 			}
