@@ -197,14 +197,17 @@ namespace com.amazon.kcp.reader.models.Internal
 		{
 			int width = this.viewer.getWidth();
 			int height = this.viewer.getHeight();
-			while (this.recycledOffscreens.size() > 0)
+			lock (this.recycledOffscreens)
 			{
-				BufferedImageExtended bufferedImageExtended = (BufferedImageExtended)this.recycledOffscreens.remove(0);
-				if (bufferedImageExtended.getWidth() == width && bufferedImageExtended.getHeight() == height)
+				while (this.recycledOffscreens.size() > 0)
 				{
-					return bufferedImageExtended;
+					BufferedImageExtended bufferedImageExtended = (BufferedImageExtended)this.recycledOffscreens.remove(0);
+					if (bufferedImageExtended.getWidth() == width && bufferedImageExtended.getHeight() == height)
+					{
+						return bufferedImageExtended;
+					}
+					bufferedImageExtended.dispose();
 				}
-				bufferedImageExtended.dispose();
 			}
 			return this.viewer.createScreenBuffer();
 		}
@@ -504,8 +507,11 @@ namespace com.amazon.kcp.reader.models.Internal
 						// the area.
 						if (!pageRenderSuccess)
 						{
-							this.recycledOffscreens.add(page.offscreen);
-							page.offscreen.onRecycled();
+							lock (this.recycledOffscreens)
+							{
+								this.recycledOffscreens.add(page.offscreen);
+								page.offscreen.onRecycled();
+							}
 							page.offscreen = null;
 						}
 					}
