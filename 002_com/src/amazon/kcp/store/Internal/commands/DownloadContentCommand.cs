@@ -397,7 +397,17 @@ namespace com.amazon.kcp.store.Internal.commands
             {
                 Log.log(8, "Downloading sidecar failed");
                 MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "SidecarDownloadError", MetricType.ERROR);
+                try
+                {
+                    sidecarFileStream.Close();
+                }
+                catch (System.IO.IOException)
+                {
+                    Log.log(8, "Error closing sidecar");
+                }
+                sidecarFileStream = null;
                 FileSystemHelper.deleteFile(fileConnectionFactory, pathToDownload + sidecarFilename);
+                sidecarFilename = null;
             }
             addContentToLibrary();
         }
