@@ -36,8 +36,10 @@ namespace com.amazon.kcp.store.models.Internal {
         public CSearchModel() {
             this.resultList = new com.amazon.kcp.Internal.webservices.WebServiceObjectList();
             this.updateEvent = new com.amazon.foundation.Internal.IntEventProvider();
-            // listCallback is still null here, so this registers a null callback.
+            this.listCallback = new CSearchModel.ListModifiedCallback(this);
+            this.updateItemCallback = new CSearchModel.IntCallBack(this);
             this.resultList.getChangeEvent().register(this.listCallback);
+            this.resultList.getUpdatedEvent().register(this.updateItemCallback);
             this.empty();
         }
 
