@@ -37,8 +37,8 @@ namespace com.amazon.topaz.Internal.binxml
 		{
 			this.typeID = typeID.intValue();
 			attribs = (Map)new UnmodifiableMap((Map)new TreeMap((Comparator)BinaryTree.getNumericComparator()));
-			// Nodes built from a type alone have no attributes and a null child array.
-			children = null;
+			// Nodes built from a type alone have no attributes and an empty child array.
+			children = new int[0];
 		}
 	}
 }
