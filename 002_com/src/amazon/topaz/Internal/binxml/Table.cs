@@ -132,11 +132,11 @@ namespace com.amazon.topaz.Internal.binxml {
         }
 
         /// <summary>
-        /// Adds mappings without clearing old ones and does not set height, so size() keeps its
-        /// previous value.
+        /// Adds mappings without clearing old ones and sets height to the given row count.
         /// </summary>
         public void initAsEmpty(Dictionary.StringID[] colIDs, int height) {
             columns = new int[colIDs.Length][];
+            this.height = height;
             for (int a = 0; a < colIDs.Length; a++) {
                 idToColumnIndexMapping.put(colIDs[a], a);
                 columns[a] = new int[height];
