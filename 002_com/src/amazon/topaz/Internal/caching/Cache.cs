@@ -80,10 +80,17 @@ namespace com.amazon.topaz.Internal.caching
             int oldSize, newSize;
             lock (cacheData)
             {
-                // The key is put first and only the new item's size is added, so re-adding the
-                // same key adds its size again without subtracting the replaced item's size.
+                // Any item already stored against the key is removed first and its size is
+                // subtracted before the new item's size is added.
+                object oldWrapper = cacheData.remove(c.getCacheKey());
+                Cacheable oldItem = wrappingStrategy.unwrap(oldWrapper);
+                wrappingStrategy.disposeWrapper(oldWrapper);
                 cacheData.put(c.getCacheKey(), wrappingStrategy.wrap(this, c));
                 oldSize = size;
+                if (oldItem != null)
+                {
+                    size -= oldItem.setSizeObserver(null);
+                }
                 size += c.setSizeObserver(this);
                 newSize = size;
                 perfCounter.setSize(size);
