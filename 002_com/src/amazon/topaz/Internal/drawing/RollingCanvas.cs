@@ -77,7 +77,7 @@ namespace com.amazon.topaz.Internal.drawing {
                                                               }
                                                               chunk.draw(a, bChunkTarget);
                                                          });
-            invertOperation = new RenderOperationImpl((chunk, data, bChunkTarget) => { chunk.draw((Color)data, bChunkTarget); });
+            invertOperation = new RenderOperationImpl((chunk, data, bChunkTarget) => { chunk.invert((Color)data, bChunkTarget); });
             clearRectOperation = new RenderOperationImpl((chunk, data, bChunkTarget) => { chunk.clearRect(bChunkTarget); });
             this.dict = dict;
             // Runs after the operations and dict are set, because setChunkSize may reset the
@@ -180,8 +180,8 @@ namespace com.amazon.topaz.Internal.drawing {
                 }
                 // Stops once the rows written would pass sSourceHeight, so the output never
                 // overruns the requested height.
-                if (h + j > sSourceHeight) {
-                    j = sSourceHeight - h;
+                if (h + j > sOrigTargetY + sSourceHeight) {
+                    j = sOrigTargetY + sSourceHeight - h;
                     if (j <= 0) {
                         return;
                     }
