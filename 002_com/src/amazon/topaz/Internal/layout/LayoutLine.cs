@@ -70,9 +70,11 @@ namespace com.amazon.topaz.Internal.layout {
                     }
                     // The underline is one pixel high, sits 20 units below the baseline, and runs
                     // from the line's left edge to the last positioned item.
-                    underline = new com.amazon.system.drawing.Rectangle(pos){y = baseline + 20, width = com.amazon.topaz.Internal.drawing.RectangleUtils.X2(lastPos) - pos.x, height = 1};
-                    com.selvano.common.log.Log.log(2, "Drawing UNDERLINE w/ color " + c.getColor().color);
-                    c.draw(c.getColor(), underline);
+                    if (lastPos != null) {
+                        underline = new com.amazon.system.drawing.Rectangle(pos){y = baseline + 20, width = com.amazon.topaz.Internal.drawing.RectangleUtils.X2(lastPos) - pos.x, height = 1};
+                        com.selvano.common.log.Log.log(2, "Drawing UNDERLINE w/ color " + c.getColor().color);
+                        c.draw(c.getColor(), underline);
+                    }
                 }
             }
             // Returns false if drawing was cancelled at any point.
