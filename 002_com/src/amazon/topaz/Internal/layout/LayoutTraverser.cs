@@ -53,7 +53,8 @@ namespace com.amazon.topaz.Internal.layout {
             ListIterator iterator = (ListIterator)childIteratorStack.peek();
             // Depth 2 or more means some block is still open and needs at least its endBlock call,
             // even when its iterator is exhausted.
-            return blockStack.Count >= 2 || iterator.hasNext();
+            return blockStack.Count >= 2 || iterator.hasNext()
+                    || (state == STATE_TRAVERSE_CHILDREN && !((Block)blockStack.peek()).lines().isEmpty());
         }
 
         /// <summary>
