@@ -62,10 +62,11 @@ namespace com.amazon.topaz.Internal.layout
 			int rr = parent.getRight() - RectangleUtils.X2(margin);
 
 			Rectangle bounds = what.GetBounds();
-			if (reflow.preserveLineBreaks && bounds.width < (right - left) && !parent.reflow.preserveLineBreaks)
+			if (reflow.preserveLineBreaks && bounds.width < (rr - ll) && !parent.reflow.preserveLineBreaks)
 			{
-				int alignX = common.computeHorizontalPosition(margin.x, (right - left) - bounds.width);
+				int alignX = common.computeHorizontalPosition(margin.x, (rr - ll) - bounds.width);
 				RectangleUtils.setLeft(margin, alignX);
+				ll = parent.getLeft() + margin.x;
 			}
 
 			// Widens the block to the content's minimum width. The right edge moves out first,
