@@ -103,7 +103,10 @@ namespace com.amazon.topaz.Internal.layout
             Drawable iconImg = this.configuration.session.getIcon(name, this.configuration.width, pageNum, id);
             if (iconImg != null)
             {
-                this.add(iconImg, false, 0);
+                if (!this.add(iconImg, false, 0))
+                {
+                    Log.logAssert(this.add(iconImg, false, 0), "Expected retry of add to work.");
+                }
             }
         }
 
