@@ -83,7 +83,7 @@ namespace com.amazon.topaz.Internal.layout {
                     box.width = right - left;
                 } else if (this.relative.floatside != 1) {
                     if (this.relative.floatside == 2) {
-                        box.x += right - box.width;
+                        box.x = right - box.width;
                     } else {
                         box.x = this.common.computeHorizontalPosition(left, right - com.amazon.topaz.Internal.drawing.RectangleUtils.X2(box));
                     }
