@@ -99,12 +99,15 @@ namespace com.amazon.topaz {
                     }
                     while (startContainer.continuesFrom() == null) {
                         Log.log(2, "TOPAZ FIND PARAGRAPH: Reading previous page looking for beginning of paragraph...");
-                        // Skips missing pages with no lower bound, so a continuation with no
-                        // earlier page present never ends.
+                        // Skips missing pages down to page zero; a continuation with no earlier
+                        // page present stops at the earliest container found.
                         do {
                             --pageNum;
                             page = renderer.book.getPage(pageNum);
-                        } while (page == null);
+                        } while (page == null && pageNum > 0);
+                        if (page == null) {
+                            return startContainer;
+                        }
                         // Loading the previous page is expected to link the continuation, ending
                         // the wait loop.
                         page.forceParaCont();
