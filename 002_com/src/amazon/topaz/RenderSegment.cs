@@ -353,14 +353,14 @@ namespace com.amazon.topaz
 				int sHeight = context.zoomFactor.bookToScreen(lastLine.getBottomY() - firstLine.getTopY() + firstLine.getTopMargin());
 				// This pre-render uses its own canceler that is never cancelled, so the canvas
 				// covers the whole height before drawing.
-				preRender(firstLine.getTopY() - firstLine.getTopMargin(), sHeight, new SimpleCanceler());
+				preRender(firstLine.getTopY() - firstLine.getTopMargin(), lastLine.getBottomY() - firstLine.getTopY() + firstLine.getTopMargin(), new SimpleCanceler());
 				WritableImage img = new WritableImage(context.session.width, sHeight, 1);
 				img.setColor(context.session.textColor.color);
 				img.setBackground(context.session.backgroundColor);
 				img.clear();
 				BufferedImageExtended bufferedImage = img.getBufferedImage();
 				canvas.draw(bufferedImage.createGraphics(),
-							canvas.bookToScreen(firstLine.getTopY()),sHeight,0);
+							canvas.bookToScreen(firstLine.getTopY() - firstLine.getTopMargin()),sHeight,0);
 				return bufferedImage;
 			}
 			return null;
