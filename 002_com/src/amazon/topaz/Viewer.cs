@@ -369,8 +369,8 @@ namespace com.amazon.topaz
             }
          }
 
-         // The popup is rebuilt from popupItems after clearCache. showPopup never sets popupItems,
-         // so only a popup that has items recorded is rebuilt here.
+         // The popup is rebuilt from popupItems after clearCache. showPopup records popupItems once
+         // the popup is added, so only a popup that has items recorded is rebuilt here.
          if (popupView == null && popupItems != null)
          {
             RenderContext context = renderer.CreatePopupRenderContext(popupItems, session_, calculatePopupZoom(), POPUP_MARGIN, POPUP_MARGIN);
@@ -792,6 +792,7 @@ namespace com.amazon.topaz
             if (!popup.getLines(cancelRequester).isEmpty())
             {
                addPopupView(popup);
+               popupItems = itemList;
             }
          }
          return !cancelRequester.cancelRequested();
