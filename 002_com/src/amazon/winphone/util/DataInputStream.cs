@@ -173,12 +173,16 @@ namespace com.amazon.winphone.util
 
         public void readFully(sbyte[] buffer)
         {
-            int num = read(buffer, 0, buffer.Length);
-            // A single short read is treated as end of stream, even if more data would have come
-            // later.
-            if ((num == -1) || (num != buffer.Length))
+            int total = 0;
+            // Reads until the buffer is full; reaching end of stream first throws.
+            while (total < buffer.Length)
             {
-                throw new EndOfStreamException();
+                int num = read(buffer, total, buffer.Length - total);
+                if (num <= 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                total += num;
             }
         }
 
@@ -206,14 +210,19 @@ namespace com.amazon.winphone.util
             
             readFromStream(delegate()
                 {
-                    int bytes = this.inputStream.Read((byte[])(object)byteBuffer, 0, byteCount);
-                    bytesRead += bytes;
-
-                    // A short read of a fixed-size value throws, so a caller never gets a partly
-                    // filled value.
-                    if (((byteCount != 0) && (bytes != byteCount)))
+                    int total = 0;
+                    while (total < byteCount)
                     {
-                        throw new EndOfStreamException();
+                        int bytes = this.inputStream.Read((byte[])(object)byteBuffer, total, byteCount - total);
+                        bytesRead += bytes;
+
+                        // Reaching end of stream within a fixed-size value throws, so a caller never
+                        // gets a partly filled value.
+                        if (bytes <= 0)
+                        {
+                            throw new EndOfStreamException();
+                        }
+                        total += bytes;
                     }
                 }
             );
@@ -226,9 +235,8 @@ namespace com.amazon.winphone.util
         /// <returns>A String representation</returns>
         public string readUTF()
         {
-            // The 2-byte length is read as signed, so a length above 32767 becomes negative and
-            // makes the array allocation fail.
-            int length = readShort();
+            // The 2-byte length is read as unsigned, so lengths up to 65535 are supported.
+            int length = readShort() & 0xFFFF;
             sbyte[] buffer = new sbyte[length];
             readFully(buffer);
             return System.Text.Encoding.UTF8.GetString((byte[])(object)buffer, 0, length);
