@@ -350,11 +350,13 @@ namespace com.amazon.winphone.util
                 lock (metadataLockObjects) {
                     metadataLockObjects.TryGetValue(baseFilePath, out lockObject);
 
-                    // When the entry already exists, this instance joins it without raising
-                    // ReferenceCount; only the creator's initial count of 1 is recorded.
+                    // When the entry already exists, this instance joins it and raises
+                    // ReferenceCount; the creator starts with an initial count of 1.
                     if (lockObject == null) {
                         lockObject = new LockObject();
                         metadataLockObjects[baseFilePath] = lockObject;
+                    } else {
+                        lockObject.ReferenceCount++;
                     }
                 }
 
