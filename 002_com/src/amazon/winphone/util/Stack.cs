@@ -65,11 +65,11 @@ namespace com.amazon.winphone.util
         /// </summary>
         public int search(T item)
         {
-            // Compares by reference, not by Equals. The result is 1-based from the top: the top
+            // Compares by Equals, not by reference. The result is 1-based from the top: the top
             // element gives 1, and a missing item gives -1.
             for (int i = Count - 1; i >= 0; --i)
             {
-                if (ReferenceEquals(this[i], item))
+                if (EqualityComparer<T>.Default.Equals(this[i], item))
                 {
                     return (Count - i);
                 }
