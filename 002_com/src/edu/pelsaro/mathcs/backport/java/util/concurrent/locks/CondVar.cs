@@ -184,7 +184,7 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent.locks
             if (holdCount == 0)
                 throw new IllegalMonitorStateException();
 
-            long abs = deadline.Ticks / TimeSpan.TicksPerMillisecond;
+            long abs = (deadline.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks / TimeSpan.TicksPerMillisecond;
             int i;
             try
             {
