@@ -124,7 +124,7 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent.locks
 
         public override bool awaitUntil(DateTime deadline)
         {
-            long abs = deadline.Ticks / TimeSpan.TicksPerMillisecond;
+            long abs = (deadline.ToUniversalTime().Ticks - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).Ticks) / TimeSpan.TicksPerMillisecond;
             // Converts the absolute deadline into a relative wait. A deadline already passed gives
             // a delta of zero or less.
             long now = (long)getCurrentMilliseconds();
