@@ -344,6 +344,8 @@ namespace com.selvano.common.library.reader
         private void SaveMetaData(ref sbyte[] newheader)
         {
             // Put metadata in extended header
+            if (data == null)
+                return;
             data.addMetaDataCollection(_fullMetaData); // add new/modified metadata
             data.writeToBookHeader(ref newheader);
         }
@@ -382,9 +384,9 @@ namespace com.selvano.common.library.reader
                     else
                     {
                         pdbwrite.addRecord(thumb);
-                        int recordNb = pdbwrite.getRecordCount();
-                        // Relative index is record count minus base. If the base is 10 and the
-                        // count is 15 after adding, the index stored is 5.
+                        int recordNb = pdbwrite.getRecordCount() - 1;
+                        // Relative index is the new last record's index minus base. If the base is
+                        // 10 and the count is 15 after adding, the index stored is 4.
                         _fullMetaData.coverThumbRecord = recordNb - _embedBase;
                     }
                 }
@@ -456,7 +458,7 @@ namespace com.selvano.common.library.reader
                     else
                     {
                         pdbwrite.addRecord(cover);
-                        int recordNb = pdbwrite.getRecordCount();
+                        int recordNb = pdbwrite.getRecordCount() - 1;
                         _fullMetaData.coverRecord = recordNb - _embedBase;
                     }
                 }
