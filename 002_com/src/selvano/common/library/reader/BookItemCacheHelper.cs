@@ -137,7 +137,7 @@ namespace com.selvano.common.library.reader
                     // books are then parsed again and the cache is rewritten.
                     for (index = 0; index < this.cacheHeader.Length; index++)
                     {
-                        if (this.cacheHeader[index] != src[index])
+                        if (index >= src.Length || this.cacheHeader[index] != src[index])
                         {
                             Log.log(LogLevel.ERROR, "load cache invalid header");
                             flag2 = false;
