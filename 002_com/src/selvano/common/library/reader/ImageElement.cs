@@ -175,6 +175,11 @@ namespace com.selvano.common.library.reader
                     this.generateImage(new Dimension(this.getWidth(), currentBaselineHeight));
                     break;
             }
+            if (!this.isImageGenerated())
+            {
+                this.hasLoadingError = true;
+                return;
+            }
             // Height values must be worked out again after regeneration, because the image size
             // may have changed.
             this.updateHeight();
