@@ -233,7 +233,7 @@ namespace com.selvano.common.library.reader
 			if (pCurrentIndexDescriptor != null)
 			{
 				// if the same file and the same index is open, do nothing
-				if (EncodingConversion.equals(pCurrentIndexDescriptor.pFileIdentifier, indexDescriptor.pFileIdentifier) && (indexDescriptor.pIndexType == pCurrentIndexDescriptor.pIndexType))
+				if (EncodingConversion.equals(pCurrentIndexDescriptor.pFileIdentifier, indexDescriptor.pFileIdentifier) && (indexDescriptor.pIndexType == pCurrentIndexDescriptor.pIndexType) && string.Equals(indexDescriptor.pIndexName, pCurrentIndexDescriptor.pIndexName) && string.Equals(indexDescriptor.pKeyIndexName, pCurrentIndexDescriptor.pKeyIndexName) && string.Equals(indexDescriptor.pKeyItemName, pCurrentIndexDescriptor.pKeyItemName))
 				{
 					return true;
 				}
