@@ -91,6 +91,7 @@ namespace com.selvano.common.library.reader {
             currentReadPdb = pdbFactory.getReadPDB(currentBookItem.getIdentifier());
 
             if (currentReadPdb == null) {
+                currentBookItem = null;
                 Log.log(8, "can't read the book. The PDBFactory.getReadPDB failed");
                 throw new InvalidBookException("UNKNOWN");
             }
