@@ -158,7 +158,7 @@ namespace com.selvano.common.library.reader
             // -2 is taken as a position past the last line: the view scrolls so that the last line
             // is the first shown.
             if (firstLineDisplayedIndex == -2) {
-                updateYDrawOffset(-pLayout.getBottomYOfLine(pLayout.getMaxNBCellVertical() - 1));
+                updateYDrawOffset(-pLayout.getBottomYOfLine(pLayout.getMaxNBCellVertical() - 2));
                 firstLineDisplayedIndex = pLayout.getMaxNBCellVertical() - 1;
             } else if (firstLineDisplayedIndex == -1) {
                 updateYDrawOffset(-pLayout.getBottomYOfLine(-1));
