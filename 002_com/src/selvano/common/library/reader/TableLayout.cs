@@ -375,7 +375,7 @@ namespace com.selvano.common.library.reader
                         bool setDataHere = true;
                         if ((n_cellMinWidthList[j] == 0) || (n_cellMaxWidthList[j] == 0))
                         {
-                            for (int k = j; k < pLineList.Count; k++)
+                            for (int k = 0; k < pLineList.Count; k++)
                             {
                                 TableCellLayout elementRoot = ((TableLineLayout)pLineList[k]).elementAt(j);
                                 if (!elementRoot.isDummy() && (elementRoot.colspan == 1))
