@@ -443,9 +443,11 @@ namespace com.selvano.common.library.reader.book
 				case 401:
 				case 402:
 				case 404:
+					break;
 				case 501:
 					constructed_meta.cdetype = item.getStringValue();
 					break;
+				case 99:
 				case 502:
 				case 503:
 					constructed_meta.title = item.getStringValue();
