@@ -142,7 +142,7 @@ namespace com.selvano.common.library.reader.bookreader
                         // Tops up the window from the refill word. For example, with 20 bits in
                         // the window, the next 12 bits move in and the refill word shifts left by
                         // 12.
-                        bitsStorage[nbRecurs] |= bitsBuffer[nbRecurs] >> bitsCount[nbRecurs];
+                        bitsStorage[nbRecurs] |= (int)((uint)bitsBuffer[nbRecurs] >> bitsCount[nbRecurs]);
                         int offset = MAX_HUFFDIC_RECURSION_LEVEL - bitsCount[nbRecurs];
                         bitsBuffer[nbRecurs] = bitsBuffer[nbRecurs] << offset;
                         if (bitsBufferSize[nbRecurs] >= offset)
@@ -165,10 +165,10 @@ namespace com.selvano.common.library.reader.bookreader
                         // The top 8 bits select a main-table entry: the low 5 bits hold the code
                         // length, bit 0x80 marks the length as final, and the upper bits hold the
                         // maximum code value for that length.
-                        int codeDecompress = mainTable[bitsStorage[nbRecurs] >> HUFFDIC_HEADER_SIZE];
+                        int codeDecompress = mainTable[(int)((uint)bitsStorage[nbRecurs] >> HUFFDIC_HEADER_SIZE)];
                         int codeLength = codeDecompress & 0x1f;
                         int offsetInDico = codeDecompress >> 8;
-                        int bitsStorageCut = bitsStorage[nbRecurs] >> (MAX_HUFFDIC_RECURSION_LEVEL- codeLength);
+                        int bitsStorageCut = (int)((uint)bitsStorage[nbRecurs] >> (MAX_HUFFDIC_RECURSION_LEVEL- codeLength));
 
                         // If the length is not final, the length grows until the code's top bits
                         // reach the minimum code for that length, and the offset for that length
@@ -191,7 +191,7 @@ namespace com.selvano.common.library.reader.bookreader
                                     Log.log(8, "File corrupted");
                                     return decompressedOffset;
                                 }
-                                bitsStorageCut = bitsStorage[nbRecurs] >> (MAX_HUFFDIC_RECURSION_LEVEL- codeLength);
+                                bitsStorageCut = (int)((uint)bitsStorage[nbRecurs] >> (MAX_HUFFDIC_RECURSION_LEVEL- codeLength));
                             }
                             // get the code Offset
                             offsetInDico = secTable[((codeLength - 1) << 1) + 1];
