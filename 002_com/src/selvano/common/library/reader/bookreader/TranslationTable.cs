@@ -186,6 +186,11 @@ namespace com.selvano.common.library.reader.bookreader
                 x -= ((byte)le >> 2 & 3) + 1;
                 offset = 3;
             }
+            if (x > filePositionInRecord)
+            {
+                x -= (le & 3) + 1;
+                offset = 4;
+            }
             Log.log(4, (x != filePositionInRecord), "Position requested is inside a multibytes character: normal only if gotoPage/calculatePreviousPage.");
             return (index << 2) - offset;
         }
