@@ -275,11 +275,9 @@ namespace com.selvano.common.library.reader.indexes {
 		public int getNamedKeyLinkingColunm(string foreignKeyIndexTableName, int tab) {
 			try {
 				var unamedKeysLinkingRecords = this.getNamedElement(foreignKeyIndexTableName, iecd.XTAG_KEY_LINKING);
-				while (unamedKeysLinkingRecords != null) {
-					if ((int)unamedKeysLinkingRecords[0] == tab) {
-						return unamedKeysLinkingRecords[1];
-					} else {
-						unamedKeysLinkingRecords = this.getcurrentNumbers(true);
+				for (int i = 0; unamedKeysLinkingRecords != null && i + 1 < unamedKeysLinkingRecords.Length; i += 2) {
+					if ((int)unamedKeysLinkingRecords[i] == tab) {
+						return unamedKeysLinkingRecords[i + 1];
 					}
 				}
 			} catch (System.IO.EndOfStreamException) {
