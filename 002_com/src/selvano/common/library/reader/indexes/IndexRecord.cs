@@ -108,7 +108,7 @@ namespace com.selvano.common.library.reader.indexes
                                 {
                                     return 0;
                                 }
-                                return high;
+                                if (high < (this.nb_ent - 1)) return high;
                             }
                             if ((high == (this.nb_ent - 1)) && (this.compareWithEntry(src, high, master) > 0))
                             {
