@@ -670,6 +670,7 @@ namespace com.selvano.common.library.reader.indexes {
                     catch (EndOfStreamException exception)
                     {
                         com.selvano.common.log.Log.log(8, "must not be", exception);
+                        lastEqual = true;
                     }
                     if (!lastEqual)
                     {
