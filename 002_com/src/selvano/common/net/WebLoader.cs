@@ -11,7 +11,8 @@ namespace com.selvano.common.net
  
 	/// <summary>
 	/// Downloads web content through one HttpConnection supplied by the caller. Each open is closed
-	/// again after the download, after each redirect hop, or on an error status.
+	/// again after the download, after each redirect hop, or on an error status other than 403,
+	/// whose body the caller may still read.
 	/// </summary>
 	public class WebLoader
 	{
@@ -35,15 +36,27 @@ namespace com.selvano.common.net
  
  
 		/// <summary>
-		/// Only a final status of exactly 200 after redirects gives a result; any other code
-		/// returns null. The length, type and code are read from the connection left open by
-		/// openHTTPConnection.
+		/// Only a final status of 200, or 206 for a ranged request, after redirects gives a
+		/// result; any other code returns null. The length, type and code are read from the
+		/// connection left open by openHTTPConnection.
 		/// </summary>
 		public DownloadResult downloadBytes(string url, DownloadEventListener pListener)
 		{
 			DownloadResult result = new DownloadResult();
-			if (openHTTPConnection(pHTTPConnection, url) != HTTP_OK)
+			int openCode = openHTTPConnection(pHTTPConnection, url);
+			if (openCode != HTTP_OK && openCode != HTTP_PARTIAL_CONTENT)
 			{
+				if (openCode == HTTP_STATUS_FORBIDDEN)
+				{
+					try
+					{
+						pHTTPConnection.close();
+					}
+					catch (IOException e)
+					{
+						Log.log(8, "close error", e);
+					}
+				}
 				return null;
 			}
 		 
