@@ -127,7 +127,13 @@ namespace com.selvano.common.net
                     if (pXmlStringStream.charAt (i + 1) == '/')
                     {
                         processingLevel--;
-                        i = pXmlStringStream.indexOf ('>', i);
+                        int closeTagEnd = pXmlStringStream.indexOf ('>', i);
+                        if (closeTagEnd == -1)
+                        {
+                            _position = i;
+                            return false;
+                        }
+                        i = closeTagEnd;
                     }
                     else if (pXmlStringStream.charAt (i + 1) != '!' || _parseComments)
                     {
@@ -214,7 +220,7 @@ namespace com.selvano.common.net
                                                 }
                                             }
                                             int closeEnd = pXmlStringStream.indexOf ('>', m);
-                                            _position = pXmlStringStream.exist (closeEnd + 1) ? (closeEnd + 1) : closeEnd;
+                                            _position = closeEnd == -1 ? m + 2 : pXmlStringStream.exist (closeEnd + 1) ? (closeEnd + 1) : closeEnd;
                                             currentTagLevel = processingLevel;
                                             processingLevel--;
                                             return true;
