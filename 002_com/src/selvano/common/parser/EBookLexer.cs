@@ -193,7 +193,7 @@ namespace com.selvano.common.parser
 			int search_state = 1;
 
 			// positions[0],[1] give the part and offset where scanning starts. On success [4],[5]
-			// hold the position just after '&', [2],[3] the position just after the terminator,
+			// hold the position just after '&', [2],[3] the position just after a ';' or at any other terminator,
 			// and [0],[1] are overwritten with the position of the '&' itself.
 			for (int i = positions[0]; i <= last_part; i++)
 			{
@@ -214,7 +214,7 @@ namespace com.selvano.common.parser
 						break;
 
 					// State 1 looks for '&'; state 2 reads the entity body. Letters, digits and
-					// '#' extend the body. ';' or any other character ends it, and that character
+					// '#' extend the body. ';' or any other character ends it, and only ';'
 					// counts as consumed in [3].
 					switch (search_state)
 					{
@@ -256,10 +256,10 @@ namespace com.selvano.common.parser
                     else
                     {
                         // Any other terminator, such as a blank or '<', still closes the entity,
-                        // but without a semicolon. For "&amp " the entity ends after the blank.
+                        // but without a semicolon. For "&amp " the entity ends before the blank.
                         has_semicomma[0] = false;
                         positions[2] = i;
-                        positions[3] = positions[1] + j + 1;
+                        positions[3] = positions[1] + j;
                         found = true;
                     }
 				}
