@@ -56,7 +56,7 @@ namespace com.selvano.common.util
 			// currentRunnable, so the new task must be assigned afterwards.
 			this.stop();
 			this.currentRunnable = newTask;
-			this.threadInvoker.invokeAndWait(new SingleThreadManager.SingleThreadManager_RunnableImpl(this));
+			this.threadInvoker.invokeLater(new SingleThreadManager.SingleThreadManager_RunnableImpl(this));
 		}
 		public void stop()
 		{
