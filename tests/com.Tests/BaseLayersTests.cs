@@ -59,6 +59,18 @@ namespace com.Tests
 			Assert.True(input.EndOfStream);
 		}
 
+		[Fact]
+		public void readUTFReadsBackAStringLongerThan32767Bytes()
+		{
+			string note = new string('n', 40000);
+			MemoryStream buffer = new MemoryStream();
+			using (DataOutputStream output = new DataOutputStream(buffer))
+			{
+				output.writeUTF(note);
+			}
+			Assert.Equal(note, new DataInputStream(new MemoryStream(buffer.ToArray())).readUTF());
+		}
+
 		private class Step : com.amazon.winphone.util.Runnable
 		{
 			private readonly List<string> log;
