@@ -213,6 +213,23 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void responseSplitInsideACharacterIsDecodedWhole()
+		{
+			List<string> seen = new List<string>();
+			SAXDescriberHandler handler = new SAXDescriberHandler();
+			SAXDescriberNode title = handler.getRootNode().getNewChild();
+			Assert.True(title.setName("Title") && title.setContentMapping(new Collect(seen, "title")));
+			CharOutputStreamWriter writer = new CharOutputStreamWriter(new SAXParser(handler), "UTF-8");
+			sbyte[] bytes = (sbyte[])(Array)Encoding.UTF8.GetBytes("<Title>Zoë</Title>");
+			int split = Array.IndexOf(bytes, (sbyte)-61) + 1;
+			Assert.True(writer.initialize());
+			Assert.Equal(split, writer.write(bytes, 0, split));
+			Assert.Equal(bytes.Length - split, writer.write(bytes, split, bytes.Length - split));
+			Assert.True(writer.close());
+			Assert.Equal(new[] { "title=Zoë" }, seen);
+		}
+
+		[Fact]
 		public void describerFailsOnMismatchedEndOrTextOutsideTheTopElement()
 		{
 			SAXDescriberHandler handler = new SAXDescriberHandler();
