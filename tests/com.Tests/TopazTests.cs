@@ -34,13 +34,13 @@ namespace com.Tests
 		/// A viewer of the test book, 200 by 70 pixels (three lines a screen), styled as the
 		/// reader styles Topaz books: from an XML stylesheet.
 		/// </summary>
-		private static Viewer openViewer()
+		private static Viewer openViewer(string pageRules = "")
 		{
 			Viewer.setImageFactory(new GdiImageFactory());
 			Viewer viewer = new Viewer(open(TopazTestBook.Write(null)));
 			viewer.resize(200, 70);
 			string xml = "<stylesheet><style><rule attr='line-space' value='300'/><rule attr='tracking' value='30'/></style>"
-				+ "<style _tag='page'><rule attr='display' value='block'/><rule attr='layout' value='reflow'/></style></stylesheet>";
+				+ "<style _tag='page'><rule attr='display' value='block'/><rule attr='layout' value='reflow'/>" + pageRules + "</style></stylesheet>";
 			viewer.setStyleSheet(new StyleSheet.Builder(new MemoryStream(Encoding.UTF8.GetBytes(xml)), new XmlSAXParserFactory()).build());
 			return viewer;
 		}
@@ -85,6 +85,26 @@ namespace com.Tests
 				}
 			}
 			Assert.True(inked > 100, "only " + inked + " pixels are not background");
+		}
+
+		/// <summary>
+		/// A page styled inverted shows its words light on a dark ground.
+		/// </summary>
+		[Fact]
+		public void InvertedPageIsDrawnLightOnDark()
+		{
+			Viewer viewer = openViewer("<rule attr='invert' value='#FFFFFF'/>");
+			Assert.True(viewer.prepareScreens(new SimpleCanceler()));
+			BufferedImageExtended buffer = viewer.createScreenBuffer();
+			Assert.True(viewer.render(buffer.createGraphics(), new SimpleCanceler()));
+			int[] pixels = new int[200 * 70];
+			buffer.getRaster().getPixels(0, 0, 200, 70, pixels);
+			int dark = 0;
+			foreach (int p in pixels)
+			{
+				dark += (p & 0xFF) < 128 ? 1 : 0;
+			}
+			Assert.True(dark > 1000, "only " + dark + " pixels are dark");
 		}
 
 		[Fact]
