@@ -34,10 +34,10 @@ namespace com.Tests
 		/// A viewer of the test book, 200 by 70 pixels (three lines a screen), styled as the
 		/// reader styles Topaz books: from an XML stylesheet.
 		/// </summary>
-		private static Viewer openViewer(string pageRules = "")
+		private static Viewer openViewer(string pageRules = "", bool continued = false)
 		{
 			Viewer.setImageFactory(new GdiImageFactory());
-			Viewer viewer = new Viewer(open(TopazTestBook.Write(null)));
+			Viewer viewer = new Viewer(open(TopazTestBook.Write(null, continued)));
 			viewer.resize(200, 70);
 			string xml = "<stylesheet><style><rule attr='line-space' value='300'/><rule attr='tracking' value='30'/></style>"
 				+ "<style _tag='page'><rule attr='display' value='block'/><rule attr='layout' value='reflow'/>" + pageRules + "</style></stylesheet>";
@@ -105,6 +105,15 @@ namespace com.Tests
 				dark += (p & 0xFF) < 128 ? 1 : 0;
 			}
 			Assert.True(dark > 1000, "only " + dark + " pixels are dark");
+		}
+
+		[Fact]
+		public void FirstPageOpeningOnAContinuedParagraphLaysOut()
+		{
+			Viewer viewer = openViewer(continued: true);
+			System.Threading.Tasks.Task<List> lines = System.Threading.Tasks.Task.Run(() => viewer.getLines(new SimpleCanceler()));
+			Assert.True(lines.Wait(20000), "the search for the paragraph's start never ends");
+			Assert.False(lines.Result.isEmpty());
 		}
 
 		[Fact]

@@ -18,11 +18,14 @@ namespace com.Tests.Topaz
 		public const int FIRST_ID = 1;
 		public const int PAGE2_FIRST_ID = 50;
 
-		/// <summary>The book's bytes; with a PID, its chunks (all but the metadata) are encrypted.</summary>
-		public static byte[] Write(string pid)
+		/// <summary>
+		/// The book's bytes; with a PID, its chunks (all but the metadata) are encrypted. With
+		/// continued, page 1's first paragraph continues one of an earlier page, which the book lacks.
+		/// </summary>
+		public static byte[] Write(string pid, bool continued = false)
 		{
 			List<string> dict = new List<string>();
-			byte[] page1 = Page(dict, FIRST_ID, new[] { 8, -1, 4, 3, 3 });
+			byte[] page1 = Page(dict, FIRST_ID, new[] { 8, -1, 4, 3, 3 }, continued);
 			byte[] page2 = Page(dict, PAGE2_FIRST_ID, new[] { 2 });
 			byte[] glyphs = new BinXml(dict).Byte(103).Str("").Collection(
 				new Table("glyph").Col("vtx", 0).Col("len", 0).Col("w", 200).Col("h", 200).Col("dpi", 1440),
@@ -69,7 +72,7 @@ namespace com.Tests.Topaz
 		/// the next region. The third region (if any) opens a link to page 2 before its words and
 		/// closes it after them.
 		/// </summary>
-		private static byte[] Page(List<string> dict, int startID, int[] paragraphs)
+		private static byte[] Page(List<string> dict, int startID, int[] paragraphs, bool continued = false)
 		{
 			List<int> ocr = new List<int>(), first = new List<int>(), bl = new List<int>(), link = new List<int>();
 			List<int> gx = new List<int>(), gy = new List<int>();
@@ -121,7 +124,8 @@ namespace com.Tests.Topaz
 			return new BinXml(dict).Byte(112).Str("").Collection(
 				new Table("word").Col("ocrText", ocr.ToArray()).Col("firstGlyph", first.ToArray()).Col("bl", bl.ToArray()).Col("link_id", link.ToArray()),
 				new Table("glyph").Col("glyphID", new int[gx.Count]).Col("x", gx.ToArray()).Col("y", gy.ToArray()),
-				new Table("links").Col("type", Id(dict, "page")).Col("page", 2).Col("title", Id(dict, "Chapter two"))
+				new Table("links").Col("type", Id(dict, "page")).Col("page", 2).Col("title", Id(dict, "Chapter two")),
+				new Table("paraStems").Col("stemID", continued ? new[] { 1 } : new int[0])
 			).Tree(nodes.ToArray()).ToArray();
 		}
 
