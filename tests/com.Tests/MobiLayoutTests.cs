@@ -132,6 +132,19 @@ namespace com.Tests
 			Assert.True(screen.images[0][1] > pictureY);
 		}
 
+		[Fact]
+		public void cellSpanningTwoColumnsSharesTheirWidth()
+		{
+			// The rows below have cells of their own in the spanned columns, so the spanning cell
+			// does not set the width of its first column alone.
+			BookViewManager view = open(new MobiLayoutPdbFactory(), "span.prc", new MobiLayoutBook("Span", HEAD + "<table border=\"1\"><tr><td>A</td><td>B</td>"
+				+ "<td colspan=\"2\">Spanning heading text</td></tr><tr><td>1</td><td>2</td><td>3</td><td>4</td></tr></table>" + TAIL));
+
+			MobiLayoutScreen screen = draw(view);
+			int[] text = screen.texts.First(t => t.Key.Trim() == "text").Value;
+			Assert.True(screen.texts.First(t => t.Key.Trim() == "4").Value[0] < text[0] + text[2]);
+		}
+
 		/// <summary>
 		/// Records the links the reader hands to the application.
 		/// </summary>
