@@ -305,6 +305,20 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void truncatedLastPageReadCacheXmlEndsTheScan()
+		{
+			foreach (string xml in new[] { "<lpr><position>12</position", "<lpr><position>12</position></lpr" })
+			{
+				XmlQuickReader reader = new XmlQuickReader(new StringStream(new MemoryStream(Encoding.UTF8.GetBytes(xml))));
+				Assert.True(reader.jumpTo("position"));
+				Assert.Equal("12", reader.value());
+				System.Threading.Tasks.Task<bool> scan = System.Threading.Tasks.Task.Run(() => reader.jumpTo("message"));
+				Assert.True(scan.Wait(5000));
+				Assert.False(scan.Result);
+			}
+		}
+
+		[Fact]
 		public void urlEncodingKeepsOnlyTheSafeCharacters()
 		{
 			Assert.Equal("a+b%26c-_.*%C3%A9", URLEncoder.encode("a b&c-_.*é"));
