@@ -26,7 +26,7 @@ book.empty();
 {private BookDetails book;public SetPriceValueSVM(BookDetails book){this.book=book;}public void setValue(string value){book.setPriceValue(Convert.ToInt32(value));
 }}private class SetRatingSVM:IStringValueMapping
 {private BookDetails book;public SetRatingSVM(BookDetails book){this.book=book;}public void setValue(string value){try
-{this.book.setRating(Convert.ToSingle(value));
+{this.book.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 }catch (Exception){}
 }}private class SetTitleSVM:IStringValueMapping
 {private BookDetails book;public SetTitleSVM(BookDetails book){this.book=book;}public void setValue(string value){book.setTitle(value);
