@@ -282,11 +282,9 @@ namespace com.amazon.kcp.Internal.webservices
             success = success && n13.setName("Rating") && n13.setContentMapping(
             new StringValueMapping(new EventProviderCallback<string>(delegate(string value)
             {
-                // Convert.ToSingle uses the current culture, so a decimal separator that does not
-                // match it either throws and is ignored or yields a different number.
                 try
                 {
-                    book.setRating(Convert.ToSingle(value));
+                    book.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
@@ -475,7 +473,7 @@ namespace com.amazon.kcp.Internal.webservices
                 // the same price is still stored.
                 try
                 {
-                    book.setPriceValue(Convert.ToSingle(value));
+                    book.setPriceValue(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
@@ -516,7 +514,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    book.setListPriceValue(Convert.ToSingle(value));
+                    book.setListPriceValue(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
@@ -556,7 +554,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    book.setPrintListPriceValue(Convert.ToSingle(value));
+                    book.setPrintListPriceValue(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
@@ -596,7 +594,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    book.setSavingsValue(Convert.ToSingle(value));
+                    book.setSavingsValue(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
@@ -787,7 +785,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    simBook.setRating(Convert.ToSingle(value));
+                    simBook.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
@@ -930,7 +928,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    review.setRating(Convert.ToSingle(value));
+                    review.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 
                 }
                 catch (Exception exc)
