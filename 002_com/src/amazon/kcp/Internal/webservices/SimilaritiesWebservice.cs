@@ -178,9 +178,7 @@ namespace com.amazon.kcp.Internal.webservices
 			{
 				try
 				{
-					// Convert.ToSingle uses the current culture, so a decimal separator that
-					// differs from the server's can fail and be ignored.
-					book.setRating(Convert.ToSingle(value));
+					book.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				catch (Exception)
 				{
@@ -201,7 +199,7 @@ namespace com.amazon.kcp.Internal.webservices
 			{
 				try
 				{
-					book.setPriceValue(Convert.ToSingle(value));
+					book.setPriceValue(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
 				}
 				catch (Exception)
 				{
