@@ -348,9 +348,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    // Convert.ToSingle uses the current culture, so a decimal separator that
-                    // differs from the reply's makes the parse fail and the price stays unchanged.
-                    this.book.setPriceValue(Convert.ToSingle(value));
+                    this.book.setPriceValue(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
@@ -373,7 +371,7 @@ namespace com.amazon.kcp.Internal.webservices
                 {
                     // A rating that fails to parse is silently ignored and carries over from the
                     // previous Item.
-                    this.book.setRating(Convert.ToSingle(value));
+                    this.book.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
