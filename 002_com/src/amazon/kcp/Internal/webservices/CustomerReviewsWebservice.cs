@@ -234,7 +234,7 @@ namespace com.amazon.kcp.Internal.webservices
                 {
                     // Unparseable ratings are ignored and the previous review's rating remains on
                     // the reused object.
-                    this.book.setRating(Convert.ToSingle(value));
+                    this.book.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
                 {
