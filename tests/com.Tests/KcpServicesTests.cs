@@ -162,6 +162,18 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void NoteTextWithMarkupIsReadBackFromTheJournal()
+		{
+			using KcpTestApplication app = KcpTestApplication.create(answerSyncAndTodo, true);
+			IAnnotationCache cache = app.getAnnotationCache();
+			cache.annotationChanged(new MBPBookData("B7", "GUID7"), new CMBPAnnotationData(new AnnotationExport { begin = 5, end = 9, pos = 5, type = AnnotationItem.BT_NOTE, state = new sbyte[] { 1 }, text = "fish & chips <3" }));
+			cache.serialize();
+
+			AnnotationCache reread = new AnnotationCache(app.getFileSystem().getPathDescriptor().getPersistentPath() + "CAnnotationCache.xml", app.getFileSystem(), app.getApplicationSettings());
+			Assert.Contains(">fish &amp; chips &lt;3</note>", reread.getJournal());
+		}
+
+		[Fact]
 		public void TodoQueueRunsEachActionThroughItsCommandAndAcknowledgesIt()
 		{
 			string items = "<response><total_count>10</total_count><items>"
