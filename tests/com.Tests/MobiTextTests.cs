@@ -110,6 +110,17 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void entityWithoutSemicolonEndsBeforeItsTerminator()
+		{
+			HTMLEBookParser parser = new HTMLEBookParser(open("<html><body><p title=\"R&amp,D &lt&gt\">x</p></body></html>", 65001, false, 4096));
+			parser.init(0, false, null);
+			string title = null;
+			parse(parser, (tag, attributes) => { if (tag == TagID.P && attributes.Count > 0) title = attributes.attributeStringValue(AttributeID.TITLE); });
+
+			Assert.Equal("R&,D <>", title);
+		}
+
+		[Fact]
 		public void htmlAttributesAreDecodedByKind()
 		{
 			string html = "<html><body><p align=center width=\"-2em\" height=10%><font color=\"#f80\" size=+2>x</font>"
