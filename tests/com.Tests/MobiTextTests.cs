@@ -174,6 +174,15 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void positionInsideAMultiByteCharGivesThatChar()
+		{
+			// "\u2013" is the first char of its group of four and takes the bytes 11 to 13.
+			EBook utf8 = open("Caf\u00E9 \u20AC5 \u2013 \u0152uvre", 65001, false, 4096);
+
+			Assert.Equal(8, utf8.getSBuffer(12).currentPos);
+		}
+
+		[Fact]
 		public void encryptedBookIsRefused()
 		{
 			MobiLayoutPdbFactory books = new MobiLayoutPdbFactory();
