@@ -158,6 +158,16 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void huffDicRecordsGiveTheText()
+		{
+			string text = "<html><body><p>The cat sat on the mattress of \u00C9t\u00E9\u2014 the cat sat on the hat.</p></body></html>";
+			MobiLayoutPdbFactory books = new MobiLayoutPdbFactory();
+			books.files["book"] = new MobiLayoutBook("book", text) { huffDic = true, recordSize = 32 }.build();
+
+			Assert.Equal(text, readText(new EBook("book", books, null)));
+		}
+
+		[Fact]
 		public void westernAndUtf8BooksDecode()
 		{
 			string text = "Caf\u00E9 \u20AC5 \u2013 \u0152uvre";

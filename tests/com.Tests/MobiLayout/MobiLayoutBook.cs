@@ -8,7 +8,7 @@ namespace com.Tests
 	/// <summary>
 	/// Writes a small MOBI book for the tests: a PDB with record 0 (PalmDoc and MOBI headers, and
 	/// EXTH metadata when an author, ASIN, cover or the sample flag is set), the text in records of
-	/// recordSize bytes, uncompressed or PalmDoc compressed, then the images, then the INDX
+	/// recordSize bytes, uncompressed, PalmDoc or HuffDic compressed, then the images, then the INDX
 	/// records of an optional table of contents and dictionary index. In UTF-8 each text record
 	/// ends with the bytes of a char it cuts, then one byte giving their count. With the encoding
 	/// PLAIN_TEXT, a plain PalmDoc text ("TEXt"/"REAd", Western) without MOBI header.
@@ -28,6 +28,7 @@ namespace com.Tests
 		private string asin;
 		private int cover = -1;
 		internal bool compressed;
+		internal bool huffDic;
 		internal bool sample;
 		internal int encoding = UTF8;
 		internal int encryption;
@@ -170,6 +171,11 @@ namespace com.Tests
 				records.Add(textRecord(record, offset + record.Length));
 			}
 			int textRecords = records.Count - 1;
+			int huffIndex = records.Count;
+			if (huffDic)
+			{
+				records.AddRange(buildHuffDic(textRecords));
+			}
 			int embedBase = records.Count;
 			records.AddRange(images);
 			int tocIndex = -1;
@@ -185,6 +191,18 @@ namespace com.Tests
 				records.AddRange(buildIndex(dictionary, new int[] { 1, 2 }));
 			}
 			records[0] = buildRecord0(textRecords, embedBase, tocIndex, dicIndex);
+			if (huffDic)
+			{
+				byte[] fields = new byte[16];
+				MemoryStream f = new MemoryStream(fields);
+				integer(f, huffIndex);
+				integer(f, 2);
+				integer(f, huffIndex + 2);
+				integer(f, 1);
+				Array.Copy(fields, 0, records[0], 112, 16);
+				records[0][0] = 0x44;
+				records[0][1] = 0x48;
+			}
 			return buildPdb(records);
 		}
 
@@ -207,6 +225,52 @@ namespace com.Tests
 				s.WriteByte((byte)overlap);
 			}
 			return s.ToArray();
+		}
+
+		/// <summary>
+		/// The HUFF, CDIC and DATP records of a Huffman code of 8 bits per byte whose dictionary
+		/// entries are the bytes themselves, so a text record is stored as it is.
+		/// </summary>
+		private List<byte[]> buildHuffDic(int textRecords)
+		{
+			MemoryStream huff = new MemoryStream();
+			huff.Write(Encoding.ASCII.GetBytes("HUFF"), 0, 4);
+			integer(huff, 24);
+			integer(huff, 24);
+			integer(huff, 24 + 1024);
+			integer(huff, 0);
+			integer(huff, 0);
+			MemoryStream cdic = new MemoryStream();
+			cdic.Write(Encoding.ASCII.GetBytes("CDIC"), 0, 4);
+			integer(cdic, 16);
+			integer(cdic, 256);
+			integer(cdic, 8);
+			for (int i = 0; i < 256; i++)
+			{
+				integer(huff, (2 * i) << 8 | 0x88);
+				int16(cdic, 512 + 3 * i);
+			}
+			huff.Write(new byte[256], 0, 256);
+			for (int i = 0; i < 256; i++)
+			{
+				int16(cdic, 0x8001);
+				cdic.WriteByte((byte)i);
+			}
+			MemoryStream datp = new MemoryStream();
+			datp.Write(Encoding.ASCII.GetBytes("DATP"), 0, 4);
+			integer(datp, 12);
+			int16(datp, 0);
+			int16(datp, textRecords);
+			integer(datp, text.Length);
+			for (int i = 0; i < textRecords; i++)
+			{
+				integer(datp, i * recordSize);
+			}
+			for (int i = 0; i < textRecords; i++)
+			{
+				int16(datp, Math.Min(recordSize, text.Length - i * recordSize));
+			}
+			return new List<byte[]> { huff.ToArray(), cdic.ToArray(), datp.ToArray() };
 		}
 
 		/// <summary>
