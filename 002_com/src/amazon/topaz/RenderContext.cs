@@ -52,7 +52,7 @@ namespace com.amazon.topaz {
             return new ZoomFactor(screenDPI, bookDPI);
         }
         public View createView(int topMargin, int bottomMargin, int pageNum, int location, bool reflowFriendly) {
-            Log.log(2, "TOPAZ RENDER CONTEXT: Creating view");
+            Log.log(Log.DEBUG, "TOPAZ RENDER CONTEXT: Creating view");
             return new View(this, topMargin, bottomMargin, pageNum, location, reflowFriendly);
         }
         /// <summary>
@@ -77,7 +77,7 @@ namespace com.amazon.topaz {
                         // A page with no ids, or one starting after the id, means the id lies on
                         // an earlier page.
                         if (paragraphStart < 0 || id < pageStart) {
-                            Log.log(2, "TOPAZ FIND PARAGRAPH: Reading previous page looking for ID " + id);
+                            Log.log(Log.DEBUG, "TOPAZ FIND PARAGRAPH: Reading previous page looking for ID " + id);
                             --pageNum;
                         }
                     }
@@ -98,7 +98,7 @@ namespace com.amazon.topaz {
                         break;
                     }
                     while (startContainer.continuesFrom() == null) {
-                        Log.log(2, "TOPAZ FIND PARAGRAPH: Reading previous page looking for beginning of paragraph...");
+                        Log.log(Log.DEBUG, "TOPAZ FIND PARAGRAPH: Reading previous page looking for beginning of paragraph...");
                         // Skips missing pages down to page zero; a continuation with no earlier
                         // page present stops at the earliest container found.
                         do {

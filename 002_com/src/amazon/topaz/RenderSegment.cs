@@ -55,7 +55,7 @@ namespace com.amazon.topaz
 				{
 					if (this.canvas != null)
 					{
-						Log.log(2, "Discarding render data outside y coordinates" + minY + "-" + maxY);
+						Log.log(Log.DEBUG, "Discarding render data outside y coordinates" + minY + "-" + maxY);
 						this.canvas.discardOutside(minY, maxY - minY);
 					}
 					// The band is narrowed to [minY, maxY] after the canvas has dropped its data,
@@ -78,7 +78,7 @@ namespace com.amazon.topaz
 			this.layoutDataDiscarder = new DiscarderCallbackImpl(
 				(EventProviderCallback<LayoutLine, int, LayoutLine, int>)delegate(LayoutLine firstLine, int minY, LayoutLine lastLine, int maxY)
 				{
-					Log.log(2, "Discarding layout data outside y coordinates" + minY + "-" + maxY);
+					Log.log(Log.DEBUG, "Discarding layout data outside y coordinates" + minY + "-" + maxY);
 					// Blocks are trimmed before the line list, and both use the same minY and
 					// maxY, so lines and layout data describe the same span.
 					engine.getRootBlock().discardOutside(minY, maxY - minY);
@@ -255,7 +255,7 @@ namespace com.amazon.topaz
 				if (firstIndex > 0)
 				{
 					int firstID = this.getLine(0).getStartID();
-					Log.log(2, (("Discarding data for locations " + firstID) + "-") + (firstLine.getStartID() - 1));
+					Log.log(Log.DEBUG, (("Discarding data for locations " + firstID) + "-") + (firstLine.getStartID() - 1));
 				}
 				minY = firstLine.getTopY() - firstLine.getTopMargin();
 			}
@@ -265,7 +265,7 @@ namespace com.amazon.topaz
 				if (lastIndex < this.numLines() - 1)
 				{
 					int lastID = this.getLine(this.numLines() - 1).getEndID();
-					Log.log(2, (("Discarding data for locations " + (lastLine.getEndID() + 1)) + "-") + lastID);
+					Log.log(Log.DEBUG, (("Discarding data for locations " + (lastLine.getEndID() + 1)) + "-") + lastID);
 				}
 				maxY = lastLine.getBottomY();
 			}
@@ -374,7 +374,7 @@ namespace com.amazon.topaz
 		{
 			if (this.canvas == null)
 			{
-				Log.log(2, "TOPAZ RENDER SEGMENT: Creating canvas.");
+				Log.log(Log.DEBUG, "TOPAZ RENDER SEGMENT: Creating canvas.");
 				this.canvas = new RollingCanvas(this.context.renderer.book.dict,
 					this.context.session.width, this.context.session.height, this.context.renderer.format);
 				this.canvas.setColor(this.context.session.textColor);
@@ -414,7 +414,7 @@ namespace com.amazon.topaz
 				// When lines were added, originalNumLines is the index of the first new line.
 				if (originalNumLines != newNumLines)
 				{
-					Log.log(2, "TOPAZ RENDER SEGMENT: Laid out locations " + getLine(originalNumLines).getStartID()
+					Log.log(Log.DEBUG, "TOPAZ RENDER SEGMENT: Laid out locations " + getLine(originalNumLines).getStartID()
 							  + "-" + getLine(newNumLines - 1).getEndID());
 				}
 				return operationCancelRequester.cancelRequested() == false;
@@ -483,7 +483,7 @@ namespace com.amazon.topaz
 					{
 						TopazInstrumentation.OPS.BLOCK_DRAW.stopCallStackTimer();
 					}
-					Log.log(2, "TOPAZ RENDER SEGMENT: Rendered y coordinates " + bY + "-" + (bY + renderRegion.height));
+					Log.log(Log.DEBUG, "TOPAZ RENDER SEGMENT: Rendered y coordinates " + bY + "-" + (bY + renderRegion.height));
 					bRenderedHeight += renderRegion.height;
 					bRenderedTopY -= renderRegion.height;
 				}
@@ -505,7 +505,7 @@ namespace com.amazon.topaz
 					{
 						TopazInstrumentation.OPS.BLOCK_DRAW.stopCallStackTimer();
 					}
-					Log.log(2, "TOPAZ RENDER SEGMENT: Rendered y coordinates " + renderedBottomY + "-" + (renderedBottomY + renderRegion.height));
+					Log.log(Log.DEBUG, "TOPAZ RENDER SEGMENT: Rendered y coordinates " + renderedBottomY + "-" + (renderedBottomY + renderRegion.height));
 					bRenderedHeight += renderRegion.height;
 				}
 

@@ -326,11 +326,11 @@ namespace com.amazon.topaz
             }
             catch (TopazException te)
             {
-                Log.log(8, "Topaz Error while getting text", te);
+                Log.log(Log.ERROR, "Topaz Error while getting text", te);
             }
             catch (System.IO.IOException ioe)
             {
-                Log.log(8, "IO Error while getting text", ioe);
+                Log.log(Log.ERROR, "IO Error while getting text", ioe);
             }
             return textBuilder.ToString();
         }
@@ -551,7 +551,7 @@ namespace com.amazon.topaz
                     }
                     catch (InvalidContourException e)
                     {
-                        Log.log(8, "Invalid contour while getting image", e);
+                        Log.log(Log.ERROR, "Invalid contour while getting image", e);
                     }
                 }
                 return image;
@@ -658,11 +658,11 @@ namespace com.amazon.topaz
                         }
                         catch (System.IO.IOException ex)
                         {
-                            Log.log(8, "IO Error while loading chunks", ex);
+                            Log.log(Log.ERROR, "IO Error while loading chunks", ex);
                         }
                         catch (TopazException ex)
                         {
-                            Log.log(8, "Topaz Error while loading chunks", ex);
+                            Log.log(Log.ERROR, "Topaz Error while loading chunks", ex);
                         }
                     }
                     finally

@@ -84,7 +84,7 @@ namespace com.amazon.foundation.Internal
 			}
 			catch (IOException exception)
 			{
-				Log.log(8, "Error writing the to the Stream: "+ exception);
+				Log.log(Log.ERROR, "Error writing the to the Stream: "+ exception);
 				// Returns 0 on failure and len on success; partial writes are never reported.
 				return 0;
 			}

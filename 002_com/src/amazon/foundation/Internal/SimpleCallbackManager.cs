@@ -86,7 +86,7 @@ namespace com.amazon.foundation.Internal
 			{
 				return this.getRegisteredCallbackIndex(callback) != -1;
 			}
-			Log.log(8, "Can't check a Null callback is registered!");
+			Log.log(Log.ERROR, "Can't check a Null callback is registered!");
 			return false;
 		}
 		public bool register(object callback)
@@ -97,7 +97,7 @@ namespace com.amazon.foundation.Internal
 				this.callbacks.Add(callback);
 				return true;
 			}
-			Log.log(8, "Can't register a Null callback !");
+			Log.log(Log.ERROR, "Can't register a Null callback !");
 			return false;
 		}
 		public bool unregister(object callback)
@@ -118,11 +118,11 @@ namespace com.amazon.foundation.Internal
 					}
 					return true;
 				}
-				Log.log(8, "can't unregister a callback because it was never registered");
+				Log.log(Log.ERROR, "can't unregister a callback because it was never registered");
 			}
 			else
 			{
-				Log.log(8, "Can't check a Null callback is registered!");
+				Log.log(Log.ERROR, "Can't check a Null callback is registered!");
 			}
 			return false;
 		}

@@ -180,11 +180,11 @@ namespace com.amazon.kcp.application
                 }
                 catch (FormatException)
                 {
-                    Log.log(8, "Number format error, version: " + versionString);
+                    Log.log(Log.ERROR, "Number format error, version: " + versionString);
                 }
                 return versionNumber;
             }
-            Log.log(8, "Where is the dot? Error parsing app version: " + versionString);
+            Log.log(Log.ERROR, "Where is the dot? Error parsing app version: " + versionString);
             return versionNumber;
         }
 
@@ -247,7 +247,7 @@ namespace com.amazon.kcp.application
             }
             catch (System.IO.IOException ex)
             {
-                Log.log(8, "Cannot save application settings.", ex);
+                Log.log(Log.ERROR, "Cannot save application settings.", ex);
             }
         }
 

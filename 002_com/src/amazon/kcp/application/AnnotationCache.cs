@@ -776,7 +776,7 @@ namespace com.amazon.kcp.application
 				}
 				catch (System.IO.IOException ex)
 				{
-					Log.log(8, "Synch metat data error", ex);
+					Log.log(Log.ERROR, "Synch metat data error", ex);
 				}
 				finally
 				{
@@ -786,7 +786,7 @@ namespace com.amazon.kcp.application
 					}
 					catch (System.IO.IOException ex)
 					{
-						Log.log(8, "Close file error", ex);
+						Log.log(Log.ERROR, "Close file error", ex);
 					}
 				}
 				
@@ -804,7 +804,7 @@ namespace com.amazon.kcp.application
 
 				if (!ok)
 				{
-					Log.log(8, "not okay in deserialization");
+					Log.log(Log.ERROR, "not okay in deserialization");
 				}
 				
 			}
@@ -898,7 +898,7 @@ namespace com.amazon.kcp.application
 					}
 					catch (System.IO.IOException ex)
 					{
-						Log.log(8, "Serialization error", ex);
+						Log.log(Log.ERROR, "Serialization error", ex);
 					}
 					finally
 					{
@@ -908,7 +908,7 @@ namespace com.amazon.kcp.application
 						}
 						catch (System.IO.IOException ex)
 						{
-							Log.log(4, "close error" + ex.Message, ex);
+							Log.log(Log.WARNING, "close error" + ex.Message, ex);
 						}				
 					}
 					

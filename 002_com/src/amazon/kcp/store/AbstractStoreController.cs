@@ -88,7 +88,7 @@ namespace com.amazon.kcp.store
             }
             else
             {
-                com.selvano.common.log.Log.log(8, "Cannot call recommendedForYou without being authenticated");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "Cannot call recommendedForYou without being authenticated");
             }
         }
 

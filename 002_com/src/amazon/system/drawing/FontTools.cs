@@ -7,7 +7,7 @@ namespace com.amazon.system.drawing {
         /// </summary>
         public static int getDifferentSize(Font currentFont, int currentSize, bool isBigger) {
             int[] sizes = currentFont.getAvailableSizes();
-            com.selvano.common.log.Log.log(8, sizes.Length == 0, "but why ??");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, sizes.Length == 0, "but why ??");
             if (sizes.Length == 0) {
                 return currentFont.getSize();
             } else {
@@ -31,7 +31,7 @@ namespace com.amazon.system.drawing {
         /// </summary>
         public static string getNextFontName(Font currentFont, FontFactory fontFactory) {
             string[] names = fontFactory.getAvailableFamilyNames();
-            com.selvano.common.log.Log.log(8, names.Length == 0, "but why ??");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, names.Length == 0, "but why ??");
             if (names.Length == 0) {
                 return currentFont.getFamilyName();
             } else {
@@ -79,7 +79,7 @@ namespace com.amazon.system.drawing {
         /// </summary>
         public static Font setHTMLFontSize(int relativeHtmlSize, Font currentFont, int defaultSize) {
             int[] sizes = currentFont.getAvailableSizes();
-            com.selvano.common.log.Log.log(8, sizes.Length == 0, "but why ??");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, sizes.Length == 0, "but why ??");
             if (sizes.Length == 0) {
                 return currentFont;
             } else {

@@ -174,7 +174,7 @@ namespace com.amazon.system.security {
                     sbyte[] digest = md.digest();
                     pid = (b64.encodeBytes(digest)).Substring(0, 8);
                 } catch (System.Exception e) {
-                    com.selvano.common.log.Log.log(8, e.Message);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, e.Message);
                 }
             }
 

@@ -112,7 +112,7 @@ namespace com.selvano.common.filesystem
             }
             catch (UnsupportedEncodingException uee)
             {
-                Log.log(8, "writeHeader: Failed converting to UTF-8");
+                Log.log(Log.ERROR, "writeHeader: Failed converting to UTF-8");
             }
         }
 
@@ -191,7 +191,7 @@ namespace com.selvano.common.filesystem
             }
             catch (IOException ioe)
             {
-                Log.log(2, "RssPrcGenerator.getRessourceImage: Failed reading ressource image " + pLocation);
+                Log.log(Log.DEBUG, "RssPrcGenerator.getRessourceImage: Failed reading ressource image " + pLocation);
             }
             return null;
         }
@@ -284,7 +284,7 @@ namespace com.selvano.common.filesystem
             }
             catch (UnsupportedEncodingException uee)
             {
-                Log.log(8, "writeHeader: Failed converting to UTF-8");
+                Log.log(Log.ERROR, "writeHeader: Failed converting to UTF-8");
             }
             // The file is deleted first, so an existing book with this name is replaced, not
             // appended to.

@@ -54,7 +54,7 @@ namespace com.selvano.common.net
 					}
 					catch (IOException e)
 					{
-						Log.log(8, "close error", e);
+						Log.log(Log.ERROR, "close error", e);
 					}
 				}
 				return null;
@@ -156,7 +156,7 @@ namespace com.selvano.common.net
 			}
 			catch (IOException e)
 			{
-				Log.log(8, "downloadByte : catched " + e.Message);
+				Log.log(Log.ERROR, "downloadByte : catched " + e.Message);
 			}
 			finally
 			{
@@ -170,7 +170,7 @@ namespace com.selvano.common.net
 					}
 					catch (IOException e)
 					{
-						Log.log(8, "DataInputStream close error", e);
+						Log.log(Log.ERROR, "DataInputStream close error", e);
 					}
 				}
 				try
@@ -180,7 +180,7 @@ namespace com.selvano.common.net
 				}
 				catch (IOException e)
 				{
-					Log.log(8, "close error", e);
+					Log.log(Log.ERROR, "close error", e);
 				}
 			}
 			return result;
@@ -221,13 +221,13 @@ namespace com.selvano.common.net
 				}
 				catch (Exception)
 				{
-					Log.log(8, "exception");
+					Log.log(Log.ERROR, "exception");
 					pageContent = System.Text.Encoding.Unicode.GetString((byte[])(object)downloadResult.data, 0, downloadResult.data.Length);
 				}
 			}
 			else
 			{
-				Log.log(8, "No Result or Bad result");
+				Log.log(Log.ERROR, "No Result or Bad result");
 				return null;
 			}
 	 
@@ -253,7 +253,7 @@ namespace com.selvano.common.net
 
 		internal static int openHTTPConnection(HttpConnection httpConnection, string url, int beginRange, Hashtable headers, string formData)
 		{
-			Log.log(2, "downloadBytes : Downloading " + url);
+			Log.log(Log.DEBUG, "downloadBytes : Downloading " + url);
 			int response = -1;
 			try
 			{
@@ -290,7 +290,7 @@ namespace com.selvano.common.net
 
 			 
 				response = httpConnection.getResponseCode();
-				Log.log(2, "downloadBytes : Response code is " + response);
+				Log.log(Log.DEBUG, "downloadBytes : Response code is " + response);
 				// A 403 is returned before any redirect handling.
 				if (response == HTTP_STATUS_FORBIDDEN)
 				{
@@ -321,7 +321,7 @@ namespace com.selvano.common.net
 										int l = prefix.IndexOf("://", System.StringComparison.Ordinal);
 										if (l < 0)
 										{
-											Log.log(4, "WebLoader: wrong URL syntax");
+											Log.log(Log.WARNING, "WebLoader: wrong URL syntax");
 											loc = null;
 										}
 										else
@@ -339,24 +339,24 @@ namespace com.selvano.common.net
 										int l = prefix.LastIndexOf('/');
 										if (l < 0)
 										{
-											Log.log(4, "WebLoader: wrong URL syntax2");
+											Log.log(Log.WARNING, "WebLoader: wrong URL syntax2");
 											loc = null;
 										}
 										loc = prefix.Substring(0, l + 1) + loc;
 									}
 								}
-								Log.log(2, "downloadBytes : Jumping to " + loc);
+								Log.log(Log.DEBUG, "downloadBytes : Jumping to " + loc);
 								httpConnection.close();
 								if (loc != null)
 								{
 									httpConnection.open(loc);
 									response = httpConnection.getResponseCode();
 								}
-								Log.log(2, "downloadBytes : Response code is " + response);
+								Log.log(Log.DEBUG, "downloadBytes : Response code is " + response);
 						}
 						break;
 						default:
-							Log.log(8, "Error " + response);
+							Log.log(Log.ERROR, "Error " + response);
 							httpConnection.close();
 							return response;
 					}
@@ -365,7 +365,7 @@ namespace com.selvano.common.net
 				// closed.
 				if (nbRedirect >= 10)
 				{
-					Log.log(8, "Too many attemps: " + nbRedirect);
+					Log.log(Log.ERROR, "Too many attemps: " + nbRedirect);
 					httpConnection.close();
 			 
 					return response;
@@ -375,7 +375,7 @@ namespace com.selvano.common.net
 			{
 				// Any IO error is reported as -1 after a best-effort close.
 				response = -1;
-				Log.log(8, "error", e);
+				Log.log(Log.ERROR, "error", e);
 				if (httpConnection != null)
 				{
 					try
@@ -384,7 +384,7 @@ namespace com.selvano.common.net
 					}
 					catch (IOException exnc)
 					{
-						Log.log(8, "Close httpConnection IOException :" + exnc);
+						Log.log(Log.ERROR, "Close httpConnection IOException :" + exnc);
 					}
 				}
 				return response;

@@ -170,7 +170,7 @@ namespace com.selvano.common.parser
 		/// </summary>
 		internal bool find_lex_entity(int[] positions, bool[] has_semicomma, bool[] numeric)
 		{
-			Log.log(8, positions[0] > lex_parts.Count || lex_parts.Count == 0 || lex_parts[positions[0]].length() < positions[1], "ERROR : find_lex_entity ");
+			Log.log(Log.ERROR, positions[0] > lex_parts.Count || lex_parts.Count == 0 || lex_parts[positions[0]].length() < positions[1], "ERROR : find_lex_entity ");
 
 			// If the search starts exactly at the end of a part, it moves to the first character
 			// of the next part, so an empty tail is never scanned.
@@ -819,7 +819,7 @@ namespace com.selvano.common.parser
             // so they are merged into one standalone copy before moving on.
             if (lex_parts.Count > 0)
             {
-                Log.log(2, "lex_parts.size()>0------------------------------------------------------------------------------");
+                Log.log(Log.DEBUG, "lex_parts.size()>0------------------------------------------------------------------------------");
                 StrDescriptor new_part = new StrDescriptor(sizeof_lex_parts());
                 concat_lex_parts(new_part);
                 lex_parts.Clear();
@@ -1036,7 +1036,7 @@ namespace com.selvano.common.parser
             else
             {
                 // only  one
-                Log.log(8, last_usefull_elem != first_usefull_elem, "ERROR :ASSERT(last_usefull_elem == first_usefull_elem)" + (last_usefull_elem == first_usefull_elem));
+                Log.log(Log.ERROR, last_usefull_elem != first_usefull_elem, "ERROR :ASSERT(last_usefull_elem == first_usefull_elem)" + (last_usefull_elem == first_usefull_elem));
                 if (concatenate)
                     value.concat(get_lex_part(first_usefull_elem));
                 else

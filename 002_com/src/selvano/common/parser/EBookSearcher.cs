@@ -83,7 +83,7 @@ namespace com.selvano.common.parser
 					case 1:
 					case 2:
 					case 3:
-						Log.log(8, "Must not be | search lex Error");
+						Log.log(Log.ERROR, "Must not be | search lex Error");
 						done = true;
 						break;
 					}
@@ -103,7 +103,7 @@ namespace com.selvano.common.parser
 									{
 										if (id != 17)
 										{
-											Log.log(8, "search lex Error2");
+											Log.log(Log.ERROR, "search lex Error2");
 										}
 										else
 										{
@@ -131,7 +131,7 @@ namespace com.selvano.common.parser
 										}
 										else
 										{
-											Log.log(4, "strange (EBookLexer.ID_TEXT_ENTITY)");
+											Log.log(Log.WARNING, "strange (EBookLexer.ID_TEXT_ENTITY)");
 										}
 									}
 								}
@@ -181,7 +181,7 @@ namespace com.selvano.common.parser
 			string result;
 			if (code != expected)
 			{
-				Log.log(8, "Wrong security code :" + securityCode);
+				Log.log(Log.ERROR, "Wrong security code :" + securityCode);
 				result = "";
 			}
 			else
@@ -203,11 +203,11 @@ namespace com.selvano.common.parser
 			int direction = this.pMode & 7;
 			if (this.pLexer != null)
 			{
-				Log.log(2, "SEARCH in a HTML book");
+				Log.log(Log.DEBUG, "SEARCH in a HTML book");
 			}
 			else
 			{
-				Log.log(2, "SEARCH in a TEXT book");
+				Log.log(Log.DEBUG, "SEARCH in a TEXT book");
 			}
 			// Collect-all mode runs only when the stored security code passes the same XOR check
 			// as the public getTextAround.
@@ -295,7 +295,7 @@ namespace com.selvano.common.parser
 					EBook.SBuffer sBuffer = this.pBook.getSBuffer(end);
 					if (sBuffer == null)
 					{
-						Log.log(8, "Must not be null");
+						Log.log(Log.ERROR, "Must not be null");
 						break;
 					}
 					start = sBuffer.beg_pos;
@@ -390,7 +390,7 @@ namespace com.selvano.common.parser
 										// text between breaks.
 										if (this.pMode == -1 && this.pOccurence != null)
 										{
-											Log.log(8, occurenceBegin < 0, "pOccurenceBeginPosition not initialized");
+											Log.log(Log.ERROR, occurenceBegin < 0, "pOccurenceBeginPosition not initialized");
 											return occurenceBegin;
 										}
 										this.pLastBlanks[this.pLastBlanksIndex] = this.pLexer.get_position();
@@ -458,7 +458,7 @@ namespace com.selvano.common.parser
 										{
 											if (this.pOccurence != null)
 											{
-												Log.log(8, occurenceBegin < 0, "pOccurenceBeginPosition not initialized");
+												Log.log(Log.ERROR, occurenceBegin < 0, "pOccurenceBeginPosition not initialized");
 												return occurenceBegin;
 											}
 											text.reuse();
@@ -474,7 +474,7 @@ namespace com.selvano.common.parser
 								}
 								else
 								{
-									Log.log(4, "strange (EBookLexer.ID_TEXT_ENTITY)");
+									Log.log(Log.WARNING, "strange (EBookLexer.ID_TEXT_ENTITY)");
 									text = new StrDescriptor();
 								}
 								break;
@@ -492,7 +492,7 @@ namespace com.selvano.common.parser
 								}
 								break;
 							default:
-								Log.log(8, "search lex Error2");
+								Log.log(Log.ERROR, "search lex Error2");
 								text.reuse();
 								break;
 							}
@@ -520,12 +520,12 @@ namespace com.selvano.common.parser
 						break;
 					case 1:
 					case 3:
-						Log.log(8, "EBLError");
-						Log.log(2, "HTMLSearch:GL_None");
+						Log.log(Log.ERROR, "EBLError");
+						Log.log(Log.DEBUG, "HTMLSearch:GL_None");
 						this.pCancelled = true;
 						return -1;
 					case 2:
-						Log.log(2, "HTMLSearch:GL_None");
+						Log.log(Log.DEBUG, "HTMLSearch:GL_None");
 						this.pCancelled = true;
 						return -1;
 					}
@@ -663,7 +663,7 @@ namespace com.selvano.common.parser
 						{
 							this.bufferIndex -= this.foundLen;
 							this.foundLen = 0;
-							Log.log(8, this.foundLen < 0, "buffer search error");
+							Log.log(Log.ERROR, this.foundLen < 0, "buffer search error");
 						}
 						else
 						{

@@ -93,13 +93,13 @@ namespace com.selvano.common.parser
             }
             else
             {
-                Log.log(4, "A table to flatten ID was added while it is already present in the table to flatten array - Should never occur!");
+                Log.log(Log.WARNING, "A table to flatten ID was added while it is already present in the table to flatten array - Should never occur!");
             }
         }
 
         public bool completeAttributeValue(bool entities, bool check_quotes)
         {
-            Log.log(8, (this.attributeStack.Count < 1) || (this.attributeStack.topComplete == true), "PB with completeAttributeValue in HTMLEBookParser");
+            Log.log(Log.ERROR, (this.attributeStack.Count < 1) || (this.attributeStack.topComplete == true), "PB with completeAttributeValue in HTMLEBookParser");
             // A value that cannot be completed leaves no half-built attribute behind: the pending
             // attribute is popped.
             bool result = this.lexer.unify_lex_to(this.attributeStack.peekAttributeValue(), entities, check_quotes);
@@ -184,7 +184,7 @@ namespace com.selvano.common.parser
                 
                 if (entity != 4)
                 {
-                    Log.log(8, this.lexer == null, "must not be");
+                    Log.log(Log.ERROR, this.lexer == null, "must not be");
                 }
                 // In table-disabled mode every tag belonging to a table component is dropped. Only
                 // a closing table tag (44) switches table handling back on, and that tag is itself
@@ -273,7 +273,7 @@ namespace com.selvano.common.parser
                 {
                     return 4;
                 }
-                Log.log(8, entity != 2, "ERROR get_next_entity : HTMLEBOOKPARSER: ASSERT (entity == Tag):" + (entity == 2));
+                Log.log(Log.ERROR, entity != 2, "ERROR get_next_entity : HTMLEBOOKPARSER: ASSERT (entity == Tag):" + (entity == 2));
                 // A false return means the tag was rejected or closing tags were queued. Entity 8
                 // reports an unauthorised table tag when setReturnUnautorizedTableTag is on, and 4
                 // tells the caller to ask again.
@@ -291,7 +291,7 @@ namespace com.selvano.common.parser
                 entity = 2;
             }
             
-            Log.log(8, this.tag_name == 0, "ERROR get_next_entity : HTMLEBOOKPARSER: ASSERT (tag_name != RET_None)" + (this.tag_name != 0));
+            Log.log(Log.ERROR, this.tag_name == 0, "ERROR get_next_entity : HTMLEBOOKPARSER: ASSERT (tag_name != RET_None)" + (this.tag_name != 0));
             // A closing tag pops one level from both stacks. A non-neutral opening tag pushes the
             // tag and a style derived from the parent style, or from the default style when the
             // stack is empty. No style is pushed when defaultStyle is null, as when isHtml calls
@@ -336,11 +336,11 @@ namespace com.selvano.common.parser
 
         public override short get_tag(bool[] isClosing, bool[] stackNeutral)
         {
-            Log.log(8, this.tr_entity != 2, "ERROR in HTMLEBookParser in get_tag :ASSERT (tr_entity == Tag)" + (this.tr_entity == 2));
+            Log.log(Log.ERROR, this.tr_entity != 2, "ERROR in HTMLEBookParser in get_tag :ASSERT (tr_entity == Tag)" + (this.tr_entity == 2));
             isClosing[0] = this.tr_is_closing;
             stackNeutral[0] = this.tr_stack_neutral;
             // Asserts that a tag can never be both stack-neutral and closing.
-            Log.log(8, ((this.tr_stack_neutral) && (this.tr_is_closing)), "ERROR in HTMLEBookParser in get_tag :ASSERT (!(tr_stack_neutral && tr_is_closing))" + ((!((this.tr_stack_neutral) && (this.tr_is_closing)))) );
+            Log.log(Log.ERROR, ((this.tr_stack_neutral) && (this.tr_is_closing)), "ERROR in HTMLEBookParser in get_tag :ASSERT (!(tr_stack_neutral && tr_is_closing))" + ((!((this.tr_stack_neutral) && (this.tr_is_closing)))) );
             return this.tr_tag_name;
         }
 
@@ -468,8 +468,8 @@ namespace com.selvano.common.parser
             this.in_script = 0;
             // Both stacks must always have the same depth, because every push and pop in
             // get_next_entity touches both of them.
-            Log.log(8, this.tagStack.Count != this.styleStack.Count, "ERROR " + this.tagStack.Count + " " + this.styleStack.Count);
-            Log.log(8, newTagStack.Count != newStyleStack.Count, "ERROR");
+            Log.log(Log.ERROR, this.tagStack.Count != this.styleStack.Count, "ERROR " + this.tagStack.Count + " " + this.styleStack.Count);
+            Log.log(Log.ERROR, newTagStack.Count != newStyleStack.Count, "ERROR");
             // The given stacks are taken by reference, not copied, so later parsing changes the
             // caller's objects.
             this.tagStack = newTagStack;
@@ -499,7 +499,7 @@ namespace com.selvano.common.parser
         //      
         private bool interpretTagStack(int pos_before_tag)
         {
-            Log.log(8, !EBookDTD.isHTMLTag(this.tag_name), "ERROR in interpret_tag_stack");
+            Log.log(Log.ERROR, !EBookDTD.isHTMLTag(this.tag_name), "ERROR in interpret_tag_stack");
             // A closing form of an empty element, or any tag carrying attribute 120, is dropped
             // outright.
             if (this.tag_is_closing && EBookDTD.isHTMLTagEmpty(this.tag_name))
@@ -628,7 +628,7 @@ namespace com.selvano.common.parser
                         if (this.tagStack.tagElementAt(idx) == 44)
                         {
                             rejectTag();
-                            Log.log(2, "reject tag table - nested");
+                            Log.log(Log.DEBUG, "reject tag table - nested");
                             return false;
                         }
                     }
@@ -649,7 +649,7 @@ namespace com.selvano.common.parser
                         if (!hasInlineAttribute)
                         {
                             rejectTag();
-                            Log.log(2, "reject tag table - inline");
+                            Log.log(Log.DEBUG, "reject tag table - inline");
                             return false;
                         }
                     }
@@ -795,7 +795,7 @@ namespace com.selvano.common.parser
                                     case 1:
                                     case 9:
                                         {
-                                            Log.log(8, state == 0, "ERROR, parse_one_entity : HTMLEBookParser : (state != WaitNothing)" + (!(state == 0)));
+                                            Log.log(Log.ERROR, state == 0, "ERROR, parse_one_entity : HTMLEBookParser : (state != WaitNothing)" + (!(state == 0)));
                                             this.tag_stack_neutral = number[0] == 9 ? true : false;
                                             // was_script marks a tag that was abandoned (unknown
                                             // name, or a closing tag being skipped). Its end
@@ -817,7 +817,7 @@ namespace com.selvano.common.parser
                                     case 2:
                                     case 3:
                                         {
-                                            Log.log(8, state != 0, "parse_one_entity : HTMLEBookParser (state != WaitNothing)");
+                                            Log.log(Log.ERROR, state != 0, "parse_one_entity : HTMLEBookParser (state != WaitNothing)");
                                             state = 1;
                                             this.lexer.set_global_lex_state(4);
                                             was_script = true;
@@ -825,7 +825,7 @@ namespace com.selvano.common.parser
                                         }
                                     case 4:
                                         {
-                                            Log.log(8, state != 0, "ERROR, parse_one_entity : HTMLEBookParser :(state == WaitNothing)" + (state == 0));
+                                            Log.log(Log.ERROR, state != 0, "ERROR, parse_one_entity : HTMLEBookParser :(state == WaitNothing)" + (state == 0));
                                             this.tag_is_closing = true;
                                             state = 1;
                                             was_script = false;
@@ -833,7 +833,7 @@ namespace com.selvano.common.parser
                                         }
                                     case 5:
                                         {
-                                            Log.log(8, state != 0, "ERROR, parse_one_entity : HTMLEBookParser :(state == WaitNothing)" + (state == 0));
+                                            Log.log(Log.ERROR, state != 0, "ERROR, parse_one_entity : HTMLEBookParser :(state == WaitNothing)" + (state == 0));
                                             this.tag_is_closing = false;
                                             state = 1;
                                             was_script = false;
@@ -841,14 +841,14 @@ namespace com.selvano.common.parser
                                         }
                                     case 6:
                                         {
-                                            Log.log(8, state != 0, "ERROR, parse_one_entity : HTMLEBookParser (state == WaitNothing)" + (state == 0));
+                                            Log.log(Log.ERROR, state != 0, "ERROR, parse_one_entity : HTMLEBookParser (state == WaitNothing)" + (state == 0));
                                             int entity = this.lexer.unify_lex_interpret_text(this.text_to_return, this.concatenate_text_to_return[0]);
                                             return handle_combining_chars(entity, this.concatenate_text_to_return, this.concatenate_count);
                                         }
                                     case 7:
                                     case 10:
                                         {
-                                            Log.log(8, state == 0, "ERROR, parse_one_entity : HTMLEBookParser (state != WaitNothing)" + (!(state == 0)));
+                                            Log.log(Log.ERROR, state == 0, "ERROR, parse_one_entity : HTMLEBookParser (state != WaitNothing)" + (!(state == 0)));
                                             switch (state)
                                             {
                                                 case 1:
@@ -891,7 +891,7 @@ namespace com.selvano.common.parser
                                         }
                                     case 11:
                                         {
-                                            Log.log(8, state == 0, "ERROR, parse_one_entity : HTMLEBookParser :(state != WaitNothing)" + (!(state == 0)));
+                                            Log.log(Log.ERROR, state == 0, "ERROR, parse_one_entity : HTMLEBookParser :(state != WaitNothing)" + (!(state == 0)));
                                             if (state == 3)
                                             {
                                                 this.attributeStack.topComplete = true;
@@ -961,7 +961,7 @@ namespace com.selvano.common.parser
                                         }
                                     case 12:
                                         {
-                                            Log.log(8, in_script != 5, ", parse_one_entity : HTMLEBookParser:(in_script != WaitScript)");
+                                            Log.log(Log.ERROR, in_script != 5, ", parse_one_entity : HTMLEBookParser:(in_script != WaitScript)");
 
                                             //LEX__SCRIPT_CLOSE
                                             this.lexer.unify_lex_to(this.text_to_return, false, false);
@@ -976,8 +976,8 @@ namespace com.selvano.common.parser
                                         }
                                     case 16:
                                         {
-                                            Log.log(2, "ID_TEXT_ENTITY");
-                                            Log.log(8, state != 0, "HTMLEBookParser : ASSERT (state == WaitNothing);" + (state == 0));
+                                            Log.log(Log.DEBUG, "ID_TEXT_ENTITY");
+                                            Log.log(Log.ERROR, state != 0, "HTMLEBookParser : ASSERT (state == WaitNothing);" + (state == 0));
                                             {
                                                 int entity2 = this.lexer.unify_lex_interpret_entity(this.text_to_return, this.concatenate_text_to_return[0]);
                                                 return handle_combining_chars(entity2, this.concatenate_text_to_return, this.concatenate_count);
@@ -991,7 +991,7 @@ namespace com.selvano.common.parser
                                     case 83:
                                         {
                                             //LEX__CDATA
-                                            Log.log(8, state != 0, "HTMLEBookParser : ASSERT (state == WaitNothing)");
+                                            Log.log(Log.ERROR, state != 0, "HTMLEBookParser : ASSERT (state == WaitNothing)");
                                             this.tag_is_closing = false;
                                             state = 6;
                                             was_script = false;
@@ -1000,7 +1000,7 @@ namespace com.selvano.common.parser
                                     case 84:
                                         {
                                             //LEX__CDATA_CLOSE
-                                            Log.log(8, state != 6, "HTMLEBookParser : ASSERT (state == WaitCDataValue)");
+                                            Log.log(Log.ERROR, state != 6, "HTMLEBookParser : ASSERT (state == WaitCDataValue)");
                                             this.tag_is_closing = true;
                                             this.lexer.unify_lex_to(this.text_to_return, false, false);
 
@@ -1021,7 +1021,7 @@ namespace com.selvano.common.parser
                         }
                     case 1:
                         {
-                            Log.log(8, state == 0, "ERROR ASSERT (state != WaitNothing);" + (!(state == 0)));
+                            Log.log(Log.ERROR, state == 0, "ERROR ASSERT (state != WaitNothing);" + (!(state == 0)));
                             // Lex 1 abandons the current construct and resets script and
                             // concatenation state, so no stale state leaks into the next entity.
                             this.lexer.set_global_lex_state(4);
@@ -1117,7 +1117,7 @@ namespace com.selvano.common.parser
                 // one by one. The CLR allows this cast between byte and sbyte arrays.
                 sbyte[] s = (sbyte[])(Array)boas.ToArray();
 
-                Log.log(8, s.Length != (size + 4), "wrong size");
+                Log.log(Log.ERROR, s.Length != (size + 4), "wrong size");
                 return s;
             }
             finally

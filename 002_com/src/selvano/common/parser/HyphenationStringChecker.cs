@@ -110,7 +110,7 @@ namespace com.selvano.common.parser
                 {
                     bufferIndex -= foundLen;
                     foundLen = 0;
-                    Log.log(8, foundLen < 0, "buffer search error");
+                    Log.log(Log.ERROR, foundLen < 0, "buffer search error");
                 }
                 else
                 {

@@ -91,7 +91,7 @@ namespace com.selvano.common.parser
 		internal TagAndAttributeStackData(TagAndAttributeStackData toCopy)
 		{
 			// This only logs; a null argument still throws on the next line.
-			Log.log(8, (toCopy == null), "Wrong call to TagAndAttributeStack constructor");
+			Log.log(Log.ERROR, (toCopy == null), "Wrong call to TagAndAttributeStack constructor");
 
 			topTagIndex = toCopy.topTagIndex;
 			// The copy is trimmed to the live length, so the next addTag grows it.
@@ -142,7 +142,7 @@ namespace com.selvano.common.parser
 			}
 
 			// Non-zero here means the last tag was cut short.
-			Log.log(8, (closedTags != 0), "pb");
+			Log.log(Log.ERROR, (closedTags != 0), "pb");
 
 			int nbOfStrAttr = bis.readInt();
 			int sizeOfStrAttrInUtf16 = bis.readInt();
@@ -282,7 +282,7 @@ namespace com.selvano.common.parser
 									break;
 								default:
 									attrCode = attrValue;
-									Log.log(8, true, "ERROR");
+									Log.log(Log.ERROR, true, "ERROR");
 									break;
 							}
 
@@ -360,7 +360,7 @@ namespace com.selvano.common.parser
 						if (EBookDTD.isAttributeStringCoded(attr))
 						{
 							int strIndex = codeToStrAttrIndex(tagAndAttributeStack[attributeStackIndex]);
-							Log.log(8, (strIndex >= 65535), "THIS IS A DECODED ATTRIBUTE NOT A STR");
+							Log.log(Log.ERROR, (strIndex >= 65535), "THIS IS A DECODED ATTRIBUTE NOT A STR");
 
 							if (strIndex >= 0 && strIndex < strAttrStack.Count)
 							{
@@ -393,7 +393,7 @@ namespace com.selvano.common.parser
 										alignment = 22;
 										break;
 									default:
-										Log.log(8, "wrong attribute for the tag REA_ALIGN");
+										Log.log(Log.ERROR, "wrong attribute for the tag REA_ALIGN");
 										alignment = (short)(tagAndAttributeStack[attributeStackIndex] & 65535);
 										break;
 								}
@@ -487,7 +487,7 @@ namespace com.selvano.common.parser
 						if (EBookDTD.isAttributeStringCoded(attrName))
 						{
 							int strIndex = codeToStrAttrIndex(tagAndAttributeStack[i]);
-							Log.log(8, (strIndex >= 65535), "THIS IS A DECODED ATTRIBUTE NOT A STR");
+							Log.log(Log.ERROR, (strIndex >= 65535), "THIS IS A DECODED ATTRIBUTE NOT A STR");
 
 							if (strIndex >= 0 && strIndex < strAttrStack.Count)
 							{
@@ -520,7 +520,7 @@ namespace com.selvano.common.parser
 										alignment = 22;
 										break;
 									default:
-										Log.log(8, "wrong attribute for the tag REA_ALIGN");
+										Log.log(Log.ERROR, "wrong attribute for the tag REA_ALIGN");
 										alignment = (short)(tagAndAttributeStack[i] & 65535);
 										break;
 								}
@@ -590,7 +590,7 @@ namespace com.selvano.common.parser
 
 		private static int getAttrCode(short attr, int strIndex)
 		{
-			Log.log(8, (strIndex > 65535), "strIndex too big");
+			Log.log(Log.ERROR, (strIndex > 65535), "strIndex too big");
 			// Upper 16 bits hold the string index, or 65535 for an int attribute whose value
 			// follows in the next slot.
 			return attr | strIndex << 16;
@@ -626,7 +626,7 @@ namespace com.selvano.common.parser
 
 		private static int getTagcode(short tag, int intAttrSize, int strAttrSize)
 		{
-			Log.log(8, (intAttrSize > 127 || strAttrSize > 127), "too big");
+			Log.log(Log.ERROR, (intAttrSize > 127 || strAttrSize > 127), "too big");
 			// Layout: tag in bits 0-15, int size in bits 16-23, string count in bits 24-31.
 			return tag | intAttrSize << 16 | strAttrSize << 24;
 		}

@@ -37,7 +37,7 @@ namespace com.selvano.common.parser
             this.font = font;
             // The font is stored before the null check is logged, so a null font is kept and only
             // fails later in the font-based getters.
-            Log.log(8, font == null, "must not be");
+            Log.log(Log.ERROR, font == null, "must not be");
             this.pStriked = toCopy.pStriked;
             this.textColor = toCopy.textColor;
             this.bgTextColor = toCopy.bgTextColor;
@@ -68,7 +68,7 @@ namespace com.selvano.common.parser
         public TextProperties(Font font, bool striked, int textColor, int bgTextColor, int displacement, int languageID)
         {
             this.font = font;
-            Log.log(8, font == null, "must not be");
+            Log.log(Log.ERROR, font == null, "must not be");
             this.pStriked = striked;
             this.textColor = textColor;
             this.bgTextColor = bgTextColor;

@@ -116,7 +116,7 @@ namespace com.selvano.common.util
                         }
                         catch (ArgumentException ex)
                         {
-                            Log.log(8, "must not be", ex);
+                            Log.log(Log.ERROR, "must not be", ex);
                         }
                         int next;
                         try

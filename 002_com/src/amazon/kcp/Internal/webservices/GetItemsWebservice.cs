@@ -187,7 +187,7 @@ namespace com.amazon.kcp.Internal.webservices
 					}
 					catch (FormatException)
 					{
-						com.selvano.common.log.Log.log(8, "Server reports invalid software version data: " + softwareVersion);
+						com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "Server reports invalid software version data: " + softwareVersion);
 						MetricsManager instance = MetricsManager.getInstance();
 						if (instance != null)
 						{

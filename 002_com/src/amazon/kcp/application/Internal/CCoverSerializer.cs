@@ -181,7 +181,7 @@ namespace com.amazon.kcp.application.Internal
 								}
 								catch (Exception exception)
 								{
-									Log.log(8, "Ignorable thread issue", exception);
+									Log.log(Log.ERROR, "Ignorable thread issue", exception);
 								}
 							}
 							if (this.outer_CCoverSerializer.coverToSerializeStack.Count > 0)
@@ -286,7 +286,7 @@ namespace com.amazon.kcp.application.Internal
 							}
 							catch (IOException e)
 							{
-								Log.log(4, e.Message, e);
+								Log.log(Log.WARNING, e.Message, e);
 							}
 							finally
 							{
@@ -296,7 +296,7 @@ namespace com.amazon.kcp.application.Internal
 								}
 								catch (IOException e2)
 								{
-									Log.log(4, e2.Message, e2);
+									Log.log(Log.WARNING, e2.Message, e2);
 								}
 							}
 						}
@@ -308,7 +308,7 @@ namespace com.amazon.kcp.application.Internal
 							}
 							catch (IOException e3)
 							{
-								Log.log(4, e3.Message, e3);
+								Log.log(Log.WARNING, e3.Message, e3);
 							}
 						}
 					}
@@ -358,7 +358,7 @@ namespace com.amazon.kcp.application.Internal
 					}
 					catch (IOException e)
 					{
-						Log.log(8, "Error writing to stream in searlize", e);
+						Log.log(Log.ERROR, "Error writing to stream in searlize", e);
 					}
 				}
 				// Returns true even when the stream could not be opened or the write failed.

@@ -573,7 +573,7 @@ namespace com.amazon.kcp.library.models
             {
                 this.cachedBookBuilderList[i].buildBooks(ebookPaths, bookList);
             }
-            Log.log(4, (ebookPaths.Count > 0), "listBooks: not all paths have been consumed !");
+            Log.log(Log.WARNING, (ebookPaths.Count > 0), "listBooks: not all paths have been consumed !");
             return bookList;
         }
 

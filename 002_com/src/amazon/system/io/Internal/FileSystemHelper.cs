@@ -282,7 +282,7 @@ namespace com.amazon.system.io.Internal {
                 }
             }
             catch (IOException e){
-                com.selvano.common.log.Log.log(Log.LOG_INFO, "FileSystemHelper.mkdir.IOException", e);
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.LOG_INFO, "FileSystemHelper.mkdir.IOException", e);
             }
             catch (Exception e)
             {
@@ -317,7 +317,7 @@ namespace com.amazon.system.io.Internal {
                 ret = new FileInputStream(conn);
                 success = true;
             } catch (IOException e) {
-                com.selvano.common.log.Log.log(Log.LOG_INFO, "FileSystemHelper.openFileInputStream.IOException", e);
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.LOG_INFO, "FileSystemHelper.openFileInputStream.IOException", e);
             } catch (Exception e) {
                 Log.log(com.selvano.common.log.Log.LOG_ERROR, "FileSystemHelper:openFileInputStream:RuntimeException", e);
             } finally {
@@ -598,7 +598,7 @@ namespace com.amazon.system.io.Internal {
                     file.create();
                     return true;
             } catch (IOException e) {
-                com.selvano.common.log.Log.log(Log.LOG_INFO, "FileSystemHelper.setLastUpdateAsNow:IOException", e);
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.LOG_INFO, "FileSystemHelper.setLastUpdateAsNow:IOException", e);
                 ret = false;
             } catch (Exception e) {
                 com.selvano.common.log.Log.log(com.selvano.common.log.Log.LOG_ERROR, "FileSystemHelper.setLastUpdateAsNow:RuntimeException", e);

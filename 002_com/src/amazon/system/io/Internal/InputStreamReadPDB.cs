@@ -45,7 +45,7 @@ namespace com.amazon.system.io.Internal {
                     fileInputStream.Close();
                 }
                 catch (System.IO.IOException ex) {
-                    com.selvano.common.log.Log.log(4, "close error" + ex.Message, ex);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "close error" + ex.Message, ex);
                 }
             }
             fileInputStream = null;
@@ -69,7 +69,7 @@ namespace com.amazon.system.io.Internal {
                 // method log and return null rather than throw.
                 int end = index < recordCount - 1 ? com.selvano.common.filesystem.PDBUtilities.getOffset(header, index + 1) : totalSize;
                 if (start < 0 || start > end || end > totalSize) {
-                    com.selvano.common.log.Log.log(8, "Wrong offset for record " + index);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "Wrong offset for record " + index);
                     return null;
                 }
                 // Every record read restarts from the beginning of the file and skips ahead to the
@@ -79,7 +79,7 @@ namespace com.amazon.system.io.Internal {
                 fileInputStream.Read((byte[])(object)record, 0, record.Length);
                 return record;
             } catch (System.IO.IOException ex) {
-                com.selvano.common.log.Log.log(2, "InputStreamReadPDB.getRecord", ex);
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "InputStreamReadPDB.getRecord", ex);
                 return null;
             }
         }

@@ -82,11 +82,11 @@ namespace com.amazon.topaz.Internal.book
 				}
 				catch (IOException e)
 				{
-					Log.log(8, "Image load failed: " + e.Message);
+					Log.log(Log.ERROR, "Image load failed: " + e.Message);
 				}
 				catch (TopazException e)
 				{
-					Log.log(8, "Image load failed: " + e.Message);
+					Log.log(Log.ERROR, "Image load failed: " + e.Message);
 				}
 			}
 		}

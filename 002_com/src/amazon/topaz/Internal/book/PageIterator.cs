@@ -27,11 +27,11 @@ namespace com.amazon.topaz.Internal.book
 			}
 			catch (System.IO.IOException ex)
 			{
-				Log.log(8, "PageIterator construction bombed.", ex);
+				Log.log(Log.ERROR, "PageIterator construction bombed.", ex);
 			}
 			catch (TopazException ex)
 			{
-				Log.log(8, "PageIterator bombed due to Topaz", ex);
+				Log.log(Log.ERROR, "PageIterator bombed due to Topaz", ex);
 			}
 			lastPage = lp;
 			pageNumAfterCursor = startPage;
@@ -86,11 +86,11 @@ namespace com.amazon.topaz.Internal.book
 			}
 			catch (System.IO.IOException ex)
 			{
-				Log.log(8, "next bombed.", ex);
+				Log.log(Log.ERROR, "next bombed.", ex);
 			}
 			catch (TopazException ex)
 			{
-				Log.log(8, "next bombed.", ex);
+				Log.log(Log.ERROR, "next bombed.", ex);
 			}
 			pageNumAfterCursor++;
 
@@ -118,11 +118,11 @@ namespace com.amazon.topaz.Internal.book
 			}
 			catch (System.IO.IOException e)
 			{
-				Log.log(8, "previous bombed.", e);
+				Log.log(Log.ERROR, "previous bombed.", e);
 			}
 			catch (TopazException te)
 			{
-				Log.log(8, "previous bombed.", te);
+				Log.log(Log.ERROR, "previous bombed.", te);
 			}
 			pageNumAfterCursor--;
 
@@ -167,11 +167,11 @@ namespace com.amazon.topaz.Internal.book
 			}
 			catch (System.IO.IOException ex)
 			{
-				Log.log(8, "skipNullPagesBackward bombed.", ex);
+				Log.log(Log.ERROR, "skipNullPagesBackward bombed.", ex);
 			}
 			catch (TopazException ex)
 			{
-				Log.log(8, "skipNullPagesBackward bombed.", ex);
+				Log.log(Log.ERROR, "skipNullPagesBackward bombed.", ex);
 			}
 		}
 
@@ -186,11 +186,11 @@ namespace com.amazon.topaz.Internal.book
 			}
 			catch (System.IO.IOException ex)
 			{
-				Log.log(8, "skipNullPagesForward bombed.", ex);
+				Log.log(Log.ERROR, "skipNullPagesForward bombed.", ex);
 			}
 			catch (TopazException ex)
 			{
-				Log.log(8, "skipNullPagesForward bombed.", ex);
+				Log.log(Log.ERROR, "skipNullPagesForward bombed.", ex);
 			}
 		}
 	}

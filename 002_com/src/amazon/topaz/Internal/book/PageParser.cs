@@ -478,7 +478,7 @@ namespace com.amazon.topaz.Internal.book
 				Object drawable = objID >= 0 && objID < parser.drawables.Length ? parser.drawables[objID] : null;
 				if (drawable == null)
 				{
-					Log.log(4, "Couldn\'t get word " + objID + " on page " + parser.pageNum);
+					Log.log(Log.WARNING, "Couldn\'t get word " + objID + " on page " + parser.pageNum);
 				}
 				return (drawable);
 			}
@@ -533,7 +533,7 @@ namespace com.amazon.topaz.Internal.book
 				Object object_ = objID >= 0 && objID < parser.containers.Length ? parser.containers[objID] : null;
 				if (object_ == null)
 				{
-					Log.log(4, "Couldn\'t get container " + objID + " on page " + parser.pageNum);
+					Log.log(Log.WARNING, "Couldn\'t get container " + objID + " on page " + parser.pageNum);
 				}
 				return (object_);
 			}

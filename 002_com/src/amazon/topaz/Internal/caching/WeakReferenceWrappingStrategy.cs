@@ -44,7 +44,7 @@ namespace com.amazon.topaz.Internal.caching
 			// key scan is not repeated on every insert.
 			if (insertionCount > MIN_INSERTS_BETWEEN_CLEANUPS && canary.Target == null)
 			{
-				Log.log(2, "TOPAZ CACHE GC DETECTED - CLEANING NULL REFERENCES");
+				Log.log(Log.DEBUG, "TOPAZ CACHE GC DETECTED - CLEANING NULL REFERENCES");
 				Iterator cacheIterator = caches.iterator();
 				while (cacheIterator.hasNext())
 				{

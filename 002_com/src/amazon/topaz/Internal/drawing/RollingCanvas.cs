@@ -334,7 +334,7 @@ namespace com.amazon.topaz.Internal.drawing {
 
         public void setChunkSize(int sBufferWidth, int sSuggestedChunkHeight, int format) {
             int a = getAdjustedChunkHeight(sSuggestedChunkHeight);
-            Log.log(2, "Adjusting chunk height " + sSuggestedChunkHeight + " -> " + a);
+            Log.log(Log.DEBUG, "Adjusting chunk height " + sSuggestedChunkHeight + " -> " + a);
             // Strips are thrown away only when width, adjusted height or format actually change;
             // bChunkHeight is recomputed every time because the zoom may have changed.
             if (sBufferWidth != this.sBufferWidth || a != sChunkHeight || format != this.format) {

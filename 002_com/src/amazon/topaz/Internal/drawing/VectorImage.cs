@@ -129,7 +129,7 @@ namespace com.amazon.topaz.Internal.drawing
                 blankParams.cacheID = this.id;
                 if (freeTypeRaster.render(blankParams) != 0)
                 {
-                    Log.log(8, "Glyph rendering error");
+                    Log.log(Log.ERROR, "Glyph rendering error");
                 }
             }
             return this._destRect;

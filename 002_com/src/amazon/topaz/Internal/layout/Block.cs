@@ -215,7 +215,7 @@ namespace com.amazon.topaz.Internal.layout
                 Block child = (Block) _children.get(i);
                 if (child.getEndY() < y || child.getStartY() > y + height)
                 {
-                    Log.log(2, "Discarding child " + child);
+                    Log.log(Log.DEBUG, "Discarding child " + child);
                     _children.remove(i);
                 }
                 else
@@ -235,7 +235,7 @@ namespace com.amazon.topaz.Internal.layout
                 LayoutLine line = (LayoutLine) _lines.get(i);
                 if (line.getBottomY() < y || line.getTopY() > y + height)
                 {
-                    Log.log(2, "Discarding line: " + line);
+                    Log.log(Log.DEBUG, "Discarding line: " + line);
                     _lines.remove(i);
                 }
                 else

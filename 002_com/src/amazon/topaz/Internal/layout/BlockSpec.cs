@@ -18,11 +18,11 @@ namespace com.amazon.topaz.Internal.layout {
         /// </summary>
         internal virtual bool isCompatible(BlockSpec other) {
             if (!object.ReferenceEquals(this.what, other.what)) {
-                com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Container mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Container mismatch.");
                 return false;
             } else {
                 if (!this.common.isCompatible(other.common)) {
-                    com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Common style mismatch.");
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Common style mismatch.");
                     return false;
                 } else {
                     return true;

@@ -276,43 +276,43 @@ namespace com.amazon.topaz.Internal.layout
 			if (bgColor != other.bgColor &&
 			    (bgColor == null || other.bgColor == null || !bgColor.Equals(other.bgColor)))
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Background color mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Background color mismatch.");
 				return false;
 			}
 			if (maxMarginPct != other.maxMarginPct)
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Max margin mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Max margin mismatch.");
 				return false;
 			}
 			if (!RectangleUtils.Equals(margin, other.margin))
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Margin mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Margin mismatch.");
 				return false;
 			}
 			if (display != other.display)
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Display mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Display mismatch.");
 				return false;
 			}
 			if (pos != other.pos)
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Horizontal position mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Horizontal position mismatch.");
 				return false;
 			}
 			if (newPage != other.newPage)
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Page break mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Page break mismatch.");
 				return false;
 			}
 			if (iconImage != other.iconImage &&
 			    (iconImage == null || other.iconImage == null || !iconImage.Equals(other.iconImage)))
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Icon image mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Icon image mismatch.");
 				return false;
 			}
 			if (mSize != other.mSize)
 			{
-				Log.log(2, "TOPAZ STYLE COMPATIBILITY: Em size mismatch.");
+				Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Em size mismatch.");
 				return false;
 			}
 			if (invertColor == other.invertColor ||
@@ -320,7 +320,7 @@ namespace com.amazon.topaz.Internal.layout
 			{
 				return true;
 			}
-			Log.log(2, "TOPAZ STYLE COMPATIBILITY: Invert color mismatch.");
+			Log.log(Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Invert color mismatch.");
 			return false;
 		}
 

@@ -286,12 +286,12 @@ namespace com.amazon.topaz.Internal.layout
             // and returns without calling the listener.
             if (!this.reflowBehavior_.isEmpty())
             {
-                com.selvano.common.log.Log.log(8, "TOPAZ LAYOUT APPEND: Cannot append to this layout because ReflowBehavior has content.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "TOPAZ LAYOUT APPEND: Cannot append to this layout because ReflowBehavior has content.");
                 return;
             }
             if (!this.relativeBehavior_.isEmpty())
             {
-                com.selvano.common.log.Log.log(8, "TOPAZ LAYOUT APPEND: Cannot append to this layout because RelativeBehavior has content.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "TOPAZ LAYOUT APPEND: Cannot append to this layout because RelativeBehavior has content.");
                 return;
             }
             if (this.appendingBehavior_.setLayoutToAppend(otherLayout))

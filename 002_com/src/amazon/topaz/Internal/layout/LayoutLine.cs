@@ -72,7 +72,7 @@ namespace com.amazon.topaz.Internal.layout {
                     // from the line's left edge to the last positioned item.
                     if (lastPos != null) {
                         underline = new com.amazon.system.drawing.Rectangle(pos){y = baseline + 20, width = com.amazon.topaz.Internal.drawing.RectangleUtils.X2(lastPos) - pos.x, height = 1};
-                        com.selvano.common.log.Log.log(2, "Drawing UNDERLINE w/ color " + c.getColor().color);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "Drawing UNDERLINE w/ color " + c.getColor().color);
                         c.draw(c.getColor(), underline);
                     }
                 }
@@ -122,27 +122,27 @@ namespace com.amazon.topaz.Internal.layout {
         }
         public bool isCompatible(LayoutLine line) {
             if (_underlined != line._underlined) {
-                com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Underlined mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Underlined mismatch.");
                 return false;
             }
             if (topMargin != line.topMargin) {
-                com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Top margin mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Top margin mismatch.");
                 return false;
             }
             if (baseline != line.baseline) {
-                com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Baseline mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Baseline mismatch.");
                 return false;
             }
             if (open_multiline_link != line.open_multiline_link) {
-                com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Multiline link mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Multiline link mismatch.");
                 return false;
             }
             if (!com.amazon.topaz.Internal.drawing.RectangleUtils.Equals(pos, line.pos)) {
-                com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Total bounding box mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Total bounding box mismatch.");
                 return false;
             }
             if (items.size() != line.items.size()) {
-                com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Num items mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Num items mismatch.");
                 return false;
             }
             for (int i = 0; i < items.size(); i++) {
@@ -150,7 +150,7 @@ namespace com.amazon.topaz.Internal.layout {
                 LayoutItem theirs = (LayoutItem)line.items.@get(i);
                 // Compares items by reference, not by value.
                 if ((object)mine.item != (object)theirs.item) {
-                    com.selvano.common.log.Log.log(2, "TOPAZ LINE COMPATIBILITY - Item mismatch.");
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ LINE COMPATIBILITY - Item mismatch.");
                     return false;
                 }
             }

@@ -187,59 +187,59 @@ namespace com.amazon.topaz.Internal.layout
 		{
 			if (!(blockSpec is ReflowBlockSpec))
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Block type mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Block type mismatch.");
 				return false;
 			}
 
 			ReflowBlockSpec thatBlockSpec = (ReflowBlockSpec)blockSpec;
 			if (!reflow.IsCompatible(thatBlockSpec.reflow))
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Reflow style mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Reflow style mismatch.");
 				return false;
 			}
 			if (alignment != thatBlockSpec.alignment)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Alignment mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Alignment mismatch.");
 				return false;
 			}
 			if (!relative.isCompatible(thatBlockSpec.relative))
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Piggyback relative styles mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Piggyback relative styles mismatch.");
 				return false;
 			}
 			if (display != thatBlockSpec.display)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Display mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Display mismatch.");
 				return false;
 			}
 			if (indent != thatBlockSpec.indent)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Indent mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Indent mismatch.");
 				return false;
 			}
 			if (hang != thatBlockSpec.hang)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Hang mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Hang mismatch.");
 				return false;
 			}
 			if (topMargin != thatBlockSpec.topMargin)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Top margin mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Top margin mismatch.");
 				return false;
 			}
 			if (bottomMargin != thatBlockSpec.bottomMargin)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Bottom margin mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Bottom margin mismatch.");
 				return false;
 			}
 			if (left != thatBlockSpec.left)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Left margin mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Left margin mismatch.");
 				return false;
 			}
 			if (right != thatBlockSpec.right)
 			{
-				com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Right margin mismatch.");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Right margin mismatch.");
 				return false;
 			}
 

@@ -120,47 +120,47 @@ namespace com.amazon.topaz.Internal.layout {
         /// </summary>
         public bool IsCompatible(ReflowStyles other) {
             if (align != other.align) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Alignment mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Alignment mismatch.");
                 return false;
             }
             if (indent != other.indent) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Indent mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Indent mismatch.");
                 return false;
             }
             if (hang != other.hang) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Hanging indent mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Hanging indent mismatch.");
                 return false;
             }
             if (blSpace != other.blSpace) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Line spacing mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Line spacing mismatch.");
                 return false;
             }
             if (blExpand != other.blExpand) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Line spacing expansion threshold mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Line spacing expansion threshold mismatch.");
                 return false;
             }
             if (cascade != other.cascade) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Cascade mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Cascade mismatch.");
                 return false;
             }
             if (trackingPct != other.trackingPct) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Tracking percentage mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Tracking percentage mismatch.");
                 return false;
             }
             if (preserveWhitespace != other.preserveWhitespace) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Preserve whitespace mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Preserve whitespace mismatch.");
                 return false;
             }
             if (preserveLineBreaks != other.preserveLineBreaks) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Preserve linebreaks mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Preserve linebreaks mismatch.");
                 return false;
             }
             if (spaceAfter != other.spaceAfter) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Space after mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Space after mismatch.");
                 return false;
             }
             if (isMultiLineLink != other.isMultiLineLink) {
-                com.selvano.common.log.Log.log(2, "TOPAZ STYLE COMPATIBILITY: Multiline link mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ STYLE COMPATIBILITY: Multiline link mismatch.");
                 return false;
             }
             return true;

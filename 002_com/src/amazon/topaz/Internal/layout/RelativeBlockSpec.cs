@@ -144,28 +144,28 @@ namespace com.amazon.topaz.Internal.layout {
         /// </summary>
         internal override bool isCompatible(BlockSpec blockSpec) {
             if (!(blockSpec is RelativeBlockSpec)) {
-                com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Block type mismatch.");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Block type mismatch.");
                 return false;
             } else {
                 RelativeBlockSpec other = (RelativeBlockSpec)blockSpec;
                 if (!this.relative.isCompatible(other.relative)) {
-                    com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Relative style mismatch.");
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Relative style mismatch.");
                     return false;
                 } else {
                     if (this.display != other.display) {
-                        com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Display mismatch.");
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Display mismatch.");
                         return false;
                     } else {
                         if (this.topMargin != other.topMargin) {
-                            com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Top margin mismatch.");
+                            com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Top margin mismatch.");
                             return false;
                         } else {
                             if (this.bottomMargin != other.bottomMargin) {
-                                com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Bottom margin mismatch.");
+                                com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Bottom margin mismatch.");
                                 return false;
                             } else {
                                 if (!com.amazon.topaz.Internal.drawing.RectangleUtils.Equals(this.dest, other.dest)) {
-                                    com.selvano.common.log.Log.log(2, "TOPAZ BLOCK SPEC COMPATIBILITY: Dest rect mismatch.");
+                                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "TOPAZ BLOCK SPEC COMPATIBILITY: Dest rect mismatch.");
                                     return false;
                                 } else {
                                     return base.isCompatible(other);

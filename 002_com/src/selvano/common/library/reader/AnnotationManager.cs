@@ -42,12 +42,12 @@ namespace com.selvano.common.library.reader
             }
             catch (FormatException e)
             {
-                Log.log(8, "invalid GUID", e);
+                Log.log(Log.ERROR, "invalid GUID", e);
                 return null;
             }
             if (pdbName == null)
             {
-                Log.log(8, "invalid GUID");
+                Log.log(Log.ERROR, "invalid GUID");
                 return null;
             }
             return  new MBPFile(pdbFactory, annotationFileName, annotationRandomId, pdbName);

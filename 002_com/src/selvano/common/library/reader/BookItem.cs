@@ -170,7 +170,7 @@ namespace com.selvano.common.library.reader
             /*1st stage: get access to the file and check validity*/
             if (pdbFactory == null)
             {
-                Log.log(8, "BookItem constructor called with a null pdbFactory");
+                Log.log(Log.ERROR, "BookItem constructor called with a null pdbFactory");
                 throw new InvalidBookException("UNKNOWN");
             }
             _identifier = identifier;
@@ -180,7 +180,7 @@ namespace com.selvano.common.library.reader
                 dpdb = pdbFactory.getReadPDB(identifier);
                 if (dpdb == null)
                 {
-                    Log.log(8,
+                    Log.log(Log.ERROR,
                             "BookItem constructor: getReadPDB(" + _identifier + ")returns null");
                     throw new InvalidBookException("UNKNOWN");
                 }
@@ -197,7 +197,7 @@ namespace com.selvano.common.library.reader
                 /*is record 0 here ?*/
                 if (record0 == null)
                 {
-                    Log.log(8, "GetRecord 0 failed");
+                    Log.log(Log.ERROR, "GetRecord 0 failed");
                     initializeErrorBook();
                     if (dpdb != null) dpdb.close();
                     throw new InvalidBookException("Corrupted");
@@ -236,22 +236,22 @@ namespace com.selvano.common.library.reader
                             (FullMetaDataCollection)
                             data.getAsMetadataCollection();
                         _extraHeaderData = data.getItems();
-                        Log.log(2, data.getItems() == null, "No extra header data in this book.");
-                        Log.log(2, data.getItems() != null,
+                        Log.log(Log.DEBUG, data.getItems() == null, "No extra header data in this book.");
+                        Log.log(Log.DEBUG, data.getItems() != null,
                                 "Metadata now loaded into MetaDataCollection.");
                     }
                     catch (ExtraHeaderDataException e)
                     {
                         /* This case possibly would be a Challenge to the CR0 Validity */
                         /* But nevertheless this problem is possible: Merge of Palm Document + Sonolet Format + 7 char Filename + EXTH header fault */
-                        Log.log(8, "ExtraHeaderData exception raised.", e);
+                        Log.log(Log.ERROR, "ExtraHeaderData exception raised.", e);
                         _extraHeaderData = new ExtraHeaderDataItem[0];
                         _fullMetaData = new FullMetaDataCollection();
                     }
                 }
                 else
                 {
-                    Log.log(2, "No extra header data in this book. (FFV < 4)");
+                    Log.log(Log.DEBUG, "No extra header data in this book. (FFV < 4)");
                     _extraHeaderData = new ExtraHeaderDataItem[0];
                     _fullMetaData = new FullMetaDataCollection();
                 }
@@ -264,7 +264,7 @@ namespace com.selvano.common.library.reader
             catch (OutOfMemoryException ex)
             {
                 if (dpdb != null) dpdb.close();
-                Log.log(8, "Out of memory--> not a PDB formatted file", ex);
+                Log.log(Log.ERROR, "Out of memory--> not a PDB formatted file", ex);
                 initializeErrorBook();
                 throw new InvalidBookException("Corrupted");
             }
@@ -750,15 +750,15 @@ namespace com.selvano.common.library.reader
             Image img = null;
             if (defCoverRecordNumber < 0 || hasFakeCover)
             {
-                Log.log(2, "no defined Cover in the file or a fake one --> try to find it automatically");
+                Log.log(Log.DEBUG, "no defined Cover in the file or a fake one --> try to find it automatically");
                 img =
                     getCover(imageFactory, maxDimension, _embedBase, false /* LowRes */);
             }
             if ((defCoverRecordNumber >= 0) && (img == null))
             {
                 /* CoverRecord is relative to end of text */
-                Log.log(2, "Return the defined cover");
-                Log.log(2, hasFakeCover, "which is a fake one (no valid other cover has been found)");
+                Log.log(Log.DEBUG, "Return the defined cover");
+                Log.log(Log.DEBUG, hasFakeCover, "which is a fake one (no valid other cover has been found)");
                 defCoverRecordNumber += _embedBase;
 
                 img = getCover(imageFactory, maxDimension, defCoverRecordNumber, false /* LowRes */);

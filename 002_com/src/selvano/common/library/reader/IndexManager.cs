@@ -42,7 +42,7 @@ namespace com.selvano.common.library.reader
 		///            The factory used to create PDBFile. </param>
 		public IndexManager(PDBFactory pdbFactory)
 		{
-			Log.log(8, pdbFactory == null, "IndexManager: pdbFactory is null");
+			Log.log(Log.ERROR, pdbFactory == null, "IndexManager: pdbFactory is null");
 			pPdbFactory = pdbFactory;
 		}
 
@@ -74,7 +74,7 @@ namespace com.selvano.common.library.reader
 		{
 			if (pCurrentIndexDescriptor == null)
 			{
-				Log.log(8, "No Index opened !");
+				Log.log(Log.ERROR, "No Index opened !");
 				return null;
 			}
 			return pCurrentIndexDescriptor.pBookTitle;
@@ -88,7 +88,7 @@ namespace com.selvano.common.library.reader
 		{
 			if (pCurrentIndex == null)
 			{
-				Log.log(8, pCurrentIndex == null, "No Index opened !");
+				Log.log(Log.ERROR, pCurrentIndex == null, "No Index opened !");
 				return null;
 			}
 			try
@@ -104,7 +104,7 @@ namespace com.selvano.common.library.reader
 				}
 
 				string entryText = pCurrentIndex.getEntryText(pState);
-				Log.log(2, "text index: " + entryText);
+				Log.log(Log.DEBUG, "text index: " + entryText);
 
 				int linkPosition = -1;
 				// Foreign key indexes have no link position, so -1 is returned for them.
@@ -117,7 +117,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (IndexException)
 			{
-				Log.log(8, "getNextItem: Internal Error. Report it to Selvano");
+				Log.log(Log.ERROR, "getNextItem: Internal Error. Report it to Selvano");
 				return null;
 			}
 		}
@@ -145,7 +145,7 @@ namespace com.selvano.common.library.reader
 		{
 			if (pCurrentIndex == null)
 			{
-				Log.log(8, pCurrentIndex == null, "No Index opened !");
+				Log.log(Log.ERROR, pCurrentIndex == null, "No Index opened !");
 				return false;
 			}
 			// The move is computed on a copy so that pState stays unchanged when the move or
@@ -181,7 +181,7 @@ namespace com.selvano.common.library.reader
 		{
 			if (pCurrentIndex == null)
 			{
-				Log.log(8, pCurrentIndex == null, "No Index opened !");
+				Log.log(Log.ERROR, pCurrentIndex == null, "No Index opened !");
 				return false;
 			}
 			try
@@ -210,7 +210,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (IndexException)
 			{
-				Log.log(8, "searchItem: Internal Error. Report it to Selvano");
+				Log.log(Log.ERROR, "searchItem: Internal Error. Report it to Selvano");
 				return false;
 			}
 		}
@@ -342,7 +342,7 @@ namespace com.selvano.common.library.reader
 		{
 			if (pCurrentIndex == null)
 			{
-				Log.log(8, pCurrentIndex == null, "No Index opened !");
+				Log.log(Log.ERROR, pCurrentIndex == null, "No Index opened !");
 				return false;
 			}
 			// With a filter, the first item is the first matching entry, not record 0 entry 0.
@@ -364,7 +364,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (IndexException)
 			{
-				Log.log(8, "getFirstItem: Internal Error. Report it to Selvano");
+				Log.log(Log.ERROR, "getFirstItem: Internal Error. Report it to Selvano");
 				return false;
 			}
 		}
@@ -403,7 +403,7 @@ namespace com.selvano.common.library.reader
 		{
 			// Log only records the problem. If no index is open, the descriptor call that follows
 			// throws a NullReferenceException.
-			Log.log(8, pCurrentIndexDescriptor == null, "No Index opened !");
+			Log.log(Log.ERROR, pCurrentIndexDescriptor == null, "No Index opened !");
 
 			// save descriptor
 			pCurrentIndexDescriptor.saveState(state);

@@ -61,7 +61,7 @@ namespace com.selvano.common.library.reader
 			this.pageBeginElements = new List<FlowElement>();
 			if (pageBeginElements != null)
 			{
-				com.selvano.common.log.Log.log(8, (!(pageBeginElements[0] is BreakElement) || ((BreakElement) pageBeginElements[0]).type != 6), "Wrong call of page reinit");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, (!(pageBeginElements[0] is BreakElement) || ((BreakElement) pageBeginElements[0]).type != 6), "Wrong call of page reinit");
 				for (int i=0 ; i<pageBeginElements.Length ; i++)
 				{
 					this.pageBeginElements.Add(pageBeginElements[i]);
@@ -182,7 +182,7 @@ namespace com.selvano.common.library.reader
 					DisplayableAnnotation decoData = annotations[i];
 					Range filePos = new Range(decoData.getBeginPos(), decoData.getEndPos());
 					Range indexes = getPageObjectIndexesFromFilePositions(pageObjects, filePos);
-					com.selvano.common.log.Log.log(2, "drawAnnotations begin:" + indexes.begin + " end:" + indexes.end + " x:" + x + " y:" + y);
+					com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "drawAnnotations begin:" + indexes.begin + " end:" + indexes.end + " x:" + x + " y:" + y);
 					Decoration deco = decorationGenerator.getDecoration(indexes.begin, indexes.end, pageObjects, decoData.getType());
 					if (indexes.begin >= 0 && indexes.end >= 0)
 					{
@@ -211,9 +211,9 @@ namespace com.selvano.common.library.reader
 			// The page is predrawn into drawedPage only when a buffered image was obtained; if
 			// getBufferedImage returned null, drawing goes straight to shownGraphics.
 			bool predrawing = drawedPage != null;
-			com.selvano.common.log.Log.log(8, count <= 0, "Draw called, but the current page contains no elements");
-			com.selvano.common.log.Log.log(8, predrawed && shownGraphics == null, "invalid call of drawPage (internal Core bug");
-			com.selvano.common.log.Log.log(2, drawedPage == null && _Buffered, "no predrawing of the page : not enough memory for imageFactory.getBufferedImage or not implemented (return null)");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, count <= 0, "Draw called, but the current page contains no elements");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, predrawed && shownGraphics == null, "invalid call of drawPage (internal Core bug");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, drawedPage == null && _Buffered, "no predrawing of the page : not enough memory for imageFactory.getBufferedImage or not implemented (return null)");
 			// Once predrawn, the cached image is reused as is. Anything that changes the page
 			// content must reset predrawed, as clearElements and setDecorationList do.
 			if (predrawed && shownGraphics != null)
@@ -223,18 +223,18 @@ namespace com.selvano.common.library.reader
 			}
 			if (predrawing)
 			{
-				com.selvano.common.log.Log.log(2, "Preblitting enabled");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, "Preblitting enabled");
 				graphics = drawedPage.getGraphics();
-				com.selvano.common.log.Log.log(8, graphics == null, "BufferedImage.getGraphics() return null ! --> catched but preblitting doesn't work");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, graphics == null, "BufferedImage.getGraphics() return null ! --> catched but preblitting doesn't work");
 			}
 			else
 			{
-				com.selvano.common.log.Log.log(2, _Buffered, "Preblitting NOT enabled");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.DEBUG, _Buffered, "Preblitting NOT enabled");
 				graphics = shownGraphics;
 			}
 			if (graphics == null)
 			{
-				com.selvano.common.log.Log.log(8, "wrong call of drawPage : Prelayouting enabled but BufferedImages not implemented");
+				com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "wrong call of drawPage : Prelayouting enabled but BufferedImages not implemented");
 				return;
 			}
 			int decoPosX;
@@ -277,7 +277,7 @@ namespace com.selvano.common.library.reader
 		internal static void drawText(List<FlowElement> pageObjects, Graphics graphics, int left, int top, int begin, int end)
 		{
 			FlowElement.drawNewPage();
-			com.selvano.common.log.Log.log(8, begin > end, "error handled in LayoutedFrame.drawText");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, begin > end, "error handled in LayoutedFrame.drawText");
 			// A reversed range draws nothing rather than throwing.
 			int i1 = (end >= begin ? end - begin : 0);
 			int[] indexes = new int[i1];
@@ -343,7 +343,7 @@ namespace com.selvano.common.library.reader
 							int width = e.getX() - x1;
 							if (width > 0)
 							{
-								com.selvano.common.log.Log.log(8, width < 0, "error");
+								com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, width < 0, "error");
 								com.selvano.common.parser.styles.StyleDescriptor styleToCreateAsideWord;
 								int nbblank = 0;
 								if (e2.isWordElement())
@@ -362,7 +362,7 @@ namespace com.selvano.common.library.reader
 								int nbBase = width/styleToCreateAsideWord.getFont().getWhitespaceWidth() + 1; //there has to be at least one blank
 								if (nbBase<0)
 								{
-									com.selvano.common.log.Log.log(8, "negative number of blanks on the line: must be impossible");
+									com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "negative number of blanks on the line: must be impossible");
 									nbBase = 0;
 								}
 								TextElement element = new TextElement(nbBase, styleToCreateAsideWord);
@@ -413,7 +413,7 @@ namespace com.selvano.common.library.reader
 							int fx = somethingFormerWithAStrike.getX() + somethingFormerWithAStrike.getWidth();
 							int width = e.getX() - fx;
 							graphics.drawLine(left + fx, top + middleHeight, left + e.getX(), top + middleHeight);
-							com.selvano.common.log.Log.log(8, width < 0, "error");
+							com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, width < 0, "error");
 						}
 					}
 				}
@@ -583,7 +583,7 @@ namespace com.selvano.common.library.reader
 			}
 			
 			// something is wrong !!
-			com.selvano.common.log.Log.log(8, "must not be");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "must not be");
 			return rectList;
 		}
 
@@ -676,7 +676,7 @@ namespace com.selvano.common.library.reader
 
 		internal List<FlowElement> getNextPageBeginElements()
 		{
-			com.selvano.common.log.Log.log(8, pageBeginElements == null, "must not be");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, pageBeginElements == null, "must not be");
 			return pageBeginElements;
 		}
 
@@ -698,7 +698,7 @@ namespace com.selvano.common.library.reader
 
 		internal int getPageBeginPosition()
 		{
-			com.selvano.common.log.Log.log(8, pageObjects.Count <= 0, "Wrong call to getPageBeginPosition : no objects in the current page");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, pageObjects.Count <= 0, "Wrong call to getPageBeginPosition : no objects in the current page");
 			if (pageObjects.Count <= 0)
 			{
 				return -1;
@@ -852,7 +852,7 @@ namespace com.selvano.common.library.reader
 		{
 			clearElements();
 			List<FlowElement> visiblePageBeginElements = new List<FlowElement>(pageBeginElements.Length);
-			com.selvano.common.log.Log.log(8, !(pageBeginElements[0] is BreakElement) || ((BreakElement) pageBeginElements[0]).type != 6, "Wrong call of page reinit");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, !(pageBeginElements[0] is BreakElement) || ((BreakElement) pageBeginElements[0]).type != 6, "Wrong call of page reinit");
 			for (int i=0 ; i<pageBeginElements.Length ; i++)
 			{
 				visiblePageBeginElements.Add(pageBeginElements[i]);
@@ -892,14 +892,14 @@ namespace com.selvano.common.library.reader
 
 		internal void saveEnd(List<FlowElement> nonInsertedElements, int pageEndPosition, com.selvano.common.parser.TagAndAttributeStack pageEndTagAndAttributeStack)
 		{
-			com.selvano.common.log.Log.log(8, nonInsertedElements == null, "nonInsertedElements is null");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, nonInsertedElements == null, "nonInsertedElements is null");
 			pageBeginElements = nonInsertedElements;
 			saveEndInformation(pageEndPosition, pageEndTagAndAttributeStack);
 		}
 
 		internal void saveEndInformation(int pageEndPosition, com.selvano.common.parser.TagAndAttributeStack pageEndTagAndAttributeStack)
 		{
-			com.selvano.common.log.Log.log(8, pageEndTagAndAttributeStack == null, "TagAndAttributeStack is null");
+			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, pageEndTagAndAttributeStack == null, "TagAndAttributeStack is null");
 			endPosition = pageEndPosition;
 			endTagAndAttributeStack = pageEndTagAndAttributeStack;
 		}

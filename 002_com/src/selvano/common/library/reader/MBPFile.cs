@@ -180,7 +180,7 @@ namespace com.selvano.common.library.reader
 			// subject and note are null, or if there is no page stack.
 			if ((note != null && noteToSaveInStringRecord == null) || (subject != null && subjectToSaveInStringRecord == null) || (note == null && subject == null) || currentPageImageStack == null)
 			{
-				Log.log(8, "Incomplete information in order to save this annotation");
+				Log.log(Log.ERROR, "Incomplete information in order to save this annotation");
 				return null;
 			}
 			
@@ -212,7 +212,7 @@ namespace com.selvano.common.library.reader
 			//really save annotation in record
 			if (serializedAnnotation == null)
 			{
-				Log.log(8, "annotationToSave must not be null");
+				Log.log(Log.ERROR, "annotationToSave must not be null");
 				file.deleteRecordOfID(currentStackRecordID);
 				if (noteRecordID > 0)
 				{
@@ -238,7 +238,7 @@ namespace com.selvano.common.library.reader
 			}
 			
 			//if there is a problem, remove everything we've added in the file
-			Log.log(8, "Add annotation: File save error");
+			Log.log(Log.ERROR, "Add annotation: File save error");
 			file.deleteRecordOfID(currentStackRecordID);
 			if (noteRecordID > 0)
 			{
@@ -349,7 +349,7 @@ namespace com.selvano.common.library.reader
 				ByteDataInputStream bdis = new ByteDataInputStream(record0, true);
 				if (bdis.readInt() != BPAR)
 				{
-					Log.log(8, true, "Wrong file format");
+					Log.log(Log.ERROR, true, "Wrong file format");
 					return false;
 				}
 				
@@ -373,7 +373,7 @@ namespace com.selvano.common.library.reader
 				//We now check if the random ID is the right one
 				if (getRandomID() != bookRandomID)
 				{
-					Log.log(4, "Random ID doesn\'t match --> mbp recreated");
+					Log.log(Log.WARNING, "Random ID doesn\'t match --> mbp recreated");
 					return false;
 				}
 				
@@ -381,7 +381,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (System.Exception e)
 			{
-				Log.log(2, "Error in reading the .mbp file --> recreated", e);
+				Log.log(Log.DEBUG, "Error in reading the .mbp file --> recreated", e);
 				return false;
 			}
 		}
@@ -395,7 +395,7 @@ namespace com.selvano.common.library.reader
 			{
 				if (file.getRecordCount() <= 0)
 				{
-					Log.log(8, "must not be!!");
+					Log.log(Log.ERROR, "must not be!!");
 				}
 				
 				
@@ -451,11 +451,11 @@ namespace com.selvano.common.library.reader
 				}
 				
 				result = System.Array.ConvertAll(buff.ToArray(), b => (sbyte) b);
-				Log.log(8, result.Length != sizeOfRecord, "Size ERROR");
+				Log.log(Log.ERROR, result.Length != sizeOfRecord, "Size ERROR");
 			}
 			catch (IOException exception)
 			{
-				Log.log(8, "Write error", exception);
+				Log.log(Log.ERROR, "Write error", exception);
 				result = null;
 			}
 			finally
@@ -555,7 +555,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (System.Exception e)
 			{
-				Log.log(8, "error in deleting bookmark", e);
+				Log.log(Log.ERROR, "error in deleting bookmark", e);
 				return false;
 			}
 		}
@@ -620,11 +620,11 @@ namespace com.selvano.common.library.reader
 				}
 				catch (IOException exception)
 				{
-					Log.log(8, "Write error", exception);
+					Log.log(Log.ERROR, "Write error", exception);
 				}
 				
 				
-				Log.log(8, buff.ToArray().Length != 64, "bad MBP File implementation");
+				Log.log(Log.ERROR, buff.ToArray().Length != 64, "bad MBP File implementation");
 				
 				data = System.Array.ConvertAll(buff.ToArray(), b => (sbyte) b);
 			}
@@ -655,7 +655,7 @@ namespace com.selvano.common.library.reader
 				bookmarkID = annotation.getIDOfSubjectRecord();
 			}
 			
-			Log.log(8, bookmarkID <= 0, "Big ERROR : No Text");
+			Log.log(Log.ERROR, bookmarkID <= 0, "Big ERROR : No Text");
 			
 			return bookmarkID;
 		}
@@ -749,8 +749,8 @@ namespace com.selvano.common.library.reader
 				// Any other read error wipes the file and returns null instead of an array, so
 				// callers that loop over the result will fail.
 				int currentRandomID = getRandomID();
-				Log.log(2, "Error in the bookmark part of the .mbp file --> recreated", exception);
-				Log.log(8, currentRandomID == 0, "real random ID of the book ?");
+				Log.log(Log.DEBUG, "Error in the bookmark part of the .mbp file --> recreated", exception);
+				Log.log(Log.ERROR, currentRandomID == 0, "real random ID of the book ?");
 				createDefault(currentRandomID);
 				return null;
 			}
@@ -788,7 +788,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (System.Exception)
 			{
-				Log.log(8, "why read error ?");
+				Log.log(Log.ERROR, "why read error ?");
 				return null;
 			}
 			
@@ -827,7 +827,7 @@ namespace com.selvano.common.library.reader
 			}
 			catch (Annotation.NotAnAnnotationException)
 			{
-				Log.log(8, "must not be");
+				Log.log(Log.ERROR, "must not be");
 			}
 			
 			return false;

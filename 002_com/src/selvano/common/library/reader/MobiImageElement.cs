@@ -44,7 +44,7 @@ namespace com.selvano.common.library.reader
 
             // Unsupported types are only logged here. The object is still built, and draw() logs
             // again and draws nothing.
-            com.selvano.common.log.Log.log(8,
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR,
                 pType != TYPE_HR && pType != TYPE_DISC && pType != TYPE_CIRCLE
                 && pType != TYPE_SQUARE && pType != TYPE_DECIMAL, "type not supported for MobiImageElement");
 

@@ -133,7 +133,7 @@ namespace com.selvano.common.library.reader {
             // stops only on a real rejection or at the end of the stream (0).
             while ((lastWasInsertedLocal || elementType == 4) && elementType != 0) { // NULL_ENTITY
                 if (this.stopLayingOut) {
-                    Log.log(2, "Prelayouting stopped : not needed anymore");
+                    Log.log(Log.DEBUG, "Prelayouting stopped : not needed anymore");
                     currentTagAndAttributeStack.stopSavingClosedTags(this.parser.getPosition());
                     return;
                 }
@@ -144,7 +144,7 @@ namespace com.selvano.common.library.reader {
                         StrDescriptor text = this.parser.get_text();
                         // Only a break entity (5) may carry text that starts with U+200C; any
                         // other entity type with it is logged.
-                        Log.log(8, text.length() > 0 && text.charAt(0) == 8204 && !(elementType == 5), "ZWNJ must be a break text");
+                        Log.log(Log.ERROR, text.length() > 0 && text.charAt(0) == 8204 && !(elementType == 5), "ZWNJ must be a break text");
                         // Text that starts with U+200C is never laid out; it counts as inserted so
                         // the loop goes on.
                         if (text != null && text.length() > 0 && text.charAt(0) != 8204) {
@@ -295,7 +295,7 @@ namespace com.selvano.common.library.reader {
                         break;
                     }
                     case 6: {
-                        Log.log(8, "CDataContent is not used today");
+                        Log.log(Log.ERROR, "CDataContent is not used today");
                         break;
                     }
                     case 4:
@@ -303,7 +303,7 @@ namespace com.selvano.common.library.reader {
                         break;
                     }
                     default: {
-                        Log.log(8, "type not handled from parser");
+                        Log.log(Log.ERROR, "type not handled from parser");
                         break;
                     }
                 }
@@ -491,7 +491,7 @@ namespace com.selvano.common.library.reader {
             parser.setReturnUnautorizedTableTag(false);
             if (firstPosition < beginBookPosition)
             {
-                Log.log(4, "[findTableFreePosition] A table free position was found before the book begin position: should not happen !");
+                Log.log(Log.WARNING, "[findTableFreePosition] A table free position was found before the book begin position: should not happen !");
                 firstPosition = beginBookPosition;
             }
             Log.logFeature("TABLE_FEATURE", "[findTableFreePosition] Table free position @" + firstPosition +
@@ -641,7 +641,7 @@ namespace com.selvano.common.library.reader {
                     break;
                 }
                 default: {
-                    Log.log(8, "must not be");
+                    Log.log(Log.ERROR, "must not be");
                     sourceType = 2; // ImageElement.ATTR_03ED_SOURCE_TYPE
                     break;
                 }
@@ -705,7 +705,7 @@ namespace com.selvano.common.library.reader {
         /// </summary>
         internal int initKnownPageParsing(TagAndAttributeStack toUse, int position, PageConstructorLayoutSettings layoutSettings, LayoutedFrame.PageTableData tableCache, int yOffset) {
             initPageConstrutor(layoutSettings);
-            Log.log(8, toUse == null || (this.defaultStyle == null && position != this.beginBookPosition) || this.parser == null, "ERROR");
+            Log.log(Log.ERROR, toUse == null || (this.defaultStyle == null && position != this.beginBookPosition) || this.parser == null, "ERROR");
             TagStack outTagStack = new TagStack();
             StyleStack outStyleStack = new StyleStack();
             ActiveArea[] localCurentActiveArea = new ActiveArea[1];
@@ -786,7 +786,7 @@ namespace com.selvano.common.library.reader {
 
         internal int initUnknownPageParsing(int position, PageConstructorLayoutSettings layoutSettings, bool recover, LayoutedFrame.PageTableData tableCache) {
             initPageConstrutor(layoutSettings);
-            Log.log(8, this.defaultStyle == null || this.parser == null, "ERROR");
+            Log.log(Log.ERROR, this.defaultStyle == null || this.parser == null, "ERROR");
             this.page = new LayoutedFrame(this.imageFactory, layoutSettings.width, layoutSettings.height, this.decorationGenerator, tableCache, null, 0, null);
             TagAndAttributeStack currentTagAndAttributeStack = null;
             if (recover) {
@@ -1045,7 +1045,7 @@ namespace com.selvano.common.library.reader {
                 if (currentTagAndAttributeStack.tagElementAt(i) == TABLE_TAG) {
                     if (i - 1 < 0) {
                         Log.logFeature("TABLE_FEATURE", "[createMainFrame] ERROR, the TagAndAttributeStack seems to be wrong, unexpected behaviour");
-                        Log.log(8, "The TagAndAttribute Stack seems to be wrong, unexpected behaviour");
+                        Log.log(Log.ERROR, "The TagAndAttribute Stack seems to be wrong, unexpected behaviour");
                         currentTagAndAttributeStack.returnToTagElementAt(0);
                     }
                     else {

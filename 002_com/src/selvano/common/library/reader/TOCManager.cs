@@ -34,7 +34,7 @@ namespace com.selvano.common.library.reader {
         public TOCManager(PDBFactory pdbFactory) {
             // Log.log with a condition only logs; a null factory is still stored, and openTOC
             // would then fail on its first call.
-            Log.log(8, pdbFactory == null, "IndexManager: pdbFactory is null");
+            Log.log(Log.ERROR, pdbFactory == null, "IndexManager: pdbFactory is null");
             this.pdbFactory = pdbFactory;
         }
 
@@ -73,7 +73,7 @@ namespace com.selvano.common.library.reader {
         /// </summary>
         public bool openTOC(BookItem bookItem) {
             if (bookItem == null) {
-                Log.log(8, "BookItem is null !");
+                Log.log(Log.ERROR, "BookItem is null !");
                 throw new InvalidBookException("UNKNOWN");
             }
 
@@ -92,7 +92,7 @@ namespace com.selvano.common.library.reader {
 
             if (currentReadPdb == null) {
                 currentBookItem = null;
-                Log.log(8, "can't read the book. The PDBFactory.getReadPDB failed");
+                Log.log(Log.ERROR, "can't read the book. The PDBFactory.getReadPDB failed");
                 throw new InvalidBookException("UNKNOWN");
             }
 
@@ -102,7 +102,7 @@ namespace com.selvano.common.library.reader {
             if (!bookItem.hasToc())
             {
                 closeTOC();
-                Log.log(2, "The header of the book :" + bookItem + " does not define TOC");
+                Log.log(Log.DEBUG, "The header of the book :" + bookItem + " does not define TOC");
                 return false;
             }
 
@@ -130,7 +130,7 @@ namespace com.selvano.common.library.reader {
                 // false after the exception.
                 closeTOC();
                 currentIndex = null;
-                Log.log(8, "The TOC of the eBook is not valid");
+                Log.log(Log.ERROR, "The TOC of the eBook is not valid");
                 throw new InvalidBookException("Corrupted");
             }
             return true;

@@ -430,7 +430,7 @@ namespace com.selvano.common.library.reader
         /// </summary>
         /// <returns>the position of the first Sub Element on the Screen</returns>
         public override int getFirstSubElementBookPosition() {
-            Log.log(8, firstLineDisplayedIndex < 0, "wrong first line displayed index:" + firstLineDisplayedIndex);
+            Log.log(Log.ERROR, firstLineDisplayedIndex < 0, "wrong first line displayed index:" + firstLineDisplayedIndex);
             return pLayout.getLineBeginningPosition(firstLineDisplayedIndex);
         }
 

@@ -169,7 +169,7 @@ namespace com.selvano.common.library.reader
 
         public void closeLine(int lineClosingPosition)
         {
-            Log.log(2, "close line");
+            Log.log(Log.DEBUG, "close line");
             if (pCurrentLineCellsElt != null)
             {
                 pCurrentLineCellsElt.closeLine(lineClosingPosition);
@@ -524,7 +524,7 @@ namespace com.selvano.common.library.reader
 
             int[] n_cellWidthList = new int[getMaxNBCellHorizontal()];
 
-            Log.log(2, "TableMinWidth:" + totalMinWidth + " TableMaxWidth:" + totalMaxWidth + " ScreenWidth:" + screenWidth + " pMinTableWidth:" + n_tableWidth);
+            Log.log(Log.DEBUG, "TableMinWidth:" + totalMinWidth + " TableMaxWidth:" + totalMaxWidth + " ScreenWidth:" + screenWidth + " pMinTableWidth:" + n_tableWidth);
             // Case 1: even the minimums do not fit, so columns take their minimum width and the
             // table is wider than the screen.
             if (totalMinWidth >= screenWidth)
@@ -1088,7 +1088,7 @@ namespace com.selvano.common.library.reader
 
         private void openLine(int bgColor, int lineBeginningTagPosition)
         {
-            Log.log(2, "add line");
+            Log.log(Log.DEBUG, "add line");
             pGotLineContext = true;
             TableLineLayout newLine = new TableLineLayout(this, this, bgColor, lineBeginningTagPosition);
             pLineList.Add(newLine);

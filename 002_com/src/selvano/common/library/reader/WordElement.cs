@@ -142,7 +142,7 @@ namespace com.selvano.common.library.reader
             // widths and removed elements.
             wordElementToCut.updateInfos();
 
-            Log.log(2, "Word cutted: 1st:" + wordElementToCut.ToString() + " 2nd:" + wordElement.ToString());
+            Log.log(Log.DEBUG, "Word cutted: 1st:" + wordElementToCut.ToString() + " 2nd:" + wordElement.ToString());
 
             return wordElement;
         }

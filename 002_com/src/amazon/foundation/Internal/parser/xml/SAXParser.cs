@@ -451,7 +451,7 @@ public class SAXParser : ICharOutputStream
                     {
                         // A ">" with no open tag means the input is not well-formed; parsing stops
                         // with no error code set.
-                        Log.log(2, "ERROR: Poorly formed XML: " + new String(buffer));
+                        Log.log(Log.DEBUG, "ERROR: Poorly formed XML: " + new String(buffer));
                         return false;
                     }
 

@@ -63,19 +63,19 @@ if (imageData==null)
 this.numConsecutiveFailuresSameCover++;
 this.imageBuilder.release();
 if (this.numConsecutiveFailuresTotal>=MAX_CONSECUTIVE_FAILURES_TOTAL)
-{Log.log(8, "Cover download failed a total of " + this.numConsecutiveFailuresTotal + " times in a row, giving up");
+{Log.log(Log.ERROR, "Cover download failed a total of " + this.numConsecutiveFailuresTotal + " times in a row, giving up");
 MetricsManager.getInstance().reportMetric("DownloadCoversCommand", "DownloadCoversError", MetricType.ERROR);
 setError(true);
 kill();
 }else 
 {if (this.numConsecutiveFailuresSameCover>=MAX_CONSECUTIVE_FAILURES_SAME_COVER)
-{Log.log(8, "Cover download failed " + this.numConsecutiveFailuresSameCover + " times for THIS cover; skipping this cover");
+{Log.log(Log.ERROR, "Cover download failed " + this.numConsecutiveFailuresSameCover + " times for THIS cover; skipping this cover");
 // The failing cover is dropped and the per-cover count resets, while the total count keeps its
 // value. Either way, the next try waits 5000 ms.
 coverUrlsToDownload.removeFirst();
 this.numConsecutiveFailuresSameCover=0;
 }else 
-{Log.log(4, "Cover download failed, retrying...");
+{Log.log(Log.WARNING, "Cover download failed, retrying...");
 }delayedCallbackFactory.createDelayedCallack(RETRY_DELAY_MS, this).execute();
 }}else 
 {this.numConsecutiveFailuresTotal=0;
@@ -98,7 +98,7 @@ if (this.coverSerializer!=null)
 // Starts the next cover right away, with no retry delay.
 execute();
 }}catch (NullReferenceException)
-{Log.log(8, "Cover download failed " + this.numConsecutiveFailuresSameCover + " times for THIS cover; skipping this cover");
+{Log.log(Log.ERROR, "Cover download failed " + this.numConsecutiveFailuresSameCover + " times for THIS cover; skipping this cover");
 if (this.coverUrlsToDownload!=null)
 {coverUrlsToDownload.removeFirst();
 }this.numConsecutiveFailuresSameCover=0;

@@ -97,18 +97,18 @@ namespace com.amazon.kcp.application.Internal.commands {
             if (localDeregisterShouldProceed)
             {
                 // Remove authentication
-                Log.log(2, "Deregistration request completed. Starting local cleanup.");
+                Log.log(Log.DEBUG, "Deregistration request completed. Starting local cleanup.");
                 // Cleanup order is authentication, then secure storage, then account secrets; the
                 // state is set to LOADED first, even when the request failed and forceDeregister
                 // is set.
                 this.model.setState(IAsyncModelState.LOADED);
                 this.authenticationManager.removeAuthentication();
-                Log.log(2, "Done removing authentication");
+                Log.log(Log.DEBUG, "Done removing authentication");
                 // Clear secure storage
                 this.updateManager.clearSecureStorage();
-                Log.log(2, "Done clearing secure storage");
+                Log.log(Log.DEBUG, "Done clearing secure storage");
                 this.accountSecretProvider.clearSecrets();
-                Log.log(2, "Done clearing account secrets");
+                Log.log(Log.DEBUG, "Done clearing account secrets");
             }
             base.kill();
         }

@@ -125,7 +125,7 @@ namespace com.amazon.kcp.application.Internal.commands
 				{
 					this.resultsModel.setState(IAsyncModelState.LOADED);
 					this.successEventProvider.notifyListeners();
-					Log.log(2, "YAY, we are now logged in!");
+					Log.log(Log.DEBUG, "YAY, we are now logged in!");
 					// The first sync after login is started only on success, as a LOGIN sync with
 					// no extra parameters.
 					SyncParameters syncParameters = new SyncParameters(SyncType.LOGIN, null, System.DateTime.MinValue, null);

@@ -39,7 +39,7 @@ namespace com.amazon.kcp.application.Internal.commands
 			this.timeout = timeoutInMilliseconds;
 			uploadRequestFinishedCallback = new UploadJournalCommand.UploadRequestFinishedCallBack(this);
 
-			Log.log(2, "Uploading journal: " + this.journal);
+			Log.log(Log.DEBUG, "Uploading journal: " + this.journal);
 			createUploadRequest();
 		}
 
@@ -93,7 +93,7 @@ namespace com.amazon.kcp.application.Internal.commands
 				else
 				{
 					MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "UploadJournalError", MetricType.ERROR);
-					Log.log(8, "local annotation cache changed during upload, not resetting, good thing CDE is idempotent");
+					Log.log(Log.ERROR, "local annotation cache changed during upload, not resetting, good thing CDE is idempotent");
 					setError(true);
 				}
 			}

@@ -163,7 +163,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 				{
 					// If parsing throws, the assignment never happens. The current list is
 					// cleared, and then the error metric is added to it.
-					Log.log(8, "Metrics parsing failed. Resetting the local metrics file.", e);
+					Log.log(Log.ERROR, "Metrics parsing failed. Resetting the local metrics file.", e);
 					resetMetrics();
 					reportMetric("MetricsManager", "MetricsParseError", MetricType.ERROR);
 				}
@@ -211,7 +211,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 				}
 				catch (IOException e)
 				{
-					Log.log(8, "Problem loading Metrics File", e);
+					Log.log(Log.ERROR, "Problem loading Metrics File", e);
 				}
 				finally
 				{
@@ -221,7 +221,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 					}
 					catch (IOException e)
 					{
-						Log.log(8, "Metrics file close error", e);
+						Log.log(Log.ERROR, "Metrics file close error", e);
 					}
 				}
 
@@ -238,7 +238,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 					}
 					catch (Exception e)
 					{
-						Log.log(8, "Error Parsing Metrics File: ", e);
+						Log.log(Log.ERROR, "Error Parsing Metrics File: ", e);
 					}
 
 				}
@@ -283,7 +283,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 				int typeIndex = 0;
 				if (!int.TryParse(metricString.Substring(0, 1), out typeIndex))
 				{
-					Log.log(8, "Could not parse priority from metric line: " + metricString);
+					Log.log(Log.ERROR, "Could not parse priority from metric line: " + metricString);
 					parseSucceeds = false;
 				}
 
@@ -350,7 +350,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 						lineEntry = metric.ToString()
 					};
 
-					Log.log(2, "Reporting the following metric " + metricEntry.lineEntry);
+					Log.log(Log.DEBUG, "Reporting the following metric " + metricEntry.lineEntry);
 					metricsList.add(metricEntry);
 
 					// remove an oldest lowest priority metric if at max entries.
@@ -461,7 +461,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "Error writing to metrics file", e);
+				Log.log(Log.ERROR, "Error writing to metrics file", e);
 			}
 			finally
 			{
@@ -471,7 +471,7 @@ namespace com.amazon.kcp.application.metrics.Internal
 				}
 				catch (IOException e)
 				{
-					Log.log(8, "Metrics file close error", e);
+					Log.log(Log.ERROR, "Metrics file close error", e);
 				}
 			}
 		}

@@ -73,7 +73,7 @@ namespace com.amazon.kcp.library.models.Internal
 			}
 			catch (InvalidBookException e)
 			{
-				Log.log(8, "Unable to open book");
+				Log.log(Log.ERROR, "Unable to open book");
 				// Only PID or Password failures report a metric; other invalid-book errors are
 				// just logged.
 				if (e.Message == "PID" || e.Message == "Password")
@@ -134,7 +134,7 @@ namespace com.amazon.kcp.library.models.Internal
 		public override string getCoverUrl()
 		{
 			// Bookitems have no cover URL, so this always throws.
-			Log.log(8, "getCoverUrl is not implemented for bookitems");
+			Log.log(Log.ERROR, "getCoverUrl is not implemented for bookitems");
 			throw new UnsupportedOperationException();
 		}
 
@@ -233,7 +233,7 @@ namespace com.amazon.kcp.library.models.Internal
 			// returned.
 			if (openedBook != null)
 			{
-				Log.log(8, "SetAnnotationFile ERROR: the book is currently opened, so the synchronized annation file is lost (work in progress in order to fix this issue)");
+				Log.log(Log.ERROR, "SetAnnotationFile ERROR: the book is currently opened, so the synchronized annation file is lost (work in progress in order to fix this issue)");
 			}
 			else
 			{

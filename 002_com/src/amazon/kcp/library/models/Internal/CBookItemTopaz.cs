@@ -187,7 +187,7 @@ namespace com.amazon.kcp.library.models.Internal
 
         public override String getCoverUrl()
         {
-            Log.log(8, "getCoverUrl is not implemented for local book items.");
+            Log.log(Log.ERROR, "getCoverUrl is not implemented for local book items.");
             throw new UnsupportedOperationException();
         }
 
@@ -226,15 +226,15 @@ namespace com.amazon.kcp.library.models.Internal
             }
             catch (DRMException e)
             {
-                Log.log(4, "Unable to open " + this.getFileName() + " book due to DRM issue.", e);
+                Log.log(Log.WARNING, "Unable to open " + this.getFileName() + " book due to DRM issue.", e);
             }
             catch (TopazException e)
             {
-                Log.log(4, "Unable to open " + this.getFileName() + " book.", e);
+                Log.log(Log.WARNING, "Unable to open " + this.getFileName() + " book.", e);
             }
             catch (System.IO.IOException e)
             {
-                Log.log(4, "Unable to open " + this.getFileName() + " book.", e);
+                Log.log(Log.WARNING, "Unable to open " + this.getFileName() + " book.", e);
             }
             finally
             {
@@ -247,7 +247,7 @@ namespace com.amazon.kcp.library.models.Internal
                 }
                 catch (System.IO.IOException e)
                 {
-                    Log.log(4, "Unable to close " + this.getFileName() + " book.", e);
+                    Log.log(Log.WARNING, "Unable to close " + this.getFileName() + " book.", e);
                 }
             }
             return art;
@@ -289,15 +289,15 @@ namespace com.amazon.kcp.library.models.Internal
             }
             catch (DRMException e)
             {
-                Log.log(4, "Unable to open " + this.getFileName() + " book due to DRM issue.", e);
+                Log.log(Log.WARNING, "Unable to open " + this.getFileName() + " book due to DRM issue.", e);
             }
             catch (TopazException e)
             {
-                Log.log(4, "Unable to open " + this.getFileName() + " book.", e);
+                Log.log(Log.WARNING, "Unable to open " + this.getFileName() + " book.", e);
             }
             catch (System.IO.IOException e)
             {
-                Log.log(4, "Unable to open " + this.getFileName() + " book.", e);
+                Log.log(Log.WARNING, "Unable to open " + this.getFileName() + " book.", e);
             }
             finally
             {
@@ -310,7 +310,7 @@ namespace com.amazon.kcp.library.models.Internal
                 }
                 catch (System.IO.IOException e)
                 {
-                    Log.log(4, "Unable to close " + this.getFileName() + " book.", e);
+                    Log.log(Log.WARNING, "Unable to close " + this.getFileName() + " book.", e);
                 }
             }
             return tpzBook;
@@ -411,7 +411,7 @@ namespace com.amazon.kcp.library.models.Internal
             bool retVal = false;
             if (this.openedBook != null)
             {
-                Log.log(8, "SetAnnotationFile ERROR: the book is currently opened, so the synchronized annation file is lost (work in progress in order to fix this issue)");
+                Log.log(Log.ERROR, "SetAnnotationFile ERROR: the book is currently opened, so the synchronized annation file is lost (work in progress in order to fix this issue)");
             }
             else
             {
@@ -432,7 +432,7 @@ namespace com.amazon.kcp.library.models.Internal
                     }
                     catch (SystemException e)
                     {
-                        Log.log(8, "CBookItemTopaz:setAnnotationFile: Problem saving current lpr with new annotations ", e);
+                        Log.log(Log.ERROR, "CBookItemTopaz:setAnnotationFile: Problem saving current lpr with new annotations ", e);
                         retVal = this.replaceAnnotationFile(sourceFileNamePath);
                     }
                 }

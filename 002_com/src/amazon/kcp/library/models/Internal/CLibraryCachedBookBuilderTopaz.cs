@@ -75,12 +75,12 @@ namespace com.amazon.kcp.library.models.Internal
             {
                 // Only TopazException and IOException are logged and turned into null; any other
                 // exception still propagates to the caller.
-                Log.log(4, exception.Message, exception);
+                Log.log(Log.WARNING, exception.Message, exception);
                 return null;
             }
             catch (System.IO.IOException exception2)
             {
-                Log.log(4, exception2.Message, exception2);
+                Log.log(Log.WARNING, exception2.Message, exception2);
                 return null;
             }
         }

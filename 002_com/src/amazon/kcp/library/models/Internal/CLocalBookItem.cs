@@ -129,7 +129,7 @@ namespace com.amazon.kcp.library.models.Internal
 			}
 			catch (IOException e)
 			{
-				Log.log(8, "Unable to read the cover " + coverPath, e);
+				Log.log(Log.ERROR, "Unable to read the cover " + coverPath, e);
 				return false;
 			}
 			finally
@@ -281,7 +281,7 @@ namespace com.amazon.kcp.library.models.Internal
 			Stream stream = FileSystemHelper.outputStreamFromFile(fileSystem, getCoverPath(), true);
 			if (stream == null)
 			{
-				Log.log(8, "Unable to save the cover " + getCoverPath());
+				Log.log(Log.ERROR, "Unable to save the cover " + getCoverPath());
 				return;
 			}
 			try
@@ -291,7 +291,7 @@ namespace com.amazon.kcp.library.models.Internal
 			}
 			catch (IOException e)
 			{
-				Log.log(8, "Unable to save the cover " + getCoverPath(), e);
+				Log.log(Log.ERROR, "Unable to save the cover " + getCoverPath(), e);
 			}
 			finally
 			{

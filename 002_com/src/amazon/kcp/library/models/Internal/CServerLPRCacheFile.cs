@@ -64,7 +64,7 @@ namespace com.amazon.kcp.library.models.Internal
             catch (System.IO.IOException e)
             {
                 System.Diagnostics.Debug.Assert(false);
-                Log.log(8, "Close stream error", e);
+                Log.log(Log.ERROR, "Close stream error", e);
             }
             return ret;
         }
@@ -105,7 +105,7 @@ namespace com.amazon.kcp.library.models.Internal
                 catch (System.IO.IOException e)
                 {
                     System.Diagnostics.Debug.Assert(false);
-                    Log.log(8, "Stream error", e);
+                    Log.log(Log.ERROR, "Stream error", e);
                     ret = false;
                 }
                 finally
@@ -117,7 +117,7 @@ namespace com.amazon.kcp.library.models.Internal
                     catch (System.IO.IOException e)
                     {
                         System.Diagnostics.Debug.Assert(false);
-                        Log.log(4, "close error", e);
+                        Log.log(Log.WARNING, "close error", e);
                     }
                 }
             }

@@ -66,7 +66,7 @@ namespace com.amazon.kcp.library.models.Internal
 			}
 			catch (IOException ex)
 			{
-				Log.log(8, "Synch metadata error", ex);
+				Log.log(Log.ERROR, "Synch metadata error", ex);
 			}
 			finally
 			{
@@ -79,7 +79,7 @@ namespace com.amazon.kcp.library.models.Internal
 				}
 				catch (IOException ex2)
 				{
-					Log.log(8, "Close file error", ex2);
+					Log.log(Log.ERROR, "Close file error", ex2);
 				}
 			}
 		}

@@ -156,7 +156,7 @@ namespace com.amazon.kcp.reader.models.Internal
                     }
                     catch (Exception ex)
                     {
-                        Log.log(8, "BookBackgroundWorker had issue performing an operation", ex);
+                        Log.log(Log.ERROR, "BookBackgroundWorker had issue performing an operation", ex);
                     }
                     // The notification is queued even when the operation returned false or threw;
                     // only a cancel suppresses it. It is not delivered yet:
@@ -179,7 +179,7 @@ namespace com.amazon.kcp.reader.models.Internal
                 }
                 else
                 {
-                    Log.log(8, "BOOK BACKGROUND WORKER: Failed " + name);
+                    Log.log(Log.ERROR, "BOOK BACKGROUND WORKER: Failed " + name);
                 }
 
                 // Counted down after everything this operation handed back is queued.

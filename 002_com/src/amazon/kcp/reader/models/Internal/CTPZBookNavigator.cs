@@ -61,11 +61,11 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 			catch (TopazException e)
 			{
-				Log.log(8, "Topaz problem with last user location", e);
+				Log.log(Log.ERROR, "Topaz problem with last user location", e);
 			}
 			catch (IOException e2)
 			{
-				Log.log(8, "Problem reading last location", e2);
+				Log.log(Log.ERROR, "Problem reading last location", e2);
 			}
 			return result;
 		}
@@ -144,11 +144,11 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 			catch (TopazException e)
 			{
-				Log.log(8, "Error from Topaz while getting progress", e);
+				Log.log(Log.ERROR, "Error from Topaz while getting progress", e);
 			}
 			catch (IOException e2)
 			{
-				Log.log(8, "Error while getting Progress", e2);
+				Log.log(Log.ERROR, "Error while getting Progress", e2);
 			}
 			return num;
 		}
@@ -225,12 +225,12 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 			catch (IOException e)
 			{
-				Log.log(8, "Error reading next available page", e);
+				Log.log(Log.ERROR, "Error reading next available page", e);
 				return false;
 			}
 			catch (TopazException e2)
 			{
-				Log.log(8, "Error from topaz about next available page", e2);
+				Log.log(Log.ERROR, "Error from topaz about next available page", e2);
 				return false;
 			}
 		}
@@ -278,11 +278,11 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 			catch (TopazException arg)
 			{
-				Log.log(2, "Got a topaz exception while trying to get the last page read: " + arg);
+				Log.log(Log.DEBUG, "Got a topaz exception while trying to get the last page read: " + arg);
 			}
 			catch (IOException arg2)
 			{
-				Log.log(2, "Got IO exception while trying to get the last page read: " + arg2);
+				Log.log(Log.DEBUG, "Got IO exception while trying to get the last page read: " + arg2);
 			}
 			int num2 = getCurrentPageLastPosition();
 			// A server location is proposed only when it lies beyond the current page and within

@@ -185,7 +185,7 @@ namespace com.amazon.kcp.reader.models.Internal
 				}
 				// The note index pointed at no annotation, so the listener is not called and 1 is
 				// still returned.
-				Log.log(8, "Can' find the annotation selected by the user to popup an edit box !");
+				Log.log(Log.ERROR, "Can' find the annotation selected by the user to popup an edit box !");
 			}
 			return 1;
 		}
@@ -381,7 +381,7 @@ namespace com.amazon.kcp.reader.models.Internal
 
 			if (nextActiveArea == null && nextNoteArea == null)
 			{
-				Log.log(8, "Strange behaviour in CTPZObjectSelector !!!");
+				Log.log(Log.ERROR, "Strange behaviour in CTPZObjectSelector !!!");
 				return false;
 			}
 
@@ -492,7 +492,7 @@ namespace com.amazon.kcp.reader.models.Internal
 
 			if (previousActiveArea == null && previousNoteArea == null)
 			{
-				Log.log(8, "Strange behaviour in CTPZObjectSelector !!!");
+				Log.log(Log.ERROR, "Strange behaviour in CTPZObjectSelector !!!");
 				return false;
 			}
 

@@ -591,7 +591,7 @@ namespace com.amazon.kcp.reader.models.Internal
                 else if (type == "menu") areaType = MENU_LINK;
                 else if (type == "zoom") areaType = ZOOM;
                 else if (type == "image") areaType = IMAGE;
-                else Log.log(8, "unknown topaz callback type");
+                else Log.log(Log.ERROR, "unknown topaz callback type");
 
                 // Note popups come from note annotations, so they get no active area here.
                 if (areaType == NOTES || areaType == UNKNOWN)
@@ -866,7 +866,7 @@ namespace com.amazon.kcp.reader.models.Internal
                     }
                     else
                     {
-                        Log.log(8, "Did we just miss a word on a Topaz line ?");
+                        Log.log(Log.ERROR, "Did we just miss a word on a Topaz line ?");
                     }
                     itemPosition.isFirstLine = false;
                     positions.add(itemPosition);
@@ -874,7 +874,7 @@ namespace com.amazon.kcp.reader.models.Internal
                 }
                 else
                 {
-                    Log.log(8, "Did we just miss a Topaz line ?");
+                    Log.log(Log.ERROR, "Did we just miss a Topaz line ?");
                 }
             }
             return true;

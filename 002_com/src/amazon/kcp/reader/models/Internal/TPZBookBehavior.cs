@@ -152,7 +152,7 @@ namespace com.amazon.kcp.reader.models.Internal
 				}
 				catch (StyleSheetParseException)
 				{
-					Log.log(8, "TOPAZ STYLESHEET: Couldn't parse stylesheet.");
+					Log.log(Log.ERROR, "TOPAZ STYLESHEET: Couldn't parse stylesheet.");
 					TPZBookBehavior.stylesheet = StyleSheet.EMPTY;
 				}
 				finally
@@ -585,11 +585,11 @@ namespace com.amazon.kcp.reader.models.Internal
 					}
 					catch (TopazException ex)
 					{
-						Log.log(8, "Topaz error setting font size", ex);
+						Log.log(Log.ERROR, "Topaz error setting font size", ex);
 					}
 					catch (IOException ioException)
 					{
-						Log.log(8, "IO error while setting font size", ioException);
+						Log.log(Log.ERROR, "IO error while setting font size", ioException);
 					}
 				}
 				this.currentState.clear();
@@ -1138,7 +1138,7 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 			else
 			{
-				Log.log(8, "Notified unsupported annotation type");
+				Log.log(Log.ERROR, "Notified unsupported annotation type");
 			}
 			this.notifyRefreshListeners();
 		}

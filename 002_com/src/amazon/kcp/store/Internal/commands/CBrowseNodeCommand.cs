@@ -36,7 +36,7 @@ namespace com.amazon.kcp.store.Internal.commands
 		public CBrowseNodeCommand(IStoreController storeController, LightWebConnector webConnector, CSearchModel model, IBasePage page) : base(storeController, page)
 		{
 			this.webserviceClient = new BrowseInBrowseNodeWebservice(webConnector);
-			Log.log(8, model == null, "Model shouldn't be null!");
+			Log.log(Log.ERROR, model == null, "Model shouldn't be null!");
 			this.model = model;
 		}
 

@@ -59,7 +59,7 @@ namespace com.amazon.kcp.store.Internal.commands
 			// For an unknown list type the type is only logged. webserviceClient stays null, and
 			// so does the model type set here.
 			default:
-				Log.log(8, "Using unknown list command type");
+				Log.log(Log.ERROR, "Using unknown list command type");
 				break;
 			}
 		}
@@ -72,7 +72,7 @@ namespace com.amazon.kcp.store.Internal.commands
 		{
 			// A null model is only logged and not stopped. The getModelType call that follows
 			// would then throw.
-			Log.log(8, model == null, "Model shouldn't be null!");
+			Log.log(Log.ERROR, model == null, "Model shouldn't be null!");
 			this.model = model;
 			switch (this.model.getModelType())
 			{
@@ -92,7 +92,7 @@ namespace com.amazon.kcp.store.Internal.commands
 				webserviceClient = new RecommendedForYouWebservice(webConnector);
 				break;
 			default:
-				Log.log(8, "Got invalid model type");
+				Log.log(Log.ERROR, "Got invalid model type");
 				break;
 			}
 		}
@@ -128,7 +128,7 @@ namespace com.amazon.kcp.store.Internal.commands
 					break;
 				default:
 					webRequest = null;
-					Log.log(8, "Forgot to add a new list type to LaunchWebRequest?");
+					Log.log(Log.ERROR, "Forgot to add a new list type to LaunchWebRequest?");
 					break;
 			}
 

@@ -33,7 +33,7 @@ namespace com.amazon.kcp.store.Internal.commands
 		public CSearchCommand(IStoreController storeController, LightWebConnector webConnector, CSearchModel model, IBasePage page) : base(storeController, page)
 		{
 			this.webserviceClient = new SearchWebservice(webConnector);
-			Log.log(8, model == null, "Model shouldn't be null!");
+			Log.log(Log.ERROR, model == null, "Model shouldn't be null!");
 			this.model = model;
 		}
 

@@ -36,7 +36,7 @@ namespace com.amazon.kcp.store.Internal.commands
             this.webserviceClient = new SimilaritiesWebservice(webConnector);
             // The log line only records a null model. A null model would still fail later, in
             // execute.
-            Log.log(8, model == null, "Model shouldn't be null!");
+            Log.log(Log.ERROR, model == null, "Model shouldn't be null!");
             this.model = model;
         }
 

@@ -104,7 +104,7 @@ namespace com.amazon.kcp.store.Internal.commands
                     // counts as failed. A sidecar that cannot be closed only reports a metric and
                     // does not set the error.
                     setError(true);
-                    Log.log(8, "Error closing book file: " + e);
+                    Log.log(Log.ERROR, "Error closing book file: " + e);
                 }
             }
             if (needSidecar && sidecarDownloaded && sidecarFileStream != null)
@@ -116,7 +116,7 @@ namespace com.amazon.kcp.store.Internal.commands
                 catch (System.IO.IOException)
                 {
                     MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "SidecarDownloadFailed", MetricType.ERROR);
-                    Log.log(8, "Error closing sidecar");
+                    Log.log(Log.ERROR, "Error closing sidecar");
                 }
             }
 
@@ -128,7 +128,7 @@ namespace com.amazon.kcp.store.Internal.commands
                 {
                     MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "AddBookToLibraryFailed", MetricType.ERROR);
                     MetricsManager.getInstance().cancelMetricTimer("DownloadBook" + todoItemWrapper.getTodoItem().getKey());
-                    Log.log(8, "Error adding book download to local library");
+                    Log.log(Log.ERROR, "Error adding book download to local library");
                     setError(true);
                 }
             }
@@ -162,7 +162,7 @@ namespace com.amazon.kcp.store.Internal.commands
                 String[] applicationPaths = fileConnectionFactory.getPathDescriptor().getApplicationPaths();
                 if ((applicationPaths == null) || (applicationPaths.Length == 0))
                 {
-                    Log.log(8, "No locations for book storage found on file system");
+                    Log.log(Log.ERROR, "No locations for book storage found on file system");
                     MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "NoRootLocation", MetricType.ERROR);
                     return false;
                 }
@@ -179,7 +179,7 @@ namespace com.amazon.kcp.store.Internal.commands
             {
                 String asin = todoItemWrapper.getTodoItem().getKey();
                 String type = todoItemWrapper.getTodoItem().getTypeString();
-                Log.log(16, "Begin download of content with ASIN: " + asin + ", type: " + type);
+                Log.log(Log.DEV, "Begin download of content with ASIN: " + asin + ", type: " + type);
                 // Example: key B00X and type string EBOK give B00X_EBOK.prc before the temporary
                 // extension is added.
                 bookFilename = asin + "_" + type + ".prc";
@@ -227,7 +227,7 @@ namespace com.amazon.kcp.store.Internal.commands
         {
             if (!computePathToDownload())
             {
-                Log.log(8, "Can't download because no space where to download");
+                Log.log(Log.ERROR, "Can't download because no space where to download");
                 return;
             }
 
@@ -245,7 +245,7 @@ namespace com.amazon.kcp.store.Internal.commands
                 true);
             if (sidecarFileStream == null)
             {
-                Log.log(8, "Cannot create output stream from file " + pathToDownload + sidecarFilename);
+                Log.log(Log.ERROR, "Cannot create output stream from file " + pathToDownload + sidecarFilename);
                 MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "SidecarStreamCreationError", MetricType.ERROR);
                 setError(true);
                 kill();
@@ -292,7 +292,7 @@ namespace com.amazon.kcp.store.Internal.commands
                 }
                 catch (System.IO.IOException e)
                 {
-                    Log.log(8, "Error closing book file" + e);
+                    Log.log(Log.ERROR, "Error closing book file" + e);
                 }
                 bookFileStream = null;
                 FileSystemHelper.deleteFile(fileConnectionFactory, pathToDownload + bookFilename);
@@ -395,7 +395,7 @@ namespace com.amazon.kcp.store.Internal.commands
 
             if (!sidecarDownloaded)
             {
-                Log.log(8, "Downloading sidecar failed");
+                Log.log(Log.ERROR, "Downloading sidecar failed");
                 MetricsManager.getInstance().reportMetric(METRICS_CLASS_NAME, "SidecarDownloadError", MetricType.ERROR);
                 try
                 {
@@ -403,7 +403,7 @@ namespace com.amazon.kcp.store.Internal.commands
                 }
                 catch (System.IO.IOException)
                 {
-                    Log.log(8, "Error closing sidecar");
+                    Log.log(Log.ERROR, "Error closing sidecar");
                 }
                 sidecarFileStream = null;
                 FileSystemHelper.deleteFile(fileConnectionFactory, pathToDownload + sidecarFilename);
@@ -443,7 +443,7 @@ namespace com.amazon.kcp.store.Internal.commands
             }
             catch (System.Exception e)
             {
-                Log.log(8, "Error parsing Content-Length header", e);
+                Log.log(Log.ERROR, "Error parsing Content-Length header", e);
             }
         }
 
@@ -451,7 +451,7 @@ namespace com.amazon.kcp.store.Internal.commands
         {
             if (header.Equals(NEED_SIDECAR_HEADER))
             {
-                Log.log(2, "Sidecar needed for book download");
+                Log.log(Log.DEBUG, "Sidecar needed for book download");
                 needSidecar = true;
             }
         }
@@ -471,7 +471,7 @@ namespace com.amazon.kcp.store.Internal.commands
                     SAXParser parser = new SAXParser(describer);
                     CharOutputStreamWriter writer = new CharOutputStreamWriter(parser, "UTF-8");
                     streamAdapter.setStream(writer);
-                    Log.log(2, "Ran out of license counts for book download");
+                    Log.log(Log.DEBUG, "Ran out of license counts for book download");
                 }
             }
         }

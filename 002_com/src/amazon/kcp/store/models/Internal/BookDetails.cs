@@ -997,7 +997,7 @@ namespace com.amazon.kcp.reader.models.Internal {
                         } catch (System.IO.IOException) {
                             com.amazon.system.io.Internal.FileSystemHelper.deleteFile(fileSystem, annotationsPath);
                             com.amazon.system.io.Internal.FileSystemHelper.rename(fileSystem, tempPath, annotationsName, true);
-                            com.selvano.common.log.Log.log(8, "Error while writing Topaz Annotations");
+                            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "Error while writing Topaz Annotations");
                         }
                     } else {
                         com.amazon.system.io.Internal.FileSystemHelper.rename(fileSystem, tempPath, annotationsName, true);

@@ -124,7 +124,7 @@ namespace com.amazon.kcp.store.models.Internal
                 }
             }
 
-            Log.log(8, (orderable != 2) && (!Utils.isNullOrEmpty(price)), "Busted logic in getAvailability");
+            Log.log(Log.ERROR, (orderable != 2) && (!Utils.isNullOrEmpty(price)), "Busted logic in getAvailability");
             return 2;
         }
 

@@ -64,7 +64,7 @@ namespace com.amazon.kcp.store.models.Internal
         {
             // An empty list is only logged here; the get(0) below still runs, so callers must
             // check hasResults first.
-            Log.log(8, resultList.getCount() == 0, "getBookDetail called when no book details populated!");
+            Log.log(Log.ERROR, resultList.getCount() == 0, "getBookDetail called when no book details populated!");
             return (IBookDetails)resultList.get(0);
         }
 

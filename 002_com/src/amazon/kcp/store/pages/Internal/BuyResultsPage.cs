@@ -206,13 +206,13 @@ namespace com.amazon.kcp.store.pages.Internal
 		{
 			if (this.model.wasAlreadyOwned())
 			{
-				Log.log(2, "Retrying by force download");
+				Log.log(Log.DEBUG, "Retrying by force download");
 				this.todoManager.addItemToDownload(this.model.getBookDetails().getAsin(), this.todoItemType);
 				this.todoManager.execute();
 			}
 			else
 			{
-				Log.log(2, "Retrying by re-sync");
+				Log.log(Log.DEBUG, "Retrying by re-sync");
 				this.todoManager.syncWithRemoteTodoLookingForContent(this.model.getBookDetails().getAsin(), TodoItem.Action.DOWNLOAD, this.todoItemType);
 			}
 		}

@@ -147,7 +147,7 @@ namespace com.amazon.kcp.store.pages.Internal
                 // with nothing fetched.
                 default:
                     commandToExecute = null;
-                    Log.log(8, "Unknown command type");
+                    Log.log(Log.ERROR, "Unknown command type");
                     break;
             }
             if (commandToExecute != null)

@@ -59,7 +59,7 @@ namespace com.selvano.common.library.reader.annotations
 				// continues.
 				if ((stream.readInt() != 52) || (annotationToLoad.Length != BKSIZE))
 				{
-					Log.log(4, "mbp not full compatible");
+					Log.log(Log.WARNING, "mbp not full compatible");
 				}
 				begin = stream.readInt();
 				end = stream.readInt();
@@ -86,7 +86,7 @@ namespace com.selvano.common.library.reader.annotations
 			}
 			catch (System.IO.EndOfStreamException)
 			{
-				Log.log(4, "mbp not full compatible");
+				Log.log(Log.WARNING, "mbp not full compatible");
 			}
 		}
 		
@@ -240,7 +240,7 @@ namespace com.selvano.common.library.reader.annotations
 			}
 			catch (IOException exception)
 			{
-				Log.log(4, "Write error", exception);
+				Log.log(Log.WARNING, "Write error", exception);
 				buffer = null;
 			}
 			finally
@@ -256,7 +256,7 @@ namespace com.selvano.common.library.reader.annotations
 			}
 			
 			
-			Log.log(8, buffer.Length != (BKSIZE + unknowInformation.Length), "Size ERROR");
+			Log.log(Log.ERROR, buffer.Length != (BKSIZE + unknowInformation.Length), "Size ERROR");
 			
 			return buffer;
 		}

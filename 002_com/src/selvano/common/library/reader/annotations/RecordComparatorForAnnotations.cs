@@ -13,7 +13,7 @@ namespace com.selvano.common.library.reader.annotations
         /// </summary>
         public virtual int compare(sbyte[] rec1, sbyte[] rec2)
         {
-            Log.log(8, rec1 == null || rec2 == null, "record must be not null !!");
+            Log.log(Log.ERROR, rec1 == null || rec2 == null, "record must be not null !!");
 
             /*determine the type of record (BPAR first) */
             int rec1_type = ByteDataInputStream.readInt(rec1, 0, true);
@@ -34,7 +34,7 @@ namespace com.selvano.common.library.reader.annotations
                     return -1;
                 if ((rec1_type == 0x424B4D4B /*BKMK*/ ) && (rec2_type != 0x424B4D4B /*BKMK*/))
                     return 1;
-                Log.log(8, rec1_type != 0x424B4D4B || rec2_type != 0x424B4D4B, "error");
+                Log.log(Log.ERROR, rec1_type != 0x424B4D4B || rec2_type != 0x424B4D4B, "error");
 
 
                 /*at this point, the 2 records are mark (OR it's an assertion failure and it should be stopped).*/
@@ -47,7 +47,7 @@ namespace com.selvano.common.library.reader.annotations
                 }
                 catch (Exception)
                 {
-                    Log.log(8, "file is not good formated");
+                    Log.log(Log.ERROR, "file is not good formated");
                     return 0;
                 }
 

@@ -111,7 +111,7 @@ namespace com.selvano.common.library.reader.book
 		{
 			// Out of range logs and returns -1, which can't be told apart from a stored value of
 			// -1.
-			Log.log(8, index + 4 > src.Length, "ERROR !");
+			Log.log(Log.ERROR, index + 4 > src.Length, "ERROR !");
 			if (index + 4 > src.Length) {
 				return - 1;
 			}
@@ -229,7 +229,7 @@ namespace com.selvano.common.library.reader.book
 				// it as an end position or a size depends on that helper.
 				return UnicodeUtils.stringFromEncoding(data, offset, i, 1252);
 			} catch (Exception) {
-				Log.log(8, "exception");
+				Log.log(Log.ERROR, "exception");
 				return EncodingConversion.bytesToString(data, offset, i);
 			}
 		}
@@ -244,7 +244,7 @@ namespace com.selvano.common.library.reader.book
 		public string readStringUTF16BE(int offset, int size)
 		{
 			// This only logs on overrun and then decodes anyway.
-			Log.log(8, offset + size > this.byteBuffer.Length, "this input stream reaches the end before reading UTF16 string");
+			Log.log(Log.ERROR, offset + size > this.byteBuffer.Length, "this input stream reaches the end before reading UTF16 string");
 			return UnicodeUtils.stringFromEncoding(this.byteBuffer, offset, size, 65002);
 		}
 
@@ -333,7 +333,7 @@ namespace com.selvano.common.library.reader.book
 		/// </summary>
 		public static void writeInt(sbyte[] src, int index, bool bigEndian, int value_ren)
 		{
-			Log.log(8, index + 4 > src.Length, "ERROR !");
+			Log.log(Log.ERROR, index + 4 > src.Length, "ERROR !");
 			if (index + 4 > src.Length) {
 				return;
 			}

@@ -237,7 +237,7 @@ namespace com.selvano.common.library.reader.book
 				addExtraHeaderData(new ExtraHeaderDataItem[] { new ExtraHeaderDataItem(b, 116) }, true);
 				return true;
 			}
-			Log.log(8, "Wrong GUID");
+			Log.log(Log.ERROR, "Wrong GUID");
 			return false;
 		}
 
@@ -545,7 +545,7 @@ namespace com.selvano.common.library.reader.book
 				result.present = true;
 				if (result.range.start < 0 || result.range.start > header.Length - SIZEOF_TExtraHeaderData)
 				{
-					Log.log(8, "Invalid file format for metadata");
+					Log.log(Log.ERROR, "Invalid file format for metadata");
 					throw new ExtraHeaderDataException("Invalid file format");
 				}
 				TExtraHeaderData xhd = new TExtraHeaderData();
@@ -554,13 +554,13 @@ namespace com.selvano.common.library.reader.book
 				xhd.nb_data = readIntBE(header, result.range.start + 8);
 				if (xhd.magic != ExtraHeaderData.REC_TYPE_XHDATA)
 				{
-					Log.log(8, "Invalid file format for metadata");
+					Log.log(Log.ERROR, "Invalid file format for metadata");
 					throw new ExtraHeaderDataException("Invalid file format");
 				}
 				if (xhd.nb_data < 0 ||
 					xhd.nb_data > (header.Length - result.range.start - SIZEOF_TExtraHeaderData) / SIZEOF_TExtraHeaderDataItem)
 				{
-					Log.log(8, "Invalid file format for metadata");
+					Log.log(Log.ERROR, "Invalid file format for metadata");
 					throw new ExtraHeaderDataException("Invalid file format");
 				}
 				result.count = xhd.nb_data;
@@ -666,14 +666,14 @@ namespace com.selvano.common.library.reader.book
 			TExtraHeaderDataItem item = new TExtraHeaderDataItem();
 			if (offset < 0 || offset > header.Length - SIZEOF_TExtraHeaderDataItem)
 			{
-				Log.log(8, "Invalid file format for metadata");
+				Log.log(Log.ERROR, "Invalid file format for metadata");
 				throw new ExtraHeaderDataException("Invalid file format");
 			}
 			item.type = readIntBE(header, offset);
 			item.len = readIntBE(header, offset + 4);
 			if (item.len < SIZEOF_TExtraHeaderDataItem || item.len > header.Length - offset)
 			{
-				Log.log(8, "Invalid file format for metadata");
+				Log.log(Log.ERROR, "Invalid file format for metadata");
 				throw new ExtraHeaderDataException("Invalid file format");
 			}
 			ExtraHeaderDataItem item2 = new ExtraHeaderDataItem(new sbyte[item.len - SIZEOF_TExtraHeaderDataItem], item.type);

@@ -253,7 +253,7 @@ namespace com.selvano.common.library.reader.book
 				{
 					throw new InvalidBookException("Corrupted");
 				}
-				Log.log(2, "pdbName : " + pdbName + ";modificationDate :" + modificationDate + ";type :" + type
+				Log.log(Log.DEBUG, "pdbName : " + pdbName + ";modificationDate :" + modificationDate + ";type :" + type
 					 + ";creator :" + creator);
 			}
 			else
@@ -277,7 +277,7 @@ namespace com.selvano.common.library.reader.book
 					}
 					catch (System.IO.EndOfStreamException e)
 					{
-						Log.log(8, "dummy error", e);
+						Log.log(Log.ERROR, "dummy error", e);
 					}
 					readFFV2(bdis);
 					if (this.magic != MobiFileHeader.CREATOR_MOBI)
@@ -339,12 +339,12 @@ namespace com.selvano.common.library.reader.book
 					// 264 read up to the V6-extended block gives 264 + 16 - 248 = 16 bytes kept in
 					// moreFFVData so write() can emit them unchanged.
 					ffv7 = this.hsize + MobiFileHeader.SIZEOF_DOCHEADERRECORD_V1 - bdis.getPosition();
-					Log.log(8, ffv7 < 0, "error in header reading");
+					Log.log(Log.ERROR, ffv7 < 0, "error in header reading");
 					if (ffv7 > 0)
 					{
 						readMoreFFVData(bdis, ffv7);
 					}
-					Log.log(8, (this.hsize + MobiFileHeader.SIZEOF_DOCHEADERRECORD_V1 - bdis.getPosition
+					Log.log(Log.ERROR, (this.hsize + MobiFileHeader.SIZEOF_DOCHEADERRECORD_V1 - bdis.getPosition
 						()) != 0, "Bug in the reading of the Selvano header record");
 				}
 				// expect it to be a PDB file
@@ -390,7 +390,7 @@ namespace com.selvano.common.library.reader.book
 				}
 				pTextType = computeTextType(content_type);
 			}
-			Log.log(2, string.Format("    This book was FFV :{0}\n", version));
+			Log.log(Log.DEBUG, string.Format("    This book was FFV :{0}\n", version));
 		}
 
 		/// <summary>
@@ -521,7 +521,7 @@ namespace com.selvano.common.library.reader.book
 				char c = nibble >= 10 ? (char)('A' + (nibble - 10)) : (char)('0' + nibble);
 				temp.Append(c);
 			}
-			Log.log(8, temp.Length != 8, "must not be");
+			Log.log(Log.ERROR, temp.Length != 8, "must not be");
 			return pdbName + ":" + temp.ToString();
 		}
 
@@ -543,7 +543,7 @@ namespace com.selvano.common.library.reader.book
 			}
 			else
 			{
-				Log.log(8, "invalid GUID");
+				Log.log(Log.ERROR, "invalid GUID");
 				return null;
 			}
 		}
@@ -560,7 +560,7 @@ namespace com.selvano.common.library.reader.book
 			}
 			else
 			{
-				Log.log(8, "invalid GUID");
+				Log.log(Log.ERROR, "invalid GUID");
 				return MobiFileHeader.NONE32;
 			}
 		}
@@ -630,12 +630,12 @@ namespace com.selvano.common.library.reader.book
 				embed_base = wNumRecs + 1;
 				wRecSize = bdis.readShort();
 				wSpare2 = bdis.readShort();
-				Log.log(2, "wVersion : " + wVersion + ";  dwStoryLen :" + dwStoryLen + ";  wNumRecs :"
+				Log.log(Log.DEBUG, "wVersion : " + wVersion + ";  dwStoryLen :" + dwStoryLen + ";  wNumRecs :"
 					 + wNumRecs + ";  wRecSize :" + wRecSize + ";  wSpare2 :" + wSpare2);
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -650,13 +650,13 @@ namespace com.selvano.common.library.reader.book
 				encoding = bdis.readInt();
 				random_id = bdis.readInt();
 				version = bdis.readInt();
-				Log.log(2, "magic : " + magic + ";  hsize :" + hsize + ";  type :" + type + ";  content_type :"
+				Log.log(Log.DEBUG, "magic : " + magic + ";  hsize :" + hsize + ";  type :" + type + ";  content_type :"
 					 + content_type + ";  encoding :" + encoding + ":" + encoding + ";  random_id :" + 
 					random_id + ";  version :" + version);
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -703,12 +703,12 @@ namespace com.selvano.common.library.reader.book
 				cmp_abspostbl = bdis.readInt();
 				cmp_abspostbllen = bdis.readInt();
 				special_features = bdis.readInt();
-				Log.log(2, "Index :" + idx_dic + " " + idx_inflect + " " + idx_names + " " + idx_keys
+				Log.log(Log.DEBUG, "Index :" + idx_dic + " " + idx_inflect + " " + idx_names + " " + idx_keys
 					 + " " + idx_extra_0 + " " + idx_extra_1 + " " + idx_extra_2 + " " + idx_extra_3 +
 					 " " + idx_extra_4 + " " + idx_extra_5 + " " + index_base);
-				Log.log(2, "titleOffset :" + title_offset + ";  title_len :" + title_len + ";  title :"
+				Log.log(Log.DEBUG, "titleOffset :" + title_offset + ";  title_len :" + title_len + ";  title :"
 					 + title + "; minVersion:" + min_version + "; embedBase:" + embed_base);
-				Log.log(2, "Huffman : hufdic : " + cmp_hufdic + ";  hufdiclen :" + cmp_hufdiclen + 
+				Log.log(Log.DEBUG, "Huffman : hufdic : " + cmp_hufdic + ";  hufdiclen :" + cmp_hufdiclen + 
 					";  absTable :" + cmp_abspostbl + "; tableLen:" + cmp_abspostbllen);
 				// Only UTF-8 (65001) and Western (1252) titles are decoded; with any other
 				// encoding the title stays the container name.
@@ -724,7 +724,7 @@ namespace com.selvano.common.library.reader.book
 					}
 					else
 					{
-						Log.log(8, "encoding non supported");
+						Log.log(Log.ERROR, "encoding non supported");
 					}
 				}
 				// An empty stored title falls back to the container name.
@@ -734,11 +734,11 @@ namespace com.selvano.common.library.reader.book
 				}
 				// Convert HTML entities in real unicode characters before display.
 				title = TernaryTree.html_entities_code(title);
-				Log.log(2, "New big title :" + title);
+				Log.log(Log.DEBUG, "New big title :" + title);
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -762,13 +762,13 @@ namespace com.selvano.common.library.reader.book
 				frames_layout_len = bdis.readInt();
 				master_fname = bdis.readInt();
 				master_fname_len = bdis.readInt();
-				Log.log(2, "FFV4: idx_slaves :" + idx_slaves + "; voucherOffset :" + vouchers_offset
+				Log.log(Log.DEBUG, "FFV4: idx_slaves :" + idx_slaves + "; voucherOffset :" + vouchers_offset
 					 + "; voucher_tblen :" + vouchers_tblen + "; voucher_len :" + vouchers_len + "; flow_count :"
 					 + flow_count);
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -783,7 +783,7 @@ namespace com.selvano.common.library.reader.book
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -793,12 +793,12 @@ namespace com.selvano.common.library.reader.book
 			{
 				trailingByteTypes = bdis.readInt();
 				// Only the three TB_ flags (values 0 to 7) are expected.
-				Log.log(8, trailingByteTypes < 0 || trailingByteTypes > 7, "Wrong trailingByteTypes"
+				Log.log(Log.ERROR, trailingByteTypes < 0 || trailingByteTypes > 7, "Wrong trailingByteTypes"
 					);
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -807,11 +807,11 @@ namespace com.selvano.common.library.reader.book
 			try
 			{
 				idx_toc = bdis.readInt();
-				Log.log(2, "header FFV6, idx=" + idx_toc);
+				Log.log(Log.DEBUG, "header FFV6, idx=" + idx_toc);
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -825,7 +825,7 @@ namespace com.selvano.common.library.reader.book
 			}
 			catch (Exception e)
 			{
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 			}
 		}
 
@@ -837,7 +837,7 @@ namespace com.selvano.common.library.reader.book
 		//Does not write the PDB part
 		public int write(sbyte[] header, int offset)
 		{
-			Log.log(8, version < 2, "Header write supported for FFV >= 2");
+			Log.log(Log.ERROR, version < 2, "Header write supported for FFV >= 2");
 			ByteDataInputStream tmp_bdis = new ByteDataInputStream(header, true);
 			try
 			{
@@ -970,7 +970,7 @@ namespace com.selvano.common.library.reader.book
 			}
 			catch (System.IO.EndOfStreamException e)
 			{
-				Log.log(8, "Write header error:", e);
+				Log.log(Log.ERROR, "Write header error:", e);
 				return -1;
 			}
 			return tmp_bdis.getPosition();

@@ -68,7 +68,7 @@ namespace com.selvano.common.library.reader.bookreader
             }
             catch (Exception e)
             {
-                Log.log(8, "read error", e);
+                Log.log(Log.ERROR, "read error", e);
                 throw new IOException("File corrupted");
             }
         }
@@ -138,7 +138,7 @@ namespace com.selvano.common.library.reader.bookreader
                     }
                     else
                     {
-                        Log.log(8, (bitsCount[nbRecurs] >= MAX_HUFFDIC_RECURSION_LEVEL), "ERROR");
+                        Log.log(Log.ERROR, (bitsCount[nbRecurs] >= MAX_HUFFDIC_RECURSION_LEVEL), "ERROR");
                         // Tops up the window from the refill word. For example, with 20 bits in
                         // the window, the next 12 bits move in and the refill word shifts left by
                         // 12.
@@ -147,7 +147,7 @@ namespace com.selvano.common.library.reader.bookreader
                         bitsBuffer[nbRecurs] = bitsBuffer[nbRecurs] << offset;
                         if (bitsBufferSize[nbRecurs] >= offset)
                         {
-                            Log.log(8, (bitsCount[nbRecurs] + bitsBufferSize[nbRecurs] < MAX_HUFFDIC_RECURSION_LEVEL), "ERROR");
+                            Log.log(Log.ERROR, (bitsCount[nbRecurs] + bitsBufferSize[nbRecurs] < MAX_HUFFDIC_RECURSION_LEVEL), "ERROR");
                             bitsBufferSize[nbRecurs] -= offset;
                             bitsCount[nbRecurs] = MAX_HUFFDIC_RECURSION_LEVEL;
                         }
@@ -155,7 +155,7 @@ namespace com.selvano.common.library.reader.bookreader
                         {
                             bitsCount[nbRecurs] += bitsBufferSize[nbRecurs];
                             bitsBufferSize[nbRecurs] = 0;
-                            Log.log(8, (bitsCount[nbRecurs] >= MAX_HUFFDIC_RECURSION_LEVEL), "ERROR currentCodeLength[nbRecurs]");
+                            Log.log(Log.ERROR, (bitsCount[nbRecurs] >= MAX_HUFFDIC_RECURSION_LEVEL), "ERROR currentCodeLength[nbRecurs]");
                             decode = endnloop[nbRecurs];
                         }
                     }
@@ -177,18 +177,18 @@ namespace com.selvano.common.library.reader.bookreader
                         {
                             if (codeLength < 1)
                             {
-                                Log.log(8, "File corrupted");
+                                Log.log(Log.ERROR, "File corrupted");
                                 return decompressedOffset;
                             }
                             // while bitsStorage received cut is lesser than mincode
                             while (bitsStorageCut < secTable[(codeLength - 1) << 1])
                             {
                                 codeLength++;
-                                Log.log(8, (codeLength > 31), "error codeLength!!!!");
+                                Log.log(Log.ERROR, (codeLength > 31), "error codeLength!!!!");
                                 // Stops before the length walks past the second table's 32 pairs.
                                 if (((codeLength - 1) << 1) + 1 >= secTable.Length)
                                 {
-                                    Log.log(8, "File corrupted");
+                                    Log.log(Log.ERROR, "File corrupted");
                                     return decompressedOffset;
                                 }
                                 bitsStorageCut = (int)((uint)bitsStorage[nbRecurs] >> (MAX_HUFFDIC_RECURSION_LEVEL- codeLength));
@@ -212,13 +212,13 @@ namespace com.selvano.common.library.reader.bookreader
                             int indexInDico= offsetInDico >> log2nbDicEntriesInOneRecord;
                             if (indexInDico < 0 || indexInDico >= dicRecords.Length)
                             {
-                                Log.log(8, "File corrupted");
+                                Log.log(Log.ERROR, "File corrupted");
                                 return decompressedOffset;
                             }
                             int offsetFastAccess = CDIC_HEADER_SIZE + ((offsetInDico - ((offsetInDico >> ( log2nbDicEntriesInOneRecord & 0x1F)) << ( log2nbDicEntriesInOneRecord  & 0x1F))) << 1);
                             if (offsetFastAccess < 0 || offsetFastAccess + 1 >= dicRecords[indexInDico].Length)
                             {
-                                Log.log(8, "File corrupted");
+                                Log.log(Log.ERROR, "File corrupted");
                                 return decompressedOffset;
                             }
 
@@ -228,7 +228,7 @@ namespace com.selvano.common.library.reader.bookreader
                                     + (dicRecords[indexInDico][offsetFastAccess] & 0xFF);
                             if (startStringInDico + 1 >= dicRecords[indexInDico].Length)
                             {
-                                Log.log(8, "File corrupted");
+                                Log.log(Log.ERROR, "File corrupted");
                                 return decompressedOffset;
                             }
 
@@ -240,14 +240,14 @@ namespace com.selvano.common.library.reader.bookreader
                             int guard = decompressedStrLength & -0x8001;
                             if (startStringInDico + guard > dicRecords[indexInDico].Length)
                             {
-                                Log.log(8, "File corrupted");
+                                Log.log(Log.ERROR, "File corrupted");
                                 return decompressedOffset;
                             }
                             if (decompressedStrLength != guard)
                             {
                                 if (decompressedOffset + guard > decompressedRecord.Length)
                                 {
-                                    Log.log(8, "File corrupted");
+                                    Log.log(Log.ERROR, "File corrupted");
                                     return decompressedOffset;
                                 }
                                 for (int j = 0; j < guard; j++)
@@ -266,7 +266,7 @@ namespace com.selvano.common.library.reader.bookreader
                                 nbRecurs++;
                                 if (nbRecurs >= MAX_HUFFDIC_RECURSION_LEVEL)
                                 {
-                                    Log.log(8, "Too many recursion");
+                                    Log.log(Log.ERROR, "Too many recursion");
                                     return decompressedOffset;
                                 }
 
@@ -316,7 +316,7 @@ namespace com.selvano.common.library.reader.bookreader
                 }
                 else
                 {
-                    Log.log(8, (bitsBufferSize[nbRecurs] == 0)?false:true, "error");
+                    Log.log(Log.ERROR, (bitsBufferSize[nbRecurs] == 0)?false:true, "error");
                     int value = 0;
                     //read from the Fragment what is left
                     while (fragmentEnd[nbRecurs] - fragmentIndex[nbRecurs] > 0)

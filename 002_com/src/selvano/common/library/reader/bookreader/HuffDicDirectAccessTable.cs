@@ -63,7 +63,7 @@ namespace com.selvano.common.library.reader.bookreader {
 					}
 				}
 			} catch (Exception e) {
-				Log.log(8, "read error", e);
+				Log.log(Log.ERROR, "read error", e);
 				mainTable = null;
 			}
 		}
@@ -73,7 +73,7 @@ namespace com.selvano.common.library.reader.bookreader {
 			if (mainTable != null) {
 				while (mainTable[recNumber] < abs_position) {
 					recNumber++;
-					Log.log(8, recNumber >= mainTable.Length, "error (treated)");
+					Log.log(Log.ERROR, recNumber >= mainTable.Length, "error (treated)");
 					if (recNumber >= mainTable.Length) {
 						int result = 0;
 						for (int j = 0; j < mainTable.Length; j++) {
@@ -84,14 +84,14 @@ namespace com.selvano.common.library.reader.bookreader {
 				}
 				int j_1 = getOffset(subTables[recNumber], abs_position);
 				int offset = subTables[recNumber][j_1];
-				Log.log(8, (subTables[recNumber][j_1] > abs_position || (j_1 + 1 < subTables[recNumber].Length && subTables[recNumber][j_1 + 1] < abs_position)), "error int getOffset()");
+				Log.log(Log.ERROR, (subTables[recNumber][j_1] > abs_position || (j_1 + 1 < subTables[recNumber].Length && subTables[recNumber][j_1 + 1] < abs_position)), "error int getOffset()");
 				j_1 = j_1 << shift;
 				var temp = j_1;
 				int recordSize;
 				while ((offset + (recordSize = getRecordSize(recNumber, j_1))) <= abs_position) {
 					j_1 += 1;
 					offset += recordSize;
-					Log.log(8, j_1 - temp > (1 << shift), "this is bad");
+					Log.log(Log.ERROR, j_1 - temp > (1 << shift), "this is bad");
 					if (j_1 >= nbent[recNumber]) {
 						return j_1 + 1;
 					}
@@ -102,7 +102,7 @@ namespace com.selvano.common.library.reader.bookreader {
 				}
 				return j_1 + 1 + result_1;
 			} else {
-				Log.log(8, "HuffdicTable not rightly initialized");
+				Log.log(Log.ERROR, "HuffdicTable not rightly initialized");
 				return -1;
 			}
 		}
@@ -134,7 +134,7 @@ namespace com.selvano.common.library.reader.bookreader {
 			int dbNumRecord = numRecord - 1;
 			while (dbNumRecord >= nbent[datRecord]) {
 				dbNumRecord -= nbent[datRecord++];
-				Log.log(8, datRecord >= nbRec, "recordNumber too big??");
+				Log.log(Log.ERROR, datRecord >= nbRec, "recordNumber too big??");
 			}
 			int subTable = dbNumRecord >> shift;
 			int result = subTables[datRecord][subTable];
@@ -149,7 +149,7 @@ namespace com.selvano.common.library.reader.bookreader {
 			int dbRecordNumber = recordNumber - 1;
 			while (dbRecordNumber >= nbent[datRecord]) {
 				dbRecordNumber -= nbent[datRecord++];
-				Log.log(8, datRecord >= nbRec, "recordNumber too big??");
+				Log.log(Log.ERROR, datRecord >= nbRec, "recordNumber too big??");
 			}
 			return getRecordSize(datRecord, dbRecordNumber);
 		}
@@ -161,7 +161,7 @@ namespace com.selvano.common.library.reader.bookreader {
 				offset += (nbRec << 2);
 			}
 			if (offset >= datRecord.Length - 1) {
-				Log.log(8, "MUST not be");
+				Log.log(Log.ERROR, "MUST not be");
 				offset = datRecord.Length - 2;
 			}
 			return (datRecord[offset++] & 0xff) << 8 | (datRecord[offset++] & 0xff);

@@ -191,7 +191,7 @@ namespace com.selvano.common.library.reader.bookreader
                 x -= (le & 3) + 1;
                 offset = 4;
             }
-            Log.log(4, (x != filePositionInRecord), "Position requested is inside a multibytes character: normal only if gotoPage/calculatePreviousPage.");
+            Log.log(Log.WARNING, (x != filePositionInRecord), "Position requested is inside a multibytes character: normal only if gotoPage/calculatePreviousPage.");
             return (index << 2) - offset;
         }
 

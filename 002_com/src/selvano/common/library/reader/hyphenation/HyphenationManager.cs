@@ -16,13 +16,13 @@ namespace com.selvano.common.library.reader.hyphenation
 
         public HyphenationEngine getHyphenationEngine(int languageID) {
         
-            Log.log(2, "Looking for an hyphenationEngine for the following language ID :" + languageID);
+            Log.log(Log.DEBUG, "Looking for an hyphenationEngine for the following language ID :" + languageID);
             // The Hashtable indexer is expected to yield null for a missing key, which selects the
             // fallback path.
             HyphenationEngine returnValue = table[languageID];
             HyphenationEngine chosenDefaultEngine= null;
             if (returnValue != null) {
-                Log.log(2,"User Hyphenation engine found for language ID " + languageID);
+                Log.log(Log.DEBUG,"User Hyphenation engine found for language ID " + languageID);
                 return returnValue;
             }
 
@@ -31,11 +31,11 @@ namespace com.selvano.common.library.reader.hyphenation
             returnValue = table[0];
             
             if (returnValue == null) {
-                Log.log(2,"No User Hyphenation engine found for language ID :" + languageID);
+                Log.log(Log.DEBUG,"No User Hyphenation engine found for language ID :" + languageID);
                 for (int i = 0; i < defaultEngine.getSupportedLanguageIds().Length; i++) {
                     if (defaultEngine.getSupportedLanguageIds()[i] == languageID) {
                         returnValue = defaultEngine;
-                        Log.log(2,"SDK core default hyphenation engine found for language ID :" + languageID);
+                        Log.log(Log.DEBUG,"SDK core default hyphenation engine found for language ID :" + languageID);
                         break;
                     }
 
@@ -47,11 +47,11 @@ namespace com.selvano.common.library.reader.hyphenation
                 }
             } else {
             
-                Log.log(2,"User Hyphenation engine found default languageID");
+                Log.log(Log.DEBUG,"User Hyphenation engine found default languageID");
             }
             
             if (returnValue == null) {
-                Log.log(2,"SDK core default hyphenation engine found default language ID will be used");
+                Log.log(Log.DEBUG,"SDK core default hyphenation engine found default language ID will be used");
                 returnValue = chosenDefaultEngine;
             }
             
@@ -63,7 +63,7 @@ namespace com.selvano.common.library.reader.hyphenation
          * SDK core default Engine is not affected by this call.
          */
         public void removeAll() {
-            Log.log(2, "Clearing all user defined hyphenation engine");
+            Log.log(Log.DEBUG, "Clearing all user defined hyphenation engine");
             table.Clear();            
         }
         
@@ -77,7 +77,7 @@ namespace com.selvano.common.library.reader.hyphenation
             if (languageID >= 0) {
                 table.Remove(languageID);
             } else {
-                Log.log(8, "the languageID to remove is negative. Can't do that");
+                Log.log(Log.ERROR, "the languageID to remove is negative. Can't do that");
             }            
         }
         
@@ -101,22 +101,22 @@ namespace com.selvano.common.library.reader.hyphenation
                         // The engine is stored only under supportedLanguageID, and only if the
                         // engine itself lists that ID; other IDs it supports are not registered.
                         if (supportedLanguageID == languagesID[i]) {
-                        Log.log(2,"Adding user defined engine for the following language " + languagesID[i]);
+                        Log.log(Log.DEBUG,"Adding user defined engine for the following language " + languagesID[i]);
                             table[languagesID[i]] = engine;
                             returnValue= true;                                                                        
                         }
                     }
 
                 } else  {
-                    Log.log(8, "The hyphenation engine to add is wrong. It returns null for the languagesID");
+                    Log.log(Log.ERROR, "The hyphenation engine to add is wrong. It returns null for the languagesID");
                 }
             } else  {
-                Log.log(8, "Trying to add NULL hyphenation engine");
+                Log.log(Log.ERROR, "Trying to add NULL hyphenation engine");
             }
 
             // One error is logged for every false result, so null inputs are logged twice.
             if (!returnValue) {
-                Log.log(8, "The hyphenation engine to add is wrong. The LanguagesID returned isn't equalt to the given languageID");
+                Log.log(Log.ERROR, "The hyphenation engine to add is wrong. The LanguagesID returned isn't equalt to the given languageID");
             }
             return returnValue;
         }

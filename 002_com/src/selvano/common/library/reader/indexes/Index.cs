@@ -238,13 +238,13 @@ namespace com.selvano.common.library.reader.indexes {
             }
             catch (IndexException exception)
             {
-                com.selvano.common.log.Log.log(8, "not good", exception);
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "not good", exception);
                 this.inflectIndex = null;
                 return false;
             }
             if (this.inflectIndex.master.type != 2)
             {
-                com.selvano.common.log.Log.log(8, "not good");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "not good");
                 this.inflectIndex = null;
                 return false;
             }
@@ -259,7 +259,7 @@ namespace com.selvano.common.library.reader.indexes {
         /// </summary>
         public bool canonize(IndexState state, int offset)
         {
-            com.selvano.common.log.Log.log(8, state.recordIndex <= 0, "error");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, state.recordIndex <= 0, "error");
             int recordIndex = state.recordIndex;
             int entryIndex = state.entryIndex + offset;
             if (entryIndex < 0)
@@ -269,7 +269,7 @@ namespace com.selvano.common.library.reader.indexes {
                 // last entry of record 2.
                 for (int i = (recordIndex - 1) - 1; i >= 0; i--)
                 {
-                    com.selvano.common.log.Log.log(1, "verify this part");
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.TODO, "verify this part");
                     try
                     {
                         int childNBEntry = this.master.getChildNBEntry(i);
@@ -277,7 +277,7 @@ namespace com.selvano.common.library.reader.indexes {
                     }
                     catch (EndOfStreamException)
                     {
-                        com.selvano.common.log.Log.log(8, "");
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "");
                         return false;
                     }
                     recordIndex--;
@@ -307,7 +307,7 @@ namespace com.selvano.common.library.reader.indexes {
                     }
                     catch (EndOfStreamException)
                     {
-                        com.selvano.common.log.Log.log(8, "");
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "");
                         return false;
                     }
                 }
@@ -348,7 +348,7 @@ namespace com.selvano.common.library.reader.indexes {
             }
             catch (EndOfStreamException)
             {
-                com.selvano.common.log.Log.log(8, "error");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "error");
                 return null;
             }
         }
@@ -362,7 +362,7 @@ namespace com.selvano.common.library.reader.indexes {
             }
             catch (EndOfStreamException)
             {
-                com.selvano.common.log.Log.log(8, "error");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "error");
                 return null;
             }
         }
@@ -413,7 +413,7 @@ namespace com.selvano.common.library.reader.indexes {
             }
             if ((this.pStrRecord == null) || (strLength > (this.pStrRecord.Length - offset)))
             {
-                com.selvano.common.log.Log.log(8, "must not be");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "must not be");
                 return null;
             }
             sbyte[] buf = new sbyte[strLength];
@@ -455,7 +455,7 @@ namespace com.selvano.common.library.reader.indexes {
             int position = stream.getPosition();
             if ((nbtotreads < 0) || (nbtotreads > (this.pStrRecord.Length - position)))
             {
-                com.selvano.common.log.Log.log(8, "must not be");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "must not be");
                 return buf;
             }
             return stream.readFromEncoding(position, nbtotreads, this.master.encoding).ToCharArray();
@@ -505,7 +505,7 @@ namespace com.selvano.common.library.reader.indexes {
                 {
                     return 2;
                 }
-                com.selvano.common.log.Log.log(4, "strange but ok...");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "strange but ok...");
             }
             return 0;
         }
@@ -534,7 +534,7 @@ namespace com.selvano.common.library.reader.indexes {
             int entryIndex = -1;
             if (state.recordIndex <= 0)
             {
-                com.selvano.common.log.Log.log(8, "error the state is incorrect for makeXlink method");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "error the state is incorrect for makeXlink method");
                 return -1;
             }
             entryIndex = state.entryIndex;
@@ -546,7 +546,7 @@ namespace com.selvano.common.library.reader.indexes {
                 }
                 catch (EndOfStreamException)
                 {
-                    com.selvano.common.log.Log.log(8, "EndOfStreamException when trying to execute makeXlink method");
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "EndOfStreamException when trying to execute makeXlink method");
                     return -1;
                 }
             }
@@ -669,7 +669,7 @@ namespace com.selvano.common.library.reader.indexes {
                     }
                     catch (EndOfStreamException exception)
                     {
-                        com.selvano.common.log.Log.log(8, "must not be", exception);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "must not be", exception);
                         lastEqual = true;
                     }
                     if (!lastEqual)
@@ -700,11 +700,11 @@ namespace com.selvano.common.library.reader.indexes {
                 }
                 catch (IndexException exception)
                 {
-                    com.selvano.common.log.Log.log(8, "", exception);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                 }
                 catch (EndOfStreamException exception2)
                 {
-                    com.selvano.common.log.Log.log(8, "", exception2);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception2);
                 }
             }
             if (!desinflect)
@@ -726,12 +726,12 @@ namespace com.selvano.common.library.reader.indexes {
                     }
                     catch (IndexException exception3)
                     {
-                        com.selvano.common.log.Log.log(8, "", exception3);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception3);
                         return found;
                     }
                     catch (EndOfStreamException exception4)
                     {
-                        com.selvano.common.log.Log.log(8, "", exception4);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception4);
                         return found;
                     }
                 }
@@ -743,17 +743,17 @@ namespace com.selvano.common.library.reader.indexes {
                     }
                     catch (IndexException exception5)
                     {
-                        com.selvano.common.log.Log.log(8, "", exception5);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception5);
                         return found;
                     }
                     catch (EndOfStreamException exception6)
                     {
-                        com.selvano.common.log.Log.log(8, "", exception6);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception6);
                         return found;
                     }
                 }
             }
-            com.selvano.common.log.Log.log(8, "not allowed or not supported");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "not allowed or not supported");
             return found;
         }
 
@@ -800,7 +800,7 @@ namespace com.selvano.common.library.reader.indexes {
                 }
                 catch (IndexException exception)
                 {
-                    com.selvano.common.log.Log.log(8, "must not be", exception);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "must not be", exception);
                     searchFound = false;
                 }
                 if (searchFound)
@@ -819,7 +819,7 @@ namespace com.selvano.common.library.reader.indexes {
                                 noMore = true;
                             }
                         }
-                        com.selvano.common.log.Log.log(8, !noMore && (((ruleTag == data.XTAG_INFLECTION) && (numbers.Length != 2)) || ((ruleTag == data.XTAG_GRAM_INFL) && (numbers.Length != 3))), "");
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, !noMore && (((ruleTag == data.XTAG_INFLECTION) && (numbers.Length != 2)) || ((ruleTag == data.XTAG_GRAM_INFL) && (numbers.Length != 3))), "");
                         while (!noMore)
                         {
                             // numbers[0] is the ending's length and numbers[1] its string id.
@@ -882,7 +882,7 @@ namespace com.selvano.common.library.reader.indexes {
             bool found = false;
             if (this.inflectIndex == null)
             {
-                com.selvano.common.log.Log.log(8, "inflection index not loaded");
+                com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "inflection index not loaded");
                 return false;
             }
             char[] chIn = str.ToCharArray();
@@ -990,12 +990,12 @@ namespace com.selvano.common.library.reader.indexes {
                 }
                 catch (EndOfStreamException exception)
                 {
-                    com.selvano.common.log.Log.log(4, "EndOfStreamException StoreAllEqual", exception);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "EndOfStreamException StoreAllEqual", exception);
                     hasMore = false;
                 }
                 catch (IndexException exception2)
                 {
-                    com.selvano.common.log.Log.log(4, "IndexException StoreAllEqual", exception2);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "IndexException StoreAllEqual", exception2);
                     hasMore = false;
                 }
             }
@@ -1358,8 +1358,8 @@ namespace com.selvano.common.library.reader {
 
         internal FoundItem(string bookIdentifier, int pageNumber, int maxPageNumber, int beginExtractPos, int beginPos, int endPos, string text)
         {
-            com.selvano.common.log.Log.log(8, (beginExtractPos < 0) || (beginPos < 0), "Positions must be >=0");
-            com.selvano.common.log.Log.log(8, bookIdentifier == null, "Book identifier must not be null !");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, (beginExtractPos < 0) || (beginPos < 0), "Positions must be >=0");
+            com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, bookIdentifier == null, "Book identifier must not be null !");
             this.pBookIdentifier = bookIdentifier;
             this.pPage = pageNumber;
             this.pMaxPageNumber = maxPageNumber;

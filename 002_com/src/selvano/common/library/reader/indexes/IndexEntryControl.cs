@@ -48,7 +48,7 @@ namespace com.selvano.common.library.reader.indexes {
 			privIndex = _index;
 			bool init = this.init();
 			if (!init) {
-				Log.log(8, "");
+				Log.log(Log.ERROR, "");
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace com.selvano.common.library.reader.indexes {
 		public bool findNextNearIndexState(IndexState state, int[] valArray) {
 			bool ret = false;
 			if (valArray == null || valArray.Length == 0 || state == null) {
-				Log.log(8, "wrong parameter for findNextNearIndexState method");
+				Log.log(Log.ERROR, "wrong parameter for findNextNearIndexState method");
 				return ret;
 			}
 			int pos_valArray = -1;
@@ -115,20 +115,20 @@ namespace com.selvano.common.library.reader.indexes {
 					state.set(convertedIndexState.recordIndex, convertedIndexState.entryIndex);
 					ret = true;
 				} else {
-					Log.log(8, "can't convert " + valArray[pos_valArray] + " into indexState");
+					Log.log(Log.ERROR, "can't convert " + valArray[pos_valArray] + " into indexState");
 				}
 			}
 			return ret;
 		}
 
 		internal bool followLink(IndexState state, sbyte tag) {
-			Log.log(8, tag < iecd.XTAG_LINK_FIRST || tag > iecd.XTAG_LINK_LAST, "must not be called with this tag");
+			Log.log(Log.ERROR, tag < iecd.XTAG_LINK_FIRST || tag > iecd.XTAG_LINK_LAST, "must not be called with this tag");
 			initEntry(state);
 			if (positionAtTaggedSubGroup(tag) && curSubGroupNBBytes > 0) {
-				Log.log(8, nbCodes[curTagDefIndex] != 1, "");
+				Log.log(Log.ERROR, nbCodes[curTagDefIndex] != 1, "");
 				int[] l = getcurrentNumbers(true);
 				int i = l[0];
-				Log.log(8, i >= privIndex.master.total_nb_ent, "");
+				Log.log(Log.ERROR, i >= privIndex.master.total_nb_ent, "");
 				if (i < privIndex.master.total_nb_ent) {
 					state.reset();
 					privIndex.canonize(state, i);
@@ -142,14 +142,14 @@ namespace com.selvano.common.library.reader.indexes {
 			int nbCodes = this.nbCodes[curTagDefIndex];
 			int[] number = new int[nbCodes];
 			int remaining = curSubGroupNBBytes - (curCodeIndex - curSubGroupStartIndex);
-			Log.log(8, remaining < 0, "");
+			Log.log(Log.ERROR, remaining < 0, "");
 			if (remaining <= 0) {
 				return null;
 			}
 			currentIndexRec.setPosition(curCodeIndex);
 			for (int i = 0; i < nbCodes; i++) {
 				remaining = curSubGroupNBBytes - (currentIndexRec.getPosition() - curSubGroupStartIndex);
-				Log.log(8, remaining < 0, "");
+				Log.log(Log.ERROR, remaining < 0, "");
 				number[i] = decode_n();
 				if (advance) {
 					curCodeIndex = currentIndexRec.getPosition();
@@ -179,14 +179,14 @@ namespace com.selvano.common.library.reader.indexes {
 						if (curNb != null && curNb.Length == 1) {
 							offsetInIdxRec = curNb[0];
 						} else {
-							Log.log(8, "Only one value expected for tag " + currentTag);
+							Log.log(Log.ERROR, "Only one value expected for tag " + currentTag);
 						}
 					} else if (currentTag == (sbyte)iecd.XTAG_ENTRY_LEN) {
 						curNb = this.getcurrentNumbers(true);
 						if (curNb != null && curNb.Length == 1) {
 							lengthInIdxRec = curNb[0];
 						} else {
-							Log.log(8, "Only one value expected for tag " + currentTag);
+							Log.log(Log.ERROR, "Only one value expected for tag " + currentTag);
 						}
 					}
 					if (offsetInIdxRec != -1 && lengthInIdxRec != -1) {
@@ -207,7 +207,7 @@ namespace com.selvano.common.library.reader.indexes {
 			try {
 				this.privIndex.searchCombo(keyItem, res, false);
 			} catch (IndexException) {
-				Log.log(8, "Error when retrieveing the fileter values in foreign key table - Can't find the key:" + keyItem);
+				Log.log(Log.ERROR, "Error when retrieveing the fileter values in foreign key table - Can't find the key:" + keyItem);
 			}
 			int[] ret = null;
 			for (int i = 0; i < res.Count; i++) {
@@ -216,7 +216,7 @@ namespace com.selvano.common.library.reader.indexes {
 				try {
 					ret = this.getTaggedIntegerValueArray(is_, columnNumber);
 				} catch (System.IO.EndOfStreamException) {
-					Log.log(8, "Error when retrieveing the fileter values in foreign key table - can't get the filter column:" + columnNumber);
+					Log.log(Log.ERROR, "Error when retrieveing the fileter values in foreign key table - can't get the filter column:" + columnNumber);
 				}
 			}
 			return ret;
@@ -281,7 +281,7 @@ namespace com.selvano.common.library.reader.indexes {
 					}
 				}
 			} catch (System.IO.EndOfStreamException) {
-				Log.log(8, "EndOfStreamException during Naming table manipulation");
+				Log.log(Log.ERROR, "EndOfStreamException during Naming table manipulation");
 			}
 			return -1;
 		}
@@ -298,7 +298,7 @@ namespace com.selvano.common.library.reader.indexes {
 					integerValue = l[0];
 					return integerValue;
 				}
-				Log.log(8, "Only one value expected but found " + l.Length + " values for tag " + tag);
+				Log.log(Log.ERROR, "Only one value expected but found " + l.Length + " values for tag " + tag);
 			}
 			return integerValue;
 		}
@@ -388,7 +388,7 @@ namespace com.selvano.common.library.reader.indexes {
 				return false;
 			}
 			if (size < 0 || size > master.getAvailableLength() || nbControlBytes < 0) {
-				Log.log(8, "bad data");
+				Log.log(Log.ERROR, "bad data");
 				return false;
 			}
 			int hmNbControlBytes = 0;
@@ -412,7 +412,7 @@ namespace com.selvano.common.library.reader.indexes {
 			}
 			if (hmNbControlBytes != nbControlBytes) {
 				// bad file format
-				Log.log(8, "bad data");
+				Log.log(Log.ERROR, "bad data");
 				return false;
 			}
 			return true;
@@ -457,17 +457,17 @@ namespace com.selvano.common.library.reader.indexes {
 				followLink(s, (sbyte)iecd.XTAG_SINGLELINK);
 				initEntry(s);
 				if (!positionAtTaggedSubGroup((sbyte)iecd.XTAG_ENTRY)) {
-					Log.log(8, "must not be");
+					Log.log(Log.ERROR, "must not be");
 					return -1;
 				}
-				Log.log(8, nbCodes[curTagDefIndex] != 1, "must not be");
+				Log.log(Log.ERROR, nbCodes[curTagDefIndex] != 1, "must not be");
 				int[] ret = getcurrentNumbers(true);
 				return ret[0];
 			} catch (IndexException e) {
-				Log.log(8, "", e);
+				Log.log(Log.ERROR, "", e);
 				return -1;
 			} catch (System.IO.EndOfStreamException e) {
-				Log.log(8, "", e);
+				Log.log(Log.ERROR, "", e);
 				return -1;
 			}
 		}
@@ -550,7 +550,7 @@ namespace com.selvano.common.library.reader.indexes {
 			curSubGroupNBBytes = decode_n();
 			curNBEntIndex = currentIndexRec.getPosition();
 			if (curSubGroupNBBytes == 0) {
-				Log.log(8, "this should never happen!!!");
+				Log.log(Log.ERROR, "this should never happen!!!");
 				return -1;
 			}
 			return tag[curTagDefIndex];
@@ -569,10 +569,10 @@ namespace com.selvano.common.library.reader.indexes {
 				initEntry(state);
 				return positionAtTaggedSubGroup(tag);
 			} catch (IndexException e) {
-				Log.log(8, "strange", e);
+				Log.log(Log.ERROR, "strange", e);
 				return false;
 			} catch (System.IO.EndOfStreamException e) {
-				Log.log(8, "strange", e);
+				Log.log(Log.ERROR, "strange", e);
 				return false;
 			}
 		}

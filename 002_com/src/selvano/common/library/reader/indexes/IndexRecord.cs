@@ -227,16 +227,16 @@ namespace com.selvano.common.library.reader.indexes
             }
             catch (EndOfStreamException e)
             {
-                Log.log(8, "impossible", e);
+                Log.log(Log.ERROR, "impossible", e);
             }
-            Log.log(4, this.hsize < SIZE_OF_INDEX_HEADER_VERSION_0, "!exist !");
+            Log.log(Log.WARNING, this.hsize < SIZE_OF_INDEX_HEADER_VERSION_0, "!exist !");
             try
             {
                 this.readHeaderIFV0();
             }
             catch (EndOfStreamException ieofe)
             {
-                Log.log(4, "not very good", ieofe);
+                Log.log(Log.WARNING, "not very good", ieofe);
             }
             int dataLength = base.getData().Length;
             // Rejects an offset table that would run past the data. The table needs its 4-byte tag
@@ -263,7 +263,7 @@ namespace com.selvano.common.library.reader.indexes
             this.version = base.readInt();
             this.ent_tab = base.readInt();
             this.nb_ent = base.readInt();
-            Log.log(2, "type:" + this.type + "; subsystem:" + this.subsystem + "; version:" + this.version + "; ent_tab:" + this.ent_tab + "; nb_ent:" + this.nb_ent);
+            Log.log(Log.DEBUG, "type:" + this.type + "; subsystem:" + this.subsystem + "; version:" + this.version + "; ent_tab:" + this.ent_tab + "; nb_ent:" + this.nb_ent);
         }
     }
 }
