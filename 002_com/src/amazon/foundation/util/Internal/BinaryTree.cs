@@ -84,9 +84,7 @@ namespace com.amazon.foundation.util.Internal
                 {
                     throw new InvalidCastException();
                 }
-                var num1 = (string) o1;
-                var num2 = (string) o2;
-                return string.CompareOrdinal(num1, num2);
+                return string.CompareOrdinal((string) o1, (string) o2);
             }
 
             public override bool Equals(object obj)
@@ -115,16 +113,16 @@ namespace com.amazon.foundation.util.Internal
             /// <summary>
             /// Null data is rejected here, so a null key can never enter the tree.
             /// </summary>
-            public TreeNode(object data_0)
+            public TreeNode(object data)
             {
-                if (data_0 == null)
+                if (data == null)
                 {
                     throw new NullReferenceException();
                 }
                 left = null;
                 right = null;
                 parent = null;
-                data = data_0;
+                this.data = data;
             }
 
             /// <summary>
@@ -137,24 +135,24 @@ namespace com.amazon.foundation.util.Internal
                 {
                     throw new ArgumentException();
                 }
-                var num1 = this;
-                TreeNode num2 = this;
+                var extreme = this;
+                TreeNode child = this;
                 do
                 {
-                    num1 = num2;
-                    num2 = num1.getChild(direction);
-                } while (num2 != null);
-                return num1;
+                    extreme = child;
+                    child = extreme.getChild(direction);
+                } while (child != null);
+                return extreme;
             }
 
             public TreeNode findLargest()
             {
-                return findExtreme(1);
+                return findExtreme(DIRECTION_RIGHT);
             }
 
             public TreeNode findSmallest()
             {
-                return findExtreme(-1);
+                return findExtreme(DIRECTION_LEFT);
             }
 
             public TreeNode getChild(int direction)
@@ -193,10 +191,10 @@ namespace com.amazon.foundation.util.Internal
                 {
                     throw new NullReferenceException();
                 }
-                int num1;
+                int direction;
                 if (child == left)
                 {
-                    num1 = -1;
+                    direction = DIRECTION_LEFT;
                 }
                 else
                 {
@@ -204,9 +202,9 @@ namespace com.amazon.foundation.util.Internal
                     {
                         throw new ArgumentException();
                     }
-                    num1 = 1;
+                    direction = DIRECTION_RIGHT;
                 }
-                setChild(num1, replacement);
+                setChild(direction, replacement);
             }
 
             /// <summary>
@@ -224,10 +222,10 @@ namespace com.amazon.foundation.util.Internal
                     newChild.unlinkFromParent();
                     newChild.parent = this;
                 }
-                var num1 = getChild(direction);
-                if (num1 != null)
+                var oldChild = getChild(direction);
+                if (oldChild != null)
                 {
-                    num1.unlinkFromParent();
+                    oldChild.unlinkFromParent();
                 }
                 if (direction < 0)
                 {
@@ -239,12 +237,12 @@ namespace com.amazon.foundation.util.Internal
 
             public void setLeft(TreeNode newLeftChild)
             {
-                setChild(-1, newLeftChild);
+                setChild(DIRECTION_LEFT, newLeftChild);
             }
 
             public void setRight(TreeNode newRightChild)
             {
-                setChild(1, newRightChild);
+                setChild(DIRECTION_RIGHT, newRightChild);
             }
 
             /// <summary>
@@ -311,22 +309,22 @@ namespace com.amazon.foundation.util.Internal
                 {
                     throw new NoSuchElementException();
                 }
-                var data_0 = nextNode.data;
+                var data = nextNode.data;
                 if (nextNode.right != null)
                 {
                     nextNode = nextNode.right.findSmallest();
-                    return data_0;
+                    return data;
                 }
                 // With no right subtree, climb until we arrive from a left child; that ancestor is
                 // the successor, or null after the largest node.
-                var obj2 = nextNode;
+                var child = nextNode;
                 nextNode = nextNode.parent;
-                while (nextNode != null && nextNode.right == obj2)
+                while (nextNode != null && nextNode.right == child)
                 {
-                    obj2 = nextNode;
+                    child = nextNode;
                     nextNode = nextNode.parent;
                 }
-                return data_0;
+                return data;
             }
         }
 
@@ -338,7 +336,7 @@ namespace com.amazon.foundation.util.Internal
         /// from run to run.
         /// </summary>
         private static readonly Random rand = new Random((int) (DateTime.Now.Ticks/10000L));
-        private static readonly StringComparator @stringCompare = new StringComparator();
+        private static readonly StringComparator stringCompare = new StringComparator();
         internal TreeNode root;
         private Comparator keyComparator;
 
@@ -388,15 +386,15 @@ namespace com.amazon.foundation.util.Internal
                 Size++;
                 return true;
             }
-            var num1 = findNearestNode(o);
-            var num2 = compareValues(o, num1.data);
-            if (num2 == 0)
+            var nearest = findNearestNode(o);
+            var comparison = compareValues(o, nearest.data);
+            if (comparison == 0)
             {
                 return false;
             }
             // A nonzero compare result is used directly as the direction, so any negative value
             // means left and any positive value means right.
-            num1.setChild(num2, new TreeNode(o));
+            nearest.setChild(comparison, new TreeNode(o));
             Size++;
             return true;
         }
@@ -408,9 +406,9 @@ namespace com.amazon.foundation.util.Internal
         /// </summary>
         private TreeNode[] buildBTreeArray()
         {
-            var num1 = new TreeNode[(getMaximumWidth()*2) + 1];
-            buildBTreeArrayHelper(root, num1, 1);
-            return num1;
+            var nodes = new TreeNode[(getMaximumWidth()*2) + 1];
+            buildBTreeArrayHelper(root, nodes, 1);
+            return nodes;
         }
 
         private static void buildBTreeArrayHelper(TreeNode node, TreeNode[] nodes, int index)
@@ -449,8 +447,8 @@ namespace com.amazon.foundation.util.Internal
             {
                 return false;
             }
-            var num1 = findNearestNode(o);
-            return compareValues(o, num1.data) == 0;
+            var nearest = findNearestNode(o);
+            return compareValues(o, nearest.data) == 0;
         }
 
         /// <summary>
@@ -480,30 +478,30 @@ namespace com.amazon.foundation.util.Internal
         /// </summary>
         internal void dump()
         {
-            var num1 = buildBTreeArray();
-            var num2 = getDepth();
-            if (num2 > 0)
+            var nodes = buildBTreeArray();
+            var depth = getDepth();
+            if (depth > 0)
             {
-                var numArray1 = new string[num2];
-                var num3 = 0;
-                var num4 = 0;
-                for (var num5 = num2 - 1; num5 >= 0; num5--)
+                var lines = new string[depth];
+                var gap = 0;
+                var indent = 0;
+                for (var level = depth - 1; level >= 0; level--)
                 {
-                    var stringBuilder1 = new StringBuilder();
-                    var num6 = pow(2, num5);
-                    var num7 = num6;
-                    dumpSpace(stringBuilder1, num4);
-                    for (var num8 = 0; num8 < num7; num8++)
+                    var line = new StringBuilder();
+                    var firstIndex = pow(2, level);
+                    var width = firstIndex;
+                    dumpSpace(line, indent);
+                    for (var position = 0; position < width; position++)
                     {
-                        dump(stringBuilder1, num1[num6 + num8]);
-                        dumpSpace(stringBuilder1, num3);
+                        dump(line, nodes[firstIndex + position]);
+                        dumpSpace(line, gap);
                     }
-                    stringBuilder1.Append("\n");
-                    numArray1[num5] = stringBuilder1.ToString();
+                    line.Append("\n");
+                    lines[level] = line.ToString();
                     // Each level up doubles the gap and moves the indent by half of it; for
                     // example, gaps of 0, 2 and 6 give indents of 0, 1 and 3.
-                    num4 += (2 + num3)/2;
-                    num3 = 2 + (2*num3);
+                    indent += (DUMP_NODE_FIELD_SIZE + gap)/2;
+                    gap = DUMP_NODE_FIELD_SIZE + (2*gap);
                 }
             }
         }
@@ -512,22 +510,22 @@ namespace com.amazon.foundation.util.Internal
         {
             if (node != null)
             {
-                var text1 = node.data.ToString();
+                var label = node.data.ToString();
                 // Centres the label in 2 columns. A longer label gives a negative pad, so nothing
                 // is added and the label overflows.
-                var num1 = (2 - text1.Length)/2;
-                dumpSpace(sb, num1);
-                sb.Append(text1);
-                num1 = (2 - text1.Length) - num1;
-                dumpSpace(sb, num1);
+                var pad = (DUMP_NODE_FIELD_SIZE - label.Length)/2;
+                dumpSpace(sb, pad);
+                sb.Append(label);
+                pad = (DUMP_NODE_FIELD_SIZE - label.Length) - pad;
+                dumpSpace(sb, pad);
                 return;
             }
-            dumpSpace(sb, 2);
+            dumpSpace(sb, DUMP_NODE_FIELD_SIZE);
         }
 
         private static void dumpSpace(StringBuilder sb, int numSpaces)
         {
-            for (var num1 = 0; num1 < numSpaces; num1++)
+            for (var i = 0; i < numSpaces; i++)
             {
                 sb.Append(" ");
             }
@@ -551,32 +549,32 @@ namespace com.amazon.foundation.util.Internal
             {
                 return false;
             }
-            var num1 = (BinaryTree) obj;
+            var other = (BinaryTree) obj;
             if (keyComparator == null)
             {
-                if (num1.keyComparator != null)
+                if (other.keyComparator != null)
                 {
                     return false;
                 }
             }
-            else if (!keyComparator.Equals(num1.keyComparator))
+            else if (!keyComparator.Equals(other.keyComparator))
             {
                 return false;
             }
-            if (Size != num1.Size)
+            if (Size != other.Size)
             {
                 return false;
             }
-            var iterator1 = num1.iterator();
-            var iterator2 = iterator();
-            while (iterator2.hasNext() && iterator1.hasNext())
+            var otherIterator = other.iterator();
+            var ownIterator = iterator();
+            while (ownIterator.hasNext() && otherIterator.hasNext())
             {
-                if (!iterator2.next().Equals(iterator1.next()))
+                if (!ownIterator.next().Equals(otherIterator.next()))
                 {
                     return false;
                 }
             }
-            return false == iterator2.hasNext() && false == iterator1.hasNext();
+            return false == ownIterator.hasNext() && false == otherIterator.hasNext();
         }
 
         /// <summary>
@@ -589,19 +587,19 @@ namespace com.amazon.foundation.util.Internal
             {
                 return null;
             }
-            var num2 = root;
-            TreeNode num3;
+            var next = root;
+            TreeNode node;
             do
             {
-                num3 = num2;
-                var num4 = compareValues(o, num3.data);
-                if (num4 == 0)
+                node = next;
+                var comparison = compareValues(o, node.data);
+                if (comparison == 0)
                 {
-                    return num3;
+                    return node;
                 }
-                num2 = num3.getChild(num4);
-            } while (num2 != null);
-            return num3;
+                next = node.getChild(comparison);
+            } while (next != null);
+            return node;
         }
 
         /// <summary>
@@ -610,13 +608,13 @@ namespace com.amazon.foundation.util.Internal
         /// </summary>
         private static TreeNode findReplacement(TreeNode node, int direction)
         {
-            var num1 = node.getChild(direction);
-            TreeNode num2 = null;
-            if (num1 != null)
+            var child = node.getChild(direction);
+            TreeNode replacement = null;
+            if (child != null)
             {
-                num2 = num1.findExtreme(-direction);
+                replacement = child.findExtreme(-direction);
             }
-            return num2;
+            return replacement;
         }
 
         private int getDepth()
@@ -630,9 +628,9 @@ namespace com.amazon.foundation.util.Internal
             {
                 return 0;
             }
-            var num1 = getDepth(node.left);
-            var num2 = getDepth(node.right);
-            return Math.Max(num1, num2) + 1;
+            var leftDepth = getDepth(node.left);
+            var rightDepth = getDepth(node.right);
+            return Math.Max(leftDepth, rightDepth) + 1;
         }
 
         public object getFirst()
@@ -651,11 +649,11 @@ namespace com.amazon.foundation.util.Internal
         /// </summary>
         public override int GetHashCode()
         {
-            var num1 = 0x1f;
-            var num2 = 1;
-            num2 = (num1*num2) + ((keyComparator == null) ? 0 : keyComparator.GetHashCode());
-            num2 = (num1*num2) + ((root == null) ? 0 : root.findSmallest().data.GetHashCode());
-            return (num1*num2) + Size;
+            var prime = 0x1f;
+            var hash = 1;
+            hash = (prime*hash) + ((keyComparator == null) ? 0 : keyComparator.GetHashCode());
+            hash = (prime*hash) + ((root == null) ? 0 : root.findSmallest().data.GetHashCode());
+            return (prime*hash) + Size;
         }
 
         public object getLast()
@@ -673,12 +671,12 @@ namespace com.amazon.foundation.util.Internal
         /// </summary>
         private int getMaximumWidth()
         {
-            var num1 = 1;
-            for (var num2 = 1; num2 < getDepth(); num2++)
+            var width = 1;
+            for (var level = 1; level < getDepth(); level++)
             {
-                num1 *= 2;
+                width *= 2;
             }
-            return num1;
+            return width;
         }
 
         public static Comparator getNumericComparator()
@@ -693,15 +691,15 @@ namespace com.amazon.foundation.util.Internal
 
         internal bool isConsistent()
         {
-            var flag1 = true;
-            var flag2 = (BinaryTreeIterator) iterator();
-            flag1 &= flag2.isConsistent();
-            while (flag2.hasNext())
+            var consistent = true;
+            var treeIterator = (BinaryTreeIterator) iterator();
+            consistent &= treeIterator.isConsistent();
+            while (treeIterator.hasNext())
             {
-                flag2.next();
-                flag1 &= flag2.isConsistent();
+                treeIterator.next();
+                consistent &= treeIterator.isConsistent();
             }
-            return flag1;
+            return consistent;
         }
 
         public override Iterator iterator()
@@ -711,12 +709,12 @@ namespace com.amazon.foundation.util.Internal
 
         private static int pow(int basenum, int exp)
         {
-            var num1 = 1;
-            for (var num2 = 1; num2 <= exp; num2++)
+            var result = 1;
+            for (var i = 1; i <= exp; i++)
             {
-                num1 *= basenum;
+                result *= basenum;
             }
-            return num1;
+            return result;
         }
 
         /// <summary>
@@ -726,33 +724,33 @@ namespace com.amazon.foundation.util.Internal
         /// </summary>
         private void remove(TreeNode node)
         {
-            int num1;
+            int direction;
             do
             {
-                num1 = rand.Next();
-            } while (num1 == 0);
-            var num2 = findReplacement(node, num1);
-            if (num2 == null)
+                direction = rand.Next();
+            } while (direction == 0);
+            var replacement = findReplacement(node, direction);
+            if (replacement == null)
             {
-                num1 = -num1;
-                num2 = findReplacement(node, num1);
+                direction = -direction;
+                replacement = findReplacement(node, direction);
             }
-            if (num2 != null)
+            if (replacement != null)
             {
                 // Detach the replacement first, lifting its only child on the far side into its
                 // place. Only after that does it take over the removed node's children.
-                num2.parent.replaceChild(num2, num2.getChild(num1));
-                num2.setLeft(node.left);
-                num2.setRight(node.right);
+                replacement.parent.replaceChild(replacement, replacement.getChild(direction));
+                replacement.setLeft(node.left);
+                replacement.setRight(node.right);
             }
             if (node.parent != null)
             {
                 // When the node has no children the replacement is null, so this simply cuts the
                 // node off its parent.
-                node.parent.replaceChild(node, num2);
+                node.parent.replaceChild(node, replacement);
                 return;
             }
-            root = num2;
+            root = replacement;
         }
 
         public override bool remove(object o)
@@ -761,12 +759,12 @@ namespace com.amazon.foundation.util.Internal
             {
                 return false;
             }
-            var num1 = findNearestNode(o);
-            if (compareValues(o, num1.data) != 0)
+            var node = findNearestNode(o);
+            if (compareValues(o, node.data) != 0)
             {
                 return false;
             }
-            remove(num1);
+            remove(node);
             Size--;
             return true;
         }
