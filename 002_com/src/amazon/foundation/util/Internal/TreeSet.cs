@@ -53,7 +53,7 @@ namespace com.amazon.foundation.util.Internal
 		/// Never assigned, so every key maps to the same default value of 0. Only the keys carry
 		/// meaning.
 		/// </summary>
-		private static readonly int value_ren;
+		private static readonly int placeholderValue;
 
         /// <summary>
 		/// <para>Constructs a new empty instance of TreeSet.</para>
@@ -122,7 +122,7 @@ namespace com.amazon.foundation.util.Internal
 			{
 				return false;
 			}
-			treeMap.put(o, value_ren);
+			treeMap.put(o, placeholderValue);
 			return true;
 		}
 
@@ -139,15 +139,15 @@ namespace com.amazon.foundation.util.Internal
 			// The result is true if at least one element was new. Duplicates inside c are added
 			// only once.
 			Iterator iterator = c.iterator();
-			bool res = false;
+			bool modified = false;
 			while (iterator.hasNext())
 			{
 				if (add(iterator.next()))
 				{
-					res = true;
+					modified = true;
 				}
 			}
-			return res;
+			return modified;
 		}
 
 		/// <summary>
@@ -254,24 +254,24 @@ namespace com.amazon.foundation.util.Internal
 
 			if (obj is SortedSet)
 			{
-				Iterator it1 = ((SortedSet)obj).iterator(), it2 = iterator();
-				while (it1.hasNext() && it2.hasNext())
+				Iterator otherIterator = ((SortedSet)obj).iterator(), ownIterator = iterator();
+				while (otherIterator.hasNext() && ownIterator.hasNext())
 				{
-					object obj1 = it1.next();
-					object obj2 = it2.next();
+					object otherElement = otherIterator.next();
+					object ownElement = ownIterator.next();
 					Comparator comparator = treeMap.comparator();
 					if (comparator == null)
 					{
 						// With no comparator, elements must implement Comparable, otherwise this
 						// cast throws.
-						if (((Comparable)obj2).compareTo(obj1) != 0)
+						if (((Comparable)ownElement).compareTo(otherElement) != 0)
 						{
 							return false;
 						}
                     }
 					if (comparator != null)
 					{
-                        if (comparator.compare(obj2, obj1) != 0)
+                        if (comparator.compare(ownElement, otherElement) != 0)
 						{
 							return false;
 						}
@@ -282,11 +282,11 @@ namespace com.amazon.foundation.util.Internal
 			}
 			// Equal sizes plus every element of obj present here means both sets hold the same
 			// elements.
-			Iterator i = ((Set)obj).iterator();
+			Iterator otherElements = ((Set)obj).iterator();
 			bool isEqual = true;
-			while (i.hasNext())
+			while (otherElements.hasNext())
 			{
-				if (!(contains(i.next())))
+				if (!(contains(otherElements.next())))
 				{
 					isEqual = false;
 				}
@@ -330,9 +330,9 @@ namespace com.amazon.foundation.util.Internal
 		/// <para>Method designed to return new sorted set from this sorted set <br> whose elements are strictly less than toElement.</para>
 		/// <para>Returns a sorted set from this soretd set <br> whose elements are strictly less than toElement. <br> The returned sorted set is backed by this sorted set : any change to one will affect the other.</para>
 		/// </remarks>
-        /// <param name="toEelemnt">The ending element.</param>
+        /// <param name="toElement">The ending element.</param>
         /// <returns>Changes to the returned sorted set will propagate to the original sorted set</returns>
-		public virtual SortedSet headSet(object toEelemnt)
+		public virtual SortedSet headSet(object toElement)
 		{
 			throw new UnsupportedOperationException();
 		}
