@@ -44,14 +44,14 @@ namespace com.amazon.foundation.util.Internal {
 		}
 
 		public override bool containsKey(object key) {
-			bool flag1 = binaryTree.contains(key);
-			bool flag2 = keyValueMap.containsKey(key);
+			bool inTree = binaryTree.contains(key);
+			bool inMap = keyValueMap.containsKey(key);
 			// If the two structures disagree about a key, the invariant is broken and an exception
 			// is thrown.
-			if (flag1 != flag2) {
+			if (inTree != inMap) {
 				throw new IllegalStateException();
 			}
-			return flag1;
+			return inTree;
 		}
 
 		public virtual object firstKey() {
@@ -89,15 +89,15 @@ namespace com.amazon.foundation.util.Internal {
 		}
 
 		public override object put(object key, object value) {
-			bool flag1 = binaryTree.add(key);
-			object obj1 = keyValueMap.put(key, value);
+			bool added = binaryTree.add(key);
+			object oldValue = keyValueMap.put(key, value);
 			// A key the tree already held must already have a value in the hash map. If the old
 			// value is null, that cannot be told apart from a missing key, so a null value stored
 			// under a repeated key throws.
-			if (!flag1 && obj1 == null) {
+			if (!added && oldValue == null) {
 				throw new IllegalStateException();
 			}
-			return obj1;
+			return oldValue;
 		}
 
 		public override object remove(object key) {
