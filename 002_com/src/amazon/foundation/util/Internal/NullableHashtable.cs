@@ -93,14 +93,14 @@ namespace com.amazon.foundation.util.Internal
 			Object keyToUse = key != null ? key : NULL_OBJECT;
 			// A missing key and a key stored with null both return null, so containsKey is the way
 			// to tell them apart.
-			Object dbKey = table[keyToUse];
+			Object value = table[keyToUse];
 			//Set key to null if NULL_OBJECT
-			if (isNullObject(dbKey))
+			if (isNullObject(value))
 			{
-				dbKey = null;
+				value = null;
 			}
 
-			return dbKey;
+			return value;
 		}
 
 		public override int GetHashCode()
@@ -215,12 +215,12 @@ namespace com.amazon.foundation.util.Internal
 				}
 				// Resetting the flag makes the next hasMoreElements call advance the enumerator.
 				didMoveNextCall = false;
-				Object obj = this.cldcHashtableEnumeration.Current;
-				if (isNullObject(obj))
+				Object element = this.cldcHashtableEnumeration.Current;
+				if (isNullObject(element))
 				{
-					obj = null;
+					element = null;
 				}
-				return obj;
+				return element;
 			}
 		}
 	}
