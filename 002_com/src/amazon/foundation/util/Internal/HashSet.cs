@@ -76,8 +76,7 @@ namespace com.amazon.foundation.util.Internal
             Iterator members = ((Set)obj).iterator();
             while (members.hasNext())
             {
-                Object o = members.next();
-                if (!contains(o)) return false;
+                if (!contains(members.next())) return false;
             }
             return true;
         }
