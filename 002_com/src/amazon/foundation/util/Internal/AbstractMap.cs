@@ -154,7 +154,7 @@ namespace com.amazon.foundation.util.Internal
 				MapEntry entry = (MapEntry)o;
 
 				object entryValue = entry.getValue();
-				object v = outer_AbstractMap.get(entry.getKey());
+				object mapValue = outer_AbstractMap.get(entry.getKey());
 
 				// An entry whose value is null is never reported as contained.
 				if (entryValue == null)
@@ -162,7 +162,7 @@ namespace com.amazon.foundation.util.Internal
 					return false;
 				}
 
-				return entryValue == v || entryValue.Equals(v);
+				return entryValue == mapValue || entryValue.Equals(mapValue);
 			}
 
 			public override bool containsAll(Collection c)
@@ -232,12 +232,12 @@ namespace com.amazon.foundation.util.Internal
 			Iterator it = values().iterator();
 			while (it.hasNext())
 			{
-				object v = it.next();
-				if (v == null && value == null)
+				object element = it.next();
+				if (element == null && value == null)
 				{
 					return true;
 				}
-				if (value != null && value.Equals(v))
+				if (value != null && value.Equals(element))
 				{
 					return true;
 				}
@@ -319,13 +319,13 @@ namespace com.amazon.foundation.util.Internal
 			throw new UnsupportedOperationException();
 		}
 
-		public virtual void putAll(Map t)
+		public virtual void putAll(Map map)
 		{
-			Iterator it = t.keySet().iterator();
+			Iterator it = map.keySet().iterator();
 			while (it.hasNext())
 			{
 				object key = it.next();
-				put(key, t.get(key));
+				put(key, map.get(key));
 			}
 		}
 
