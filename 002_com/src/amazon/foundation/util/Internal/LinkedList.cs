@@ -174,9 +174,9 @@ namespace com.amazon.foundation.util.Internal
 				this.next = null;
 				this.data = null;
 			}
-			public Node(object d) : this()
+			public Node(object data) : this()
 			{
-				this.data = d;
+				this.data = data;
 			}
 		}
 		internal LinkedList.Node listHead;
@@ -205,10 +205,10 @@ namespace com.amazon.foundation.util.Internal
 			}
 			else
 			{
-				LinkedList.Node node = this.listTail;
+				LinkedList.Node oldTail = this.listTail;
 				this.listTail = new LinkedList.Node(o);
-				node.next = this.listTail;
-				this.listTail.prev = node;
+				oldTail.next = this.listTail;
+				this.listTail.prev = oldTail;
 			}
 			this.Size++;
 			return true;
@@ -312,17 +312,17 @@ namespace com.amazon.foundation.util.Internal
 			LinkedList.Node node = this.listTail;
 			// Scans backwards so the first match found is the last occurrence; null matches only
 			// null data.
-			for (int num = this.Size - 1; node != null; node = node.prev)
+			for (int index = this.Size - 1; node != null; node = node.prev)
 			{
 				if (o == null && node.data == null)
 				{
-					return num;
+					return index;
 				}
 				if (o != null && o.Equals(node.data))
 				{
-					return num;
+					return index;
 				}
-				num--;
+				index--;
 			}
 			return -1;
 		}
