@@ -221,15 +221,15 @@ namespace com.amazon.topaz.Internal.binxml {
           }
       }
 
-        public string @get(Dictionary.StringID id) {
-          return @get(id.intValue());
+        public string get(Dictionary.StringID id) {
+          return get(id.intValue());
         }
 
         /// <summary>
         /// An index outside the table or an unreadable entry yields an empty string rather than an
         /// exception.
         /// </summary>
-        public string @get(int id) {
+        public string get(int id) {
           string result;
           try {
             // Shares one deserializer, so concurrent calls to get would move each other's read
@@ -254,9 +254,9 @@ namespace com.amazon.topaz.Internal.binxml {
                 System.Buffer.BlockCopy(chunk.outer_Dictionary.bytes, chunk.offset, this.data, 0, this.data.Length);
             }
 
-            internal ByteArray(string str) {
+            internal ByteArray(string text) {
                 try {
-                    this.data = (sbyte[])(object)System.Text.Encoding.UTF8.GetBytes(str);
+                    this.data = (sbyte[])(object)System.Text.Encoding.UTF8.GetBytes(text);
                 } catch (System.IO.IOException) {
                     this.data = new sbyte[0];
                 }
