@@ -15,20 +15,20 @@ namespace com.selvano.common.util
         /// </summary>
         public static char[] byteToChar(sbyte[] a)
         {
-            var ch1 = new char[0];
+            var chars = new char[0];
             if (a == null)
             {
                 return null;
             }
             if (a.Length > 0)
             {
-                ch1 = new char[a.Length];
-                for (var num1 = 0; num1 < ch1.Length; num1++)
+                chars = new char[a.Length];
+                for (var i = 0; i < chars.Length; i++)
                 {
-                    ch1[num1] = (char) (0xff & a[num1]);
+                    chars[i] = (char) (0xff & a[i]);
                 }
             }
-            return ch1;
+            return chars;
         }
 
         /// <summary>
@@ -36,20 +36,20 @@ namespace com.selvano.common.util
         /// </summary>
         public static sbyte[] charToByte(char[] a)
         {
-            var numArray1 = new sbyte[0];
+            var bytes = new sbyte[0];
             if (a == null)
             {
                 return null;
             }
             if (a.Length > 0)
             {
-                numArray1 = new sbyte[a.Length];
-                for (var num1 = 0; num1 < numArray1.Length; num1++)
+                bytes = new sbyte[a.Length];
+                for (var i = 0; i < bytes.Length; i++)
                 {
-                    numArray1[num1] = (sbyte) (0xff & a[num1]);
+                    bytes[i] = (sbyte) (0xff & a[i]);
                 }
             }
-            return numArray1;
+            return bytes;
         }
 
         private static void mergeSort(
@@ -59,93 +59,93 @@ namespace com.selvano.common.util
                          int high,
                          int off)
         {
-            int num2;
-            int num1 = high - low;
+            int i;
+            int length = high - low;
             // Runs shorter than 7 use insertion sort in place in dest; the strict comparison with
             // > keeps equal elements in their original order.
-            if (num1 < 7)
+            if (length < INSERTIONSORT_THRESHOLD)
             {
-                for (num2 = low; num2 < high; num2++)
+                for (i = low; i < high; i++)
                 {
-                    for (var num3 = num2; (num3 > low) && (dest[num3 - 1].compareTo(dest[num3]) > 0); num3--)
+                    for (var j = i; (j > low) && (dest[j - 1].compareTo(dest[j]) > 0); j--)
                     {
-                        swap(dest, num3, num3 - 1);
+                        swap(dest, j, j - 1);
                     }
                 }
                 return;
             }
             // off maps dest indexes into src; it is always 0 from the public sort calls, and the
             // sign flips at each level.
-            var num4 = low;
-            var num5 = high;
+            var destLow = low;
+            var destHigh = high;
             low += off;
             high += off;
-            var num6 = (low + high) >> 1;
-            mergeSort(dest, src, low, num6, -off);
-            mergeSort(dest, src, num6, high, -off);
+            var mid = (low + high) >> 1;
+            mergeSort(dest, src, low, mid, -off);
+            mergeSort(dest, src, mid, high, -off);
             // When the two halves are already in order, one copy takes the place of the merge.
-            if (src[num6 - 1].compareTo(src[num6]) <= 0)
+            if (src[mid - 1].compareTo(src[mid]) <= 0)
             {
-                Array.Copy(src, low, dest, num4, num1);
+                Array.Copy(src, low, dest, destLow, length);
                 return;
             }
-            var num7 = low;
-            var num8 = num6;
-            for (num2 = num4; num2 < num5; num2++)
+            var left = low;
+            var right = mid;
+            for (i = destLow; i < destHigh; i++)
             {
                 // Taking from the left half on ties keeps the sort stable.
-                if ((num8 >= high) || ((num7 < num6) && (src[num7].compareTo(src[num8]) <= 0)))
+                if ((right >= high) || ((left < mid) && (src[left].compareTo(src[right]) <= 0)))
                 {
-                    dest[num2] = src[num7++];
+                    dest[i] = src[left++];
                 }
                 else
                 {
-                    dest[num2] = src[num8++];
+                    dest[i] = src[right++];
                 }
             }
         }
 
         private static void mergeSort(object[] src, object[] dest, int low, int high, int off, Comparator comparator)
         {
-            int num1 = high - low;
-            if (num1 < 7)
+            int length = high - low;
+            if (length < INSERTIONSORT_THRESHOLD)
             {
-                int num2;
-                for (num2 = low; num2 < high; num2++)
+                int i;
+                for (i = low; i < high; i++)
                 {
-                    for (var num3 = num2;
-                         (num3 > low) && (comparator.compare(dest[num3 - 1], dest[num3]) > 0);
-                         num3--)
+                    for (var j = i;
+                         (j > low) && (comparator.compare(dest[j - 1], dest[j]) > 0);
+                         j--)
                     {
-                        swap(dest, num3, num3 - 1);
+                        swap(dest, j, j - 1);
                     }
                 }
                 return;
             }
-            var num11 = low;
-            var num5 = high;
+            var destLow = low;
+            var destHigh = high;
             low += off;
             high += off;
-            var num4 = (low + high) >> 1;
-            mergeSort(dest, src, low, num4, -off, comparator);
-            mergeSort(dest, src, num4, high, -off, comparator);
-            if (comparator.compare(src[num4 - 1], src[num4]) <= 0)
+            var mid = (low + high) >> 1;
+            mergeSort(dest, src, low, mid, -off, comparator);
+            mergeSort(dest, src, mid, high, -off, comparator);
+            if (comparator.compare(src[mid - 1], src[mid]) <= 0)
             {
-                Array.Copy(src, low, dest, num11, num1);
+                Array.Copy(src, low, dest, destLow, length);
                 return;
             }
-            var num9 = num11;
-            var num7 = low;
-            var num8 = num4;
-            for (; num9 < num5; num9++)
+            var destIndex = destLow;
+            var left = low;
+            var right = mid;
+            for (; destIndex < destHigh; destIndex++)
             {
-                if ((num8 >= high) || ((num7 < num4) && (comparator.compare(src[num7], src[num8]) <= 0)))
+                if ((right >= high) || ((left < mid) && (comparator.compare(src[left], src[right]) <= 0)))
                 {
-                    dest[num9] = src[num7++];
+                    dest[destIndex] = src[left++];
                 }
                 else
                 {
-                    dest[num9] = src[num8++];
+                    dest[destIndex] = src[right++];
                 }
             }
         }
@@ -169,9 +169,9 @@ namespace com.selvano.common.util
 
         private static void swap(object[] x, int a, int b)
         {
-            var num1 = x[a];
+            var temp = x[a];
             x[a] = x[b];
-            x[b] = num1;
+            x[b] = temp;
         }
     }
 }
