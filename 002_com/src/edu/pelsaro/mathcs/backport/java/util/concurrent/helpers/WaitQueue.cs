@@ -13,8 +13,8 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent.helpers
         /// <summary>
         /// Insert a Node into the queue
         /// </summary>
-        /// <param name="w">- waiting node</param>
-        public abstract void insert(WaitNode w);
+        /// <param name="node">- waiting node</param>
+        public abstract void insert(WaitNode node);
         /// <summary>
         /// Extract waiting node from the queue
         /// </summary>
@@ -33,8 +33,8 @@ namespace edu.pelsaro.mathcs.backport.java.util.concurrent.helpers
         /// <summary>
         /// Puts the node back to queue (Inserting it in the beginning).
         /// </summary>
-        /// <param name="w">- the node to be put back to queue</param>
-        public abstract void putBack(WaitNode w);
+        /// <param name="node">- the node to be put back to queue</param>
+        public abstract void putBack(WaitNode node);
         /// <summary>
         /// Get queued threads as a collection
         /// </summary>
