@@ -35,11 +35,11 @@ namespace com.selvano.common.parser
             // missed unless such a separator is fed.
             if (searchWholeWord)
             {
-                var num1 = expression.Length;
-                searched = new char[num1 + 2];
+                var expressionLength = expression.Length;
+                searched = new char[expressionLength + 2];
                 searched[0] = ' ';
-                searched[num1 + 1] = ' ';
-                System.Array.Copy(expression.ToCharArray(), 0, searched, 1, num1);
+                searched[expressionLength + 1] = ' ';
+                System.Array.Copy(expression.ToCharArray(), 0, searched, 1, expressionLength);
             }
             else
             {
@@ -50,34 +50,34 @@ namespace com.selvano.common.parser
 
         public bool feed(StrDescriptor text, int parserBeginPosition, int parserEndPosition)
         {
-            for (int num1 = 0, num2 = text.length(); num1 < num2; num1++)
+            for (int index = 0, length = text.length(); index < length; index++)
             {
-                char ch1;
+                char ch;
                 if (mustMatchCase)
                 {
-                    ch1 = text.charAt(num1);
+                    ch = text.charAt(index);
                 }
                 else
                 {
-                    ch1 = char.ToLower(text.charAt(num1), CultureInfo.InvariantCulture);
+                    ch = char.ToLower(text.charAt(index), CultureInfo.InvariantCulture);
                 }
                 if (searchWholeWord)
                 {
                     // Break-class characters count as spaces so they can match the padding around
                     // a word.
-                    switch (UnicodeWestern.getHyphenationClass(ch1))
+                    switch (UnicodeWestern.getHyphenationClass(ch))
                     {
                         case UnicodeWestern.HyphenationClass.BEFORE_BREAK:
                         case UnicodeWestern.HyphenationClass.AFTER_BREAK:
-                            ch1 = ' ';
+                            ch = ' ';
                             break;
                     }
                 }
                 // Spreads the source span evenly across the characters; for example, a span of 10
                 // to 20 over 5 characters gives a step of 2. The end position, however, adds only
                 // one step plus the index.
-                var num3 = parserBeginPosition + ((parserEndPosition - parserBeginPosition)/text.length()) + num1;
-                if (feed(ch1, parserBeginPosition + num1, num3))
+                var endPosition = parserBeginPosition + ((parserEndPosition - parserBeginPosition)/text.length()) + index;
+                if (feed(ch, parserBeginPosition + index, endPosition))
                 {
                     return true;
                 }
@@ -114,19 +114,19 @@ namespace com.selvano.common.parser
                 }
                 else
                 {
-                    var num1 = foundLen;
-                    buffer = new CharacterEntry[num1];
-                    for (var num2 = 1; num2 < num1; num2++)
+                    var replayLength = foundLen;
+                    buffer = new CharacterEntry[replayLength];
+                    for (var i = 1; i < replayLength; i++)
                     {
-                        buffer[num2 - 1] = currentlyFound[num2];
+                        buffer[i - 1] = currentlyFound[i];
                     }
-                    buffer[num1 - 1] = new CharacterEntry();
-                    buffer[num1 - 1].character = next;
-                    buffer[num1 - 1].beginPosition = beginPosition;
-                    buffer[num1 - 1].endPosition = endPosition;
+                    buffer[replayLength - 1] = new CharacterEntry();
+                    buffer[replayLength - 1].character = next;
+                    buffer[replayLength - 1].beginPosition = beginPosition;
+                    buffer[replayLength - 1].endPosition = endPosition;
                     foundLen = 0;
                     bufferIndex = 0;
-                    while (bufferIndex < num1)
+                    while (bufferIndex < replayLength)
                     {
                         feed(buffer[bufferIndex].character, buffer[bufferIndex].beginPosition,
                              buffer[bufferIndex].endPosition);
