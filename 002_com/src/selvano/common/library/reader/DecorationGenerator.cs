@@ -42,20 +42,20 @@ namespace com.selvano.common.library.reader
 	    /// </summary>
 	    public int getDecorationVisualEffects (int decorationType)
 	    {
-		    int num = 0;
+		    int effects = 0;
 		    switch (decorationType)
 		    {
-		        case 1:
+		        case DT_NOTE:
 		        {
 		            if (enableNoteHighlight)
 		            {
-		                num = 2;
+		                effects = 2;
 		            }
 		            if (enableNoteIcon)
 		            {
-		                num |= 1;
+		                effects |= 1;
 		            }
-		            return num;
+		            return effects;
 		        }
 		    }
 		    return 2;
@@ -65,11 +65,11 @@ namespace com.selvano.common.library.reader
 	    {
 		    switch (decorationType)
 		    {
-		        case 1:
+		        case DT_NOTE:
 		            return settings.getNoteColor ();
-		        case 3:
+		        case DT_SEARCH_HIGHLIGHT:
 		            return settings.getSearchResultBGColor ();
-		        case 2:
+		        case DT_HIGHLIGHT:
                 // Unknown types fall back to the plain highlight color.
                 default:
 		            return settings.getHighlightColor ();
