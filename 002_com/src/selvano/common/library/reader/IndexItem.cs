@@ -35,7 +35,7 @@ namespace com.selvano.common.library.reader
             this.pMatchType = matchType;
             this.pIndexDescriptor = indexDescriptor;
             // A bad match type is only logged. The item is still built.
-            Log.log(LogLevel.Error, matchType < 1 || matchType > 3, "matchType not right initialized !");
+            Log.log(LogLevel.Error, matchType < MATCH_NOT_A_MATCH || matchType > MATCH_DESINFLECTION, "matchType not right initialized !");
         }
 
         public string getDicTitle()
@@ -104,13 +104,13 @@ namespace com.selvano.common.library.reader
 
         public bool willOpenAnotherIndex()
         {
-            bool flag = false;
+            bool opensAnotherIndex = false;
             // A null descriptor means no foreign-key index, so no other index is opened.
             if (this.pIndexDescriptor != null)
             {
-                flag = this.pIndexDescriptor.isForeignKeyIndex();
+                opensAnotherIndex = this.pIndexDescriptor.isForeignKeyIndex();
             }
-            return flag;
+            return opensAnotherIndex;
         }
     }
 }
