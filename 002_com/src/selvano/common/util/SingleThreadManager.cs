@@ -105,8 +105,8 @@ namespace com.selvano.common.util
 			}
 			public void run()
 			{
-				object obj;
-				Monitor.Enter(obj = this.outer_class.objectLock);
+				object lockObject;
+				Monitor.Enter(lockObject = this.outer_class.objectLock);
 				try
 				{
 					Log.logFeature("PRERENDERING_THREAD", "Invoke later thread @" + outer_class.currentRunnable);
@@ -121,7 +121,7 @@ namespace com.selvano.common.util
 				}
 				finally
 				{
-					Monitor.Exit(obj);
+					Monitor.Exit(lockObject);
 				}
 			}
 		}
