@@ -120,20 +120,20 @@ namespace com.selvano.common.library.reader
         /// </summary>
         public void read (DataInputStream data)
         {
-            int num = data.readInt ();
-            sbyte[] buffer = new sbyte[num];
+            int blockLength = data.readInt ();
+            sbyte[] buffer = new sbyte[blockLength];
             data.readFully (buffer);
             ByteDataInputStream stream = new ByteDataInputStream (buffer, true);
-            int num2 = stream.readInt ();
+            int nameLength = stream.readInt ();
             // The block must be exactly 2 bytes per UTF-16 name character plus 39 fixed bytes: 4
             // for the length field, 8 ints of 4 bytes and 3 booleans of 1 byte (4 + 32 + 3 = 39).
             // A 5-character name gives 49.
-            if (num != (num2 << 1) + 39)
+            if (blockLength != (nameLength << 1) + 39)
             {
                 throw new IOException ("Wrong settings format");
             }
-            // num2*2 is the name size in bytes; the read order below must match write exactly.
-            defaultFontName = stream.readStringUTF16BE (num2*2);
+            // nameLength*2 is the name size in bytes; the read order below must match write exactly.
+            defaultFontName = stream.readStringUTF16BE (nameLength*2);
             defaultFontSize = stream.readInt ();
             defaultXMargin = stream.readInt ();
             defaultYMargin = stream.readInt ();
