@@ -145,7 +145,7 @@ namespace com.selvano.common.library.reader
 
         public void redimension(int currentBaselineHeight, int currentDescentHeight, int currentLineHeight)
         {
-            int num;
+            int ascentLimit;
             switch (this.style)
             {
                 case 0x17:
@@ -158,12 +158,12 @@ namespace com.selvano.common.library.reader
                 case 0x18:
                     // The two bounds keep the centred image inside the space above and below the
                     // baseline. The smaller of them is used.
-                    num = ((currentBaselineHeight - this.getTextProperties().getFont().getBaselinePosition()) << 1) +
+                    ascentLimit = ((currentBaselineHeight - this.getTextProperties().getFont().getBaselinePosition()) << 1) +
                           this.getTextProperties().getFont().getHeight();
                     int height = ((currentDescentHeight + this.getTextProperties().getFont().getBaselinePosition()) << 1) -
                                  this.getTextProperties().getFont().getHeight();
-                    int num3 = (num > height) ? height : num;
-                    this.generateImage(new Dimension(this.getWidth(), num3));
+                    int fittedHeight = (ascentLimit > height) ? height : ascentLimit;
+                    this.generateImage(new Dimension(this.getWidth(), fittedHeight));
                     break;
 
                 case 0x1d:
