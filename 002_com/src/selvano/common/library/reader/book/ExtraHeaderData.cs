@@ -232,9 +232,9 @@ namespace com.selvano.common.library.reader.book
 		{
 			if (guid.Equals(_Guid))
 			{
-				sbyte[] b = new sbyte[4];
-				writeIntBE(startReadingPosition, b, 0);
-				addExtraHeaderData(new ExtraHeaderDataItem[] { new ExtraHeaderDataItem(b, 116) }, true);
+				sbyte[] positionBytes = new sbyte[4];
+				writeIntBE(startReadingPosition, positionBytes, 0);
+				addExtraHeaderData(new ExtraHeaderDataItem[] { new ExtraHeaderDataItem(positionBytes, 116) }, true);
 				return true;
 			}
 			Log.log(Log.ERROR, "Wrong GUID");
@@ -293,26 +293,26 @@ namespace com.selvano.common.library.reader.book
 				}
 			}
 			for (; (totalsize & 3) != 0; ++totalsize) { }
-			sbyte[] b = new sbyte[totalsize];
+			sbyte[] buffer = new sbyte[totalsize];
 			int pos = 0;
 			TExtraHeaderData xhd = new TExtraHeaderData();
 			xhd.magic = REC_TYPE_XHDATA;
 			xhd.hsize = totalsize;
 			xhd.nb_data = getItems().Length;
-			pos += writeIntBE(xhd.magic, b, pos);
-			pos += writeIntBE(xhd.hsize, b, pos);
-			pos += writeIntBE(xhd.nb_data, b, pos);
+			pos += writeIntBE(xhd.magic, buffer, pos);
+			pos += writeIntBE(xhd.hsize, buffer, pos);
+			pos += writeIntBE(xhd.nb_data, buffer, pos);
 			TExtraHeaderDataItem hdr = new TExtraHeaderDataItem();
 			for (int i = 0; i < getItems().Length; i++)
 			{
 				ExtraHeaderDataItem item1 = getItems()[i];
 				hdr.type = item1.getIdentifier();
 				hdr.len = item1.getBinaryValue().Length + SIZEOF_TExtraHeaderDataItem;
-				pos += writeIntBE(hdr.type, b, pos);
-				pos += writeIntBE(hdr.len, b, pos);
-				System.Buffer.BlockCopy(item1.getBinaryValue(), 0, b, pos, item1.getBinaryValue().Length); pos += item1.getBinaryValue().Length;
+				pos += writeIntBE(hdr.type, buffer, pos);
+				pos += writeIntBE(hdr.len, buffer, pos);
+				System.Buffer.BlockCopy(item1.getBinaryValue(), 0, buffer, pos, item1.getBinaryValue().Length); pos += item1.getBinaryValue().Length;
 			}
-			return b;
+			return buffer;
 		}
 
 		public static FullMetaDataCollection constructMetaData(ExtraHeaderDataItem[] localItems)
@@ -649,16 +649,16 @@ namespace com.selvano.common.library.reader.book
 		private static int readIntBE(sbyte[] data, int offset)
 		{
 			int b0, b1, b2, b3;
-			int value_ren = 0;
+			int value = 0;
 			b0 = data[offset];
 			b1 = data[offset + 1] & 0xff;
 			b2 = data[offset + 2] & 0xff;
 			b3 = data[offset + 3] & 0xff;
-			value_ren = b0;
-			value_ren = (value_ren << 8) + b1;
-			value_ren = (value_ren << 8) + b2;
-			value_ren = (value_ren << 8) + b3;
-			return value_ren;
+			value = b0;
+			value = (value << 8) + b1;
+			value = (value << 8) + b2;
+			value = (value << 8) + b3;
+			return value;
 		}
 
 		private static ExtraHeaderDataItem readItem(sbyte[] header, int offset, int encoding)
@@ -778,12 +778,12 @@ namespace com.selvano.common.library.reader.book
 		/// </summary>
 		/// <returns> Number of bytes written
 		/// </returns>
-		private static int writeIntBE(int value_ren, sbyte[] data, int offset)
+		private static int writeIntBE(int value, sbyte[] data, int offset)
 		{
-			data[offset] = (sbyte)((value_ren >> 24) & 0xff);
-			data[offset + 1] = (sbyte)((value_ren >> 16) & 0xff);
-			data[offset + 2] = (sbyte)((value_ren >> 8) & 0xff);
-			data[offset + 3] = (sbyte)(value_ren & 0xff);
+			data[offset] = (sbyte)((value >> 24) & 0xff);
+			data[offset + 1] = (sbyte)((value >> 16) & 0xff);
+			data[offset + 2] = (sbyte)((value >> 8) & 0xff);
+			data[offset + 3] = (sbyte)(value & 0xff);
 			return 4;
 		}
 
