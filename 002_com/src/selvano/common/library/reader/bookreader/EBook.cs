@@ -274,7 +274,7 @@ namespace com.selvano.common.library.reader.bookreader
 		{
 			int space = 0;
 			int offset = src.Length;
-			tb_types &= (int)(~SelvanoConstants.FLAG_TB_MULTIBYTE_OVERLAP); /* bit 0 (LSB) is set to false */
+			tb_types &= ~SelvanoConstants.FLAG_TB_MULTIBYTE_OVERLAP; /* bit 0 (LSB) is set to false */
 			while (tb_types != 0)
 			{
 				if ((tb_types & 1) > 0)
@@ -313,12 +313,12 @@ namespace com.selvano.common.library.reader.bookreader
 			sbyte[] bytes = null;
 			if (tb_start != null && (tb_types & sequence_type) != 0)
 			{
-				bool flag = false;
+				bool found = false;
 				int size_N = 0;
 				int size_T = 0;
 				int offset = tb_start.Length;
-				tb_types &= (int)(~SelvanoConstants.FLAG_TB_MULTIBYTE_OVERLAP); /* bit 0 (LSB) is set to false */
-				while (tb_types != 0 && !flag)
+				tb_types &= ~SelvanoConstants.FLAG_TB_MULTIBYTE_OVERLAP; /* bit 0 (LSB) is set to false */
+				while (tb_types != 0 && !found)
 				{
 					if ((tb_types & 1) != 0)
 					{
@@ -327,13 +327,13 @@ namespace com.selvano.common.library.reader.bookreader
 						offset -= size_N;
 						if ((sequence_type & 1) != 0)
 						{
-							flag = true;
+							found = true;
 						}
 					}
 					tb_types >>= 1;
 					sequence_type >>= 1;
 				}
-				if (!flag)
+				if (!found)
 				{
 					return bytes;
 				} // the desired sequence type is not defined in this set of trailing bytes.
@@ -432,7 +432,7 @@ namespace com.selvano.common.library.reader.bookreader
 		}
 		public sbyte[] getImageBytes(int numImgRecord)
 		{
-			int record = (int)(fileHeader.embed_base + numImgRecord - 1);
+			int record = fileHeader.embed_base + numImgRecord - 1;
 			if (record < book.getRecordCount() && record > 0)
 				return book.getRecord(record);
 			return null;
