@@ -719,16 +719,16 @@ namespace com.selvano.common.parser
 
 		public override string ToString()
 		{
-			String str = "";
+			String result = "";
 
 			for (int i = 0; i < size(); i++)
 			{
 				int tag = tagElementAt(i);
 				int pos = tagElementPositionAt(i);
 
-				str = str + "<" + tag + ">:@" + pos + ";";
+				result = result + "<" + tag + ">:@" + pos + ";";
 			}
-			return str;
+			return result;
 		}
 	}
 }
