@@ -74,12 +74,12 @@ namespace com.selvano.common.library.reader.indexes
             {
                 return standardCompare(a, b);
             }
-            int num = compareUnicode(a, b);
-            if ((num == 0) && (exact_mode != 0))
+            int result = compareUnicode(a, b);
+            if ((result == 0) && (exact_mode != 0))
             {
-                num = standardCompare(a, b);
+                result = standardCompare(a, b);
             }
-            return num;
+            return result;
         }
 
         /// <summary>
@@ -100,14 +100,14 @@ namespace com.selvano.common.library.reader.indexes
             {
                 tableLength = sortTable.Length;
             }
-            int length = a.Length;
-            int index = b.Length;
-            bool flag = false;
-            if ((length != 0) || (index != 0))
+            int firstLength = a.Length;
+            int secondLength = b.Length;
+            bool differs = false;
+            if ((firstLength != 0) || (secondLength != 0))
             {
                 int firstIndex = 0;
                 // Skip leading zero-weight characters on each side before the first compared pair.
-                for (firstIndex = 0; firstIndex < length; firstIndex++)
+                for (firstIndex = 0; firstIndex < firstLength; firstIndex++)
                 {
                     if (sortOrder(a[firstIndex], tableLength) != 0)
                     {
@@ -115,7 +115,7 @@ namespace com.selvano.common.library.reader.indexes
                     }
                 }
                 int secondIndex = 0;
-                for (secondIndex = 0; secondIndex < index; secondIndex++)
+                for (secondIndex = 0; secondIndex < secondLength; secondIndex++)
                 {
                     if (sortOrder(b[secondIndex], tableLength) != 0)
                     {
@@ -126,18 +126,18 @@ namespace com.selvano.common.library.reader.indexes
                 char secondChar = '\0';
                 int orderFirst = 0;
                 int orderSecond = 0;
-                while ((firstIndex < length) && (secondIndex < index) && !flag)
+                while ((firstIndex < firstLength) && (secondIndex < secondLength) && !differs)
                 {
                     firstChar = a[firstIndex];
                     secondChar = b[secondIndex];
                     orderFirst = sortOrder(firstChar, tableLength);
                     orderSecond = sortOrder(secondChar, tableLength);
-                    flag = orderFirst != orderSecond;
+                    differs = orderFirst != orderSecond;
                     firstIndex++;
                     secondIndex++;
                     // After each compared pair, move both sides past zero-weight characters so the
                     // next pair is significant.
-                    while (firstIndex < length)
+                    while (firstIndex < firstLength)
                     {
                         if (sortOrder(a[firstIndex], tableLength) != 0)
                         {
@@ -145,7 +145,7 @@ namespace com.selvano.common.library.reader.indexes
                         }
                         firstIndex++;
                     }
-                    while (secondIndex < index)
+                    while (secondIndex < secondLength)
                     {
                         if (sortOrder(b[secondIndex], tableLength) != 0)
                         {
@@ -154,7 +154,7 @@ namespace com.selvano.common.library.reader.indexes
                         secondIndex++;
                     }
                 }
-                if (flag)
+                if (differs)
                 {
                     // A character code inside the table sorts before one outside it, whatever
                     // their weights; this test uses raw codes, not weights.
@@ -173,17 +173,17 @@ namespace com.selvano.common.library.reader.indexes
                     return 1;
                 }
                 // With no differing pair, the side that still has significant characters sorts
-                // after the other. The loop only stops with both sides unfinished when flag is
+                // after the other. The loop only stops with both sides unfinished when differs is
                 // set, so the last branch is not reached.
-                bool flag2 = firstIndex >= length;
-                bool flag3 = secondIndex >= index;
-                if (!(flag2 && flag3))
+                bool firstDone = firstIndex >= firstLength;
+                bool secondDone = secondIndex >= secondLength;
+                if (!(firstDone && secondDone))
                 {
-                    if (flag2)
+                    if (firstDone)
                     {
                         return -1;
                     }
-                    if (flag3)
+                    if (secondDone)
                     {
                         return 1;
                     }
@@ -459,12 +459,12 @@ namespace com.selvano.common.library.reader.indexes
         /// </summary>
         internal string getStringFromArray(char[] a)
         {
-            string str = string.Empty;
+            string result = string.Empty;
             for (int i = 0; i < a.Length; i++)
             {
-                str = str + " " + ((int) a[i]).ToString(CultureInfo.InvariantCulture);
+                result = result + " " + ((int) a[i]).ToString(CultureInfo.InvariantCulture);
             }
-            return str;
+            return result;
         }
 
         /// <summary>
@@ -618,29 +618,29 @@ namespace com.selvano.common.library.reader.indexes
         /// </summary>
         public int significativeLength(char[] src)
         {
-            int num = 0;
+            int length = 0;
             for (int i = 0; i < src.Length; i++)
             {
-                int num2 = 0;
+                int weight = 0;
                 char c = src[i];
                 if ((sortTable != null) && (c < sortTable.Length))
                 {
-                    num2 = sortTable[c];
+                    weight = sortTable[c];
                 }
                 else if (UnicodeUtils.isOrdered(c))
                 {
-                    num2 = UnicodeUtils.sortOrder(c);
+                    weight = UnicodeUtils.sortOrder(c);
                 }
                 else
                 {
-                    num2 = (int) c;
+                    weight = c;
                 }
-                if (num2 != 0)
+                if (weight != 0)
                 {
-                    num = i + 1;
+                    length = i + 1;
                 }
             }
-            return num;
+            return length;
         }
 
         /// <summary>
@@ -666,21 +666,21 @@ namespace com.selvano.common.library.reader.indexes
         private int standardCompare(char[] a, char[] b)
         {
             int index = 0;
-            int length = a.Length;
-            int num3 = b.Length;
-            while ((index < length) && ((index < num3) && (a[index] == b[index])))
+            int firstLength = a.Length;
+            int secondLength = b.Length;
+            while ((index < firstLength) && ((index < secondLength) && (a[index] == b[index])))
             {
                 index++;
             }
-            if ((index >= length) && (index >= num3))
+            if ((index >= firstLength) && (index >= secondLength))
             {
                 return 0;
             }
-            if (index >= length)
+            if (index >= firstLength)
             {
                 return -1;
             }
-            if ((index < num3) && (a[index] < b[index]))
+            if ((index < secondLength) && (a[index] < b[index]))
             {
                 return -1;
             }
