@@ -658,14 +658,14 @@ namespace com.selvano.common.library.reader.indexes {
             if (stateFound && !noEquals)
             {
                 bool lastEqual = false;
-                IndexState state2 = state.cloneIndexState();
+                IndexState probe = state.cloneIndexState();
                 // Walks across runs of equal entries one step at a time. The state only moves
                 // while the neighbour is still equal.
                 while (!lastEqual)
                 {
                     try
                     {
-                        lastEqual = !this.next_prev_equal_entry(state2, !firstEqual);
+                        lastEqual = !this.next_prev_equal_entry(probe, !firstEqual);
                     }
                     catch (EndOfStreamException exception)
                     {
@@ -674,7 +674,7 @@ namespace com.selvano.common.library.reader.indexes {
                     }
                     if (!lastEqual)
                     {
-                        state.set(state2);
+                        state.set(probe);
                     }
                 }
             }
@@ -702,9 +702,9 @@ namespace com.selvano.common.library.reader.indexes {
                 {
                     com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                 }
-                catch (EndOfStreamException exception2)
+                catch (EndOfStreamException exception)
                 {
-                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception2);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                 }
             }
             if (!desinflect)
@@ -724,14 +724,14 @@ namespace com.selvano.common.library.reader.indexes {
                         found |= this.searchInflectedV1(src, statesFound, entryControl);
                         return found;
                     }
-                    catch (IndexException exception3)
+                    catch (IndexException exception)
                     {
-                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception3);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                         return found;
                     }
-                    catch (EndOfStreamException exception4)
+                    catch (EndOfStreamException exception)
                     {
-                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception4);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                         return found;
                     }
                 }
@@ -741,14 +741,14 @@ namespace com.selvano.common.library.reader.indexes {
                     {
                         return (found | this.searchInflectedV2(src, statesFound, entryControl));
                     }
-                    catch (IndexException exception5)
+                    catch (IndexException exception)
                     {
-                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception5);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                         return found;
                     }
-                    catch (EndOfStreamException exception6)
+                    catch (EndOfStreamException exception)
                     {
-                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception6);
+                        com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "", exception);
                         return found;
                     }
                 }
@@ -763,7 +763,7 @@ namespace com.selvano.common.library.reader.indexes {
         /// the inflection and grammar rules replaces it, and the candidate is searched in this
         /// index.
         /// </summary>
-        private bool searchInflectedV1(string str, List<IndexStateSearchResult> statesFound, IndexEntryControl entryControl)
+        private bool searchInflectedV1(string word, List<IndexStateSearchResult> statesFound, IndexEntryControl entryControl)
         {
             bool found = false;
             bool searchFound = false;
@@ -774,7 +774,7 @@ namespace com.selvano.common.library.reader.indexes {
             {
                 return false;
             }
-            int length = this.master.significativeLength(str.ToCharArray());
+            int length = this.master.significativeLength(word.ToCharArray());
             // Words of 2 significant characters or fewer are not inflected. The lookup is capped
             // at 256 characters (IDX_STR_MAX_SIZE).
             if (length <= 2)
@@ -793,7 +793,7 @@ namespace com.selvano.common.library.reader.indexes {
                 char[] suffix = new char[suffixLength];
                 // For example, with length 6 the first suffix is the last 4 characters and the
                 // kept stem is the first 2.
-                Array.Copy(str.ToCharArray(), length - suffixLength, suffix, 0, suffixLength);
+                Array.Copy(word.ToCharArray(), length - suffixLength, suffix, 0, suffixLength);
                 try
                 {
                     searchFound = this.inflectIndex.search(suffix, inflectState, false, true);
@@ -827,7 +827,7 @@ namespace com.selvano.common.library.reader.indexes {
                             if (ending != null)
                             {
                                 char[] candidate = new char[(length - suffixLength) + ending.Length];
-                                Array.Copy(str.ToCharArray(), 0, candidate, 0, length - suffixLength);
+                                Array.Copy(word.ToCharArray(), 0, candidate, 0, length - suffixLength);
                                 Array.Copy(ending, 0, candidate, length - suffixLength, ending.Length);
                                 IndexState candidateState = new IndexState();
                                 string candidateText = EncodingConversion.charsToString(candidate);
@@ -875,7 +875,7 @@ namespace com.selvano.common.library.reader.indexes {
         /// V2: tries all 23 rule patterns (ruleIndex 0..22) against the word, encoded as UTF-8
         /// (65001) under Unicode collation or as code page 1252 otherwise.
         /// </summary>
-        private bool searchInflectedV2(string str, List<IndexStateSearchResult> statesFound, IndexEntryControl entryControl)
+        private bool searchInflectedV2(string word, List<IndexStateSearchResult> statesFound, IndexEntryControl entryControl)
         {
             char[] chars;
             IndexState istate = new IndexState();
@@ -885,16 +885,16 @@ namespace com.selvano.common.library.reader.indexes {
                 com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, "inflection index not loaded");
                 return false;
             }
-            char[] chIn = str.ToCharArray();
+            char[] chIn = word.ToCharArray();
             int length = this.master.significativeLength(chIn);
             IndexEntryControl entryInfl = new IndexEntryControl(this.inflectIndex);
             if (this.master.unicode_collating)
             {
-                chars = Arrays.byteToChar(UnicodeUtils.stringToEncoding(str.Substring(0, length), 0xfde9));
+                chars = Arrays.byteToChar(UnicodeUtils.stringToEncoding(word.Substring(0, length), 0xfde9));
             }
             else
             {
-                chars = Arrays.byteToChar(UnicodeUtils.stringToEncoding(str.Substring(0, length), 0x4e4));
+                chars = Arrays.byteToChar(UnicodeUtils.stringToEncoding(word.Substring(0, length), 0x4e4));
             }
             for (int i = 0; i < 0x17; i++)
             {
@@ -948,7 +948,7 @@ namespace com.selvano.common.library.reader.indexes {
         /// characters. It skips the rule when the word has n characters or fewer, since nothing
         /// would remain outside the kept tail.
         /// </summary>
-        private void setupInflectionV2Prefix(InflectionResult result, int n, char[] prefix, int pref_maxlen, char[] str, int len)
+        private void setupInflectionV2Prefix(InflectionResult result, int n, char[] prefix, int pref_maxlen, char[] word, int len)
         {
             bool skip = false;
             int preflen = 2;
@@ -965,7 +965,7 @@ namespace com.selvano.common.library.reader.indexes {
                 {
                     preflen = pref_maxlen;
                 }
-                this.reverseCopy(str, 0, prefix, 2, preflen - 2);
+                this.reverseCopy(word, 0, prefix, 2, preflen - 2);
             }
             else
             {
@@ -993,9 +993,9 @@ namespace com.selvano.common.library.reader.indexes {
                     com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "EndOfStreamException StoreAllEqual", exception);
                     hasMore = false;
                 }
-                catch (IndexException exception2)
+                catch (IndexException exception)
                 {
-                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "IndexException StoreAllEqual", exception2);
+                    com.selvano.common.log.Log.log(com.selvano.common.log.Log.WARNING, "IndexException StoreAllEqual", exception);
                     hasMore = false;
                 }
             }
@@ -1040,11 +1040,11 @@ namespace com.selvano.common.library.reader.indexes {
         /// <summary>
         /// Builds the search prefix for one V2 rule family, then shortens it one character at a
         /// time down to minplen. Each length scans the matching inflection entries and tries their
-        /// rules on str.
+        /// rules on word.
         /// </summary>
-        private bool tryInflectionV2Rule(int ruleIndex, char[] str, IndexState istate, List<IndexStateSearchResult> statesFound, IndexEntryControl entryControl, IndexEntryControl entryInfl)
+        private bool tryInflectionV2Rule(int ruleIndex, char[] word, IndexState istate, List<IndexStateSearchResult> statesFound, IndexEntryControl entryControl, IndexEntryControl entryInfl)
         {
-            int length = str.Length;
+            int length = word.Length;
             char[] pattern = new char[30];
             bool found = false;
             InflectionResult result = new InflectionResult();
@@ -1065,7 +1065,7 @@ namespace com.selvano.common.library.reader.indexes {
                     {
                         result.preflen = 1 + length;
                     }
-                    this.reverseCopy(str, 0, pattern, 1, result.preflen - 1);
+                    this.reverseCopy(word, 0, pattern, 1, result.preflen - 1);
                     break;
 
                 case 1:
@@ -1083,7 +1083,7 @@ namespace com.selvano.common.library.reader.indexes {
                     {
                         result.preflen = 1 + length;
                     }
-                    Array.Copy(str, 0, pattern, 1, result.preflen - 1);
+                    Array.Copy(word, 0, pattern, 1, result.preflen - 1);
                     break;
 
                 case 3:
@@ -1097,39 +1097,39 @@ namespace com.selvano.common.library.reader.indexes {
                     break;
 
                 case 5:
-                    this.setupInflectionV2Prefix(result, 1, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 1, pattern, 30, word, length);
                     break;
 
                 case 6:
-                    this.setupInflectionV2Prefix(result, 2, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 2, pattern, 30, word, length);
                     break;
 
                 case 7:
-                    this.setupInflectionV2Prefix(result, 3, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 3, pattern, 30, word, length);
                     break;
 
                 case 8:
-                    this.setupInflectionV2Prefix(result, 4, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 4, pattern, 30, word, length);
                     break;
 
                 case 9:
-                    this.setupInflectionV2Prefix(result, 5, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 5, pattern, 30, word, length);
                     break;
 
                 case 10:
-                    this.setupInflectionV2Prefix(result, 6, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 6, pattern, 30, word, length);
                     break;
 
                 case 11:
-                    this.setupInflectionV2Prefix(result, 7, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 7, pattern, 30, word, length);
                     break;
 
                 case 12:
-                    this.setupInflectionV2Prefix(result, 8, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 8, pattern, 30, word, length);
                     break;
 
                 case 13:
-                    this.setupInflectionV2Prefix(result, 9, pattern, 30, str, length);
+                    this.setupInflectionV2Prefix(result, 9, pattern, 30, word, length);
                     break;
 
                 case 14:
@@ -1226,7 +1226,7 @@ namespace com.selvano.common.library.reader.indexes {
                         {
                             break;
                         }
-                        if (this.tryUseInflectionRuleV2(str, statesFound, istate, entryInfl, entryControl))
+                        if (this.tryUseInflectionRuleV2(word, statesFound, istate, entryInfl, entryControl))
                         {
                             found = true;
                         }
@@ -1240,12 +1240,12 @@ namespace com.selvano.common.library.reader.indexes {
         }
 
         /// <summary>
-        /// Strips the rule in istate from str, searches the result as a word, and accepts it only
+        /// Strips the rule in istate from word, searches the result as a word, and accepts it only
         /// if some equal entry carries an inflection group id that also appears in the rule's group
         /// list. Both id lists are expected to be in ascending order, so the inner scan stops once
         /// inflId passes linkId.
         /// </summary>
-        private bool tryUseInflectionRuleV2(char[] str, List<IndexStateSearchResult> statesFound, IndexState istate, IndexEntryControl entryInfl, IndexEntryControl entryControl)
+        private bool tryUseInflectionRuleV2(char[] word, List<IndexStateSearchResult> statesFound, IndexState istate, IndexEntryControl entryInfl, IndexEntryControl entryControl)
         {
             int[] numbers;
             bool found = false;
@@ -1256,7 +1256,7 @@ namespace com.selvano.common.library.reader.indexes {
                 return found;
             }
             char[] rule = Arrays.byteToChar(this.inflectIndex.getEntryString(istate));
-            char[] baseForm = this.disinflectV2(str, rule);
+            char[] baseForm = this.disinflectV2(word, rule);
             bool baseFound = false;
             if ((baseForm != null) && (baseForm.Length > 0))
             {
