@@ -57,36 +57,36 @@ namespace com.selvano.common.library.reader
                 Log.log(LogLevel.TRACE, "list Ebooks : length :" + count);
                 for (int i = 0; i < count; i++)
                 {
-                    string str = fileNameList[i];
-                    itemArray[i] = this._table[str];
+                    string fileName = fileNameList[i];
+                    itemArray[i] = this._table[fileName];
                     if (itemArray[i] == null)
                     {
                         try
                         {
-                            itemArray[i] = new BookItem(str, this._factory);
+                            itemArray[i] = new BookItem(fileName, this._factory);
                         }
                         catch (InvalidBookException)
                         {
-                            itemArray[i] = new BookItem(str);
+                            itemArray[i] = new BookItem(fileName);
                         }
                         this._mushUpdateCacheFile = true;
-                        this.insertItemToTable(str, itemArray[i]);
+                        this.insertItemToTable(fileName, itemArray[i]);
                         continue;
                     }
                     itemArray[i].set_isAccessed(true);
                     // A change to either the book file or its settings file triggers a new parse.
-                    if ((itemArray[i].getLastPRCModificationDate() != this._factory.getLastModifiedDate(str)) || (itemArray[i].getLastMBPModificationDate() != this._factory.getLastModifiedDate(this._factory.getBookSettings(str))))
+                    if ((itemArray[i].getLastPRCModificationDate() != this._factory.getLastModifiedDate(fileName)) || (itemArray[i].getLastMBPModificationDate() != this._factory.getLastModifiedDate(this._factory.getBookSettings(fileName))))
                     {
                         try
                         {
-                            itemArray[i] = new BookItem(str, this._factory);
+                            itemArray[i] = new BookItem(fileName, this._factory);
                         }
                         catch (InvalidBookException)
                         {
-                            itemArray[i] = new BookItem(str);
+                            itemArray[i] = new BookItem(fileName);
                         }
                         this._mushUpdateCacheFile = true;
-                        this.insertItemToTable(str, itemArray[i]);
+                        this.insertItemToTable(fileName, itemArray[i]);
                     }
                 }
             }
@@ -132,7 +132,7 @@ namespace com.selvano.common.library.reader
                     }
                     sbyte[] src = rwpdb.getRecord(0);
                     ByteDataInputStream stream = new ByteDataInputStream(src, true);
-                    bool flag2 = true;
+                    bool valid = true;
                     // A wrong marker, a short record or a wrong version leaves the table empty;
                     // books are then parsed again and the cache is rewritten.
                     for (index = 0; index < this.cacheHeader.Length; index++)
@@ -140,7 +140,7 @@ namespace com.selvano.common.library.reader
                         if (index >= src.Length || this.cacheHeader[index] != src[index])
                         {
                             Log.log(LogLevel.ERROR, "load cache invalid header");
-                            flag2 = false;
+                            valid = false;
                             break;
                         }
                     }
@@ -150,31 +150,31 @@ namespace com.selvano.common.library.reader
                     }
                     catch (IOException)
                     {
-                        flag2 = false;
+                        valid = false;
                     }
-                    if (!flag2)
+                    if (!valid)
                     {
                         return;
                     }
-                    int num4 = -1;
+                    int version = -1;
                     try
                     {
-                        num4 = stream.readInt();
+                        version = stream.readInt();
                     }
                     catch (IOException)
                     {
-                        flag2 = false;
+                        valid = false;
                     }
-                    if (!flag2)
+                    if (!valid)
                     {
                         return;
                     }
-                    if (this.cacheVersion != num4)
+                    if (this.cacheVersion != version)
                     {
                         Log.log(LogLevel.ERROR, "load cache invalid version");
-                        flag2 = false;
+                        valid = false;
                     }
-                    if (!flag2)
+                    if (!valid)
                     {
                         return;
                     }
@@ -220,27 +220,27 @@ namespace com.selvano.common.library.reader
         public void writeCache()
         {
             string cacheIdentifier;
-            bool flag2;
+            bool writeFailed;
             if (this._loadCacheDone)
             {
                 cacheIdentifier = this._factory.getCacheIdentifier();
                 if (this.cacheActivated && !string.IsNullOrEmpty(cacheIdentifier))
                 {
                     Log.log(LogLevel.TRACE, "write cache " + cacheIdentifier);
-                    List<string> list = new List<string>();
-                    foreach (BookItem item2 in this._table.Values)
+                    List<string> idsToRemove = new List<string>();
+                    foreach (BookItem item in this._table.Values)
                     {
-                        if (!item2.is_isAccessed() && this._factory.canRemoveFromCache(item2.getIdentifier()))
+                        if (!item.is_isAccessed() && this._factory.canRemoveFromCache(item.getIdentifier()))
                         {
-                            list.Add(item2.getIdentifier());
+                            idsToRemove.Add(item.getIdentifier());
                             this._mushUpdateCacheFile = true;
                         }
                     }
                     // Removal happens in a second loop because the table cannot change while it is
                     // enumerated.
-                    for (int i = 0; i < list.Count; i++)
+                    for (int i = 0; i < idsToRemove.Count; i++)
                     {
-                        string key = list[i];
+                        string key = idsToRemove[i];
                         this._table.Remove(key);
                     }
                     if (this._mushUpdateCacheFile)
@@ -253,9 +253,9 @@ namespace com.selvano.common.library.reader
                             // one record per item are added.
                             rwpdb.deleteAll();
                             // 9 marker bytes plus a 4-byte version.
-                            sbyte[] numArray2 = new sbyte[this.cacheHeader.Length + 4];
-                            ByteDataInputStream stream = new ByteDataInputStream(numArray2, true);
-                            flag2 = false;
+                            sbyte[] headerRecord = new sbyte[this.cacheHeader.Length + 4];
+                            ByteDataInputStream stream = new ByteDataInputStream(headerRecord, true);
+                            writeFailed = false;
                             try
                             {
                                 stream.writeBytes(this.cacheHeader);
@@ -263,19 +263,19 @@ namespace com.selvano.common.library.reader
                             }
                             catch (IOException)
                             {
-                                flag2 = true;
+                                writeFailed = true;
                             }
-                            if (!flag2)
+                            if (!writeFailed)
                             {
-                                rwpdb.addRecord(numArray2);
-                                foreach (BookItem item3 in this._table.Values)
+                                rwpdb.addRecord(headerRecord);
+                                foreach (BookItem item in this._table.Values)
                                 {
                                     sbyte[] buffer = null;
                                     try
                                     {
                                         // An item that fails to serialize is skipped; the others
                                         // are still written.
-                                        buffer = item3.serialize();
+                                        buffer = item.serialize();
                                         rwpdb.addRecord(buffer);
                                     }
                                     catch (IOException)
