@@ -58,7 +58,6 @@ namespace com.selvano.common.parser
 
         public override int get_cur_entity()
         {
-            int num;
             switch (this.state)
             {
                 // The numbers returned look like entity kinds: 0 means none, 1 text, 2 a tag and 3
@@ -76,8 +75,7 @@ namespace com.selvano.common.parser
                 case 5:
                     // In parsing state the entity depends on the last lex result. Lex errors 1 to
                     // 3 report no entity.
-                    num = this.lex_error;
-                    switch (num)
+                    switch (this.lex_error)
                     {
                         case 0:
                             switch (this.lex_id[0])
@@ -121,13 +119,13 @@ namespace com.selvano.common.parser
 
         public override int get_next_entity()
         {
-            bool flag;
+            bool retry;
             int[] c = new int[1];
             // The loop repeats only when a lex produced nothing to return, such as a skipped byte
             // or an unknown token.
             do
             {
-                flag = false;
+                retry = false;
                 switch (this.state)
                 {
                     case 0:
@@ -150,7 +148,7 @@ namespace com.selvano.common.parser
                             case 0:
                                 if (!this.lexer.interpret_lex(c[0], this.lex_id))
                                 {
-                                    flag = true;
+                                    retry = true;
                                     break;
                                 }
 
@@ -227,7 +225,7 @@ namespace com.selvano.common.parser
                                 // Lex error 1 skips one input position and tries again, so bad
                                 // bytes do not stop parsing.
                                 this.lexer.set_position(this.lexer.get_position() + 1);
-                                flag = true;
+                                retry = true;
                                 break;
 
                             case 2:
@@ -241,7 +239,7 @@ namespace com.selvano.common.parser
                                 Log.log(LogLevel.Error, "error TXTEBookParser");
                                 break;
                         }
-                        if (!flag)
+                        if (!retry)
                         {
                             return this.get_cur_entity();
                         }
@@ -249,9 +247,9 @@ namespace com.selvano.common.parser
 
                     case 3:
                         this.state = 4;
-                        // flag is always false when this line is reached, since it is only set in
+                        // retry is always false when this line is reached, since it is only set in
                         // the lexing branch. The check never continues the loop.
-                        if (flag)
+                        if (retry)
                         {
                             continue;
                         }
@@ -259,7 +257,7 @@ namespace com.selvano.common.parser
 
                     case 4:
                         this.state = 9;
-                        if (flag)
+                        if (retry)
                         {
                             continue;
                         }
@@ -272,7 +270,7 @@ namespace com.selvano.common.parser
                         return this.get_cur_entity();
 
                     case 9:
-                        if (flag)
+                        if (retry)
                         {
                             continue;
                         }
@@ -285,7 +283,7 @@ namespace com.selvano.common.parser
                         }
                 }
             }
-            while (flag);
+            while (retry);
             return 0;
         }
 
@@ -353,59 +351,59 @@ namespace com.selvano.common.parser
 
         private void handle_tabs(int c)
         {
-            int num = 0;
+            int tabIndex = 0;
             int i = 0;
-            int num3 = 0;
-            bool flag = false;
-            int num4 = this.text_to_return.length();
+            int tabCount = 0;
+            bool done = false;
+            int length = this.text_to_return.length();
             // The first pass counts tabs to size the output buffer.
-            while ((i < num4) && !flag)
+            while ((i < length) && !done)
             {
-                flag = (num = this.text_to_return.indexOf('\t', i, -1)) == -1;
-                if (!flag)
+                done = (tabIndex = this.text_to_return.indexOf('\t', i, -1)) == -1;
+                if (!done)
                 {
-                    num3++;
-                    i = num + 1;
+                    tabCount++;
+                    i = tabIndex + 1;
                 }
             }
             this.buf.copy(this.text_to_return);
             // Each tab grows to at most 8 characters, so 7 extra are reserved per tab. For
             // example, 10 characters with 2 tabs reserve 24.
-            int pos = this.text_to_return.length() + (num3 * 7);
+            int pos = this.text_to_return.length() + (tabCount * 7);
             this.text_to_return.reuse();
             this.text_to_return.allocate(pos);
-            // If no tab is found, num6 stays at length - 1, and the tail copied at the end is
+            // If no tab is found, lastTabIndex stays at length - 1, and the tail copied at the end is
             // empty.
-            int num6 = this.buf.length() - 1;
+            int lastTabIndex = this.buf.length() - 1;
             i = 0;
-            num = 0;
-            flag = false;
-            while ((i < this.buf.length()) && !flag)
+            tabIndex = 0;
+            done = false;
+            while ((i < this.buf.length()) && !done)
             {
-                num = this.buf.indexOf('\t', i, pos);
-                if (num != -1)
+                tabIndex = this.buf.indexOf('\t', i, pos);
+                if (tabIndex != -1)
                 {
-                    num6 = num;
-                    this.part.mid_of(this.buf, i, num - i);
+                    lastTabIndex = tabIndex;
+                    this.part.mid_of(this.buf, i, tabIndex - i);
                     this.text_to_return.concat_fast(this.part);
                     // c stores the column that has been reached. The tab fills up to the next
                     // multiple of 8.
-                    c += num - i;
+                    c += tabIndex - i;
                     // The tab width is 8 minus the column mod 8, a value from 1 to 8. For example,
                     // at column 13 this gives 3 spaces, which reach column 16.
-                    int num7 = 8 - (c & 7);
+                    int tabWidth = 8 - (c & 7);
                     // The column is not moved forward by the tab's width here, so a second tab on
                     // the same run lines up against a column that does not count the first tab.
-                    this.text_to_return.concat_fast(TABSPACES, num7);
-                    i = num + 1;
+                    this.text_to_return.concat_fast(TABSPACES, tabWidth);
+                    i = tabIndex + 1;
                 }
                 else
                 {
-                    flag = true;
+                    done = true;
                 }
             }
             // The text after the last tab is appended as it is.
-            this.part.mid_of(this.buf, num6 + 1, this.buf.length() - (num6 + 1));
+            this.part.mid_of(this.buf, lastTabIndex + 1, this.buf.length() - (lastTabIndex + 1));
             this.text_to_return.concat_fast(this.part);
         }
 
@@ -485,15 +483,15 @@ namespace com.selvano.common.parser
             // written first, so the whole state is 16 bytes.
             int val = 12;
             System.IO.MemoryStream stream = null;
-            com.amazon.winphone.util.DataOutputStream stream2 = null;
+            com.amazon.winphone.util.DataOutputStream dataStream = null;
             try
             {
                 stream = new System.IO.MemoryStream(val + 4);
-                stream2 = new com.amazon.winphone.util.DataOutputStream(stream);
-                stream2.writeInt(val);
-                stream2.writeInt(this.getPosition());
-                stream2.writeInt(this.state);
-                stream2.writeInt(this.char_count);
+                dataStream = new com.amazon.winphone.util.DataOutputStream(stream);
+                dataStream.writeInt(val);
+                dataStream.writeInt(this.getPosition());
+                dataStream.writeInt(this.state);
+                dataStream.writeInt(this.char_count);
                 // The byte[] to sbyte[] cast through object works because the CLR allows it at
                 // runtime, even though C# rejects a direct cast.
                 var state = (sbyte[])(object)stream.ToArray();
@@ -502,11 +500,11 @@ namespace com.selvano.common.parser
             }
             finally
             {
-                if (stream2 != null)
+                if (dataStream != null)
                 {
                     // Closing the wrapper stream is taken to close the MemoryStream too, so only
                     // one of the two is closed.
-                    stream2.Close();
+                    dataStream.Close();
                 }
                 else if (stream != null)
                 {
