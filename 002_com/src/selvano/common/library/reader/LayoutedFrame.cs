@@ -133,26 +133,26 @@ namespace com.selvano.common.library.reader
 				{
 					LineInformation lineInfo = linesInformation[k];
 					j = lineInfo.getNextLineFirstElementIndex();
-					// j1 >= 0 guards against a negative next-line index, and j1 < size guards
-					// against line info that points past the page objects.
-					for (int j1 = i; j1 >= 0 && (j1 < j && j1 < size); j1++)
+					// elementIndex >= 0 guards against a negative next-line index, and elementIndex < size
+					// guards against line info that points past the page objects.
+					for (int elementIndex = i; elementIndex >= 0 && (elementIndex < j && elementIndex < size); elementIndex++)
 					{
-						FlowElement obj = pageObjects[j1];
-						if (obj.isTableElement())
+						FlowElement element = pageObjects[elementIndex];
+						if (element.isTableElement())
 						{
-							TableElement tablel = (TableElement) obj;
-							for (int j2 = tablel.getFirstDisplayedLine(); j2 <= tablel.getLastDisplayedLine(); j2++)
+							TableElement table = (TableElement) element;
+							for (int row = table.getFirstDisplayedLine(); row <= table.getLastDisplayedLine(); row++)
 							{
 								// The last displayed row of a table that cannot move down ends at
 								// the table's absolute end. Other rows end at their row closing
 								// tag.
-								if (j2 == tablel.getLastDisplayedLine() && !tablel.canMoveDown())
+								if (row == table.getLastDisplayedLine() && !table.canMoveDown())
 								{
-									positions.Add(tablel.getTableAbsoluteEndPosition());
+									positions.Add(table.getTableAbsoluteEndPosition());
 								}
 								else
 								{
-									positions.Add(tablel.getLineClosingTagPosition(j2));
+									positions.Add(table.getLineClosingTagPosition(row));
 								}
 							}
 						}
@@ -166,9 +166,9 @@ namespace com.selvano.common.library.reader
 					i = j;
 				}
 				screenlinesEndingFilePosition = new int[positions.Count];
-				for (int k1 = 0; k1 < positions.Count; k1++)
+				for (int index = 0; index < positions.Count; index++)
 				{
-					screenlinesEndingFilePosition[k1] = positions[k1];
+					screenlinesEndingFilePosition[index] = positions[index];
 				}
 			}
 		}
@@ -279,9 +279,9 @@ namespace com.selvano.common.library.reader
 			FlowElement.drawNewPage();
 			com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, begin > end, "error handled in LayoutedFrame.drawText");
 			// A reversed range draws nothing rather than throwing.
-			int i1 = (end >= begin ? end - begin : 0);
-			int[] indexes = new int[i1];
-			for (int k = 0; k < i1; k++)
+			int remaining = (end >= begin ? end - begin : 0);
+			int[] indexes = new int[remaining];
+			for (int k = 0; k < remaining; k++)
 			{
 				indexes[k] = k + begin;
 			}
@@ -289,72 +289,72 @@ namespace com.selvano.common.library.reader
 			// Every index in [begin, end) is drawn exactly once. The index is picked from the
 			// front of the array and its slot is refilled from the back. For begin=0, end=4 the
 			// draw order works out as 0, 1, 2, 3.
-			while (i1 > 0)
+			while (remaining > 0)
 			{
 				int r;
-				if (i < i1)
+				if (i < remaining)
 				{
 					r = i;
 					i++;
 				}
 				else
 				{
-					r = i1 - 1;
+					r = remaining - 1;
 				}
 				int k = indexes[r];
-				indexes[r] = indexes[i1 - 1];
-				i1--;
+				indexes[r] = indexes[remaining - 1];
+				remaining--;
 				FlowElement e = pageObjects[k];
 				if (e.isWordElement() || e.isTextElement())
 				{
 					if (e.getTextProperties().getFont().isUnderlined())
 					{
-						FlowElement e2 = null;
+						FlowElement previousWord = null;
 						// The search walks back over break elements only, and stops at the first
 						// earlier word or text element or at any other element. The underline gap
 						// is bridged only when that earlier word is underlined too. Index 0 is
 						// never examined.
 						for (int j = k - 1; j > 0; j--)
 						{
-							FlowElement e3 = pageObjects[j];
-							if (e3.isWordElement() || e3.isTextElement())
+							FlowElement candidate = pageObjects[j];
+							if (candidate.isWordElement() || candidate.isTextElement())
 							{
-								if (!e3.getTextProperties().getFont().isUnderlined())
+								if (!candidate.getTextProperties().getFont().isUnderlined())
 								{
 									break;
 								}
 								else
 								{
-									e2 = e3;
+									previousWord = candidate;
 									break;
 								}
 							}
-							else if (!e3.isBreakElement())
+							else if (!candidate.isBreakElement())
 							{
 								break;
 							}
 						}
-						if (e2 != null)
+						if (previousWord != null)
 						{
 							// The gap between the two words is filled by drawing blanks in the
 							// earlier word's style, so the underline stays continuous across the
 							// space.
-							int x1 = e2.getX() + e2.getWidth();
-							int width = e.getX() - x1;
+							int gapStart = previousWord.getX() + previousWord.getWidth();
+							int width = e.getX() - gapStart;
 							if (width > 0)
 							{
 								com.selvano.common.log.Log.log(com.selvano.common.log.Log.ERROR, width < 0, "error");
 								com.selvano.common.parser.styles.StyleDescriptor styleToCreateAsideWord;
-								int nbblank = 0;
-								if (e2.isWordElement())
+								int blankY = 0;
+								if (previousWord.isWordElement())
 								{
-									styleToCreateAsideWord = ((WordElement) e2).getLastElementStyleDescriptor();
-									nbblank = ((WordElement) e2).getLastElementY();
+									styleToCreateAsideWord = ((WordElement) previousWord).getLastElementStyleDescriptor();
+									blankY = ((WordElement) previousWord).getLastElementY();
 								}
 								else
 								{
-									styleToCreateAsideWord = e2.getStyleDescriptor();
-									nbblank = e2.getY();
+									styleToCreateAsideWord = previousWord.getStyleDescriptor();
+									blankY = previousWord.getY();
 								}
 								// For example, a 10 pixel gap with a 4 pixel whitespace gives
 								// 10/4+1 = 3 blanks. The +1 keeps the blank run at least as wide
@@ -368,10 +368,10 @@ namespace com.selvano.common.library.reader
 								TextElement element = new TextElement(nbBase, styleToCreateAsideWord);
                                 // The filler takes the earlier word's book position, so it never
                                 // claims a position beyond that word.
-                                element.setLastSubElementBookPosition(e2.getLastSubElementBookPosition());
+                                element.setLastSubElementBookPosition(previousWord.getLastSubElementBookPosition());
                                 WordElement tempWord = WordElement.create(element);
-								tempWord.setX(x1);
-								tempWord.setY(nbblank);
+								tempWord.setX(gapStart);
+								tempWord.setY(blankY);
 								tempWord.draw(graphics, left, top);
 							}
 						}
@@ -920,10 +920,10 @@ namespace com.selvano.common.library.reader
 			pdecorations = decoList;
 			for (int i = 0; i < pageObjects.Count; i++)
 			{
-				FlowElement obj = pageObjects[i];
-				if (obj.isTableElement())
+				FlowElement element = pageObjects[i];
+				if (element.isTableElement())
 				{
-					((TableElement) obj).setDecorationList(decoList);
+					((TableElement) element).setDecorationList(decoList);
 				}
 			}
 			if (decorationActiveAreas != null)
