@@ -122,7 +122,7 @@ namespace com.selvano.common.filesystem
         /// <param name="pImageID">ID returned from the call to <code>addImage</code></param>
         public void appendImage(Int32 pImageID)
         {
-            ImageEntry imageEntry = (ImageEntry)_images[pImageID];
+            ImageEntry imageEntry = _images[pImageID];
             // Offset 15 is the first zero of recindex="0000000000". It is filled with the image's
             // 1-based index, so image 0 becomes 0000000001.
             imageEntry.positionsInHtml.Add(_htmlStringBuffer.Length + 15);
@@ -141,11 +141,10 @@ namespace com.selvano.common.filesystem
             // matches the 1-based recindex written into the HTML.
             for (int i = 0; i < _images.Count; i++)
             {
-                ImageEntry imageEntry = (ImageEntry)_images[i];
+                ImageEntry imageEntry = _images[i];
                 if (imageEntry.ressourceName != null)
                 {
-                    sbyte[] array = getRessourceImage(imageEntry.ressourceName);
-                    _rwPdb.addRecord(array);
+                    _rwPdb.addRecord(getRessourceImage(imageEntry.ressourceName));
                     continue;
                 }
                 _rwPdb.addRecord(imageEntry.bytes);
@@ -241,20 +240,20 @@ namespace com.selvano.common.filesystem
             // character positions. This has to happen before the text is encoded to bytes.
             for (int i = 0; i < _images.Count; i++)
             {
-                ImageEntry imageEntry = (ImageEntry)_images[i];
+                ImageEntry imageEntry = _images[i];
                 if (imageEntry.ressourceName == null && imageEntry.bytes == null)
                 {
                     throw new Exception("Image not set (addImage not called)");
                 }
                 for (j = 0; j < imageEntry.positionsInHtml.Count; j++)
                 {
-                    int num2 = (int)imageEntry.positionsInHtml[j];
+                    int fieldPosition = imageEntry.positionsInHtml[j];
                     src = (i + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     for (k = 0; k < src.Length; k++)
                     {
                         // The digits are written right-aligned inside the ten-character field. For
-                        // the third image, "3" goes to offset num2 + 9.
-                        _htmlStringBuffer[(num2 + 10) - src.Length + k] = src[k];
+                        // the third image, "3" goes to offset fieldPosition + 9.
+                        _htmlStringBuffer[(fieldPosition + 10) - src.Length + k] = src[k];
                     }
                 }
             }
@@ -268,11 +267,11 @@ namespace com.selvano.common.filesystem
                 }
                 for (j = 0; j < anchorEntry.positionsInHtml.Count; j++)
                 {
-                    int num7 = (int)anchorEntry.positionsInHtml[j];
+                    int fieldPosition = anchorEntry.positionsInHtml[j];
                     src = anchorEntry.position.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     for (k = 0; k < src.Length; k++)
                     {
-                        _htmlStringBuffer[(num7 + 10) - src.Length + k] = src[k];
+                        _htmlStringBuffer[(fieldPosition + 10) - src.Length + k] = src[k];
                     }
                 }
             }
@@ -291,31 +290,31 @@ namespace com.selvano.common.filesystem
             _html = null;
             pdbFactory.deletePDB(pBookFileName);
             // The database name is cut to at most 27 characters, with ':' replaced by '_'.
-            string str4 = pName.Substring(0, Math.Min(0x1b, pName.Length)).Replace(':', '_');
-            _rwPdb = new ReadWritePDB(pdbFactory, pBookFileName, str4, "BOOK", null);
-            int num5 = _htmlBytes.Length;
+            string databaseName = pName.Substring(0, Math.Min(0x1b, pName.Length)).Replace(':', '_');
+            _rwPdb = new ReadWritePDB(pdbFactory, pBookFileName, databaseName, "BOOK", null);
+            int htmlLength = _htmlBytes.Length;
             // The header is 0xe0 (224) fixed bytes followed by the title, one byte per character.
             // A 10-character name gives 234.
             int size = 0xe0 + pName.Length;
             short pNbRecord = 1;
             // The text length is counted in UTF-8 bytes, as the text records hold it.
-            int pMobiLength = num5;
+            int pMobiLength = htmlLength;
             // Rounds up to whole 4096-byte records. For 10000 bytes, 10000/4096 = 2 with 1808 left
             // over, so there are 3 records.
-            short pHtmlRecNum = (short)(num5 / 0x1000);
-            if ((num5 - (pHtmlRecNum * 0x1000)) > 0)
+            short pHtmlRecNum = (short)(htmlLength / RECORD_SIZE);
+            if ((htmlLength - (pHtmlRecNum * RECORD_SIZE)) > 0)
             {
                 pHtmlRecNum = (short)(pHtmlRecNum + 1);
             }
             // The record count and size are 16-bit fields. The count goes past short range above
             // about 134 MB of text.
-            short pHtmlRecSize = (short)Math.Min(num5, 0x1000);
+            short pHtmlRecSize = (short)Math.Min(htmlLength, RECORD_SIZE);
             // Written where the text's encryption is read; 0 is none.
             short pCompression = 0;
             // These four bytes read "MOBI" in ASCII.
             int pMobiSignature = 0x4d4f4249;
             int pMobiHeaderLen = size;
-            int pBookType = 2;
+            int pBookType = BOOKTYPE_BOOK;
             // 0xfde9 is 65001, the UTF-8 code page.
             int pCodepage = 0xfde9;
             int pVersion = 1;
@@ -476,33 +475,34 @@ namespace com.selvano.common.filesystem
 
         private void writeHtml()
         {
-            int num = 0;
+            int start = 0;
             int length = _htmlBytes.Length;
             _blocCount = 0;
-            while (num < length)
+            while (start < length)
             {
-                int num2 = Math.Min(0x1000, length - num);
-                bool flag = false;
+                int blockLength = Math.Min(RECORD_SIZE, length - start);
+                bool foundLead = false;
                 int index = 0;
-                int num4 = -1;
-                while (!flag && (index < 6))
+                int charLength = -1;
+                while (!foundLead && (index < 6))
                 {
                     // Walks back to the lead byte of the last character, so the record ends on
                     // a whole character.
-                    num4 = this.unicodeLength(this._htmlBytes[(num + num2) - 1 - index]);
-                    flag = num4 != 0;
+                    charLength = this.unicodeLength(this._htmlBytes[(start + blockLength) - 1 - index]);
+                    foundLead = charLength != 0;
                     index++;
                 }
                 // The record holds the text up to the end of that character, plus one trailing
                 // zero byte.
-                int recordLength = (num2 + num4) - index;
+                int recordLength = (blockLength + charLength) - index;
                 recordLength++;
                 sbyte[] dst = new sbyte[recordLength];
                 dst[recordLength - 1] = 0;
-                Buffer.BlockCopy(_htmlBytes, num, dst, 0, recordLength - 1);
+                Buffer.BlockCopy(_htmlBytes, start, dst, 0, recordLength - 1);
                 _rwPdb.addRecord(dst);
-                // The next record always starts num2 bytes further on, whatever length was copied.
-                num += num2;
+                // The next record always starts blockLength bytes further on, whatever length was
+                // copied.
+                start += blockLength;
                 _blocCount++;
             }
         }
