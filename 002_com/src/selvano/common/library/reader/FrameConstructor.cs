@@ -109,24 +109,24 @@ namespace com.selvano.common.library.reader
 				}
 				
 				// search corresponding line
-				int l;
+				int lineIndex;
 				Log.logFeature("TABLE_FEATURE", "[getBeginPosition] Y position of the first line of the previous page should be:" + yPreviousPageFirstLine);
-				l = outer_class.layoutedPage.linesInformation.Count - 1;
-				if( l >= 0){
+				lineIndex = outer_class.layoutedPage.linesInformation.Count - 1;
+				if( lineIndex >= 0){
 					// Trailing lines with no height, such as breaks only, are skipped so the
 					// search begins at the last line with content.
-					while(outer_class.layoutedPage.linesInformation[l].getHeight() <= 0 && l>0)
+					while(outer_class.layoutedPage.linesInformation[lineIndex].getHeight() <= 0 && lineIndex>0)
 					{
-						l--;
+						lineIndex--;
 					}
 					
 					int firstIndexLastRenderedLine = -1;
 					haveTableBeenFound = false;
 
-					i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
-					if(l > 0)
+					i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
+					if(lineIndex > 0)
 					{
-						firstIndexLastRenderedLine = outer_class.layoutedPage.linesInformation[l-1].getNextLineFirstElementIndex();
+						firstIndexLastRenderedLine = outer_class.layoutedPage.linesInformation[lineIndex-1].getNextLineFirstElementIndex();
 					}else{
 						firstIndexLastRenderedLine = i;
 					}
@@ -160,25 +160,25 @@ namespace com.selvano.common.library.reader
 				int previousPageTableYLine = 0;
 				// The last regular line belongs to the current page, so its height plus spacing is
 				// added to the distance already covered.
-				if(!haveTableBeenFound && l > 0)
+				if(!haveTableBeenFound && lineIndex > 0)
 				{
-					previousPageTableYLine = previousPageTableYLine + (outer_class.layoutedPage.linesInformation[l].getHeight() + outer_class.getLineSpacing());
-					l--;
+					previousPageTableYLine = previousPageTableYLine + (outer_class.layoutedPage.linesInformation[lineIndex].getHeight() + outer_class.getLineSpacing());
+					lineIndex--;
 				}
 
-				Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[l].getY() < 0), "y of a line < 0, must not be !");
+				Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[lineIndex].getY() < 0), "y of a line < 0, must not be !");
 				// Lines are walked back while they still lie inside the previous page's span. Each
 				// one adds its height plus spacing to previousPageTableYLine.
-				while(outer_class.layoutedPage.linesInformation[l].getY() >= yPreviousPageFirstLine && l > 0)
+				while(outer_class.layoutedPage.linesInformation[lineIndex].getY() >= yPreviousPageFirstLine && lineIndex > 0)
 				{
-					previousPageTableYLine = previousPageTableYLine + (outer_class.layoutedPage.linesInformation[l].getHeight() + outer_class.getLineSpacing());
-					l--;
-					Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[l].getY() < 0), "y of a line < 0, must not be !");
+					previousPageTableYLine = previousPageTableYLine + (outer_class.layoutedPage.linesInformation[lineIndex].getHeight() + outer_class.getLineSpacing());
+					lineIndex--;
+					Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[lineIndex].getY() < 0), "y of a line < 0, must not be !");
 				}
-				i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
-				if(l>0)
+				i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
+				if(lineIndex>0)
 				{
-					for(int m = outer_class.layoutedPage.linesInformation[l-1].getNextLineFirstElementIndex() ; m <= i ; m++)
+					for(int m = outer_class.layoutedPage.linesInformation[lineIndex-1].getNextLineFirstElementIndex() ; m <= i ; m++)
 					{
 						if(outer_class.layoutedPageObjects[m].isTableElement())
 						{
@@ -195,20 +195,20 @@ namespace com.selvano.common.library.reader
 								// first row. The previous page is searched before the table.
 								if(pageBeginPosition >= tableAbsoluteStartPos && pageBeginPosition < tableFirstElementPosition)
 								{
-									if(l>0)
+									if(lineIndex>0)
 									{
-										l--;
-										i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
+										lineIndex--;
+										i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
 										// Lines are skipped while their last element still belongs
 										// to the table.
-										while(outer_class.layoutedPageObjects[i].getLastSubElementBookPosition() >= tableAbsoluteStartPos && l>0)
+										while(outer_class.layoutedPageObjects[i].getLastSubElementBookPosition() >= tableAbsoluteStartPos && lineIndex>0)
 										{
-											l--;
-											Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[l].getY() < 0), "y of a line < 0, must not be !");
-											i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
+											lineIndex--;
+											Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[lineIndex].getY() < 0), "y of a line < 0, must not be !");
+											i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
 										}
 									}
-									Log.logFeature("TABLE_FEATURE", "[getBeginPosition] The current page position is between the table absolute position and the table first element position. The previous line is regular, index:"+l);
+									Log.logFeature("TABLE_FEATURE", "[getBeginPosition] The current page position is between the table absolute position and the table first element position. The previous line is regular, index:"+lineIndex);
 									continue;
 								}else if (pageBeginPosition >= tableFirstElementPosition)
 								{
@@ -276,40 +276,40 @@ namespace com.selvano.common.library.reader
 											Log.logFeature("TABLE_FEATURE", "[getBeginPosition] A part of the table is already displayed but the previous line search should continue outside the table before the table");
 											// The table does not fill the previous page, so the
 											// search continues above the table.
-											while(outer_class.layoutedPage.linesInformation[l].getY() + offsetRespectedLastTable >= yPreviousPageFirstLine && l>0)
+											while(outer_class.layoutedPage.linesInformation[lineIndex].getY() + offsetRespectedLastTable >= yPreviousPageFirstLine && lineIndex>0)
 											{
-												l--;
-												Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[l].getY() < 0), "y of a line < 0, must not be !");
+												lineIndex--;
+												Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[lineIndex].getY() < 0), "y of a line < 0, must not be !");
 											}
-											i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
+											i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
 											Log.logFeature("TABLE_FEATURE", "[getBeginPosition] A part of the table is already displayed but the previous page first line isn't a table line");
 											continue;
 										}
 									}else{
 										
-										if(l>0)
+										if(lineIndex>0)
 										{
-											l--;
-											i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
-											while(outer_class.layoutedPageObjects[i].getLastSubElementBookPosition() >= tableAbsoluteStartPos && l>0)
+											lineIndex--;
+											i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
+											while(outer_class.layoutedPageObjects[i].getLastSubElementBookPosition() >= tableAbsoluteStartPos && lineIndex>0)
 											{
-												l--;
-												Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[l].getY() < 0), "y of a line < 0, must not be !");
-												i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
+												lineIndex--;
+												Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[lineIndex].getY() < 0), "y of a line < 0, must not be !");
+												i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
 											}
 										}
 
-										Log.logFeature("TABLE_FEATURE", "[getBeginPosition] A part of the table is already displayed and the first table line is the first line of the page. Previous page first line is a regular one index:"+l);
+										Log.logFeature("TABLE_FEATURE", "[getBeginPosition] A part of the table is already displayed and the first table line is the first line of the page. Previous page first line is a regular one index:"+lineIndex);
 										continue;
 									}
 								}else{
-									while(outer_class.layoutedPageObjects[i].getLastSubElementBookPosition() >= tableAbsoluteStartPos && l>0)
+									while(outer_class.layoutedPageObjects[i].getLastSubElementBookPosition() >= tableAbsoluteStartPos && lineIndex>0)
 									{
-										l--;
-										Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[l].getY() < 0), "y of a line < 0, must not be !");
-										i = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;
+										lineIndex--;
+										Log.log(Log.LogLevels.INTERNAL_ERROR, (outer_class.layoutedPage.linesInformation[lineIndex].getY() < 0), "y of a line < 0, must not be !");
+										i = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;
 									}
-									Log.logFeature("TABLE_FEATURE", "[getBeginPosition] The bottom of the table is already displayed. Previous page first line is a regular one index:"+l);
+									Log.logFeature("TABLE_FEATURE", "[getBeginPosition] The bottom of the table is already displayed. Previous page first line is a regular one index:"+lineIndex);
 									continue;
 								}
 								
@@ -319,10 +319,10 @@ namespace com.selvano.common.library.reader
 				}
 				// The search reached the first line. If nothing visible lies above the previous
 				// page start, that page starts at the beginning of this page's elements.
-				if(l == 0 && outer_class.layoutedPage.linesInformation[l].getY() >= yPreviousPageFirstLine)
+				if(lineIndex == 0 && outer_class.layoutedPage.linesInformation[lineIndex].getY() >= yPreviousPageFirstLine)
 				{
 					bool noPreviousPageLine = true;
-					for(int k = outer_class.layoutedPage.linesInformation[l].getNextLineFirstElementIndex() - 1;k >= 0;k--) {
+					for(int k = outer_class.layoutedPage.linesInformation[lineIndex].getNextLineFirstElementIndex() - 1;k >= 0;k--) {
 						
 						if(outer_class.layoutedPageObjects[k].getY() < yPreviousPageFirstLine && !outer_class.layoutedPageObjects[k].isBreakElement())
 						{
@@ -355,7 +355,7 @@ namespace com.selvano.common.library.reader
 						previousPageElementPosition = outer_class.layoutedPageObjects[i].getLastSubElementBookPosition();
 					}
 				}
-				Log.logFeature("TABLE_FEATURE", "[getBeginPosition] The Previous page first line is a regular line. Line found:"+l+", the previous page position:"+previousPageElementPosition+" and the element index:"+i);
+				Log.logFeature("TABLE_FEATURE", "[getBeginPosition] The Previous page first line is a regular line. Line found:"+lineIndex+", the previous page position:"+previousPageElementPosition+" and the element index:"+i);
 				pageBeginPositionAndYOffset.position = previousPageElementPosition;
 				pageBeginPositionAndYOffset.yOffset = 0;
 				return pageBeginPositionAndYOffset;
@@ -1455,14 +1455,14 @@ namespace com.selvano.common.library.reader
         private int getNaturalHyphenationPosition(WordElement element)
         {
             int selectionIndex = -1;
-            string str = element.ToString();
-            int selectionIndex2 = -1;
+            string word = element.ToString();
+            int hyphenIndex = -1;
             // Returns the index just after the first '-', so an existing hyphen is preferred as
             // the split point. For example, "well-known" gives 5. Without a '-' the result is -1.
-            selectionIndex2 = str.IndexOf("-", StringComparison.Ordinal);
-            if (selectionIndex2 > -1)
+            hyphenIndex = word.IndexOf("-", StringComparison.Ordinal);
+            if (hyphenIndex > -1)
             {
-                selectionIndex = selectionIndex2 + 1;
+                selectionIndex = hyphenIndex + 1;
             }
             return selectionIndex;
         }
