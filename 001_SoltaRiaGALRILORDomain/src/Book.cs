@@ -418,7 +418,7 @@ namespace SoltaRia.GALRILOR.Domain
         /// </summary>
         public string AuthorsToString(int count)
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder names = new StringBuilder();
             int cnt = count;
             if (this.Authors.Count < cnt)
                 cnt = this.Authors.Count;
@@ -428,14 +428,14 @@ namespace SoltaRia.GALRILOR.Domain
                 {
                     var value = this.Authors.ToArray()[i].Name;
                     string[] splitName = value.Split(',');
-                    if (str.Length != 0)
-                        str.Append(", ");
-                    str.Append(splitName.Length > 1
+                    if (names.Length != 0)
+                        names.Append(", ");
+                    names.Append(splitName.Length > 1
                                    ? string.Format("{0} {1}", splitName[1].Trim(), splitName[0].Trim())
                                    : value.Trim());
                 }
             }
-            return str.ToString();
+            return names.ToString();
           
         }
 
@@ -446,9 +446,9 @@ namespace SoltaRia.GALRILOR.Domain
         {
             get
             {
-                var list = Authors.ToList();
-                if (list.Any())
-                    return list.FirstOrDefault().Name;
+                var authors = Authors.ToList();
+                if (authors.Any())
+                    return authors.FirstOrDefault().Name;
                 return string.Empty;
             }
         }
@@ -477,12 +477,12 @@ namespace SoltaRia.GALRILOR.Domain
 
         public string GenresToString()
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder names = new StringBuilder();
             foreach (Genre genre in this.Genres)
             {
-                str.Append(str.Length == 0 ? genre.Name : String.Format(", {0}", genre.Name));
+                names.Append(names.Length == 0 ? genre.Name : String.Format(", {0}", genre.Name));
             }
-            return str.ToString();
+            return names.ToString();
         }
 
         /// <summary>
@@ -518,15 +518,15 @@ namespace SoltaRia.GALRILOR.Domain
 
         public string TagsToString()
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder names = new StringBuilder();
             foreach (Tag tag in this.Tags)
             {
-                if (str.Length == 0)
-                    str.Append(tag.Name);
+                if (names.Length == 0)
+                    names.Append(tag.Name);
                 else
-                    str.Append(String.Format(", {0}", tag.Name));
+                    names.Append(String.Format(", {0}", tag.Name));
             }
-            return str.ToString();
+            return names.ToString();
         }
 
         public string TagsLine
@@ -594,8 +594,7 @@ namespace SoltaRia.GALRILOR.Domain
                     w = Math.Round((this.Width.Value/100), 1);
                 if(this.Height.HasValue)
                     h = Math.Round((this.Height.Value/100), 1);
-                string dimension = string.Format(Strings.FormatDimension, w, h, l);
-                return dimension;
+                return string.Format(Strings.FormatDimension, w, h, l);
             }
         }
 
