@@ -42,9 +42,9 @@ namespace com.amazon.foundation.Internal.performance {
             // gets 0, the next new one 1, and a repeat returns its existing tag.
             lock (typeof(StringMeasurementTagFormatter)) {
                 int     tag = -1;
-                Object  obj = stringToTag.get (str);
-                if (obj != null) {
-                    tag = (int)obj;
+                Object  existingTag = stringToTag.get (str);
+                if (existingTag != null) {
+                    tag = (int)existingTag;
                 }
                 if (tag == -1) {
                     tag = tagToString.size ();
