@@ -24,32 +24,31 @@ namespace com.amazon.topaz.Internal {
                     throw new System.InvalidCastException();
                 } else {
                     Anchor other = (Anchor)a;
-                    int result = this.compareTo(other.page, other.id);
-                    return result;
+                    return this.compareTo(other.page, other.id);
                 }
             }
         }
 
-        public int compareTo(int page_0, int id_1) {
+        public int compareTo(int otherPage, int otherId) {
             // When either id is 0 the comparison falls back to page. Because of this, mixed
             // comparisons need not be transitive: (1,5) < (2,0) < (3,3) while (3,3) < (1,5).
-            if (this.id != 0 && id_1 != 0) {
-                if (this.id < id_1) {
+            if (this.id != 0 && otherId != 0) {
+                if (this.id < otherId) {
                     return -1;
                 }
 
-                if (this.id > id_1) {
+                if (this.id > otherId) {
                     return 1;
                 }
 
                 return 0;
             }
 
-            if (this.page < page_0) {
+            if (this.page < otherPage) {
                 return -1;
             }
 
-            if (this.page > page_0) {
+            if (this.page > otherPage) {
                 return 1;
             }
 
