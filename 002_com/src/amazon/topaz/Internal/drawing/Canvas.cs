@@ -81,20 +81,20 @@ namespace com.amazon.topaz.Internal.drawing
             // DPI. Negative coordinates are moved down by bookDPI - 1 first, so the division
             // rounds toward negative infinity instead of toward zero. For example, -1 with a DPI
             // of 100 gives -1, not 0.
-            Rectangle obj = new Rectangle(src);
-            obj = RectangleUtils.shiftLeft(RectangleUtils.multiply(obj, zoomFactor_.getScreenDPI()), coordShift_);
+            Rectangle zoomed = new Rectangle(src);
+            zoomed = RectangleUtils.shiftLeft(RectangleUtils.multiply(zoomed, zoomFactor_.getScreenDPI()), coordShift_);
             int bookDPI = zoomFactor_.getBookDPI();
 
-            if (obj.x < 0)
+            if (zoomed.x < 0)
             {
-                obj.x -= bookDPI - 1;
+                zoomed.x -= bookDPI - 1;
             }
 
-            if (obj.y < 0)
+            if (zoomed.y < 0)
             {
-                obj.y -= bookDPI - 1;
+                zoomed.y -= bookDPI - 1;
             }
-            return RectangleUtils.divide(obj, bookDPI);
+            return RectangleUtils.divide(zoomed, bookDPI);
         }
         /// <summary>
         /// Returns the current background color of this canvas.
