@@ -111,14 +111,14 @@ namespace com.amazon.topaz.Internal.drawing
 		/// <summary>
 		/// Pads to two hex digits, so 10 becomes "0a". Values 0..255 are expected.
 		/// </summary>
-		private static string intToZeroPaddedHex(int num)
+		private static string intToZeroPaddedHex(int value)
 			{
-			string str = Convert.ToString(num, 16);
-			if (str.Length == 1)
+			string hex = Convert.ToString(value, 16);
+			if (hex.Length == 1)
 				{
-				str = "0" + str;
+				hex = "0" + hex;
 				}
-			return str;
+			return hex;
 			}
 
 		public override void invert(Color color, Rectangle target)
