@@ -42,18 +42,18 @@ namespace com.amazon.topaz.Internal.drawing
             {
                 throw new InvalidContourException("Number of points doesn't match contour lengths");
             }
-            int num = 0;
+            int contourStart = 0;
             for (int i = contourOffset; i < (contourOffset + numContours); i++)
             {
-                int num3 = contourEnds[i];
-                int num4 = (num3 - num) + 1;
+                int contourEnd = contourEnds[i];
+                int pointCount = (contourEnd - contourStart) + 1;
                 // Each contour must have a point count divisible by 3. Ends 5 and 11 give 6 points
                 // each.
-                if ((num4 % 3) != 0)
+                if ((pointCount % 3) != 0)
                 {
                     throw new InvalidContourException("Expected all-bezier segments");
                 }
-                num = num3 + 1;
+                contourStart = contourEnd + 1;
             }
             this.freeTypeRaster = freeTypeRaster;
             // Without copying, the caller's arrays are shared and must not change while this image
@@ -120,10 +120,10 @@ namespace com.amazon.topaz.Internal.drawing
                 FreeType.TRaster freeTypeRaster = this.freeTypeRaster;
                 freeTypeRaster.reset();
                 FreeType.FT_Outline outline = freeTypeRaster.getOutline();
-                outline.setOutline(this.xCoords, this.yCoords, this.coordOffset, this.numCoords, this.contourEnds, this.contourOffset, this.numContours, this._bounds, pos, 2);
+                outline.setOutline(this.xCoords, this.yCoords, this.coordOffset, this.numCoords, this.contourEnds, this.contourOffset, this.numContours, this._bounds, pos, FreeType.FT_OUTLINE_EVEN_ODD_FILL);
                 FreeType.TRaster.Params blankParams = freeTypeRaster.getBlankParams();
                 blankParams.source = outline;
-                blankParams.flags = 11;
+                blankParams.flags = FreeType.FT_RASTER_FLAG_AA | FreeType.FT_RASTER_FLAG_DIRECT | FreeType.FT_RASTER_FLAG_CLIP;
                 renderer.setGraphics(graphics);
                 blankParams.renderer = renderer;
                 blankParams.cacheID = this.id;
