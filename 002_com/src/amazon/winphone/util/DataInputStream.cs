@@ -57,15 +57,15 @@ namespace com.amazon.winphone.util
                 throw new ArgumentOutOfRangeException("DataInputStream");
             }
 
-            long num = 0L;
+            long value = 0L;
             for (int i = 0; i < byteCount; i++)
             {
-                num = num << 8;
-                num = num | ((byte)buffer[i]);
+                value = value << 8;
+                value = value | ((byte)buffer[i]);
             }
-            int num3 = (8 - byteCount) * 8;
-            num = num << num3;
-            return num >> num3;
+            int unusedBits = (8 - byteCount) * 8;
+            value = value << unusedBits;
+            return value >> unusedBits;
         }
 
         public void Dispose()
@@ -138,9 +138,9 @@ namespace com.amazon.winphone.util
             {
                 readFromStream(delegate()
                     {
-                        int num = this.inputStream.Read((byte[])(object)buffer, offset, bytesToRead);
-                        bytesRead += num;
-                        if (num == 0)
+                        int count = this.inputStream.Read((byte[])(object)buffer, offset, bytesToRead);
+                        bytesRead += count;
+                        if (count == 0)
                         {
                             bytesRead = -1;
                         }
@@ -177,12 +177,12 @@ namespace com.amazon.winphone.util
             // Reads until the buffer is full; reaching end of stream first throws.
             while (total < buffer.Length)
             {
-                int num = read(buffer, total, buffer.Length - total);
-                if (num <= 0)
+                int count = read(buffer, total, buffer.Length - total);
+                if (count <= 0)
                 {
                     throw new EndOfStreamException();
                 }
-                total += num;
+                total += count;
             }
         }
 
