@@ -80,19 +80,18 @@ namespace com.amazon.foundation.Internal.parser.xml
             {
                 return false;
             }
-            SAXDescriberNode num1 = null;
-            num1 = currentNode.getChild(name);
+            SAXDescriberNode child = currentNode.getChild(name);
             // getNewChild returning null means the element is not allowed here, which makes
             // startElement fail.
-            if (num1 == null)
+            if (child == null)
             {
-                num1 = currentNode.getNewChild();
-                if (num1 != null)
+                child = currentNode.getNewChild();
+                if (child != null)
                 {
-                    num1.setName(name);
+                    child.setName(name);
                 }
             }
-            currentNode = num1;
+            currentNode = child;
             if (currentNode == null)
             {
                 return false;
@@ -101,9 +100,9 @@ namespace com.amazon.foundation.Internal.parser.xml
             // attributes-processed callback.
             currentNode.callTagCallback((int) SAXDescriberNode.TagCallbackType.START_TAG_CALLBACK);
             currentNode.callTagNameMapping();
-            for (var num2 = 0; num2 < attributes.get_length(); num2++)
+            for (var i = 0; i < attributes.get_length(); i++)
             {
-                currentNode.setAttributeValue(attributes.get_name(num2), attributes.get_value(num2));
+                currentNode.setAttributeValue(attributes.get_name(i), attributes.get_value(i));
             }
             currentNode.callTagCallback((int) SAXDescriberNode.TagCallbackType.ATTRIBUTES_PROCESSED_CALLBACK);
             return true;
