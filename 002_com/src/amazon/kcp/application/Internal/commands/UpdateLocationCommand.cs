@@ -61,17 +61,17 @@ namespace com.amazon.kcp.application.Internal.commands
 			}
 			else
 			{
-				// If the book is no longer in the local library, flag stays true and the command
+				// If the book is no longer in the local library, succeeded stays true and the command
 				// ends with no error.
 				ILocalBookItem localBookItem = localLibrary.getBook(bookInfo.getAsin(), false);
-				bool flag = true;
+				bool succeeded = true;
 				if (localBookItem != null)
 				{
 					// Sets the error when the local book rejects the server position.
-					flag = localBookItem.updateServerLastPageRead(model.getPosition(), null, 0, model.getMessage());
+					succeeded = localBookItem.updateServerLastPageRead(model.getPosition(), null, 0, model.getMessage());
 					localBookItem.proposeFurthestReadLocation(0);
 				}
-				setError(!flag);
+				setError(!succeeded);
 			}
 			// kill runs on both paths, so every request ends the command exactly once.
 			kill();
