@@ -45,7 +45,7 @@ namespace com.amazon.kcp.library.models.Internal
 
         public virtual int buildBooks(List<string> fileNamePaths, List<ILocalBookItem> builtBookList)
         {
-            int num = 0;
+            int builtCount = 0;
             // Walks backwards so RemoveAt(i) does not shift the indices still to visit; built
             // items are therefore added in reverse path order.
             for (int i = fileNamePaths.Count - 1; i >= 0; i--)
@@ -57,11 +57,11 @@ namespace com.amazon.kcp.library.models.Internal
                     // Paths that built are removed, leaving fileNamePaths holding only the files
                     // that failed, for another builder to try.
                     fileNamePaths.RemoveAt(i);
-                    num++;
+                    builtCount++;
                 }
             }
             // Count of books added to builtBookList, which equals how many paths were removed.
-            return num;
+            return builtCount;
         }
 
         public virtual ILocalBookItem buildCachedBook(string fileName)
@@ -78,9 +78,9 @@ namespace com.amazon.kcp.library.models.Internal
                 Log.log(Log.WARNING, exception.Message, exception);
                 return null;
             }
-            catch (System.IO.IOException exception2)
+            catch (System.IO.IOException exception)
             {
-                Log.log(Log.WARNING, exception2.Message, exception2);
+                Log.log(Log.WARNING, exception.Message, exception);
                 return null;
             }
         }
