@@ -78,20 +78,20 @@ namespace com.amazon.kcp.library.models.Internal
 
                         // authors
                         WriteToStream(outputStream, "<authors>");
-                        for (int index2 = 0; index2 < list[index].getAuthors().Count; index2++)
+                        for (int authorIndex = 0; authorIndex < list[index].getAuthors().Count; authorIndex++)
                         {
                             WriteToStream(outputStream, "<author>" +
-                                    TernaryTree.html_entities_encode(list[index].getAuthors()[index2]) + "</author>");
+                                    TernaryTree.html_entities_encode(list[index].getAuthors()[authorIndex]) + "</author>");
                         }
                         WriteToStream(outputStream, "</authors>");
 
                         // publishers
                         WriteToStream(outputStream, "<publishers>");
-                        for (int index2 = 0; index2 < list[index].getPublishers().Count; index2++)
+                        for (int publisherIndex = 0; publisherIndex < list[index].getPublishers().Count; publisherIndex++)
                         {
                             taskControl.Yield();
                             WriteToStream(outputStream, "<publisher>" +
-                                    TernaryTree.html_entities_encode(list[index].getPublishers()[index2]) + "</publisher>");
+                                    TernaryTree.html_entities_encode(list[index].getPublishers()[publisherIndex]) + "</publisher>");
                         }
                         WriteToStream(outputStream, "</publishers>");
 
