@@ -212,8 +212,8 @@ namespace com.amazon.kcp.library.models.Internal
             Log.logAssert(shouldHandleTodoItem(item));
             for (int i = 0; i < downloadBooks.Count; i++)
             {
-                IDownloadBookItem itemFromTime = downloadBooks[i];
-                if (((itemFromTime.getAsin() == item.getKey())) && itemFromTime.isSample() == isSample(item))
+                IDownloadBookItem downloadBook = downloadBooks[i];
+                if (((downloadBook.getAsin() == item.getKey())) && downloadBook.isSample() == isSample(item))
                 {
                     return i;
                 }
@@ -420,24 +420,24 @@ namespace com.amazon.kcp.library.models.Internal
             {
                 // Deletes match on key alone and ignore case and the sample flag. Only the first
                 // match is removed.
-                int item2Index = -1;
+                int matchIndex = -1;
                 for (int i = 0; i < downloadBooks.Count; i++)
                 {
-                    IDownloadBookItem compare = downloadBooks[i];
-                    if (compare.getAsin().Equals(item.getKey(), StringComparison.CurrentCultureIgnoreCase))
+                    IDownloadBookItem candidate = downloadBooks[i];
+                    if (candidate.getAsin().Equals(item.getKey(), StringComparison.CurrentCultureIgnoreCase))
                     {
-                        item2Index = i;
+                        matchIndex = i;
                         break;
                     }
                 }
-                if (item2Index >= 0)
+                if (matchIndex >= 0)
                 {
                     // The state is set before the before-removed event so listeners still see the
                     // entry, now cancelled, at that index.
-                    downloadBooks[item2Index].setDownloadState(DownloadState.CANCELLED);
-                    downloadBeforeRemovedEvent.notifyListeners(item2Index);
-                    downloadBooks.RemoveAt(item2Index);
-                    downloadAfterRemovedEvent.notifyListeners(item2Index);
+                    downloadBooks[matchIndex].setDownloadState(DownloadState.CANCELLED);
+                    downloadBeforeRemovedEvent.notifyListeners(matchIndex);
+                    downloadBooks.RemoveAt(matchIndex);
+                    downloadAfterRemovedEvent.notifyListeners(matchIndex);
                 }
             }
         }
@@ -723,13 +723,13 @@ namespace com.amazon.kcp.library.models.Internal
 
 
                default:
-                    long val1 = o1.book.getDate();
-                    long val2 = o2.book.getDate();
-                    if (val1 == val2) 
+                    long date1 = o1.book.getDate();
+                    long date2 = o2.book.getDate();
+                    if (date1 == date2) 
                     {
                         return 0;
                     } 
-                    else if (val1 > val2) 
+                    else if (date1 > date2) 
                     {
                         // Larger dates come first, giving a descending, newest-first order.
                         return -1;
