@@ -34,20 +34,20 @@ namespace com.amazon.kcp.application.models.Internal
 			public static readonly Action UPDATE_LAST_PAGE_READ = new Action("UPD_LPRD");
             public static readonly Action UPLOAD = new Action("UPLOAD");
 
-			private string s;
+			private string code;
 
             /// <summary>
             /// Protected internal, so only this assembly or subclasses can add codes. Outside code
             /// gets the shared instances.
             /// </summary>
-            protected internal Action(string s)
+            protected internal Action(string code)
 			{
-				this.s = s;
+				this.code = code;
 			}
 
 			public override string ToString()
 			{
-				return s;
+				return code;
 			}
         }
 
@@ -72,16 +72,16 @@ namespace com.amazon.kcp.application.models.Internal
 			public static readonly Type WATERMARKS_SNAPSHOT = new Type("SNAP");
 
 
-            private string s;
+            private string code;
 
-            public Type(string s)
+            public Type(string code)
 			{
-				this.s = s;
+				this.code = code;
 			}
 
 			public override string ToString()
 			{
-				return s;
+				return code;
 			}
         }
 
@@ -644,17 +644,17 @@ namespace com.amazon.kcp.application.models.Internal
 		/// <remarks>
 		/// <para>Sets the value of the item.</para>
 		/// </remarks>
-		/// <param name="value_ren">Value to set.</param>
-		public void setValue(string value_ren)
+		/// <param name="value">Value to set.</param>
+		public void setValue(string value)
 		{
             // Null is normalised to "", so getValue returns "" rather than null after a set.
-            if (value_ren == null)
+            if (value == null)
             {
-                value_ren = "";
+                value = "";
             }
-            if (string.CompareOrdinal(this.value_ren, value_ren) != 0)
+            if (string.CompareOrdinal(this.value_ren, value) != 0)
             {
-                this.value_ren = value_ren;
+                this.value_ren = value;
                 changeEvent.notifyListeners();
 			}
 		}
