@@ -45,13 +45,13 @@ namespace com.amazon.kcp.reader.models.Internal
 
 			public virtual int selectAt(int x, int y, int margin)
 			{
-				int num = outerNavigator.bookViewManager.objectSelection.selectAt(x, y, margin, visual: true);
+				int hitIndex = outerNavigator.bookViewManager.objectSelection.selectAt(x, y, margin, visual: true);
 				// -1 means nothing was hit, and then listeners are not notified.
-				if (-1 != num)
+				if (-1 != hitIndex)
 				{
 					outerNavigator.changedEvent.notifyListeners();
 				}
-				return num;
+				return hitIndex;
 			}
 
 			public virtual bool selectNext()
@@ -110,12 +110,12 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public virtual bool back()
 		{
-			bool flag = bookViewManager.navigator.back();
-			if (flag)
+			bool wentBack = bookViewManager.navigator.back();
+			if (wentBack)
 			{
 				changedEvent.notifyListeners();
 			}
-			return flag;
+			return wentBack;
 		}
 
 		public virtual int getBookLastPeldatraUserLocation()
@@ -279,11 +279,11 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public virtual bool proposeFurthestReadLocation(ServerLastPageReadDesc lastPageRead)
 		{
-			int num = bookViewManager.getCurrentBook().getMaxPosition();
-			int num2 = getCurrentPageLastPosition();
+			int maxPosition = bookViewManager.getCurrentBook().getMaxPosition();
+			int currentPageLastPosition = getCurrentPageLastPosition();
 			// The same bound check as the other navigator, with the book's max position as the
 			// upper limit.
-			return lastPageRead.position > num2 && lastPageRead.position <= num;
+			return lastPageRead.position > currentPageLastPosition && lastPageRead.position <= maxPosition;
 		}
 	}
 }
