@@ -63,9 +63,9 @@ namespace com.amazon.kcp.reader.models.Internal
 			{
 				Log.log(Log.ERROR, "Topaz problem with last user location", e);
 			}
-			catch (IOException e2)
+			catch (IOException e)
 			{
-				Log.log(Log.ERROR, "Problem reading last location", e2);
+				Log.log(Log.ERROR, "Problem reading last location", e);
 			}
 			return result;
 		}
@@ -82,21 +82,21 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public int getCurrentPageLastPosition()
 		{
-			TPZBookState tPZBookState = (TPZBookState)worker.getState();
-			int num = tPZBookState.getCurrentPage().pageEndPosID;
+			TPZBookState state = (TPZBookState)worker.getState();
+			int pageLastPosition = state.getCurrentPage().pageEndPosID;
 			// A page end of -1 falls back to the current position, so callers always get a usable
 			// position.
-			if (num == -1)
+			if (pageLastPosition == -1)
 			{
-				num = getPosition();
+				pageLastPosition = getPosition();
 			}
-			return num;
+			return pageLastPosition;
 		}
 
 		public int getFirstWordsLastPosition()
 		{
-			TPZBookState tPZBookState = (TPZBookState)worker.getState();
-			return tPZBookState.getCurrentPage().firstWordsEndPosID;
+			TPZBookState state = (TPZBookState)worker.getState();
+			return state.getCurrentPage().firstWordsEndPosID;
 		}
 
 		public int getLastPageNumber()
@@ -131,26 +131,26 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public int getProgress()
 		{
-			int num = 0;
+			int progress = 0;
 			try
 			{
 				// Progress is the page's last position as a percentage of the last position, e.g.
 				// 250 of 1000 gives 25. Failures log and give 0.
-				int num2 = book.lastID() - 1;
+				int lastPosition = book.lastID() - 1;
 				int currentPageLastPosition = getCurrentPageLastPosition();
 				// Positions are cast to float first so integer division does not truncate the
 				// ratio to 0.
-				return (int)((float)currentPageLastPosition / (float)num2 * 100f);
+				return (int)((float)currentPageLastPosition / (float)lastPosition * 100f);
 			}
 			catch (TopazException e)
 			{
 				Log.log(Log.ERROR, "Error from Topaz while getting progress", e);
 			}
-			catch (IOException e2)
+			catch (IOException e)
 			{
-				Log.log(Log.ERROR, "Error while getting Progress", e2);
+				Log.log(Log.ERROR, "Error while getting Progress", e);
 			}
-			return num;
+			return progress;
 		}
 
 		public void gotoPeldatraUserLocation(int location)
@@ -217,20 +217,20 @@ namespace com.amazon.kcp.reader.models.Internal
 			}
 			try
 			{
-				TPZBookState tPZBookState = (TPZBookState)worker.getState();
-				int pageEndPosID = tPZBookState.getCurrentPage().pageEndPosID;
-				int num = book.lastID();
+				TPZBookState state = (TPZBookState)worker.getState();
+				int pageEndPosID = state.getCurrentPage().pageEndPosID;
+				int lastId = book.lastID();
 				// True while the page ends before the last position, lastID() - 1.
-				return pageEndPosID < num - 1;
+				return pageEndPosID < lastId - 1;
 			}
 			catch (IOException e)
 			{
 				Log.log(Log.ERROR, "Error reading next available page", e);
 				return false;
 			}
-			catch (TopazException e2)
+			catch (TopazException e)
 			{
-				Log.log(Log.ERROR, "Error from topaz about next available page", e2);
+				Log.log(Log.ERROR, "Error from topaz about next available page", e);
 				return false;
 			}
 		}
@@ -271,23 +271,23 @@ namespace com.amazon.kcp.reader.models.Internal
 		{
 			// If the last position cannot be read, the upper bound stays at int.MaxValue and only
 			// the lower bound applies.
-			int num = int.MaxValue;
+			int lastPosition = int.MaxValue;
 			try
 			{
-				num = getBook().lastID() - 1;
+				lastPosition = getBook().lastID() - 1;
 			}
-			catch (TopazException arg)
+			catch (TopazException e)
 			{
-				Log.log(Log.DEBUG, "Got a topaz exception while trying to get the last page read: " + arg);
+				Log.log(Log.DEBUG, "Got a topaz exception while trying to get the last page read: " + e);
 			}
-			catch (IOException arg2)
+			catch (IOException e)
 			{
-				Log.log(Log.DEBUG, "Got IO exception while trying to get the last page read: " + arg2);
+				Log.log(Log.DEBUG, "Got IO exception while trying to get the last page read: " + e);
 			}
-			int num2 = getCurrentPageLastPosition();
+			int currentPageLastPosition = getCurrentPageLastPosition();
 			// A server location is proposed only when it lies beyond the current page and within
 			// the book.
-			return lastPageRead.position > num2 && lastPageRead.position <= num;
+			return lastPageRead.position > currentPageLastPosition && lastPageRead.position <= lastPosition;
 		}
 
 		public void setBookAndWorker(TPZBook book, BookBackgroundWorker worker)
