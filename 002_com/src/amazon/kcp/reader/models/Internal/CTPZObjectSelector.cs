@@ -98,7 +98,7 @@ namespace com.amazon.kcp.reader.models.Internal
 
 		public SelectedPositions getSelectedPositions()
 		{
-			SelectedPositions resultArray = new SelectedPositions();
+			SelectedPositions selectedPositions = new SelectedPositions();
 			// Must run before reading the page lists, so a stale index from an earlier page is
 			// reset to -1 instead of indexing past the end.
 			validateIndices();
@@ -108,20 +108,20 @@ namespace com.amazon.kcp.reader.models.Internal
 			if (currentSelectionType == SELECTION_TYPE_ACTIVE_AREA && selectedActiveAreaIndex != -1)
 			{
 				// The result list (link list) will only contains one link
-				resultArray.selectionType = SELECTION_TYPE_ACTIVE_AREA;
+				selectedPositions.selectionType = SELECTION_TYPE_ACTIVE_AREA;
 				// Flattens every position of every line of the area into one list, so a link that
 				// spans lines is highlighted as a whole.
 				CTPZPage.STopazActiveArea area = (CTPZPage.STopazActiveArea)((TPZBookState)worker.getState()).getCurrentPage().getAllActiveAreas().get(selectedActiveAreaIndex);
 
-				resultArray.typeIndex = area.typeIndex;
+				selectedPositions.typeIndex = area.typeIndex;
 				for (int i = 0; i < area.positions.size(); i++)
 				{
 					for (int j = 0; j < ((ArrayList)area.positions.get(i)).size(); j++)
 					{
-						resultArray.list.add(((CTPZPage.STopazItemPosition)((ArrayList)area.positions.get(i)).get(j)).pos);
+						selectedPositions.list.add(((CTPZPage.STopazItemPosition)((ArrayList)area.positions.get(i)).get(j)).pos);
 					}
 				}
-				return resultArray;
+				return selectedPositions;
 			}
 			else
 			// Ok we are going to check if there are some selected position
@@ -129,16 +129,16 @@ namespace com.amazon.kcp.reader.models.Internal
 			if (currentSelectionType == SELECTION_TYPE_NOTE && selectedNoteIndex != -1)
 			{
 				// The result list (links list) will only contains one link
-				resultArray.selectionType = SELECTION_TYPE_NOTE;
+				selectedPositions.selectionType = SELECTION_TYPE_NOTE;
 				CTPZPage.STopazAnnotationArea area = (CTPZPage.STopazAnnotationArea)((TPZBookState)worker.getState()).getCurrentPage().getAllNotesAreas().get(selectedNoteIndex);
 
-				resultArray.typeIndex = area.typeIndex;
+				selectedPositions.typeIndex = area.typeIndex;
 				for (int i = 0; i < area.areas.size(); i++)
 				{
-					resultArray.list.add(((CTPZPage.STopazItemPosition)area.areas.get(i)).pos);
+					selectedPositions.list.add(((CTPZPage.STopazItemPosition)area.areas.get(i)).pos);
 				}
 			}
-			return resultArray;
+			return selectedPositions;
 		}
 
 		public virtual bool hasSelectableObjects()
@@ -223,14 +223,14 @@ namespace com.amazon.kcp.reader.models.Internal
 		{
 			bool selectSomething = false;
 			bool selectNote = false;
-			CTPZPage page = (CTPZPage)((TPZBookState)worker.getState()).getCurrentPage();
+			CTPZPage page = ((TPZBookState)worker.getState()).getCurrentPage();
 			// Notes win over links when both lie under the point within the margin.
-			int num = page.getNoteArea(x, y, margin);
-			if (num != -1)
+			int hitIndex = page.getNoteArea(x, y, margin);
+			if (hitIndex != -1)
 			{
 				selectSomething = true;
 
-				selectedNoteIndex = num;
+				selectedNoteIndex = hitIndex;
 				currentSelectionType = SELECTION_TYPE_NOTE;
 
 				selectNote = true;
@@ -238,11 +238,11 @@ namespace com.amazon.kcp.reader.models.Internal
 
 			if (!selectSomething)
 			{
-				num = page.getLinkArea(x, y, margin);
+				hitIndex = page.getLinkArea(x, y, margin);
 				{
-					if (num != -1)
+					if (hitIndex != -1)
 					{
-						selectedActiveAreaIndex = num;
+						selectedActiveAreaIndex = hitIndex;
 						currentSelectionType = SELECTION_TYPE_ACTIVE_AREA;
 
 						selectSomething = true;
@@ -549,7 +549,7 @@ namespace com.amazon.kcp.reader.models.Internal
 			CTPZPage page = null;
 			if (worker != null)
 			{
-				page = (CTPZPage)((TPZBookState)worker.getState()).getCurrentPage();
+				page = ((TPZBookState)worker.getState()).getCurrentPage();
 			}
 
 			// Only indices past the end trigger a reset; -1 is left as it is. Either check failing
