@@ -31,16 +31,16 @@ namespace com.amazon.kcp.reader.models.Internal
 			{
 				// Returns 0 when nothing is selected or the action fails, 2 for type 12
 				// selections, and 1 otherwise.
-				if (outerNavigator.bookViewManager.objectSelection.getType() == -1 || !outerNavigator.bookViewManager.objectSelection.performAction())
+				if (outerNavigator.bookViewManager.objectSelection.getType() == BookViewManager.ObjectSelection.UNKNOW || !outerNavigator.bookViewManager.objectSelection.performAction())
 				{
-					return 0;
+					return IObjectSelectorContants.NO_ACTION_PERFORMED;
 				}
 				outerNavigator.changedEvent.notifyListeners();
-				if (outerNavigator.bookViewManager.objectSelection.getType() == 12)
+				if (outerNavigator.bookViewManager.objectSelection.getType() == BookViewManager.ObjectSelection.ANNOTATION)
 				{
-					return 2;
+					return IObjectSelectorContants.ACTION_PERFORMED_NO_REFRESH_REQUIRED;
 				}
-				return 1;
+				return IObjectSelectorContants.ACTION_PERFORMED_REFRESH_REQUIRED;
 			}
 
 			public virtual int selectAt(int x, int y, int margin)
@@ -93,9 +93,9 @@ namespace com.amazon.kcp.reader.models.Internal
 			{
 				// A table counts as wide when table navigation can move in direction 2 or
 				// direction 0.
-				if (!bookViewManager.tableNavigation.canMove(2))
+				if (!bookViewManager.tableNavigation.canMove(BookViewManager.TableNavigation.LEFT))
 				{
-					return bookViewManager.tableNavigation.canMove(0);
+					return bookViewManager.tableNavigation.canMove(BookViewManager.TableNavigation.RIGHT);
 				}
 				return true;
 			}

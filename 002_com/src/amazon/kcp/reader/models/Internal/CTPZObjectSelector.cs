@@ -163,14 +163,14 @@ namespace com.amazon.kcp.reader.models.Internal
 			// note listener was called.
 			if (selectedActiveAreaIndex == -1 && selectedNoteIndex == -1)
 			{
-				return 0;
+				return IObjectSelectorContants.NO_ACTION_PERFORMED;
 			}
 			if (currentSelectionType == SELECTION_TYPE_ACTIVE_AREA)
 			{
 				List allActiveAreas = ((TPZBookState)worker.getState()).getCurrentPage().getAllActiveAreas();
 
 				navigator.executeActiveArea((CTPZPage.STopazActiveArea)allActiveAreas.get(selectedActiveAreaIndex));
-				return 1;
+				return IObjectSelectorContants.ACTION_PERFORMED_REFRESH_REQUIRED;
 			}
 			else
 			if (currentSelectionType == SELECTION_TYPE_NOTE)
@@ -181,13 +181,13 @@ namespace com.amazon.kcp.reader.models.Internal
 				if (annotation != null)
 				{
 					noteSelectionListener.onNoteSelection(annotation);
-					return 2;
+					return IObjectSelectorContants.ACTION_PERFORMED_NO_REFRESH_REQUIRED;
 				}
 				// The note index pointed at no annotation, so the listener is not called and 1 is
 				// still returned.
 				Log.log(Log.ERROR, "Can' find the annotation selected by the user to popup an edit box !");
 			}
-			return 1;
+			return IObjectSelectorContants.ACTION_PERFORMED_REFRESH_REQUIRED;
 		}
 
 		public void reset()
