@@ -87,11 +87,11 @@ namespace com.amazon.kcp.Internal.webservices
 
 		private bool addWebserviceErrorDescription()
 		{
-			bool flag = handler != null;
+			bool succeeded = handler != null;
 
 			if (handler == null)
 			{
-				return flag;
+				return succeeded;
 			}
 
 			// This error tree hangs off a new child of the handler's root, so it sits beside the
@@ -103,183 +103,183 @@ namespace com.amazon.kcp.Internal.webservices
 				return false;
 			}
 
-			// Tag callback 2 fires when the element is done and reports whatever state and
+			// The end-tag callback fires when the element is done and reports whatever state and
 			// substate its children collected.
-			flag = flag && rootNode.setTagCallback(2, new GenericCallback(new EventProviderCallback(delegate
+			succeeded = succeeded && rootNode.setTagCallback(TagCallbackType.TCT_END, new GenericCallback(new EventProviderCallback(delegate
 			{
 				setWebserviceError(state, substate);
 			})));
 
 			rootNode.setName("KindleWebServicesError");
-			// Tag callback 0 clears state and substate, so values from an earlier error element do
-			// not carry into this one.
-			flag = rootNode.setTagCallback(0, new GenericCallback(new EventProviderCallback(delegate
+			// The start-tag callback clears state and substate, so values from an earlier error
+			// element do not carry into this one.
+			succeeded = rootNode.setTagCallback(TagCallbackType.TCT_START, new GenericCallback(new EventProviderCallback(delegate
 			{
 				state = null;
 				substate = null;
 			})));
 
-			SAXDescriberNode nodedevCred = rootNode.getNewChild();
-			if (nodedevCred == null)
+			SAXDescriberNode nodeFileNotFoundError = rootNode.getNewChild();
+			if (nodeFileNotFoundError == null)
 			{
 				return false;
 			}
 
 			// Each error kind pairs a tag-name mapping that stores the element name as state with
 			// an ErrorMessage child whose text becomes substate.
-			flag = flag && nodedevCred.setName("FileNotFoundError") && nodedevCred.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeFileNotFoundError.setName("FileNotFoundError") && nodeFileNotFoundError.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodecustCred = rootNode.getNewChild();
-			if (nodecustCred == null)
+			SAXDescriberNode nodeErrorMessage = rootNode.getNewChild();
+			if (nodeErrorMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodecustCred.setName("ErrorMessage") && nodecustCred.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeErrorMessage.setName("ErrorMessage") && nodeErrorMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeauthFail = rootNode.getNewChild();
-			if (nodeauthFail == null)
+			SAXDescriberNode nodeDeviceAlreadyRegistered = rootNode.getNewChild();
+			if (nodeDeviceAlreadyRegistered == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeauthFail.setName("DeviceAlreadyRegistered") && nodeauthFail.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeDeviceAlreadyRegistered.setName("DeviceAlreadyRegistered") && nodeDeviceAlreadyRegistered.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeAuthFail1 = nodeauthFail.getNewChild();
-			if (nodeAuthFail1 == null)
+			SAXDescriberNode nodeDeviceAlreadyRegisteredMessage = nodeDeviceAlreadyRegistered.getNewChild();
+			if (nodeDeviceAlreadyRegisteredMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeAuthFail1.setName("ErrorMessage") && nodeAuthFail1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeDeviceAlreadyRegisteredMessage.setName("ErrorMessage") && nodeDeviceAlreadyRegisteredMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeDevAlreadyReg = rootNode.getNewChild();
-			if (nodeDevAlreadyReg == null)
+			SAXDescriberNode nodeCredentialsRequired = rootNode.getNewChild();
+			if (nodeCredentialsRequired == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeDevAlreadyReg.setName("CredentialsRequired") && nodeDevAlreadyReg.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeCredentialsRequired.setName("CredentialsRequired") && nodeCredentialsRequired.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeDevAlreadyReg1 = nodeDevAlreadyReg.getNewChild();
-			if (nodeDevAlreadyReg1 == null)
+			SAXDescriberNode nodeCredentialsRequiredMessage = nodeCredentialsRequired.getNewChild();
+			if (nodeCredentialsRequiredMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeDevAlreadyReg1.setName("ErrorMessage") && nodeDevAlreadyReg1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeCredentialsRequiredMessage.setName("ErrorMessage") && nodeCredentialsRequiredMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeAuthError = rootNode.getNewChild();
-			if (nodeAuthError == null)
+			SAXDescriberNode nodeInvalidAsin = rootNode.getNewChild();
+			if (nodeInvalidAsin == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeAuthError.setName("InvalidAsin") && nodeAuthError.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidAsin.setName("InvalidAsin") && nodeInvalidAsin.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeAuthError1 = nodeAuthError.getNewChild();
-			if (nodeAuthError1 == null)
+			SAXDescriberNode nodeInvalidAsinMessage = nodeInvalidAsin.getNewChild();
+			if (nodeInvalidAsinMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeAuthError1.setName("ErrorMessage") && nodeAuthError1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidAsinMessage.setName("ErrorMessage") && nodeInvalidAsinMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeRegistrationError = rootNode.getNewChild();
-			if (nodeRegistrationError == null)
+			SAXDescriberNode nodeInvalidArgument = rootNode.getNewChild();
+			if (nodeInvalidArgument == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeRegistrationError.setName("InvalidArgument") && nodeRegistrationError.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidArgument.setName("InvalidArgument") && nodeInvalidArgument.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeRegistrationError1 = nodeRegistrationError.getNewChild();
-			if (nodeRegistrationError1 == null)
+			SAXDescriberNode nodeInvalidArgumentMessage = nodeInvalidArgument.getNewChild();
+			if (nodeInvalidArgumentMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeRegistrationError1.setName("ErrorMessage") && nodeRegistrationError1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidArgumentMessage.setName("ErrorMessage") && nodeInvalidArgumentMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeDereg = rootNode.getNewChild();
-			if (nodeDereg == null)
+			SAXDescriberNode nodeInvalidOrder = rootNode.getNewChild();
+			if (nodeInvalidOrder == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeDereg.setName("InvalidOrder") && nodeDereg.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidOrder.setName("InvalidOrder") && nodeInvalidOrder.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeDereg1 = nodeDereg.getNewChild();
-			if (nodeDereg1 == null)
+			SAXDescriberNode nodeInvalidOrderMessage = nodeInvalidOrder.getNewChild();
+			if (nodeInvalidOrderMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeDereg1.setName("ErrorMessage") && nodeDereg1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidOrderMessage.setName("ErrorMessage") && nodeInvalidOrderMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeProductList = rootNode.getNewChild();
-			if (nodeProductList == null)
+			SAXDescriberNode nodeInvalidNode = rootNode.getNewChild();
+			if (nodeInvalidNode == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeProductList.setName("InvalidNode") && nodeProductList.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidNode.setName("InvalidNode") && nodeInvalidNode.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeProductList1 = nodeProductList.getNewChild();
-			if (nodeProductList1 == null)
+			SAXDescriberNode nodeInvalidNodeMessage = nodeInvalidNode.getNewChild();
+			if (nodeInvalidNodeMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeProductList1.setName("ErrorMessage") && nodeProductList1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeInvalidNodeMessage.setName("ErrorMessage") && nodeInvalidNodeMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeProduct = rootNode.getNewChild();
-			if (nodeProduct == null)
+			SAXDescriberNode nodeInsufficientFunds = rootNode.getNewChild();
+			if (nodeInsufficientFunds == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeProduct.setName("InsufficientFunds") && nodeProduct.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeInsufficientFunds.setName("InsufficientFunds") && nodeInsufficientFunds.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeProduct1 = nodeProduct.getNewChild();
-			if (nodeProduct1 == null)
+			SAXDescriberNode nodeInsufficientFundsMessage = nodeInsufficientFunds.getNewChild();
+			if (nodeInsufficientFundsMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeProduct1.setName("ErrorMessage") && nodeProduct1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeInsufficientFundsMessage.setName("ErrorMessage") && nodeInsufficientFundsMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeSubscription = rootNode.getNewChild();
-			if (nodeSubscription == null)
+			SAXDescriberNode nodeUnknownError = rootNode.getNewChild();
+			if (nodeUnknownError == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeSubscription.setName("UnknownError") && nodeSubscription.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeUnknownError.setName("UnknownError") && nodeUnknownError.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeSubscription1 = nodeSubscription.getNewChild();
-			if (nodeSubscription1 == null)
+			SAXDescriberNode nodeUnknownErrorMessage = nodeUnknownError.getNewChild();
+			if (nodeUnknownErrorMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeSubscription1.setName("ErrorMessage") && nodeSubscription1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeUnknownErrorMessage.setName("ErrorMessage") && nodeUnknownErrorMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
-			SAXDescriberNode nodeDevNameReg = rootNode.getNewChild();
-			if (nodeDevNameReg == null)
+			SAXDescriberNode nodeDuplicateDeviceName = rootNode.getNewChild();
+			if (nodeDuplicateDeviceName == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeDevNameReg.setName("DuplicateDeviceName") && nodeDevNameReg.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeDuplicateDeviceName.setName("DuplicateDeviceName") && nodeDuplicateDeviceName.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeDevNameReg1 = nodeDevNameReg.getNewChild();
-			if (nodeDevNameReg1 == null)
+			SAXDescriberNode nodeDuplicateDeviceNameMessage = nodeDuplicateDeviceName.getNewChild();
+			if (nodeDuplicateDeviceNameMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeDevNameReg1.setName("ErrorMessage") && nodeDevNameReg1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeDuplicateDeviceNameMessage.setName("ErrorMessage") && nodeDuplicateDeviceNameMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
 			SAXDescriberNode nodeUnBuyError = rootNode.getNewChild();
 			if (nodeUnBuyError == null)
@@ -287,15 +287,15 @@ namespace com.amazon.kcp.Internal.webservices
 				return false;
 			}
 
-			flag = flag && nodeUnBuyError.setName("UnBuyError") && nodeUnBuyError.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeUnBuyError.setName("UnBuyError") && nodeUnBuyError.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeUnBuyError1 = nodeUnBuyError.getNewChild();
-			if (nodeUnBuyError1 == null)
+			SAXDescriberNode nodeUnBuyErrorMessage = nodeUnBuyError.getNewChild();
+			if (nodeUnBuyErrorMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeUnBuyError1.setName("ErrorMessage") && nodeUnBuyError1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeUnBuyErrorMessage.setName("ErrorMessage") && nodeUnBuyErrorMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
 			SAXDescriberNode nodeBuyError = rootNode.getNewChild();
 			if (nodeBuyError == null)
@@ -303,15 +303,15 @@ namespace com.amazon.kcp.Internal.webservices
 				return false;
 			}
 
-			flag = flag && nodeBuyError.setName("BuyError") && nodeBuyError.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeBuyError.setName("BuyError") && nodeBuyError.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeBuyError1 = nodeBuyError.getNewChild();
-			if (nodeBuyError1 == null)
+			SAXDescriberNode nodeBuyErrorMessage = nodeBuyError.getNewChild();
+			if (nodeBuyErrorMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeBuyError1.setName("ErrorMessage") && nodeBuyError1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeBuyErrorMessage.setName("ErrorMessage") && nodeBuyErrorMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
 			SAXDescriberNode nodeInternalError = rootNode.getNewChild();
 			if (nodeInternalError == null)
@@ -319,15 +319,15 @@ namespace com.amazon.kcp.Internal.webservices
 				return false;
 			}
 
-			flag = flag && nodeInternalError.setName("InternalError") && nodeInternalError.setTagNameMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeInternalError.setName("InternalError") && nodeInternalError.setTagNameMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodeInternalError1 = nodeInternalError.getNewChild();
-			if (nodeInternalError1 == null)
+			SAXDescriberNode nodeInternalErrorMessage = nodeInternalError.getNewChild();
+			if (nodeInternalErrorMessage == null)
 			{
 				return false;
 			}
 
-			flag = flag && nodeInternalError1.setName("ErrorMessage") && nodeInternalError1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeInternalErrorMessage.setName("ErrorMessage") && nodeInternalErrorMessage.setContentMapping(new SetSubStateStringValueMapping(this));
 
 			// The Internal element is added directly under the handler's root, as a sibling of
 			// KindleWebServicesError.
@@ -337,17 +337,17 @@ namespace com.amazon.kcp.Internal.webservices
 				return false;
 			}
 
-			flag = flag && nodeInternal.setName("Internal");
+			succeeded = succeeded && nodeInternal.setName("Internal");
 
-			SAXDescriberNode nodeInternal1 = nodeInternal.getNewChild();
-			if (nodeInternal1 == null)
+			SAXDescriberNode nodeCommand = nodeInternal.getNewChild();
+			if (nodeCommand == null)
 			{
 				return false;
 			}
 
-			// The second ErrorMessage setup reuses nodeInternal1, which renames the Command node,
+			// The second ErrorMessage setup reuses nodeCommand, which renames the Command node,
 			// and the new child from getNewChild is not kept.
-			flag = flag && nodeInternal1.setName("Command") && nodeInternal1.setContentMapping(new SetValueStringValueMapping(this)) && nodeInternal.getNewChild() != null && nodeInternal1.setName("ErrorMessage") && nodeInternal1.setContentMapping(new SetSubStateStringValueMapping(this));
+			succeeded = succeeded && nodeCommand.setName("Command") && nodeCommand.setContentMapping(new SetValueStringValueMapping(this)) && nodeInternal.getNewChild() != null && nodeCommand.setName("ErrorMessage") && nodeCommand.setContentMapping(new SetSubStateStringValueMapping(this));
 
 			SAXDescriberNode nodeError = handler.getRootNode().getNewChild();
 			if (nodeError == null)
@@ -356,20 +356,20 @@ namespace com.amazon.kcp.Internal.webservices
 			}
 			// When an earlier step has failed, the error node is left unnamed, yet its callbacks
 			// are still attached.
-			if (flag)
+			if (succeeded)
 			{
 				nodeError.setName("error");
 			}
 
-			nodeError.setTagCallback(0, new GenericCallback(new EventProviderCallback(delegate
+			nodeError.setTagCallback(TagCallbackType.TCT_START, new GenericCallback(new EventProviderCallback(delegate
 			{
 				state = null;
 				substate = null;
 			})));
 
-			// This assignment overwrites flag, so the outcome of every earlier step is dropped and
-			// only later steps count.
-			flag = nodeError.setTagCallback(2, new GenericCallback(new EventProviderCallback(delegate
+			// This assignment overwrites succeeded, so the outcome of every earlier step is dropped
+			// and only later steps count.
+			succeeded = nodeError.setTagCallback(TagCallbackType.TCT_END, new GenericCallback(new EventProviderCallback(delegate
 			{
 				setWebserviceError(state, substate);
 			})));
@@ -380,54 +380,54 @@ namespace com.amazon.kcp.Internal.webservices
 				return false;
 			}
 
-			flag = flag && nodeMessage.setName("message") && nodeMessage.setContentMapping(new SetValueStringValueMapping(this));
+			succeeded = succeeded && nodeMessage.setName("message") && nodeMessage.setContentMapping(new SetValueStringValueMapping(this));
 
-			SAXDescriberNode nodecustomer_not_found = nodeError.getNewChild();
-			if (nodecustomer_not_found == null)
+			SAXDescriberNode nodeErrorCustomerNotFound = nodeError.getNewChild();
+			if (nodeErrorCustomerNotFound == null)
 			{
 				return false;
 			}
-			if (flag)
+			if (succeeded)
 			{
-				nodecustomer_not_found.setName("customer_not_found");
+				nodeErrorCustomerNotFound.setName("customer_not_found");
 			}
 
 			// Text in this element sets state to CredentialsRequired and the text itself becomes
 			// substate.
-			flag = nodecustomer_not_found.setContentMapping(new StringValueMapping(new EventProviderCallback<string>(delegate(string callback)
+			succeeded = nodeErrorCustomerNotFound.setContentMapping(new StringValueMapping(new EventProviderCallback<string>(delegate(string callback)
 			{
 				state = "CredentialsRequired";
 				substate = callback;
 			})));
 
-			SAXDescriberNode nodeduplicate_account_name = nodeError.getNewChild();
-			if (nodeduplicate_account_name == null)
+			SAXDescriberNode nodeErrorDuplicateAccountName = nodeError.getNewChild();
+			if (nodeErrorDuplicateAccountName == null)
 			{
 				return false;
 			}
-			if (flag)
+			if (succeeded)
 			{
-				nodeduplicate_account_name.setName("duplicate_account_name");
+				nodeErrorDuplicateAccountName.setName("duplicate_account_name");
 			}
 
-			flag = nodeduplicate_account_name.setContentMapping(new StringValueMapping(new EventProviderCallback<string>(delegate(string callback)
+			succeeded = nodeErrorDuplicateAccountName.setContentMapping(new StringValueMapping(new EventProviderCallback<string>(delegate(string callback)
 			{
 				state = "DuplicateDeviceName";
 				substate = callback;
 			})));
 
-			SAXDescriberNode nodedevice_already_registered = nodeError.getNewChild();
-			if (nodedevice_already_registered == null)
+			SAXDescriberNode nodeErrorDeviceAlreadyRegistered = nodeError.getNewChild();
+			if (nodeErrorDeviceAlreadyRegistered == null)
 			{
 				return false;
 			}
-			if (flag)
+			if (succeeded)
 			{
-				nodedevice_already_registered.setName("device_already_registered");
+				nodeErrorDeviceAlreadyRegistered.setName("device_already_registered");
 			}
 
 			// The return value reflects only this last mapping, not the earlier steps.
-			return nodedevice_already_registered.setContentMapping(new StringValueMapping(new EventProviderCallback<string>(delegate(string callback)
+			return nodeErrorDeviceAlreadyRegistered.setContentMapping(new StringValueMapping(new EventProviderCallback<string>(delegate(string callback)
 			{
 				state = "DeviceAlreadyRegistered";
 				substate = callback;
@@ -485,13 +485,13 @@ namespace com.amazon.kcp.Internal.webservices
 		/// </summary>
 		public static WebServiceRequest createRequest(LightWebConnector webConnector, string url, SAXDescriberHandler handler, IStatusTracker statusTracker, Hashtable<string, string> headers, int maxRetry)
 		{
-			bool flag = handler != null;
+			bool hasHandler = handler != null;
 			SAXParser parser = new SAXParser(handler);
 			// The response bytes are decoded as UTF-8 and handed to the SAX parser that drives the
 			// handler.
 			CharOutputStreamWriter writer = new CharOutputStreamWriter(parser, "UTF-8");
 			WebServiceRequest webServiceRequest = createRequest(webConnector, url, writer, handler, statusTracker, headers, maxRetry);
-			if (!flag || !webServiceRequest.addWebserviceErrorDescription())
+			if (!hasHandler || !webServiceRequest.addWebserviceErrorDescription())
 			{
 				webServiceRequest = null;
 			}
@@ -506,15 +506,15 @@ namespace com.amazon.kcp.Internal.webservices
 		private static WebServiceRequest createRequest(LightWebConnector webConnector, string url, IDataOutputStream stream, SAXDescriberHandler handler, IStatusTracker statusTracker, Hashtable<string, string> headers, int numRetry)
 		{
 			WebServiceRequest webServiceRequest = new WebServiceRequest(statusTracker);
-			bool flag = stream != null;
-			if (flag)
+			bool hasStream = stream != null;
+			if (hasStream)
 			{
 				webServiceRequest.handler = handler;
 			}
 			webServiceRequest.webRequest = webConnector.createRequest(url, stream, statusTracker, headers, numRetry);
 			// The registration lets a kill of the underlying request terminate this wrapper and
 			// notify its own listeners.
-			if (!flag || !webServiceRequest.webRequest.getKillEvent().register(webServiceRequest.terminateCallback))
+			if (!hasStream || !webServiceRequest.webRequest.getKillEvent().register(webServiceRequest.terminateCallback))
 			{
 				webServiceRequest.handler = null;
 			}
