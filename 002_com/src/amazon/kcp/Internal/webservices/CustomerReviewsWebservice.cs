@@ -19,24 +19,24 @@ namespace com.amazon.kcp.Internal.webservices
 
         public IAsynchronousCallback createCustomerReviewsRequest(CReviewsModel model, IStatusTracker statusTracker)
         {
-            bool flag = true;
+            bool succeeded = true;
             SAXDescriberHandler newCustomerReviewsDescriber = null;
             WebServiceRequest request = null;
             WebserviceURL customerReviewsURL = KindleWebServiceURLs.getCustomerReviewsURL();
             // The asin is concatenated unescaped into the query string along with page size and
             // number.
-            string str = customerReviewsURL.getFullURL() + "?asin=" + model.getAsin() + "&pageSize=" +
+            string url = customerReviewsURL.getFullURL() + "?asin=" + model.getAsin() + "&pageSize=" +
                          model.getPageSize() + "&page=" + model.getPageNumber();
-            str = this.addClientID(str);
+            url = this.addClientID(url);
             // A null describer means no request; null is returned.
-            if (flag && ((newCustomerReviewsDescriber = getNewCustomerReviewsDescriber(model)) != null))
+            if (succeeded && ((newCustomerReviewsDescriber = getNewCustomerReviewsDescriber(model)) != null))
             {
-                flag = (request = WebServiceRequest.createRequest(this.wc, str, newCustomerReviewsDescriber,
+                succeeded = (request = WebServiceRequest.createRequest(this.wc, url, newCustomerReviewsDescriber,
                     statusTracker)) != null;
             }
             else
             {
-                flag = false;
+                succeeded = false;
             }
             if (request != null)
             {
@@ -52,85 +52,85 @@ namespace com.amazon.kcp.Internal.webservices
         /// </summary>
         public static SAXDescriberHandler getNewCustomerReviewsDescriber(CReviewsModel model)
         {
-            SAXDescriberNode newChild = null;
-            SAXDescriberNode node2 = null;
-            SAXDescriberNode node3 = null;
-            SAXDescriberNode node4 = null;
-            SAXDescriberNode node5 = null;
-            SAXDescriberNode node6 = null;
-            SAXDescriberNode node7 = null;
-            SAXDescriberNode node8 = null;
-            SAXDescriberNode node9 = null;
-            SAXDescriberNode node10 = null;
-            SAXDescriberNode node11 = null;
-            SAXDescriberNode node12 = null;
+            SAXDescriberNode responseNode = null;
+            SAXDescriberNode totalItemsNode = null;
+            SAXDescriberNode totalPagesNode = null;
+            SAXDescriberNode totalItemsThisRequestNode = null;
+            SAXDescriberNode itemsNode = null;
+            SAXDescriberNode itemNode = null;
+            SAXDescriberNode reviewerNode = null;
+            SAXDescriberNode locationNode = null;
+            SAXDescriberNode ratingNode = null;
+            SAXDescriberNode submissionDateNode = null;
+            SAXDescriberNode bodyNode = null;
+            SAXDescriberNode summaryNode = null;
             SAXDescriberHandler handler = null;
             // One ReviewInfo is reused for all Items and cloned into the list at each Item end.
             ReviewInfo book = new ReviewInfo();
-            bool flag = true;
+            bool succeeded = true;
             handler = new SAXDescriberHandler();
-            if ((newChild = handler.getRootNode().getNewChild()) == null)
+            if ((responseNode = handler.getRootNode().getNewChild()) == null)
             {
                 return null;
             }
-            flag = (flag && newChild.setName("Response"));
-            if ((node2 = newChild.getNewChild()) == null)
+            succeeded = (succeeded && responseNode.setName("Response"));
+            if ((totalItemsNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node2.setName("TotalItems")) && node2.setContentMapping(new TotalItemsSVM(model)));
-            if ((node3 = newChild.getNewChild()) == null)
+            succeeded = ((succeeded && totalItemsNode.setName("TotalItems")) && totalItemsNode.setContentMapping(new TotalItemsSVM(model)));
+            if ((totalPagesNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node3.setName("TotalPages")) && node3.setContentMapping(new TotalPagesSVM(model)));
-            if ((node4 = newChild.getNewChild()) == null)
+            succeeded = ((succeeded && totalPagesNode.setName("TotalPages")) && totalPagesNode.setContentMapping(new TotalPagesSVM(model)));
+            if ((totalItemsThisRequestNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node4.setName("TotalItemsInThisRequest")) &&
-                    node4.setContentMapping(new TotalReceivedSVM(model)));
-            if ((node5 = newChild.getNewChild()) == null)
+            succeeded = ((succeeded && totalItemsThisRequestNode.setName("TotalItemsInThisRequest")) &&
+                    totalItemsThisRequestNode.setContentMapping(new TotalReceivedSVM(model)));
+            if ((itemsNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = (flag && node5.setName("Items") && node5.setTagCallback(2, new LoadedCallback(model)));
-            if ((node6 = node5.getNewChild()) == null)
+            succeeded = (succeeded && itemsNode.setName("Items") && itemsNode.setTagCallback(TagCallbackType.TCT_END, new LoadedCallback(model)));
+            if ((itemNode = itemsNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node6.setName("Item")) && node6.setTagCallback(2, new AddCallback(model, book)));
-            if ((node7 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && itemNode.setName("Item")) && itemNode.setTagCallback(TagCallbackType.TCT_END, new AddCallback(model, book)));
+            if ((reviewerNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node7.setName("Reviewer")) && node7.setContentMapping(new ReviewerSVM(book)));
-            if ((node8 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && reviewerNode.setName("Reviewer")) && reviewerNode.setContentMapping(new ReviewerSVM(book)));
+            if ((locationNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node8.setName("Location")) && node8.setContentMapping(new LocationSVM(book)));
-            if ((node9 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && locationNode.setName("Location")) && locationNode.setContentMapping(new LocationSVM(book)));
+            if ((ratingNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node9.setName("Rating")) && node9.setContentMapping(new RatingSVM(book)));
-            if ((node10 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && ratingNode.setName("Rating")) && ratingNode.setContentMapping(new RatingSVM(book)));
+            if ((submissionDateNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node10.setName("SubmissionDate")) && node10.setContentMapping(new DateSVM(book)));
-            if ((node11 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && submissionDateNode.setName("SubmissionDate")) && submissionDateNode.setContentMapping(new DateSVM(book)));
+            if ((bodyNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node11.setName("Body")) && node11.setContentMapping(new BodySVM(book)));
-            if ((node12 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && bodyNode.setName("Body")) && bodyNode.setContentMapping(new BodySVM(book)));
+            if ((summaryNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
             // Failure of any earlier step, or of this one, discards the handler and returns null.
-            if (((!flag || !node12.setName("Summary")) || !node12.setContentMapping(new SummarySVM(book))))
+            if (((!succeeded || !summaryNode.setName("Summary")) || !summaryNode.setContentMapping(new SummarySVM(book))))
             {
                 handler = null;
             }
