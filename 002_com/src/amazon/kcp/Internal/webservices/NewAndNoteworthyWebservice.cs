@@ -18,24 +18,24 @@ namespace com.amazon.kcp.Internal.webservices
 
         public IAsynchronousCallback createNewAndNoteworthyRequest(CSearchModel model, IStatusTracker statusTracker)
         {
-            bool flag = true;
+            bool succeeded = true;
             SAXDescriberHandler newNewAndNoteworthyDescriber = null;
             WebServiceRequest request = null;
             WebserviceURL newAndNoteworthyURL = KindleWebServiceURLs.getNewAndNoteworthyURL();
             // Page size and number come from the model, so the reply fills that model's paging
             // fields.
-            string str = newAndNoteworthyURL.getFullURL() + "?pageSize=" + model.getPageSize() + "&page=" +
+            string url = newAndNoteworthyURL.getFullURL() + "?pageSize=" + model.getPageSize() + "&page=" +
                         model.getPageNumber();
-            str = this.addClientID(str);
+            url = this.addClientID(url);
             // If the describer cannot be built, no request is created and null is returned.
-            if (flag && ((newNewAndNoteworthyDescriber = getNewNewAndNoteworthyDescriber(model)) != null))
+            if (succeeded && ((newNewAndNoteworthyDescriber = getNewNewAndNoteworthyDescriber(model)) != null))
             {
-                flag = (request = WebServiceRequest.createRequest(this.wc, str, newNewAndNoteworthyDescriber,
+                succeeded = (request = WebServiceRequest.createRequest(this.wc, url, newNewAndNoteworthyDescriber,
                     statusTracker)) != null;
             }
             else
             {
-                flag = false;
+                succeeded = false;
             }
             if (request != null)
             {
@@ -53,129 +53,129 @@ namespace com.amazon.kcp.Internal.webservices
         /// </summary>
         public static SAXDescriberHandler getNewNewAndNoteworthyDescriber(CSearchModel model)
         {
-            SAXDescriberNode newChild = null;
-            SAXDescriberNode node2 = null;
-            SAXDescriberNode node3 = null;
-            SAXDescriberNode node4 = null;
-            SAXDescriberNode node5 = null;
-            SAXDescriberNode node6 = null;
-            SAXDescriberNode node7 = null;
-            SAXDescriberNode node8 = null;
-            SAXDescriberNode node9 = null;
-            SAXDescriberNode node10 = null;
-            SAXDescriberNode node11 = null;
-            SAXDescriberNode node12 = null;
-            SAXDescriberNode node13 = null;
-            SAXDescriberNode node14 = null;
-            SAXDescriberNode node15 = null;
-            SAXDescriberNode node16 = null;
-            SAXDescriberNode node17 = null;
-            SAXDescriberNode node18 = null;
+            SAXDescriberNode responseNode = null;
+            SAXDescriberNode totalItemsNode = null;
+            SAXDescriberNode totalPagesNode = null;
+            SAXDescriberNode totalItemsThisRequestNode = null;
+            SAXDescriberNode itemsNode = null;
+            SAXDescriberNode itemNode = null;
+            SAXDescriberNode asinNode = null;
+            SAXDescriberNode itemAttributesNode = null;
+            SAXDescriberNode coverUrlNode = null;
+            SAXDescriberNode titleNode = null;
+            SAXDescriberNode authorNode = null;
+            SAXDescriberNode ratingNode = null;
+            SAXDescriberNode shouldPreorderNode = null;
+            SAXDescriberNode isOrderableNode = null;
+            SAXDescriberNode priceNode = null;
+            SAXDescriberNode priceValueNode = null;
+            SAXDescriberNode currencyCodeNode = null;
+            SAXDescriberNode priceStringNode = null;
             SAXDescriberHandler handler = null;
             // A single BookDetails is reused for every Item: fields are written into it as tags
             // are read, and AddCallback stores a clone at each Item end.
             BookDetails book = new BookDetails();
-            bool flag = true;
+            bool succeeded = true;
             handler = new SAXDescriberHandler();
-            if ((newChild = handler.getRootNode().getNewChild()) == null)
+            if ((responseNode = handler.getRootNode().getNewChild()) == null)
             {
                 return null;
             }
-            // flag chains all setup results, so a failure anywhere leaves it false and the handler
-            // is dropped at the end.
-            flag = (flag && newChild.setName("Response"));
-            if ((node2 = newChild.getNewChild()) == null)
+            // succeeded chains all setup results, so a failure anywhere leaves it false and the
+            // handler is dropped at the end.
+            succeeded = (succeeded && responseNode.setName("Response"));
+            if ((totalItemsNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node2.setName("TotalItems")) && node2.setContentMapping(new TotalItemSVM(model)));
-            if ((node3 = newChild.getNewChild()) == null)
+            succeeded = ((succeeded && totalItemsNode.setName("TotalItems")) && totalItemsNode.setContentMapping(new TotalItemSVM(model)));
+            if ((totalPagesNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node3.setName("TotalPages")) && node3.setContentMapping(new TotalPagesSVM(model)));
-            if ((node4 = newChild.getNewChild()) == null)
+            succeeded = ((succeeded && totalPagesNode.setName("TotalPages")) && totalPagesNode.setContentMapping(new TotalPagesSVM(model)));
+            if ((totalItemsThisRequestNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node4.setName("TotalItemsInThisRequest")) &&
-                    node4.setContentMapping(new TotalReceivedSVM(model)));
-            if ((node5 = newChild.getNewChild()) == null)
+            succeeded = ((succeeded && totalItemsThisRequestNode.setName("TotalItemsInThisRequest")) &&
+                    totalItemsThisRequestNode.setContentMapping(new TotalReceivedSVM(model)));
+            if ((itemsNode = responseNode.getNewChild()) == null)
             {
                 return null;
             }
-            // Tag callback 2 on Items marks the result list loaded; on Item it adds the current
-            // book.
-            flag = (flag && node5.setName("Items") && node5.setTagCallback(2, new LoadedCallback(model)));
-            if ((node6 = node5.getNewChild()) == null)
+            // The end-tag callback on Items marks the result list loaded; on Item it adds the
+            // current book.
+            succeeded = (succeeded && itemsNode.setName("Items") && itemsNode.setTagCallback(TagCallbackType.TCT_END, new LoadedCallback(model)));
+            if ((itemNode = itemsNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node6.setName("Item")) && node6.setTagCallback(2, new AddCallback(model, book)));
-            if ((node7 = node6.getNewChild()) == null)
+            succeeded = ((succeeded && itemNode.setName("Item")) && itemNode.setTagCallback(TagCallbackType.TCT_END, new AddCallback(model, book)));
+            if ((asinNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node7.setName("ASIN")) && node7.setContentMapping(new SetAsinSVM(book)));
+            succeeded = ((succeeded && asinNode.setName("ASIN")) && asinNode.setContentMapping(new SetAsinSVM(book)));
             // ItemAttributes is a sibling of ASIN under Item, not nested inside it.
-            if ((node8 = node6.getNewChild()) == null)
+            if ((itemAttributesNode = itemNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = (flag && node8.setName("ItemAttributes"));
-            if ((node9 = node8.getNewChild()) == null)
+            succeeded = (succeeded && itemAttributesNode.setName("ItemAttributes"));
+            if ((coverUrlNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node9.setName("CoverImage")) && node9.setContentMapping(new SetCoverUrlSVM(book)));
-            if ((node10 = node8.getNewChild()) == null)
+            succeeded = ((succeeded && coverUrlNode.setName("CoverImage")) && coverUrlNode.setContentMapping(new SetCoverUrlSVM(book)));
+            if ((titleNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node10.setName("Title")) && node10.setContentMapping(new SetTitleSVM(book)));
-            if ((node11 = node8.getNewChild()) == null)
+            succeeded = ((succeeded && titleNode.setName("Title")) && titleNode.setContentMapping(new SetTitleSVM(book)));
+            if ((authorNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node11.setName("Authors")) && node11.setContentMapping(new SetAuthorSVM(book)));
-            if ((node12 = node8.getNewChild()) == null)
+            succeeded = ((succeeded && authorNode.setName("Authors")) && authorNode.setContentMapping(new SetAuthorSVM(book)));
+            if ((ratingNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node12.setName("Rating")) && node12.setContentMapping(new SetRatingSVM(book)));
-            if ((node13 = node8.getNewChild()) == null)
+            succeeded = ((succeeded && ratingNode.setName("Rating")) && ratingNode.setContentMapping(new SetRatingSVM(book)));
+            if ((shouldPreorderNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node13.setName("ShouldPreorder")) && node13.setContentMapping(new SetIsPreOrderSVM(book)));
-            if ((node14 = node8.getNewChild()) == null)
+            succeeded = ((succeeded && shouldPreorderNode.setName("ShouldPreorder")) && shouldPreorderNode.setContentMapping(new SetIsPreOrderSVM(book)));
+            if ((isOrderableNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node14.setName("IsOrderable")) && node14.setContentMapping(new SetIsOrderableSVM(book)));
-            if ((node15 = node8.getNewChild()) == null)
+            succeeded = ((succeeded && isOrderableNode.setName("IsOrderable")) && isOrderableNode.setContentMapping(new SetIsOrderableSVM(book)));
+            if ((priceNode = itemAttributesNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = (flag && node15.setName("OurPrice"));
+            succeeded = (succeeded && priceNode.setName("OurPrice"));
             // Amount, CurrencyCode and FormattedString all hang under OurPrice.
-            if ((node16 = node15.getNewChild()) == null)
+            if ((priceValueNode = priceNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node16.setName("Amount")) && node16.setContentMapping(new SetPriceValueSVM(book)));
-            if ((node17 = node15.getNewChild()) == null)
+            succeeded = ((succeeded && priceValueNode.setName("Amount")) && priceValueNode.setContentMapping(new SetPriceValueSVM(book)));
+            if ((currencyCodeNode = priceNode.getNewChild()) == null)
             {
                 return null;
             }
-            flag = ((flag && node17.setName("CurrencyCode")) && node17.setContentMapping(new SetCurrencyCodeSVM(book)));
-            if ((node18 = node15.getNewChild()) == null)
+            succeeded = ((succeeded && currencyCodeNode.setName("CurrencyCode")) && currencyCodeNode.setContentMapping(new SetCurrencyCodeSVM(book)));
+            if ((priceStringNode = priceNode.getNewChild()) == null)
             {
                 return null;
             }
             // Last step also decides the result: any earlier false flag or a failure here returns
             // null instead of the handler.
-            if (((!flag || !node18.setName("FormattedString")) || !node18.setContentMapping(new SetPriceSVM(book))))
+            if (((!succeeded || !priceStringNode.setName("FormattedString")) || !priceStringNode.setContentMapping(new SetPriceSVM(book))))
             {
                 handler = null;
             }
