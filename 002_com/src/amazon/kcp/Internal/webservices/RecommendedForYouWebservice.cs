@@ -78,9 +78,9 @@ namespace com.amazon.kcp.Internal.webservices
 		/// <return> the describer to use to fill the model using the document. </return>
 		public static SAXDescriberHandler getNewRecommendedForYouDescriber(CSearchModel model)
 		{
-			SAXDescriberNode node = null, totalItemsNode = null, totalPagesNode = null, totalItemsThisRequestNode = null;
+			SAXDescriberNode responseNode = null, totalItemsNode = null, totalPagesNode = null, totalItemsThisRequestNode = null;
 			SAXDescriberNode itemsNode = null,  itemNode = null, asinNode = null, itemAttributesNode = null, coverUrlNode = null;
-			SAXDescriberNode titleNode = null, authorNode = null, ratingNode = null, indexNode = null;
+			SAXDescriberNode titleNode = null, authorNode = null, ratingNode = null, shouldPreorderNode = null;
 			SAXDescriberNode isOrderableNode = null, priceNode = null, priceValueNode = null, currencyCodeNode = null, priceStringNode = null;
 			SAXDescriberHandler result = null;
 			// One BookDetails instance is shared by every item mapping and is refilled for each
@@ -94,15 +94,15 @@ namespace com.amazon.kcp.Internal.webservices
 			// The describer tree mirrors the expected document: Response holds the totals and
 			// Items, Items holds Item, and Item holds ASIN and ItemAttributes with the price
 			// fields under OurPrice.
-			node = result.getRootNode().getNewChild();
-			if (node == null)
+			responseNode = result.getRootNode().getNewChild();
+			if (responseNode == null)
 			{
 				return null;
 			}
 
-			succeeded = succeeded && node.setName("Response");
+			succeeded = succeeded && responseNode.setName("Response");
 
-			totalItemsNode = node.getNewChild();
+			totalItemsNode = responseNode.getNewChild();
 			if (totalItemsNode == null)
 			{
 				return null;
@@ -110,28 +110,28 @@ namespace com.amazon.kcp.Internal.webservices
 
 			succeeded = succeeded && totalItemsNode.setName("TotalItems") && totalItemsNode.setContentMapping(new TotalItemsValueStringValueMapping(model));
 
-			totalPagesNode = node.getNewChild();
+			totalPagesNode = responseNode.getNewChild();
 			if (totalPagesNode == null)
 			{
 				return null;
 			}
 			succeeded = succeeded && totalPagesNode.setName("TotalPages") && totalPagesNode.setContentMapping(new TotalPageStringValueMapping(model));
 
-			totalItemsThisRequestNode = node.getNewChild();
+			totalItemsThisRequestNode = responseNode.getNewChild();
 			if (totalItemsThisRequestNode == null)
 			{
 				return null;
 			}
 			succeeded = succeeded && totalItemsThisRequestNode.setName("TotalItemsInThisRequest") && totalItemsThisRequestNode.setContentMapping(new TotalReceivedSVM(model));
 
-			itemsNode = node.getNewChild();
+			itemsNode = responseNode.getNewChild();
 			if (itemsNode == null)
 			{
 				return null;
 			}
 			// The Items tag callback sets the result list's loaded flag, so it is loaded only when
 			// the response reaches the Items element.
-			succeeded = succeeded && itemsNode.setName("Items") && itemsNode.setTagCallback(2, new LoadedCallback(model));
+			succeeded = succeeded && itemsNode.setName("Items") && itemsNode.setTagCallback(TagCallbackType.TCT_END, new LoadedCallback(model));
 
 			itemNode = itemsNode.getNewChild();
 			if (itemNode == null)
@@ -140,7 +140,7 @@ namespace com.amazon.kcp.Internal.webservices
 			}
 			// Each Item end adds a clone of the shared book, so every field must already be mapped
 			// in by then. Fields missing from an item keep the value left by the previous item.
-			succeeded = succeeded && itemNode.setName("Item") && itemNode.setTagCallback(2, new AddCallback(model, book));
+			succeeded = succeeded && itemNode.setName("Item") && itemNode.setTagCallback(TagCallbackType.TCT_END, new AddCallback(model, book));
 
 			asinNode = itemNode.getNewChild();
 			if (asinNode == null)
@@ -184,12 +184,12 @@ namespace com.amazon.kcp.Internal.webservices
 			}
 			succeeded = succeeded && ratingNode.setName("Rating") && ratingNode.setContentMapping(new SetRatingSVM(book));
 
-			indexNode = itemAttributesNode.getNewChild();
-			if (indexNode == null)
+			shouldPreorderNode = itemAttributesNode.getNewChild();
+			if (shouldPreorderNode == null)
 			{
 				return null;
 			}
-			succeeded = succeeded && indexNode.setName("ShouldPreorder") && indexNode.setContentMapping(new SetIsPreOrderSVM(book));
+			succeeded = succeeded && shouldPreorderNode.setName("ShouldPreorder") && shouldPreorderNode.setContentMapping(new SetIsPreOrderSVM(book));
 			
 			isOrderableNode = itemAttributesNode.getNewChild();
 			if (isOrderableNode == null)
