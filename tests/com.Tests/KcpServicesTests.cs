@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using com.amazon.foundation;
 using com.amazon.foundation.Internal;
+using com.amazon.foundation.Internal.parser.xml;
 using com.amazon.kcp.application;
 using com.amazon.kcp.application.Internal;
 using com.amazon.kcp.application.metrics.Internal;
@@ -294,6 +295,42 @@ namespace com.Tests
 			refused.setBookDetails(book);
 			Assert.True(execute(app, client.createBuyRequest(app.getAuthenticationManager(), refused, tracker)));
 			Assert.Equal("BuyError:No card", tracker.State);
+		}
+
+		[Theory]
+		[InlineData("search")]
+		[InlineData("browse")]
+		[InlineData("recommended")]
+		[InlineData("new")]
+		[InlineData("picks")]
+		[InlineData("similar")]
+		[InlineData("bestsellers")]
+		public void StoreListItemWithoutRatingCoverOrPriceKeepsNoneOfThePreviousItems(string list)
+		{
+			Func<CSearchModel, SAXDescriberHandler> describer = new Dictionary<string, Func<CSearchModel, SAXDescriberHandler>>
+			{
+				["search"] = SearchWebservice.getNewSearchDescriber,
+				["browse"] = BrowseInBrowseNodeWebservice.getNewBrowseInBrowseNodeDescriber,
+				["recommended"] = RecommendedForYouWebservice.getNewRecommendedForYouDescriber,
+				["new"] = NewAndNoteworthyWebservice.getNewNewAndNoteworthyDescriber,
+				["picks"] = EditorsPicksWebservice.getNewEditorsPicksDescriber,
+				["similar"] = SimilaritiesWebservice.getNewSimilaritiesDescriber,
+				["bestsellers"] = BestSellersWebservice.getNewBestSellersDescriber,
+			}[list];
+			CSearchModel model = new CSearchModel();
+			SAXParser parser = new SAXParser(describer(model));
+			parser.initialize();
+			parser.write(("<Response><TotalItems>2</TotalItems><Items>"
+				+ "<Item><ASIN>B1</ASIN><ItemAttributes><CoverImage>http://covers.example/B1.jpg</CoverImage><Title>One</Title><Rating>4.5</Rating>"
+				+ "<OurPrice><Amount>499</Amount><CurrencyCode>USD</CurrencyCode><FormattedString>$4.99</FormattedString></OurPrice></ItemAttributes></Item>"
+				+ "<Item><ASIN>B2</ASIN><ItemAttributes><Title>Two</Title></ItemAttributes></Item></Items></Response>").ToCharArray());
+			Assert.True(parser.close());
+
+			Assert.Equal(2, model.getResultList().getCount());
+			BookDetails second = (BookDetails)model.getResultList().get(1);
+			Assert.Equal(new object[] { "B2", "Two", 0f, null }, new object[] { second.getAsin(), second.getTitle(), second.getRating(), second.getPrice() });
+			Assert.True(string.IsNullOrEmpty(second.getCoverUrl()));
+			Assert.Equal(4.5f, ((BookDetails)model.getResultList().get(0)).getRating());
 		}
 
 		/// <summary>

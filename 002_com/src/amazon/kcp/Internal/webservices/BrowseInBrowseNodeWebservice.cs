@@ -196,6 +196,7 @@ namespace com.amazon.kcp.Internal.webservices
             public void execute()
             {
                 _model.getResultList().add(_book.cloneModel());
+                _book.empty();
             }
         }
 
@@ -245,8 +246,8 @@ namespace com.amazon.kcp.Internal.webservices
         }
 
         /// <summary>
-        /// A rating that can't be converted is ignored and the book keeps whatever rating it had,
-        /// which for later items can be the previous item's value, since the book object is reused.
+        /// A rating that can't be converted is ignored and the book keeps the default rating, since
+        /// the reused book object is emptied after each item.
         /// </summary>
         private class SetRatingSVM : IStringValueMapping
         {
@@ -403,8 +404,8 @@ namespace com.amazon.kcp.Internal.webservices
             SAXDescriberNode amountNode = null;
             SAXDescriberNode currencyNode = null;
             SAXDescriberNode priceFormattedStringNode = null;
-            // This one book is filled field by field as each Item is parsed and then copied out at
-            // the end of the Item, so fields missing from one Item carry over from the one before.
+            // This one book is filled field by field as each Item is parsed and then copied out and
+            // emptied at the end of the Item, so fields missing from one Item keep their defaults.
             BookDetails book = new BookDetails();
 
             bool success = true;

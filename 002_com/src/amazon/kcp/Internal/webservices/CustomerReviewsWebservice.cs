@@ -156,6 +156,7 @@ namespace com.amazon.kcp.Internal.webservices
                 // Clone taken after setting the ordinal so each stored review keeps its own
                 // number.
                 this.model.getResultList().add(this.book.cloneModel());
+                this.book.empty();
             }
         }
 

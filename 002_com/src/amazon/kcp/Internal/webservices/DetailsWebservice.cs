@@ -230,6 +230,7 @@ namespace com.amazon.kcp.Internal.webservices
             success = success && n7.setName("Item") && n7.setTagCallback(2, new GenericCallback(new EventProviderCallback(delegate
             {
                 model.getResultList().add(book.cloneModel());
+                book.empty();
                 return;
             })));
 
@@ -749,6 +750,7 @@ namespace com.amazon.kcp.Internal.webservices
             new GenericCallback(new EventProviderCallback(delegate
             {
                 book.addSim(simBook.cloneInfoModel());
+                simBook.empty();
                 return;
             })));
 
@@ -894,6 +896,7 @@ namespace com.amazon.kcp.Internal.webservices
                 // for its own position.
                 review.setOrdinalNumber(1 + book.getSampleCustomerReviewCount());
                 book.addReview(review.cloneModel());
+                review.empty();
                 return;
             })));
 

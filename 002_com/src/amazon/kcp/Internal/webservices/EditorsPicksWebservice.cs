@@ -36,6 +36,7 @@ namespace com.amazon.kcp.Internal.webservices
             public void execute()
             {
                 model.getResultList().add(book.cloneModel());
+                book.empty();
             }
         }
         /// <summary>

@@ -283,7 +283,7 @@ namespace com.amazon.kcp.Internal.webservices
             // Setup the describer
             SAXDescriberNode node1 = null, node2 = null, node3 = null, node4 = null, node5 = null, node6 = null, node7 = null, node8 = null, node9 = null, node10 = null, node11 = null, node12 = null, node13 = null, node14 = null;
             // A single BrowseNode is reused for every Item; each completed Item is cloned into a
-            // list, so field values from the previous Item carry over when a tag is missing.
+            // list and then emptied, so a missing tag leaves its field at the default.
             SAXDescriberHandler saxHandler = null;
             BrowseNode browseNode = new BrowseNode();
 
@@ -360,6 +360,7 @@ namespace com.amazon.kcp.Internal.webservices
                                     {
                                         model.getResultList().add(browseNode.cloneModel());
                                     }
+                                    browseNode.empty();
                                 })));
                         {
 
@@ -471,6 +472,7 @@ namespace com.amazon.kcp.Internal.webservices
                                     // Ancestors are added without the count filter that children
                                     // get.
                                     model.getAncestorList().add(browseNode.cloneModel());
+                                    browseNode.empty();
                                 })));
                         {
 

@@ -198,6 +198,7 @@ namespace com.amazon.kcp.Internal.webservices
                 // Cloning is required because the same BookDetails keeps being overwritten by the
                 // next Item; adding it directly would make every entry the same object.
                 this.model.getResultList().add(this.book.cloneModel());
+                this.book.empty();
             }
         }
 
@@ -369,8 +370,7 @@ namespace com.amazon.kcp.Internal.webservices
             {
                 try
                 {
-                    // A rating that fails to parse is silently ignored and carries over from the
-                    // previous Item.
+                    // A rating that fails to parse is silently ignored and stays at the default.
                     this.book.setRating(Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch (Exception)

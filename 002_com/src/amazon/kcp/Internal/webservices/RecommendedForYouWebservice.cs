@@ -139,7 +139,7 @@ namespace com.amazon.kcp.Internal.webservices
 				return null;
 			}
 			// Each Item end adds a clone of the shared book, so every field must already be mapped
-			// in by then. Fields missing from an item keep the value left by the previous item.
+			// in by then. Fields missing from an item keep their defaults, as the book is emptied.
 			succeeded = succeeded && itemNode.setName("Item") && itemNode.setTagCallback(TagCallbackType.TCT_END, new AddCallback(model, book));
 
 			asinNode = itemNode.getNewChild();
@@ -332,6 +332,7 @@ namespace com.amazon.kcp.Internal.webservices
 			{
 				// A clone is added because the shared book is overwritten by the next Item.
 				model.getResultList().add(book.cloneModel());
+				book.empty();
 			}
 		}
 
@@ -548,8 +549,8 @@ namespace com.amazon.kcp.Internal.webservices
 			{
 				try
 				{
-					// A rating that is not numeric keeps the value from the previous item, because
-					// the book object is shared.
+					// A rating that is not numeric keeps the default, as the shared book is emptied
+					// after each item.
 					book.setRating(Convert.ToSingle(value, CultureInfo.InvariantCulture));
 				}
 				catch (Exception e)

@@ -68,8 +68,8 @@ namespace com.amazon.kcp.Internal.webservices
 		{
 			SAXDescriberHandler result = null;
 			// One BookDetails instance is shared by all item nodes and filled field by field;
-			// AddCallback clones it at each closing Item tag, so values left from a previous item
-			// carry over when a later item omits a field.
+			// AddCallback clones it at each closing Item tag and then empties it, so a field that a
+			// later item omits keeps its default.
 			BookDetails book = new BookDetails();
 			bool success = true;
 			SAXDescriberHandler handler = new SAXDescriberHandler();
@@ -210,6 +210,7 @@ namespace com.amazon.kcp.Internal.webservices
 				// Cloning is required because the same BookDetails keeps being overwritten by the
 				// next item's values.
 				this.model.getResultList().add(this.book.cloneModel());
+				this.book.empty();
 			}
 		}
         private class LoadedCallback : ICallback

@@ -290,6 +290,7 @@ namespace com.amazon.kcp.Internal.webservices
 				// Without the clone every entry in the list would point at one object holding the
 				// last item's values.
 				model.getResultList().add(book.cloneModel());
+				book.empty();
 			}
 		}
 
