@@ -414,8 +414,7 @@ namespace com.amazon.kcp.platform.Internal
 				output.WriteLine("Give the ASIN of the book and the order.");
 				return;
 			}
-			// Without a registered device the cancelling would wait for a registration that
-			// nothing completes.
+			// Without a registered device the user is told to register, and nothing is sent.
 			if (!controller.getAuthenticationManager().isAuthenticated())
 			{
 				controller.showRegisterPage();

@@ -11,6 +11,7 @@ using com.amazon.kcp.application.sync.Internal;
 using com.amazon.kcp.Internal.webservices;
 using com.amazon.kcp.library.models;
 using com.amazon.kcp.reader.models;
+using com.amazon.kcp.store.Internal.commands;
 using com.amazon.kcp.store.models.Internal;
 using com.amazon.system.drawing;
 using com.selvano.common.library.reader;
@@ -331,6 +332,22 @@ namespace com.Tests
 			Assert.Equal(new object[] { "B2", "Two", 0f, null }, new object[] { second.getAsin(), second.getTitle(), second.getRating(), second.getPrice() });
 			Assert.True(string.IsNullOrEmpty(second.getCoverUrl()));
 			Assert.Equal(4.5f, ((BookDetails)model.getResultList().get(0)).getRating());
+		}
+
+		[Fact]
+		public void OrderCancelledWhileSignedOutAsksToRegisterAndEndsWhenThatIsCancelled()
+		{
+			using KcpTestApplication app = KcpTestApplication.create(exchange => exchange.Status = 200, false);
+			BuyResultsModel model = new BuyResultsModel();
+			model.setBookDetails(new BookDetails());
+			UnBuyCommand command = new UnBuyCommand(app, model, null);
+			bool killed = false;
+			command.getKillEvent().register(new GenericCallback(() => killed = true));
+			command.execute();
+
+			Assert.Empty(app.Http.Exchanges);
+			app.RegisterCallbacks[1].execute();
+			Assert.True(killed && command.hasError());
 		}
 
 		/// <summary>

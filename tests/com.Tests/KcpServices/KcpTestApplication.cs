@@ -191,6 +191,7 @@ namespace com.Tests.KcpServices
 	{
 		public readonly string Folder;
 		public readonly StringHttpFactory Http;
+		public ICallback[] RegisterCallbacks;
 		public readonly RecordingUpdateManager Updates;
 		private readonly TestLibraryController libraryController;
 		private readonly QueuedUtilities utilities;
@@ -274,7 +275,7 @@ namespace com.Tests.KcpServices
 		public override void showAlertWithDPLink(string title, string msg, string linkTitle, string linkURL, string asin) { }
 		public override void showDeregisterPage() { }
 		public override void showRegisterPage() { }
-		public override void showRegisterPage(ICallback successCallback, ICallback cancelationCallback) { }
+		public override void showRegisterPage(ICallback successCallback, ICallback cancelationCallback) { RegisterCallbacks = new[] { successCallback, cancelationCallback }; }
 		public override void showWelcomePage() { }
 		public override void startEmail(string to, string subject, string body) { }
 

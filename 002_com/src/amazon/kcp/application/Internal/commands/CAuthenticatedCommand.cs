@@ -9,17 +9,16 @@ namespace com.amazon.kcp.application.Internal.commands
 		}
 		
 		/// <summary>
-		/// This overload always shows the register page when not signed in. It is the only
-		/// constructor that creates the two registration callbacks.
+		/// This overload always shows the register page when not signed in.
 		/// </summary>
 		public CAuthenticatedCommand(ILoginUIFactory registerUIFactory, AuthenticationManager authenticationManager):this(registerUIFactory, authenticationManager, true)
 		{
-			registerSuccessfulCallback = new CAuthenticatedCommand.RegisterSuccessfulCallback(this);
-			registerCanceledCallback = new CAuthenticatedCommand.RegisterCanceledCallback(this);
 		}
 		
 		public CAuthenticatedCommand(ILoginUIFactory registerUIFactory, AuthenticationManager authenticationManager, bool showRegisterPageOnNotAuthenticated):base()
 		{
+			registerSuccessfulCallback = new CAuthenticatedCommand.RegisterSuccessfulCallback(this);
+			registerCanceledCallback = new CAuthenticatedCommand.RegisterCanceledCallback(this);
 			this.showRegisterPageOnNotAuthenticated = showRegisterPageOnNotAuthenticated;
 			this.authenticationManager = authenticationManager;
 			this.registerUIFactory = registerUIFactory;
