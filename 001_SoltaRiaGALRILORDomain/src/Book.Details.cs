@@ -320,12 +320,13 @@ namespace SoltaRia.GALRILOR.Domain
                 Language = item.Language;
                 // Publisher is expected as "name - date", and the part after the first " - " is
                 // parsed as the date. For "Some Press - 2004-05-01", publ[1] is "2004-05-01".
-                // Without a " - ", publ[1] does not exist and the update stops here, with only
-                // Title and Language changed.
-                var publ = item.Publisher.Split(new string[] { " - " }, StringSplitOptions.None);
-                // Convert.ToDateTime parses with the current culture, so day and month order
-                // follows the user's settings.
-                PublicationDate = Convert.ToDateTime(publ[1].Trim());
+                // A publisher without a " - " date part, or none at all, keeps PublicationDate.
+                var publ = (item.Publisher ?? string.Empty).Split(new string[] { " - " }, StringSplitOptions.None);
+                // TryParse reads with the current culture, so day and month order follows the
+                // user's settings. A date it cannot read (such as a bare "2004") keeps PublicationDate.
+                DateTime publicationDate;
+                if (publ.Length > 1 && DateTime.TryParse(publ[1].Trim(), out publicationDate))
+                    PublicationDate = publicationDate;
 
                 // The result's ISBNs replace the stored ones. Setting one also fills the other (see
                 // OnISBN10Changed), so a result that has only one of them gives both.

@@ -88,17 +88,21 @@ namespace Domain.Tests
 			Assert.Same(series, book.Series);
 		}
 
-		[Fact]
-		public void APublisherWithoutDateStopsTheUpdateAfterTitleAndLanguage()
+		[Theory]
+		[InlineData("Gollancz")]
+		[InlineData("Gollancz - 1990")]
+		[InlineData(null)]
+		public void APublisherWithoutReadableDateKeepsTheDateAndCopiesTheRest(string publisher)
 		{
 			var found = Found();
-			found.Publisher = "Gollancz";
+			found.Publisher = publisher;
 			var book = new Book();
 			book.Update(found);
 			Assert.Equal("Good Omens", book.Title);
 			Assert.Equal("English", book.Language);
 			Assert.Null(book.PublicationDate);
-			Assert.Null(book.ISBN13);
+			Assert.Equal("9780575048003", book.ISBN13);
+			Assert.Equal("$20.00", book.FormatedPrice);
 		}
 	}
 }
