@@ -344,7 +344,9 @@ namespace SoltaRia.GALRILOR.Domain
                 Weight = item.Weight;
                 Binding = item.Binding;
                 LargeImageUrl = item.LargeImage;
-                MediumImageUrl = item.Thumb.ToString();
+                // The result carries no medium image URL (Thumb is the image's bytes), so none is
+                // kept for the replaced thumbnail.
+                MediumImageUrl = null;
                 Thumbnail = item.Thumb;
                 SmallImageUrl = item.SmallImage;
                 TOC = item.TOC;

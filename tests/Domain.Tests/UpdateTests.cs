@@ -88,6 +88,25 @@ namespace Domain.Tests
 			Assert.Same(series, book.Series);
 		}
 
+		[Fact]
+		public void TheThumbsBytesGiveNoMediumImageUrl()
+		{
+			var book = new Book();
+			book.Update(Found());
+			Assert.Null(book.MediumImageUrl);
+		}
+
+		[Fact]
+		public void AResultWithoutThumbIsCopiedWhole()
+		{
+			var found = Found();
+			found.Thumb = null;
+			var book = new Book();
+			book.Update(found);
+			Assert.Null(book.Thumbnail);
+			Assert.Equal("$20.00", book.FormatedPrice);
+		}
+
 		[Theory]
 		[InlineData("Gollancz")]
 		[InlineData("Gollancz - 1990")]
