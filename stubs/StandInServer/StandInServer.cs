@@ -935,7 +935,7 @@ namespace StandIn
 		private static string downloadError(string code, string title, string message)
 		{
 			return "<Errors><Error>" + el("Code", code) + el("Message", message) + el("Title", title)
-				+ "<Link href=\"Manage your devices\">http://store.example/manage-your-devices</Link></Error></Errors>";
+				+ "<Link href=\"http://store.example/manage-your-devices\">Manage your devices</Link></Error></Errors>";
 		}
 
 		private static string storeError(string kind, string message)

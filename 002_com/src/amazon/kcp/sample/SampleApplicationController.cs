@@ -182,7 +182,7 @@ namespace com.amazon.kcp.sample {
 		}
 
 		public override void showAlertWithDPLink(string title, string msg1, string msg2, string msg3, string asin) {
-			showMessage(title + ": " + msg1 + (string.IsNullOrEmpty(msg2) ? "" : " (" + msg3 + ": " + msg2 + ")"));
+			showMessage(title + ": " + msg1 + (string.IsNullOrEmpty(msg2) ? "" : " (" + msg2 + ": " + msg3 + ")"));
 		}
 
 		public override void showDeregisterPage() {
