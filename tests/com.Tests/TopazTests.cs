@@ -32,15 +32,17 @@ namespace com.Tests
 
 		/// <summary>
 		/// A viewer of the test book, 200 by 70 pixels (three lines a screen), styled as the
-		/// reader styles Topaz books: from an XML stylesheet.
+		/// reader styles Topaz books: from an XML stylesheet. With figureRules, the image of page 1
+		/// is a region of its own, styled by them.
 		/// </summary>
-		private static Viewer openViewer(string pageRules = "", bool continued = false)
+		private static Viewer openViewer(string pageRules = "", bool continued = false, string figureRules = null)
 		{
 			Viewer.setImageFactory(new GdiImageFactory());
-			Viewer viewer = new Viewer(open(TopazTestBook.Write(null, continued)));
+			Viewer viewer = new Viewer(open(TopazTestBook.Write(null, continued, figureRules != null)));
 			viewer.resize(200, 70);
 			string xml = "<stylesheet><style><rule attr='line-space' value='300'/><rule attr='tracking' value='30'/></style>"
-				+ "<style _tag='page'><rule attr='display' value='block'/><rule attr='layout' value='reflow'/>" + pageRules + "</style></stylesheet>";
+				+ "<style _tag='page'><rule attr='display' value='block'/><rule attr='layout' value='reflow'/>" + pageRules + "</style>"
+				+ (figureRules == null ? "" : "<style _tag='region' class='figure'><rule attr='layout' value='relative'/>" + figureRules + "</style>") + "</stylesheet>";
 			viewer.setStyleSheet(new StyleSheet.Builder(new MemoryStream(Encoding.UTF8.GetBytes(xml)), new XmlSAXParserFactory()).build());
 			return viewer;
 		}
@@ -105,6 +107,22 @@ namespace com.Tests
 				dark += (p & 0xFF) < 128 ? 1 : 0;
 			}
 			Assert.True(dark > 1000, "only " + dark + " pixels are dark");
+		}
+
+		/// <summary>
+		/// A figure floated right takes the right of the paragraph's lines beside it, so they end
+		/// at its left side.
+		/// </summary>
+		[Fact]
+		public void LinesBesideARightFloatEndAtItsLeftSide()
+		{
+			Viewer viewer = openViewer(figureRules: "<rule attr='float' value='right'/>");
+			List lines = viewer.getLines(new SimpleCanceler());
+			Line figure = (Line)lines.get(2);
+			Line beside = (Line)lines.get(3);
+			Assert.Equal(TopazTestBook.FIRST_ID + 8, figure.GetStartID());
+			Assert.True(beside.GetPos().y < figure.GetPos().y + figure.GetPos().height, "the line is not beside the figure");
+			Assert.Equal(figure.GetPos().x, beside.GetPos().x + beside.GetPos().width);
 		}
 
 		[Fact]

@@ -21,11 +21,13 @@ namespace com.Tests.Topaz
 		/// <summary>
 		/// The book's bytes; with a PID, its chunks (all but the metadata) are encrypted. With
 		/// continued, page 1's first paragraph continues one of an earlier page, which the book lacks.
+		/// With figure, page 1's image sits in a region of its own (class "figure") inside the
+		/// paragraph.
 		/// </summary>
-		public static byte[] Write(string pid, bool continued = false)
+		public static byte[] Write(string pid, bool continued = false, bool figure = false)
 		{
 			List<string> dict = new List<string>();
-			byte[] page1 = Page(dict, FIRST_ID, new[] { 8, -1, 4, 3, 3 }, continued);
+			byte[] page1 = Page(dict, FIRST_ID, new[] { 8, -1, 4, 3, 3 }, continued, figure);
 			byte[] page2 = Page(dict, PAGE2_FIRST_ID, new[] { 2 });
 			byte[] glyphs = new BinXml(dict).Byte(103).Str("").Collection(
 				new Table("glyph").Col("vtx", 0).Col("len", 0).Col("w", 200).Col("h", 200).Col("dpi", 1440),
@@ -72,7 +74,7 @@ namespace com.Tests.Topaz
 		/// the next region. The third region (if any) opens a link to page 2 before its words and
 		/// closes it after them.
 		/// </summary>
-		private static byte[] Page(List<string> dict, int startID, int[] paragraphs, bool continued = false)
+		private static byte[] Page(List<string> dict, int startID, int[] paragraphs, bool continued = false, bool figure = false)
 		{
 			List<int> ocr = new List<int>(), first = new List<int>(), bl = new List<int>(), link = new List<int>();
 			List<int> gx = new List<int>(), gy = new List<int>();
@@ -113,6 +115,10 @@ namespace com.Tests.Topaz
 				region.Attr("lastWord", ocr.Count);
 				regions.Add(nodes.Count);
 				nodes.Add(region);
+				if (image && figure)
+				{
+					nodes.Add(new Node("region").Attr("class", Id(dict, "figure")).Children(nodes.Count + 1));
+				}
 				if (image)
 				{
 					nodes.Add(new Node("img").Attr("src", 0).Attr("x", 200).Attr("y", y).Attr("w", 400).Attr("h", 400));

@@ -462,7 +462,7 @@ namespace com.amazon.topaz.Internal.layout {
 			ReflowBlock curBlock = curBlock_;
 			if (curBlock.spec.getDisplay() != 3) {
 				int curLeft = Math.Max(curBlock.spec.getLeft(), curBlock.LeftFloatWidth());
-				int curRight = Math.Max(curBlock.spec.getRight(), curBlock.RightFloatWidth());
+				int curRight = Math.Min(curBlock.spec.getRight(), curBlock.RightFloatWidth());
 
 				if (started) {
 					curLeft += (curBlock.passedFirstLine ? curBlock.spec.hang : curBlock.spec.indent);

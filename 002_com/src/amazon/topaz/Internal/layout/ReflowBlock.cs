@@ -206,11 +206,11 @@ namespace com.amazon.topaz.Internal.layout
             return width;
         }
 
-        /** Return the left side of the right float. */
+        /** Return the left side of the right float, or int.MaxValue when none reaches the line. */
 
         public int RightFloatWidth()
         {
-            int width = 0;
+            int width = int.MaxValue;
             /* Iterate through our children looking for floated children. */
             Iterator iter = new LayoutIterator(this, 1);
             while (iter.hasNext())
@@ -223,7 +223,7 @@ namespace com.amazon.topaz.Internal.layout
                     // they extend below lastTop.
                     if (child.spec.relative.floatside == FLOAT_RIGHT && child.getEndY() > lastTop)
                     {
-                        width = Math.Max(width, child.spec.getRight());
+                        width = Math.Min(width, child.spec.getLeft());
                     }
                 }
             }
