@@ -188,6 +188,32 @@ namespace com.Tests
 			Assert.Equal(before, viewer.getStartID());
 		}
 
+		private sealed class ZoomCallback : Callback
+		{
+			public override string run(Viewer viewer) { return ""; }
+			public override Info getInfo() { return new Info("zoom"); }
+		}
+
+		/// <summary>
+		/// A tap on a word that zooms finds its area among the page's fullscreen areas, and not
+		/// among its links.
+		/// </summary>
+		[Fact]
+		public void TapOnAZoomAreaFindsIt()
+		{
+			com.amazon.foundation.util.Internal.ArrayList callbacks = new com.amazon.foundation.util.Internal.ArrayList();
+			callbacks.add(new ZoomCallback());
+			com.amazon.foundation.util.Internal.ArrayList elements = new com.amazon.foundation.util.Internal.ArrayList();
+			elements.add(new LineElement(1, new Rectangle(10, 10, 30, 20), false, callbacks));
+			com.amazon.foundation.util.Internal.ArrayList lines = new com.amazon.foundation.util.Internal.ArrayList();
+			lines.add(new Line(1, 1, new Rectangle(10, 10, 30, 20), elements, false, new com.amazon.foundation.util.Internal.ArrayList()));
+			com.amazon.kcp.reader.models.Internal.CTPZPage page = new com.amazon.kcp.reader.models.Internal.CTPZPage();
+			page.updatePositions(lines, 0, 0);
+			page.updateAreas(new com.amazon.foundation.util.Internal.ArrayList(), new com.amazon.foundation.util.Internal.ArrayList());
+			Assert.Equal(0, page.getFullscreenArea(20, 20, 0));
+			Assert.Equal(-1, page.getLinkArea(20, 20, 0));
+		}
+
 		[Fact]
 		public void ProtectedBookOpensOnlyWithItsPid()
 		{

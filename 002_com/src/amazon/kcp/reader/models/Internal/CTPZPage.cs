@@ -319,14 +319,15 @@ namespace com.amazon.kcp.reader.models.Internal
 
         /// <summary>
         /// Returns the index of the hit area whose centre is nearest to (x, y), or -1. The index
-        /// refers to the filtered list from getAllActiveAreas, not to activeAreas. Squared distance
-        /// avoids a square root; for example a centre 3 right and 4 down gives 25.
+        /// refers to the filtered list from getAllActiveAreas, or to activeAreas when ZOOM is in
+        /// the mask, since only that list holds zoom areas. Squared distance avoids a square root;
+        /// for example a centre 3 right and 4 down gives 25.
         /// </summary>
         private int getActiveArea(int x, int y, int types, int margin)
         {
             int bestArea = -1;
             int bestDistance = Int32.MaxValue;
-            com.amazon.foundation.util.List activeAreas = this.getAllActiveAreas();
+            com.amazon.foundation.util.List activeAreas = (types & CTPZPage.ZOOM) != 0 ? this.activeAreas : this.getAllActiveAreas();
             for (int i = 0; i < activeAreas.size(); ++i)
             {
                 STopazActiveArea area = (STopazActiveArea)activeAreas.get(i);
@@ -383,8 +384,7 @@ namespace com.amazon.kcp.reader.models.Internal
         }
 
         /// <summary>
-        /// Only note and link areas are returned, so ZOOM areas never match through getActiveArea
-        /// even when ZOOM is in the mask.
+        /// Only note and link areas are returned; zoom areas are left out.
         /// </summary>
         public com.amazon.foundation.util.Internal.ArrayList getAllActiveAreas()
         {
