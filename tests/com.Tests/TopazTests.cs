@@ -214,6 +214,24 @@ namespace com.Tests
 			Assert.Equal(-1, page.getLinkArea(20, 20, 0));
 		}
 
+		/// <summary>
+		/// A tap within the margin of a note finds it, and leaves its area as it was: a later tap
+		/// farther off than the margin misses it.
+		/// </summary>
+		[Fact]
+		public void TapsNearANoteLeaveItsAreaAsItWas()
+		{
+			com.amazon.foundation.util.Internal.ArrayList elements = new com.amazon.foundation.util.Internal.ArrayList();
+			elements.add(new LineElement(1, new Rectangle(10, 10, 30, 20), false, null));
+			com.amazon.foundation.util.Internal.ArrayList lines = new com.amazon.foundation.util.Internal.ArrayList();
+			lines.add(new Line(1, 1, new Rectangle(10, 10, 30, 20), elements, false, new com.amazon.foundation.util.Internal.ArrayList()));
+			com.amazon.kcp.reader.models.Internal.CTPZPage page = new com.amazon.kcp.reader.models.Internal.CTPZPage();
+			page.updatePositions(lines, 0, 0);
+			page.computeDecorations(new[] { new com.amazon.kcp.reader.models.Internal.CTPZAnnotation("w", 1, 1, 1, 1, "a note", null) });
+			Assert.Equal(0, page.getNoteArea(5, 20, 10));
+			Assert.Equal(-1, page.getNoteArea(60, 20, 10));
+		}
+
 		[Fact]
 		public void ProtectedBookOpensOnlyWithItsPid()
 		{

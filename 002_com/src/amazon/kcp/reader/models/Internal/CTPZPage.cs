@@ -173,9 +173,8 @@ namespace com.amazon.kcp.reader.models.Internal
             {
                 for (int i = 0; i < areas.size(); ++i)
                 {
-                    Rectangle r = ((STopazItemPosition)areas.get(i)).pos;
-                    // Expands the stored rectangle itself and never shrinks it, so each hit test
-                    // with a non-zero margin grows the box permanently.
+                    Rectangle r = new Rectangle(((STopazItemPosition)areas.get(i)).pos);
+                    // Expands a copy, so the stored box keeps its size across hit tests.
                     r.expand(margin, margin);
                     if (r.contains(x, y)) return true;
                 }
