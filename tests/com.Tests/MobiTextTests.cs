@@ -147,6 +147,19 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void unclosedNoNcxSpanEndsTheTextInsteadOfHanging()
+		{
+			HTMLEBookParser parser = new HTMLEBookParser(open("<html><body><p>a<span class=\"no-ncx-support\">b</p></body></html>", 65001, false, 4096));
+			parser.init(0, false, null);
+			List<string> entities = null;
+			System.Threading.Thread reading = new System.Threading.Thread(() => entities = parse(parser, null)) { IsBackground = true };
+			reading.Start();
+
+			Assert.True(reading.Join(5000));
+			Assert.Equal(new List<string> { open(TagID.HTML), open(TagID.BODY), open(TagID.P), "a" }, entities);
+		}
+
+		[Fact]
 		public void compressedAndUncompressedRecordsGiveTheSameText()
 		{
 			string text = "<html><body><p>lalalalala, the cat sat on the mattress of \u00C9t\u00E9\u2014 the cat sat on the hat.</p></body></html>";

@@ -236,14 +236,15 @@ namespace com.selvano.common.parser
                 
                 // A span whose attribute 111 is "no-ncx-support" is skipped together with
                 // everything up to its matching closing span. sDepth counts nested spans so that
-                // an inner closing span does not end the skip early.
+                // an inner closing span does not end the skip early. The end of the text ends
+                // the skip too, and is then returned.
                 if (_ignore_NO_NCX_SUPPORT_SpanAttribute && (entity == 2) && (tag_name == 37))
                 {
                     String s = attributeStack.attributeStringValue(111);
                     int sDepth = 1;
                     if (s != null && s.Equals("no-ncx-support"))
                     {
-                        while (sDepth > 0)
+                        while (sDepth > 0 && entity != 0)
                         {
                             entity = parse_one_entity();
                             if ((tag_is_closing == false) && (entity == 2) && (tag_name == 37))
