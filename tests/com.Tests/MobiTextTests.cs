@@ -4,6 +4,7 @@ using System.Text;
 using com.amazon.foundation.Internal.parser.xml;
 using com.amazon.winphone.util;
 using com.selvano.common.library.reader;
+using com.selvano.common.library.reader.book;
 using com.selvano.common.library.reader.bookreader;
 using com.selvano.common.parser;
 using com.selvano.common.parser.styles;
@@ -157,6 +158,33 @@ namespace com.Tests
 
 			Assert.True(reading.Join(5000));
 			Assert.Equal(new List<string> { open(TagID.HTML), open(TagID.BODY), open(TagID.P), "a" }, entities);
+		}
+
+		/// <summary>Record 0 of the book after its metadata is read and written back.</summary>
+		private static sbyte[][] headerWrittenBack(MobiLayoutBook book)
+		{
+			byte[] file = book.build();
+			int start = (file[78] << 24) | (file[79] << 16) | (file[80] << 8) | file[81];
+			int end = (file[86] << 24) | (file[87] << 16) | (file[88] << 8) | file[89];
+			sbyte[] header = new sbyte[end - start];
+			System.Buffer.BlockCopy(file, start, header, 0, header.Length);
+			sbyte[] original = (sbyte[])header.Clone();
+			ExtraHeaderData metadata = new ExtraHeaderData();
+			metadata.loadFromBookHeader((sbyte[])null, header);
+			metadata.writeToBookHeader(ref header);
+			return new sbyte[][] { original, header };
+		}
+
+		[Fact]
+		public void metadataWrittenBackLeavesTheHeaderAndTitleAsTheyWere()
+		{
+			MobiLayoutBook longHeader = new MobiLayoutBook("Long Header", "<html><body>x</body></html>") { headerSize = 264 };
+			longHeader.setMetadata("Marlow, Edith", "B00HEADER12", -1);
+			sbyte[][] written = headerWrittenBack(longHeader);
+			Assert.Equal(written[0], written[1]);
+
+			written = headerWrittenBack(new MobiLayoutBook("No Metadata", "<html><body>x</body></html>"));
+			Assert.Equal(written[0], written[1]);
 		}
 
 		[Fact]

@@ -33,6 +33,8 @@ namespace com.Tests
 		internal int encoding = UTF8;
 		internal int encryption;
 		internal int recordSize = 4096;
+		/// <summary>The MOBI header size; bytes beyond the 232 the reader knows are zeros.</summary>
+		internal int headerSize = 232;
 
 		/// <summary>
 		/// An entry of an index: its key and the values of its tags (absent tags are left out).
@@ -339,7 +341,7 @@ namespace com.Tests
 				return s.ToArray();
 			}
 			s.Write(Encoding.ASCII.GetBytes("MOBI"), 0, 4);
-			integer(s, 232);
+			integer(s, headerSize);
 			integer(s, 2);
 			integer(s, encoding);
 			integer(s, 0x1234);
@@ -351,7 +353,7 @@ namespace com.Tests
 			}
 			integer(s, -1);
 			byte[] titleBytes = Encoding.UTF8.GetBytes(title);
-			integer(s, 248 + exth.Length);
+			integer(s, headerSize + 16 + exth.Length);
 			integer(s, titleBytes.Length);
 			integer(s, ENGLISH);
 			integer(s, language);
@@ -375,6 +377,7 @@ namespace com.Tests
 			integer(s, 0);
 			integer(s, 0);
 			integer(s, tocIndex);
+			s.Write(new byte[headerSize - 232], 0, headerSize - 232);
 			s.Write(exth, 0, exth.Length);
 			s.Write(titleBytes, 0, titleBytes.Length);
 			s.Write(new byte[4], 0, 4);

@@ -74,7 +74,7 @@ namespace com.selvano.common.library.reader.book
 		#region Constants
 		/** 'E' 'X' 'T' 'H' */
 		private const int REC_TYPE_XHDATA = 0x45585448;
-		private const int SF_ExtraDataInHeader = 0x40;
+		internal const int SF_ExtraDataInHeader = 0x40;
 		private const int SIZEOF_TExtraHeaderData = 12;
 		private const int SIZEOF_TExtraHeaderDataItem = 8;
 		#endregion	

@@ -950,7 +950,14 @@ namespace com.selvano.common.library.reader.book
 					tmp_bdis.writeInt(idx_toc);
 				}
 				sbyte[] exth_string = UnicodeUtils.stringToEncoding("EXTH", 1252);
-				tmp_bdis.writeBytes(exth_string);
+				// The tag starts the metadata block, so it is written only where the header ends
+				// and only when the header declares that block; elsewhere it would overwrite kept
+				// header bytes or the title.
+				if ((special_features & ExtraHeaderData.SF_ExtraDataInHeader) != 0 && this.hsize + MobiFileHeader.SIZEOF_DOCHEADERRECORD_V1 <= tmp_bdis.getPosition
+					())
+				{
+					tmp_bdis.writeBytes(exth_string);
+				}
 				if (this.hsize + MobiFileHeader.SIZEOF_DOCHEADERRECORD_V1 <= tmp_bdis.getPosition
 					())
 				{
