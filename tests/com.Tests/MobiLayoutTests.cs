@@ -423,6 +423,19 @@ namespace com.Tests
 		}
 
 		[Fact]
+		public void annotationWithoutItsPageStateIsRefusedAndLeavesThoseItOverlaps()
+		{
+			MBPFile settings = new MBPFile(new MobiLayoutPdbFactory(), "kept.prc", "KEPT", 7);
+			sbyte[] page = { 1, 2, 3 };
+			Assert.NotNull(settings.addNote(10, 20, 10, 1, "words", "kept note", page));
+			Assert.NotNull(settings.addHighlight(30, 40, 30, 1, "kept highlight", page, 0xFFFF00));
+
+			Assert.Null(settings.addNote(5, 25, 5, 1, "new note", "text", null));
+			Assert.Null(settings.addHighlight(25, 45, 25, 1, "new highlight", null, 0xFFFF00));
+			Assert.Equal(new[] { "kept highlight", "kept note" }, settings.getAll().Select(a => a.getTitle()).OrderBy(t => t));
+		}
+
+		[Fact]
 		public void wordWiderThanALineIsCutWithHyphens()
 		{
 			string word = string.Concat(Enumerable.Repeat("abcdefghij", 30));

@@ -95,7 +95,8 @@ namespace com.selvano.common.library.reader
 			
 			AnnotationItem[] annotations = null;
 			
-			annotations = getListOfAnnotationsBetween(begin, end);
+			// Without a page stack the annotation is refused below, so it merges with nothing.
+			annotations = currentPageImageStack == null ? new AnnotationItem[0] : getListOfAnnotationsBetween(begin, end);
 			
 			// Existing annotations that overlap the new range are resolved against the new one
 			// before it is stored. Page bookmarks are dropped only on an exact duplicate range.
@@ -261,7 +262,8 @@ namespace com.selvano.common.library.reader
 			// (high byte >> 8). For example, 0x112233 gives 0x3322110F.
 			int effect = 15 | ((int) (((uint) (color & 255)) << 24)) | ((int) (((uint) (color & 65280)) << 8)) | ((int) (((uint) (color & 16711680)) >> 8));
 			
-			AnnotationItem[] items = getListOfAnnotationsBetween(beginPos, endPos);
+			// Without a page stack addAnnotation refuses the highlight, so it merges with nothing.
+			AnnotationItem[] items = currentPageImageStack == null ? new AnnotationItem[0] : getListOfAnnotationsBetween(beginPos, endPos);
 			
 			for (int i = 0; i < items.Length; i++)
 			{
