@@ -35,7 +35,7 @@ namespace com.selvano.common.library.reader
         internal DecorationGenerator decorationGenerator;
         private bool emergencyStoppedTable = false;
         internal HyphenationHelper hyphenationHelper;
-        private int pBgColor = 1;
+        private int pBgColor = -1;
         internal int pBorderColor = -1;
         public int pBorderWidth;
         private int pCellPadding = 0;
@@ -674,7 +674,7 @@ namespace com.selvano.common.library.reader
         }
 
         /// <summary>
-        /// The table background replaces the caller's unless it is -1; pBgColor starts at 1. The
+        /// The table background replaces the caller's unless it is -1, as it is until set. The
         /// method returns the index of the last row drawn, or -1 when no row was drawn.
         /// </summary>
         public int drawInView(Graphics g, int tableX, int tableY, int localDrawOffsetX, int localDrawOffsetY, int screenMinX, int screenMinY, int screenMaxX, int screenMaxY, int bgColor)
