@@ -195,6 +195,20 @@ namespace com.Tests
 		}
 
 		/// <summary>
+		/// A page of one line holding one word, at 10,10 and 30 by 20, with those callbacks.
+		/// </summary>
+		private static com.amazon.kcp.reader.models.Internal.CTPZPage pageOfOneWord(com.amazon.foundation.util.Internal.ArrayList callbacks)
+		{
+			com.amazon.foundation.util.Internal.ArrayList elements = new com.amazon.foundation.util.Internal.ArrayList();
+			elements.add(new LineElement(1, new Rectangle(10, 10, 30, 20), false, callbacks));
+			com.amazon.foundation.util.Internal.ArrayList lines = new com.amazon.foundation.util.Internal.ArrayList();
+			lines.add(new Line(1, 1, new Rectangle(10, 10, 30, 20), elements, false, new com.amazon.foundation.util.Internal.ArrayList()));
+			com.amazon.kcp.reader.models.Internal.CTPZPage page = new com.amazon.kcp.reader.models.Internal.CTPZPage();
+			page.updatePositions(lines, 0, 0);
+			return page;
+		}
+
+		/// <summary>
 		/// A tap on a word that zooms finds its area among the page's fullscreen areas, and not
 		/// among its links.
 		/// </summary>
@@ -203,12 +217,7 @@ namespace com.Tests
 		{
 			com.amazon.foundation.util.Internal.ArrayList callbacks = new com.amazon.foundation.util.Internal.ArrayList();
 			callbacks.add(new ZoomCallback());
-			com.amazon.foundation.util.Internal.ArrayList elements = new com.amazon.foundation.util.Internal.ArrayList();
-			elements.add(new LineElement(1, new Rectangle(10, 10, 30, 20), false, callbacks));
-			com.amazon.foundation.util.Internal.ArrayList lines = new com.amazon.foundation.util.Internal.ArrayList();
-			lines.add(new Line(1, 1, new Rectangle(10, 10, 30, 20), elements, false, new com.amazon.foundation.util.Internal.ArrayList()));
-			com.amazon.kcp.reader.models.Internal.CTPZPage page = new com.amazon.kcp.reader.models.Internal.CTPZPage();
-			page.updatePositions(lines, 0, 0);
+			com.amazon.kcp.reader.models.Internal.CTPZPage page = pageOfOneWord(callbacks);
 			page.updateAreas(new com.amazon.foundation.util.Internal.ArrayList(), new com.amazon.foundation.util.Internal.ArrayList());
 			Assert.Equal(0, page.getFullscreenArea(20, 20, 0));
 			Assert.Equal(-1, page.getLinkArea(20, 20, 0));
@@ -221,12 +230,7 @@ namespace com.Tests
 		[Fact]
 		public void TapsNearANoteLeaveItsAreaAsItWas()
 		{
-			com.amazon.foundation.util.Internal.ArrayList elements = new com.amazon.foundation.util.Internal.ArrayList();
-			elements.add(new LineElement(1, new Rectangle(10, 10, 30, 20), false, null));
-			com.amazon.foundation.util.Internal.ArrayList lines = new com.amazon.foundation.util.Internal.ArrayList();
-			lines.add(new Line(1, 1, new Rectangle(10, 10, 30, 20), elements, false, new com.amazon.foundation.util.Internal.ArrayList()));
-			com.amazon.kcp.reader.models.Internal.CTPZPage page = new com.amazon.kcp.reader.models.Internal.CTPZPage();
-			page.updatePositions(lines, 0, 0);
+			com.amazon.kcp.reader.models.Internal.CTPZPage page = pageOfOneWord(null);
 			page.computeDecorations(new[] { new com.amazon.kcp.reader.models.Internal.CTPZAnnotation("w", 1, 1, 1, 1, "a note", null) });
 			Assert.Equal(0, page.getNoteArea(5, 20, 10));
 			Assert.Equal(-1, page.getNoteArea(60, 20, 10));
